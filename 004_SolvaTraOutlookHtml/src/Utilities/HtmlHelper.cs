@@ -91,7 +91,7 @@ namespace SolvaTra.Outlook.Html.Utilities
             return text;
         }
 
-        public static void RemoveNodesAndKeepContent(IEnumerable<HtmlNode> nodes)
+        public static void RemoveNodesAndKeepContent(this IEnumerable<HtmlNode> nodes)
         {
             foreach (var node in nodes)
             {

@@ -241,7 +241,7 @@ namespace SolvaTra.Outlook.Html.Utilities
         /// <summary>
         ///     Extracts a Contact object from the From line match.
         /// </summary>
-        public static Contact GetContactFromMatch(Match match)
+        public static Contact GetContactFromMatch(this Match match)
         {
             if (!match.Success)
             {

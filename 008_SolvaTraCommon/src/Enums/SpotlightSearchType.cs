@@ -1,0 +1,7 @@
+namespace SolvaTra.Common.Enums
+{
+    public enum SpotlightSearchType
+    {
+        People
+    }
+}

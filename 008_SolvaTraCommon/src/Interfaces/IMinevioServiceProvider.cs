@@ -1,0 +1,11 @@
+namespace SolvaTra.Common.Interfaces
+{
+    public interface IMinevioServiceProvider
+    {
+        string ProviderName { get; }
+
+        ISearchService SearchService { get; }
+
+        IUserService UserService { get; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SolvaTra.Common.Interfaces
+{
+    public interface IOperationHandle
+    {
+        bool IsCanceled { get; }
+    }
+}

@@ -1,0 +1,9 @@
+using SolvaTra.Common.Objects;
+
+namespace SolvaTra.Common.Interfaces
+{
+    public interface IUserService
+    {
+        MinevioPerson GetCurrentUser();
+    }
+}

@@ -1,0 +1,43 @@
+using System;
+
+namespace SolvaTra.Common.Logging
+{
+    public static class LogManager
+    {
+        public static ILog GetLogger(Type type)
+        {
+            return new Logger(log4net.LogManager.GetLogger(type));
+        }
+
+        private sealed class Logger : ILog
+        {
+            private readonly log4net.ILog _log;
+
+            public Logger(log4net.ILog log)
+            {
+                _log = log;
+            }
+
+            public bool IsDebugEnabled
+            {
+                get { return _log.IsDebugEnabled; }
+            }
+
+            public void Debug(object message) { _log.Debug(message); }
+            public void Debug(object message, Exception exception) { _log.Debug(message, exception); }
+            public void DebugFormat(string format, params object[] args) { _log.DebugFormat(format, args); }
+
+            public void Info(object message) { _log.Info(message); }
+            public void Info(object message, Exception exception) { _log.Info(message, exception); }
+            public void InfoFormat(string format, params object[] args) { _log.InfoFormat(format, args); }
+
+            public void Warn(object message) { _log.Warn(message); }
+            public void Warn(object message, Exception exception) { _log.Warn(message, exception); }
+            public void WarnFormat(string format, params object[] args) { _log.WarnFormat(format, args); }
+
+            public void Error(object message) { _log.Error(message); }
+            public void Error(object message, Exception exception) { _log.Error(message, exception); }
+            public void ErrorFormat(string format, params object[] args) { _log.ErrorFormat(format, args); }
+        }
+    }
+}

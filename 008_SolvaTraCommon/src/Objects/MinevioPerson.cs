@@ -1,0 +1,11 @@
+namespace SolvaTra.Common.Objects
+{
+    public class MinevioPerson
+    {
+        public string Name { get; set; }
+
+        public string EmailAddress { get; set; }
+
+        public string UserName { get; set; }
+    }
+}

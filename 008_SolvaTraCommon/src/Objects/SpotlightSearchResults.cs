@@ -1,0 +1,7 @@
+namespace SolvaTra.Common.Objects
+{
+    public class SpotlightSearchResults
+    {
+        public MinevioPerson[] People { get; set; }
+    }
+}
