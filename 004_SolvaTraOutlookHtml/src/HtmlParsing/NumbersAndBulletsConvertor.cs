@@ -82,7 +82,7 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
 
                         createList = false;
                     }
-                    else if (currentListLevel.Count > 0 && currentListLevel.Peek().StartsWith(listId))
+                    else if (currentListLevel.Count > 0 && currentListLevel.Peek().StartsWith(listId + ":"))
                     {
                         // list already there, so push onto the level stack
                         currentListLevel.Push(listStyleName);
@@ -233,7 +233,7 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
             string regex = string.Format(@"@list\s+{0}\s+\{{[^}}]*?(?:mso-level-number-format:(.*?);[^}}]*)?\}}", listStyleName);
             // Group 1 captures mso-level-number-format only if it appears inside this @list rule's
             // braces.
-            Match match = Regex.Match(styleNode.InnerHtml, regex);
+            Match match = Regex.Match(styleNode?.InnerHtml ?? string.Empty, regex);
             if (match.Success)
             {
                 Group group = match.Groups[1];

@@ -127,6 +127,7 @@ namespace SolvaTra.Outlook.Html.Splitters
                                 splitter = new List<HtmlNode>();
                                 splitter.Add(node);
                                 headerLines = headers.Count;
+                                foundSubject = headers.Cast<Match>().Any(m => _subjectText.Contains(m.Groups["Name"].Value));
                             }
                         }
                     }

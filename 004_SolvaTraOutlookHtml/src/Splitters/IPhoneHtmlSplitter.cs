@@ -126,12 +126,12 @@ namespace SolvaTra.Outlook.Html.Splitters
                         }
 
                         // The same node can be both start and end. The span closes at the first
-                        // node whose text ends the hint. wroteMatch is not reset here, so a later
-                        // node ending with the same text can add another span for the same match.
+                        // node whose text ends the hint.
                         if (wroteMatch != null && !text.IsNullOrEmpty() && wroteMatch.Value.EndsWith(text))
                         {
                             splitterNodes.Add(Tuple.Create(start, node, wroteMatch));
                             start = null;
+                            wroteMatch = null;
                             hintMatches.Remove(wroteMatch);
                         }
                     }
