@@ -52,7 +52,7 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
                         //Fix for DJIVE-9245 - Reply mail that includes display names and email addresses will lose the mentions
                         if (origDisplayName == origEmail && !origEmail.IsNullOrEmpty())
                         {
-                            Contact origContact = recipients.FirstOrDefault(contact => contact.Email.Equals(origEmail, StringComparison.OrdinalIgnoreCase));
+                            Contact origContact = recipients.FirstOrDefault(contact => string.Equals(contact.Email, origEmail, StringComparison.OrdinalIgnoreCase));
 
                             if (origContact != null)
                             {
@@ -87,7 +87,7 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
 
                                 // If several recipients share the display name, none is chosen and
                                 // resolution falls through to people search.
-                                Contact origContact = recipients.OnlySingle(contact => contact.DisplayName.Equals(origDisplayName, StringComparison.OrdinalIgnoreCase));
+                                Contact origContact = recipients.OnlySingle(contact => string.Equals(contact.DisplayName, origDisplayName, StringComparison.OrdinalIgnoreCase));
 
                                 if (origContact != null)
                                 {

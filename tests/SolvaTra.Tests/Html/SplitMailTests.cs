@@ -64,7 +64,7 @@ namespace SolvaTra.Tests.Html
         {
             const string html = "<html><body><p>Done.</p><p>________________________________</p><p>From: Bob Stone</p>" +
                                 "<p>Sent: Monday, March 2, 2026</p><p>To: Carol King</p><p>Subject: Task</p><p>Please do it.</p></body></html>";
-            Assert.Equal("bob@example.com", Senders(html, new Contact("bob@example.com", "Bob Stone"), Carol)[1]);
+            Assert.Equal("bob@example.com", Senders(html, new Contact("bob@example.com", "Bob Stone"), new Contact("desk@example.com", null), Carol)[1]);
         }
 
         [Fact]
