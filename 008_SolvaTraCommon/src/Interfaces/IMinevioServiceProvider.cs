@@ -7,5 +7,9 @@ namespace SolvaTra.Common.Interfaces
         ISearchService SearchService { get; }
 
         IUserService UserService { get; }
+
+        string UniqueId { get; }
+
+        ISocialProvider SocialService { get; }
     }
 }

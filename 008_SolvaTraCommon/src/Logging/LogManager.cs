@@ -1,4 +1,7 @@
 using System;
+using System.IO;
+using System.Reflection;
+using System.Xml;
 
 namespace SolvaTra.Common.Logging
 {
@@ -7,6 +10,33 @@ namespace SolvaTra.Common.Logging
         public static ILog GetLogger(Type type)
         {
             return new Logger(log4net.LogManager.GetLogger(type));
+        }
+
+        /// <summary>
+        /// Configures log4net from the file configFileName next to the program when there is one,
+        /// otherwise from defaultConfigXml (a log4net element).
+        /// </summary>
+        public static void Configure(string configFileName, string defaultConfigXml, bool watch, object repositoryAssembly)
+        {
+            var repository = log4net.LogManager.GetRepository((repositoryAssembly as Assembly) ?? Assembly.GetCallingAssembly());
+            var configFile = new FileInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, configFileName));
+            if (configFile.Exists)
+            {
+                if (watch)
+                {
+                    log4net.Config.XmlConfigurator.ConfigureAndWatch(repository, configFile);
+                }
+                else
+                {
+                    log4net.Config.XmlConfigurator.Configure(repository, configFile);
+                }
+
+                return;
+            }
+
+            var document = new XmlDocument();
+            document.LoadXml(defaultConfigXml);
+            log4net.Config.XmlConfigurator.Configure(repository, document.DocumentElement);
         }
 
         private sealed class Logger : ILog

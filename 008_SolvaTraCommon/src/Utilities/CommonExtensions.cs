@@ -35,5 +35,41 @@ namespace SolvaTra.Common.Utilities
 
             return result;
         }
+
+        /// <summary>
+        /// The strings joined with the separator, or null for a null sequence.
+        /// </summary>
+        public static string JoinStrings(this IEnumerable<string> values, string separator)
+        {
+            return values == null ? null : string.Join(separator, values);
+        }
+
+        public static void SafeDispose(this IDisposable disposable)
+        {
+            SafeDispose(disposable, false);
+        }
+
+        /// <summary>
+        /// Disposes a non-null object; with ignoreErrors an exception from Dispose is swallowed.
+        /// </summary>
+        public static void SafeDispose(this IDisposable disposable, bool ignoreErrors)
+        {
+            if (disposable == null)
+            {
+                return;
+            }
+
+            try
+            {
+                disposable.Dispose();
+            }
+            catch
+            {
+                if (!ignoreErrors)
+                {
+                    throw;
+                }
+            }
+        }
     }
 }

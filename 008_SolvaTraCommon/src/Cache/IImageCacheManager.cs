@@ -1,0 +1,7 @@
+namespace SolvaTra.Common.Cache
+{
+    public interface IImageCacheManager
+    {
+        DiskImageCache GetCache();
+    }
+}

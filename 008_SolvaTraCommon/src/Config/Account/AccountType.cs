@@ -1,0 +1,16 @@
+namespace SolvaTra.Common.Config.Account
+{
+    public enum AccountType
+    {
+        NotSet,
+        Twitter,
+        Facebook,
+        LinkedIn,
+        AddressBook,
+        ImportedFromExchange,
+        MicrosoftOffice365,
+        GoogleApps,
+        GoogleMail,
+        SharePoint
+    }
+}

@@ -1,0 +1,10 @@
+namespace SolvaTra.Common.Enums
+{
+    public enum ConnectionState
+    {
+        Disconnected,
+        Connected,
+        NeedsAttention,
+        NotInstalled
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolvaTra.Common.Enums
+{
+    public enum OfficeApplication
+    {
+        Unknown,
+        Outlook
+    }
+}

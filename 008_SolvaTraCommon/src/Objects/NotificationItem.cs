@@ -1,0 +1,26 @@
+namespace SolvaTra.Common.Objects
+{
+    /// <summary>
+    /// A notification mail of a service provider: the provider, the item it is about and the mail that carried it.
+    /// </summary>
+    public class NotificationItem
+    {
+        public NotificationItem(string providerUniqueId, string itemId, string mailItemEntryId)
+        {
+            ProviderUniqueId = providerUniqueId;
+            ItemId = itemId;
+            MailItemEntryId = mailItemEntryId;
+        }
+
+        public string ProviderUniqueId { get; private set; }
+
+        public string ItemId { get; private set; }
+
+        public string MailItemEntryId { get; private set; }
+
+        public override string ToString()
+        {
+            return string.Format("Provider: {0}, Item: {1}, Mail: {2}", ProviderUniqueId, ItemId, MailItemEntryId);
+        }
+    }
+}

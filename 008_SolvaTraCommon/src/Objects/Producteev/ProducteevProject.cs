@@ -1,0 +1,23 @@
+namespace SolvaTra.Common.Objects.Producteev
+{
+    public sealed class ProducteevProject
+    {
+        public ProducteevProject(string id, string name, string networkId)
+        {
+            Id = id;
+            Name = name;
+            NetworkId = networkId;
+        }
+
+        public string Id { get; private set; }
+
+        public string Name { get; private set; }
+
+        public string NetworkId { get; private set; }
+
+        public override string ToString()
+        {
+            return string.Format("{0} ({1}) in {2}", Name, Id, NetworkId);
+        }
+    }
+}

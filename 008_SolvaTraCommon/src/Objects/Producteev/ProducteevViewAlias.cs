@@ -1,0 +1,17 @@
+namespace SolvaTra.Common.Objects.Producteev
+{
+    public enum ProducteevViewAlias
+    {
+        All,
+        Active,
+        ActiveTasks = Active,
+        AssignedToMe,
+        CreatedByMe,
+        Completed,
+        DueToday,
+        DueThisWeek,
+        Late,
+        Starred,
+        WithFilesAttached
+    }
+}

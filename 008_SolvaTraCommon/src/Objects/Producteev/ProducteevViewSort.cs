@@ -1,0 +1,15 @@
+namespace SolvaTra.Common.Objects.Producteev
+{
+    public enum ProducteevViewSort
+    {
+        SortLastChanged,
+        SortCreationDate,
+        SortCreator,
+        SortDeadline,
+        SortPriority,
+        SortProject,
+        Project = SortProject,
+        SortStatus,
+        SortTitle
+    }
+}

@@ -1,0 +1,9 @@
+namespace SolvaTra.Common.Objects.Producteev
+{
+    public enum ProducteevViewSortOrder
+    {
+        Desc,
+        Asc,
+        Ascending = Asc
+    }
+}

@@ -1,0 +1,4 @@
+namespace Office.Common.CommandBarUtils
+{
+    public delegate void CommandBarCreated(CommandBarCreatedArgs args);
+}

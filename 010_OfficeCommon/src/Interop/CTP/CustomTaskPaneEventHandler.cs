@@ -1,0 +1,4 @@
+namespace Office.Common.Interop.CTP
+{
+    public delegate void CustomTaskPaneEventHandler(CustomTaskPane customTaskPaneInst);
+}

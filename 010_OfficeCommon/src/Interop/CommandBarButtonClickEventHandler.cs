@@ -1,0 +1,4 @@
+namespace Office.Common.Interop
+{
+    public delegate void CommandBarButtonClickEventHandler(ICommandBarButton ctrl, ref bool cancelDefault);
+}

@@ -1,0 +1,9 @@
+namespace Office.Common.Ribbon
+{
+    public enum RibbonProperties
+    {
+        InsertAfterMso,
+        InsertBeforeMso,
+        Tag
+    }
+}

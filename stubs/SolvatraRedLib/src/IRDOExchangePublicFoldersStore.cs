@@ -1,0 +1,7 @@
+// Stand-in for the MAPI wrapper library over a local mail store on disk.
+namespace SolvatraRedLib
+{
+    public interface IRDOExchangePublicFoldersStore : IRDOStore
+    {
+    }
+}

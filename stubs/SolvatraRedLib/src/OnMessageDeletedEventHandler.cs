@@ -1,0 +1,5 @@
+// Stand-in for the MAPI wrapper library over a local mail store on disk.
+namespace SolvatraRedLib
+{
+    public delegate void OnMessageDeletedEventHandler(string entryId, string parentFolderEntryId);
+}

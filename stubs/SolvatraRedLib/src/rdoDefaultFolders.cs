@@ -1,0 +1,12 @@
+// Stand-in for the MAPI wrapper library over a local mail store on disk.
+namespace SolvatraRedLib
+{
+    public enum rdoDefaultFolders
+    {
+        olFolderDeletedItems = 3,
+        olFolderOutbox = 4,
+        olFolderSentMail = 5,
+        olFolderInbox = 6,
+        olFolderDrafts = 16
+    }
+}
