@@ -16,6 +16,7 @@ namespace SolvaTra.Common.Config
         DisableRemoteFacebook,
         DisableRemoteLinkedIn,
         DisablePeriodicalIndexingHandler,
-        DisableIndexReconciliation
+        DisableIndexReconciliation,
+        HelpUrl
     }
 }

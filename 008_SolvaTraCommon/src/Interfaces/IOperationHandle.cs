@@ -3,5 +3,7 @@ namespace SolvaTra.Common.Interfaces
     public interface IOperationHandle
     {
         bool IsCanceled { get; }
+
+        void Cancel();
     }
 }

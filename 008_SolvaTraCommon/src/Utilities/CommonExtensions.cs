@@ -37,6 +37,43 @@ namespace SolvaTra.Common.Utilities
         }
 
         /// <summary>
+        /// The only element, or the default when there is none or more than one.
+        /// </summary>
+        public static T OnlySingle<T>(this IEnumerable<T> source)
+        {
+            return source.OnlySingle(item => true);
+        }
+
+        /// <summary>
+        /// True for null, an empty string and an empty collection.
+        /// </summary>
+        public static bool IsNullOrEmpty<T>(this T value) where T : class
+        {
+            if (value == null)
+            {
+                return true;
+            }
+
+            var text = value as string;
+            if (text != null)
+            {
+                return text.Length == 0;
+            }
+
+            var collection = value as System.Collections.IEnumerable;
+            return collection != null && !collection.GetEnumerator().MoveNext();
+        }
+
+        /// <summary>
+        /// The value of the key, or the default when the dictionary has no such key.
+        /// </summary>
+        public static TValue GetValue<TKey, TValue>(this IDictionary<TKey, TValue> dictionary, TKey key)
+        {
+            TValue value;
+            return dictionary.TryGetValue(key, out value) ? value : default(TValue);
+        }
+
+        /// <summary>
         /// The strings joined with the separator, or null for a null sequence.
         /// </summary>
         public static string JoinStrings(this IEnumerable<string> values, string separator)

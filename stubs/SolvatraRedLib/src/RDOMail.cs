@@ -313,14 +313,15 @@ namespace SolvatraRedLib
 
         public void Save()
         {
-            var message = Message;
+            // The file is written aside and then put in place, so a reader in another process
+            // never sees half a message.
+            Directory.CreateDirectory(LocalStore.TempPath);
+            var temp = Path.Combine(LocalStore.TempPath, Guid.NewGuid().ToString("N") + LocalStore.MessageExtension);
+            Message.WriteTo(temp);
             if (_filePath == null)
             {
                 Directory.CreateDirectory(_folderPath);
                 var target = Path.Combine(_folderPath, LocalStore.NewMessageFileName());
-                Directory.CreateDirectory(LocalStore.TempPath);
-                var temp = Path.Combine(LocalStore.TempPath, Guid.NewGuid().ToString("N") + LocalStore.MessageExtension);
-                message.WriteTo(temp);
                 StoreEventHub.MarkOwnChange(target);
                 File.Move(temp, target);
                 _filePath = target;
@@ -329,7 +330,7 @@ namespace SolvatraRedLib
             else
             {
                 StoreEventHub.MarkOwnChange(_filePath);
-                message.WriteTo(_filePath);
+                File.Replace(temp, _filePath, null);
             }
         }
 
