@@ -1,5 +1,6 @@
 using System;
 using SolvaTra.Common;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Logging;
 using SolvaTra.Outlook.Common.Entities;

@@ -8,11 +8,9 @@ using SolvaTra.Common;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Win32;
-using SolvaTra.Interfaces;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Interop;
 using SolvaTra.Outlook.Common.Mapi;
-using SolvaTra.Outlook.Common.Search;
 using SolvatraRedLib;
 
 namespace SolvaTra.Outlook.Common
@@ -124,7 +122,7 @@ namespace SolvaTra.Outlook.Common
         {
             // Unlike the Is* checks above, this has no null guard or catch, so a null store or a
             // failed field read throws to the caller.
-            object recordKeyBytes = ((IRDOStore) store).Fields[MAPIPropertyTag.PR_STORE_RECORD_KEY];
+            object recordKeyBytes = ((IRDOStore) store).Fields[MAPIPropertyTag.STORE_RECORD_KEY];
             if (recordKeyBytes == null)
                 return null;
 
@@ -259,8 +257,8 @@ namespace SolvaTra.Outlook.Common
                     var propertyAccessorObj = attachment.FailSafeGetPropertyValue("PropertyAccessor");
                     if(propertyAccessorObj != null)
                     {
-                        // PropertyAccessor takes a schema name built from the wide tag. The raw
-                        // MAPI fallback below uses the plain ATTACH_CONTENT_ID tag.
+                        // PropertyAccessor takes a schema name built from the wide tag, as does
+                        // the raw MAPI fallback below.
                         propertyAccessorObj.InvokeMethod("SetProperty",
                                                          new object[]
                                                              {
@@ -272,7 +270,7 @@ namespace SolvaTra.Outlook.Common
                     {
                         // The fallback writes through MAPIOBJECT, with the same value that the
                         // accessor path uses.
-                        MapiHelper.MapiUtils.HrSetOneProp(attachment.MAPIOBJECT, (int) MAPIPropertyTag.ATTACH_CONTENT_ID,
+                        MapiHelper.MapiUtils.HrSetOneProp(attachment.MAPIOBJECT, (int) MAPIPropertyTag.ATTACH_CONTENT_ID_W,
                                                            cid,
                                                            true);
                     }
@@ -308,9 +306,7 @@ namespace SolvaTra.Outlook.Common
                     }
                     else
                     {
-                        // The fallback uses the plain ATTACH_MIME_TAG tag, where the accessor path
-                        // uses the wide one.
-                        MapiHelper.MapiUtils.HrSetOneProp(attachment.MAPIOBJECT, (int) MAPIPropertyTag.ATTACH_MIME_TAG,
+                        MapiHelper.MapiUtils.HrSetOneProp(attachment.MAPIOBJECT, (int) MAPIPropertyTag.ATTACH_MIME_TAG_W,
                                                           mimeTag,
                                                           true);
                     }
@@ -451,7 +447,7 @@ namespace SolvaTra.Outlook.Common
         /// <param name="outlookWindow">The outlook window.</param>
         /// <returns></returns>
         [System.Runtime.CompilerServices.MethodImplAttribute(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public static IntPtr GetOutlookWindowHandle(object outlookWindow)
+        public static IntPtr GetOutlookWindowHandle(this object outlookWindow)
         {
             // A null window throws here before the try, unlike the null-tolerant GetWindowHandleId
             // overloads, which return IntPtr.Zero.

@@ -355,7 +355,7 @@ namespace SolvaTra.Outlook.Common
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static ComReleaser<IView> GetCurrentView(MAPIFolder folder)
+        public static ComReleaser<IView> GetCurrentView(IMAPIFolder folder)
         {
             IView view = null;
             try
@@ -410,7 +410,7 @@ namespace SolvaTra.Outlook.Common
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static void AddFolderToFavorites(MAPIFolder folder)
+        public static void AddFolderToFavorites(IMAPIFolder folder)
         {
             try
             {

@@ -13,13 +13,12 @@ using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Entities;
 using SolvaTra.Outlook.Common.Mapi;
 using SolvaTra.Outlook.Components.Indexing.Entities;
-using FolderStates;
 using Extensions = SolvaTra.Outlook.Common.Extensions;
 using Thread = System.Threading.Thread;
 
-namespace IndexingHelpers
+namespace SolvaTra.Outlook.Components.Indexing
 {
-	internal static partial class IndexingHelper
+	internal static partial class IndexingUtils
 	{
         /// <summary>
         /// Conversation index strings longer than this are cut to this many characters to form the
@@ -37,17 +36,17 @@ namespace IndexingHelpers
         private static readonly TimeSpan LongIdle;
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string GetIndexPath(string storeKey, IndexItemType type)
+        public static string GetIndexingDbFilePath(string storeKey, IndexItemType type)
         {
             // The layout is <IndexingPath>\<storeKey>\Idx_<type>.db, using the enum name. For
             // example, Idx_Mail.db.
             return Path.Combine(
                 OutlookContext.IndexingPath,
-                String.Format(@"{0}\Idx_{1}.db", storeKey, type));
+                storeKey, String.Format("Idx_{0}.db", type));
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool IsExcludedFolder(OutlookFolderIdentity id)
+        public static bool IsIgnoredFolder(OutlookFolderIdentity id)
         {
             return ExcludedFolders.Contains(id);
         }
@@ -55,7 +54,7 @@ namespace IndexingHelpers
         // Throttling
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int ThrottleIndexing(int processed, long totalItems)
+        public static int SlowIndexingSleeper(int processed, long totalItems)
         {
             // Only every fourth item (processed = 3, 7, 11…) may sleep, and only for batches of
             // more than 40 items. Returns the milliseconds slept so callers can account for it.
@@ -92,14 +91,14 @@ namespace IndexingHelpers
         }
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
-		public static List<Tuple<string, List<FolderIndexState>, bool>> GetIndexableFolders(RDOSession session, bool indexAllValidAccounts, out int totalItems)
+		public static List<Tuple<string, List<FolderToIndex>, bool>> GetIndexableFolders(RDOSession session, bool indexAllValidAccounts, out int totalItems)
         {
             using (NDC.Push("GetIndexableFolders"))
             using (var operation = new ODC("GetIndexableFolders"))
             {
                 var statistics = 0;
                 totalItems = 0;
-                var result = new List<Tuple<string, List<FolderIndexState>, bool>>();
+                var result = new List<Tuple<string, List<FolderToIndex>, bool>>();
                 using (var stores = ComReleaser.Create(session.Stores))
                 {
                     if (indexAllValidAccounts)
@@ -144,7 +143,7 @@ namespace IndexingHelpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static string TruncateConversationId(string conversationIndex)
+        public static string GetConversationRootId(string conversationIndex)
         {
             if (!string.IsNullOrEmpty(conversationIndex))
             {
@@ -179,7 +178,7 @@ namespace IndexingHelpers
                 return false;
             }
 
-            if (ConfigManager.IsSettingTrue(SettingName.ExchangeOnlineShareFolderEnabled, false) &&
+            if (ConfigManager.IsSettingTrue(SettingName.DisableOnlineExchangeIndexing, false) &&
                 store.IsExchangeOnlineStore())
             {
                 return false;
@@ -189,16 +188,16 @@ namespace IndexingHelpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int GetCachedModeTimeLimit(IRDOStore store)
+        public static int GetPartialCachedModeMonths(IRDOStore store)
         {
             using (var session = ComReleaser.Create(store.Session))
             {
-                return ReadCachedModeTimeLimit(session.ComObject, store);
+                return GetPartialCachedModeMonths(session.ComObject, store);
             }
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int ReadCachedModeTimeLimit(IRDOSession session, IRDOStore store = null)
+        public static int GetPartialCachedModeMonths(IRDOSession session, IRDOStore store = null)
         {
             try
             {
@@ -237,7 +236,7 @@ namespace IndexingHelpers
 
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static bool CanOpenIpmRootFolder(IRDOSession session)
+        public static bool IsConnected(IRDOSession session)
         {
             try
             {
@@ -246,7 +245,7 @@ namespace IndexingHelpers
                 using (var rootFolder = ComReleaser.Create(store.ComObject.IPMRootFolder))
                 using (var onlineRootFolder =
                     ComReleaser.Create(store.ComObject.GetFolderFromID(rootFolder.ComObject.EntryID,
-                        MapiFolderFlags.IPF_NOTES)))
+                        MapiFolderFlags.MAPI_NO_CACHE)))
                 {
                     return onlineRootFolder != null;
                 }
@@ -259,7 +258,7 @@ namespace IndexingHelpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static void CollectStoreFolders(RDOStore store, IList<Tuple<string, List<FolderIndexState>, bool>> result,
+        private static void CollectStoreFolders(RDOStore store, IList<Tuple<string, List<FolderToIndex>, bool>> result,
             ref int totalItems, ref int folderCount)
         {
 			if (IsIndexableStore(store))
@@ -297,16 +296,16 @@ namespace IndexingHelpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static List<FolderIndexState> GetStoreFolders(IRDOStore store, ref int totalItems)
+        private static List<FolderToIndex> GetStoreFolders(IRDOStore store, ref int totalItems)
         {
             using (var operation = new ODC("GetStoreFolders", store.Name))
             {
                 Queue<RDOFolder> pendingFolders = GetFoldersToScan(store);
                 // Only with a positive limit is an online view of each folder opened, so a count
                 // past the cached window can be read.
-                bool hasCachedModeLimit = GetCachedModeTimeLimit(store) > 0;
+                bool hasCachedModeLimit = GetPartialCachedModeMonths(store) > 0;
 
-                var result = new List<FolderIndexState>();
+                var result = new List<FolderToIndex>();
 
                 while (pendingFolders.Count > 0)
                 {
@@ -324,7 +323,7 @@ namespace IndexingHelpers
                             {
                                 try
                                 {
-                                    onlineFolder = store.GetFolderFromID(folder.EntryID, MapiFolderFlags.IPF_NOTES);
+                                    onlineFolder = store.GetFolderFromID(folder.EntryID, MapiFolderFlags.MAPI_NO_CACHE);
                                     itemsCount = onlineFolder.GetItemsCount();
                                 }
                                 catch (Exception ex)
@@ -350,10 +349,10 @@ namespace IndexingHelpers
                             {
                                 totalItems += itemsCount;
                                 Log.InfoFormat("Add folder to index [{0}] [Online partial: {1}] [Count: {2}] [Cached count: {3}] [Total items: {4}]", folder, onlineFolder != null, itemsCount, cachedCount, totalItems);
-                                // UnwrapComObject hands the folder over to the FolderIndexState so
+                                // UnwrapComObject hands the folder over to the FolderToIndex so
                                 // the using block does not release it. A folder with zero items is
                                 // not unwrapped and gets released.
-                                result.Add(new FolderIndexState(folder.EntryID, folderName,
+                                result.Add(new FolderToIndex(folder.EntryID, folderName,
                                     folderReleaser.UnwrapComObject(), onlineFolder, itemsCount));
                             }
 
@@ -406,7 +405,7 @@ namespace IndexingHelpers
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        static IndexingHelper()
+        static IndexingUtils()
         {
             Log = LogManager.GetLogger(MethodInfo.GetCurrentMethod().DeclaringType);
             
@@ -414,29 +413,28 @@ namespace IndexingHelpers
             // public-folder, draft and outbox folders, as well as contacts, tasks and junk.
             ExcludedFolders = new HashSet<OutlookFolderIdentity>
             {
-                OutlookFolderIdentity.MsgFolders,
-                OutlookFolderIdentity.DelegatesFolder,
+                OutlookFolderIdentity.RootFolders,
+                OutlookFolderIdentity.SearchFolders,
+                OutlookFolderIdentity.OnlineExchangeRootFolders,
+                OutlookFolderIdentity.Ignored,
+                OutlookFolderIdentity.ConversationActionSettings,
+                OutlookFolderIdentity.QuickStepSettings,
                 OutlookFolderIdentity.PublicFoldersAllPublicFolders,
-                OutlookFolderIdentity.PublicFoldersRoot,
                 OutlookFolderIdentity.Outbox,
                 OutlookFolderIdentity.Drafts,
                 OutlookFolderIdentity.SyncIssues,
                 OutlookFolderIdentity.Conflicts,
                 OutlookFolderIdentity.LocalFailures,
                 OutlookFolderIdentity.ServerFailures,
-                OutlookFolderIdentity.CompaniesContainer,
                 OutlookFolderIdentity.Journal,
-                OutlookFolderIdentity.RssFeeds,
+                OutlookFolderIdentity.RssSubscriptions,
                 OutlookFolderIdentity.Contacts,
                 OutlookFolderIdentity.SuggestedContacts,
-                OutlookFolderIdentity.PublicFolderXFavorites,
-                OutlookFolderIdentity.HierarchyFolder,
-                OutlookFolderIdentity.UserCertificate,
+                OutlookFolderIdentity.PublicFoldersFavorites,
                 OutlookFolderIdentity.ManagedEmail,
                 OutlookFolderIdentity.ToDo,
                 OutlookFolderIdentity.Junk,
-                OutlookFolderIdentity.Tasks,
-                OutlookFolderIdentity.EclassicMailbox
+                OutlookFolderIdentity.Tasks
             };
 
             ShortIdle = TimeSpan.FromSeconds(30);

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using MailItems;
+using SolvaTra.Outlook.Components.Indexing.Entities;
 using SolvaTra.Common;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
@@ -8,19 +8,19 @@ using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Mapi;
 using SolvatraRedLib;
 
-namespace MailDataCollection
+namespace SolvaTra.Outlook.Components.Indexing
 {
     /// <summary>
     /// Gathers per-item mail data over MAPI tables; holds the property column list for items and an
     /// address extractor built from the session's stores.
     /// </summary>
-    internal sealed class MailDataCollector
+    internal sealed class IndexingDataExtractor
     {
         /// <summary>
         /// The attachment table is narrowed to the display name column only, so each row holds
         /// exactly one value at index 0.
         /// </summary>
-        private static readonly string[] AttachmentColumns = new[] { OutlookHelper.GetSchema(MAPIPropertyTag.PR_DISPLAY_NAME) };
+        private static readonly string[] AttachmentColumns = new[] { OutlookHelper.GetSchema(MAPIPropertyTag.DISPLAY_NAME_W) };
 
         private static readonly ILog Log;
         private readonly SolvaTra.Outlook.Common.AddressDataExtractor m_addressDataExtractor;
@@ -28,19 +28,19 @@ namespace MailDataCollection
         private readonly string[] m_itemColumns;
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public MailDataCollector(RDOSession session)
+        public IndexingDataExtractor(RDOSession session)
         {
             // Column list for item tables, filled before the session check; order matters to
             // anything reading rows by position.
             m_itemColumns = new[]
                          {
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_TRANSPORT_MESSAGE_HEADERS),
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_MESSAGE_CLASS),
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_ENTRYID),
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_SUBJECT),
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_CONVERSATION_INDEX),
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_LAST_MODIFICATION_TIME),
-                             OutlookHelper.GetSchema(MAPIPropertyTag.PR_MESSAGE_DELIVERY_TIME)
+                             OutlookHelper.GetSchema(MAPIPropertyTag.TRANSPORT_MESSAGE_HEADERS_W),
+                             OutlookHelper.GetSchema(MAPIPropertyTag.MESSAGE_CLASS_W),
+                             OutlookHelper.GetSchema(MAPIPropertyTag.ENTRYID),
+                             OutlookHelper.GetSchema(MAPIPropertyTag.SUBJECT_W),
+                             OutlookHelper.GetSchema(MAPIPropertyTag.CONVERSATION_INDEX),
+                             OutlookHelper.GetSchema(MAPIPropertyTag.LAST_MODIFICATION_TIME),
+                             OutlookHelper.GetSchema(MAPIPropertyTag.MESSAGE_DELIVERY_TIME)
                          };
 
             ArgChecker.AssertArgNotNull(session, "session");
@@ -54,7 +54,7 @@ namespace MailDataCollection
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private static void CollectAttachmentNames(IRDOMail mail, MailItemInfo itemInfo)
+        private static void CollectAttachmentNames(IRDOMail mail, IndexingDataItem itemInfo)
         {
             // Any failure is logged and swallowed, so a bad attachment table never stops the item
             // from being indexed.
@@ -81,12 +81,12 @@ namespace MailDataCollection
                                     string attachmentName = ((object[])row)[0] as string;
                                     if (!string.IsNullOrEmpty(attachmentName))
                                     {
-                                        if (itemInfo.GetTags() == null)
+                                        if (itemInfo.Attachments == null)
                                         {
-                                            itemInfo.SetTags(new List<string>());
+                                            itemInfo.Attachments = new List<string>();
                                         }
 
-                                        itemInfo.GetTags().Add(attachmentName);
+                                        itemInfo.Attachments.Add(attachmentName);
                                     }
                                 }
                             }
@@ -100,8 +100,43 @@ namespace MailDataCollection
             }
         }
 
+        /// <summary>
+        /// Reads one item; the body, recipients and attachment names only when full is set.
+        /// </summary>
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static MailDataCollector()
+        public IndexingDataItem GetIndexingDataItem(RDOMail mail, bool full)
+        {
+            ArgChecker.AssertArgNotNull(mail, "mail");
+
+            // Columns, in m_itemColumns order: headers, class, entry id, subject, conversation
+            // index, last modification and delivery time.
+            string headers = mail.Fields[m_itemColumns[0]] as string;
+            var deliveryTime = mail.Fields[m_itemColumns[6]];
+            var lastModificationTime = mail.Fields[m_itemColumns[5]];
+
+            var itemInfo = new IndexingDataItem
+            {
+                EntryId = mail.EntryID,
+                MessageClass = mail.Fields[m_itemColumns[1]] as string,
+                Subject = mail.Fields[m_itemColumns[3]] as string,
+                ConverationIndex = CommonUtils.BytesToHexString(mail.Fields[m_itemColumns[4]]),
+                UpdateTime = lastModificationTime is DateTime ? (DateTime)lastModificationTime : DateTime.MinValue,
+                Sender = m_addressDataExtractor.ExtractSender(mail, headers) ?? new SolvaTra.Common.Objects.Contact(mail.SenderEmailAddress, mail.SenderName)
+            };
+            itemInfo.DisplayTime = deliveryTime is DateTime ? (DateTime)deliveryTime : itemInfo.UpdateTime;
+
+            if (full)
+            {
+                itemInfo.Body = mail.Body;
+                itemInfo.Recipients = m_addressDataExtractor.ExtractRecipients(mail, headers);
+                CollectAttachmentNames(mail, itemInfo);
+            }
+
+            return itemInfo;
+        }
+
+        [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+        static IndexingDataExtractor()
         {
             Log = LogManager.GetLogger(global::System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         }

@@ -1,33 +1,31 @@
 using System;
 using System.Collections.Generic;
-using IndexingEngine;
-using IndexingHelpers;
 using SolvaTra.Common.Logging;
 
-namespace NewItemEvents
+namespace SolvaTra.Outlook.Components.Indexing
 {
     /// <summary>
     /// Creates one message event sink per indexable store so new messages get indexed as they
     /// arrive; the sinks live until Dispose.
     /// </summary>
-    internal sealed class StoreEventIndexer : IDisposable
+    internal sealed class IndexItemsByEventsHandler : IDisposable
     {
         private static readonly ILog Log;
 
         /// <summary>
         /// Owned here: every sink added is disposed in Dispose, and nothing removes one earlier.
         /// </summary>
-        private readonly List<fa3D1j2XpnxEg7PTfj.MessageEventSink> m_eventSinks = new List<fa3D1j2XpnxEg7PTfj.MessageEventSink>();
+        private readonly List<IndexStoreItemsByEventsHandler> m_eventSinks = new List<IndexStoreItemsByEventsHandler>();
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public StoreEventIndexer(SolvatraRedLib.RDOSession session, IndexingManager indexingManager)
+        public IndexItemsByEventsHandler(SolvatraRedLib.RDOSession session, IndexingManager indexingManager)
         {
             SolvaTra.Common.Utilities.ArgChecker.AssertArgNotNull(session, "session");
             SolvaTra.Common.Utilities.ArgChecker.AssertArgNotNull(indexingManager, "indexingManager");
 
             // The Stores collection is a COM object and is released when this block ends; each
             // store is released on its own inside the loop.
-            using (var storesReleaser = SolvaTra.Common.ComReleaser.Create(session.Stores))
+            using (var storesReleaser = SolvaTra.Common.Utilities.ComReleaser.Create(session.Stores))
             {
 
                 Log.InfoFormat("Init index items by event for stores... [Count: {0}]", storesReleaser.ComObject.Count);
@@ -39,7 +37,7 @@ namespace NewItemEvents
                     // get their event handling.
                     try
                     {
-                        using (var storeReleaser = SolvaTra.Common.ComReleaser.Create(storesReleaser.ComObject[i]))
+                        using (var storeReleaser = SolvaTra.Common.Utilities.ComReleaser.Create(storesReleaser.ComObject[i]))
                         {
                             Log.InfoFormat(
                                 "Init store event handling... [{0}]",
@@ -63,7 +61,7 @@ namespace NewItemEvents
 
             // Only detaches the sinks; the list is not cleared, so a second call disposes the same
             // sinks again.
-            foreach (fa3D1j2XpnxEg7PTfj.MessageEventSink item in m_eventSinks)
+            foreach (IndexStoreItemsByEventsHandler item in m_eventSinks)
             {
                 item.Dispose();
             }
@@ -74,13 +72,13 @@ namespace NewItemEvents
         {
             // Stores that are not indexable get no sink and are only logged, with their kind, for
             // diagnosis.
-            if (IndexingHelper.IsIndexableStore(store))
+            if (IndexingUtils.IsIndexableStore(store))
             {
                 Log.InfoFormat(
                     "Create store index by events handler... [{0}]",
                     store.Name);
 
-                var e = new fa3D1j2XpnxEg7PTfj.MessageEventSink(indexingManager, store);
+                var e = new IndexStoreItemsByEventsHandler(indexingManager, store);
                 m_eventSinks.Add(e);
             }
             else
@@ -93,7 +91,7 @@ namespace NewItemEvents
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        static StoreEventIndexer()
+        static IndexItemsByEventsHandler()
         {
             Log = LogManager.GetLogger(global::System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
         }

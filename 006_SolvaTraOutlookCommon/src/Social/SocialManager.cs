@@ -11,7 +11,6 @@ using Office.Common.ContextEvents;
 using SolvaTra.Common;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Config.Account;
-using SolvaTra.Common.Config.Notifications;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Enums;

@@ -47,6 +47,11 @@ namespace SolvaTra.Common.Context
 
         public IProvidersManager ProvidersManager { get; set; }
 
+        /// <summary>
+        /// The add-in's components by name.
+        /// </summary>
+        public Dictionary<string, ComponentBase> Components { get; set; }
+
         public virtual IEnumerable<AccountType> SupportedAccountTypes
         {
             get { return (AccountType[])Enum.GetValues(typeof(AccountType)); }

@@ -5,6 +5,15 @@ namespace SolvaTra.Common.Enums
         Disconnected,
         Connected,
         NeedsAttention,
-        NotInstalled
+        NotInstalled,
+        None,
+        Connecting,
+        Authenticating,
+        Offline,
+        NoInternet,
+        InternetDown = NoInternet,
+        NotConnected = Disconnected,
+        ValidSession = Connected,
+        Available = Connected
     }
 }

@@ -2,6 +2,8 @@ namespace SolvaTra.Common.Objects
 {
     public class MinevioPerson
     {
+        public MinevioObjectId Id { get; set; }
+
         public string Name { get; set; }
 
         public string EmailAddress { get; set; }

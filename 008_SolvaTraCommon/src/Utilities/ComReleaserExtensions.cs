@@ -9,5 +9,13 @@ namespace SolvaTra.Common.Utilities
         {
             return new ComReleaser<T>(comObject);
         }
+
+        /// <summary>
+        /// Drops one reference of the COM object, or every reference when finalRelease is set.
+        /// </summary>
+        public static void Release(this object comObject, bool finalRelease)
+        {
+            ComReleaser.Release(comObject, finalRelease);
+        }
     }
 }

@@ -1,20 +1,18 @@
 using System;
 using System.Diagnostics;
 using System.Reflection;
-using System.Threading;
 using SolvaTra.Common.Logging;
 
 namespace SolvaTra.Common.Utilities
 {
     /// <summary>
-    /// Runs background work while the user is idle. This platform offers no system-wide last-input
+    /// Background work and the user's idle time. This platform offers no system-wide last-input
     /// time, so the idle time is the time since this process started, in which it has seen no
     /// input of its own.
     /// </summary>
     public static class IdleWorkManager
     {
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
-        private static readonly TimeSpan MinIdleTime = TimeSpan.FromMinutes(1);
         private static readonly DateTime LastInputTime = Process.GetCurrentProcess().StartTime.ToUniversalTime();
         private static readonly Lazy<SolvaTraSingleThread> Worker = new Lazy<SolvaTraSingleThread>(() =>
         {
@@ -29,18 +27,12 @@ namespace SolvaTra.Common.Utilities
         }
 
         /// <summary>
-        /// Queues the action; it runs on the idle worker, one at a time, once the user has been idle
-        /// for a minute.
+        /// Queues the action on the idle worker, which runs the queued work one item at a time.
         /// </summary>
         public static void QueueUserWorkItem(Action action)
         {
             Worker.Value.InvokeAsync(() =>
             {
-                while (GetCurrentIdleTime() < MinIdleTime)
-                {
-                    Thread.Sleep(5000);
-                }
-
                 try
                 {
                     action();

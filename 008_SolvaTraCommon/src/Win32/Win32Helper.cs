@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Runtime.InteropServices;
+using System.Windows.Forms;
 
 namespace SolvaTra.Common.Win32
 {
@@ -14,6 +15,25 @@ namespace SolvaTra.Common.Win32
         private const int WM_CHAR = 0x0102;
         private const int WM_SYSKEYDOWN = 0x0104;
         private const int WM_SYSCHAR = 0x0106;
+
+        /// <summary>
+        /// Splits a 32-bit message parameter into its low and high 16-bit words (e.g. the x and y
+        /// of a mouse message).
+        /// </summary>
+        public struct HighLowWord
+        {
+            public uint Number;
+
+            public int Low
+            {
+                get { return (short)(Number & 0xFFFF); }
+            }
+
+            public int High
+            {
+                get { return (short)(Number >> 16); }
+            }
+        }
 
         /// <summary>
         /// Finds a child window by title, class and control id (null or empty title/class and id 0
@@ -91,11 +111,59 @@ namespace SolvaTra.Common.Win32
             return rect;
         }
 
-        public static Rect GetWindowRect(IntPtr handle)
+        public static Rect GetWindowRect(this IntPtr handle)
         {
             Rect rect;
             User32.GetWindowRect(handle, out rect);
             return rect;
+        }
+
+        public static string GetWindowTitle(IntPtr handle)
+        {
+            return User32.GetWindowText(handle);
+        }
+
+        public static string GetWindowClass(IntPtr handle)
+        {
+            return User32.GetClassName(handle);
+        }
+
+        /// <summary>
+        /// The top-level windows of the thread.
+        /// </summary>
+        public static List<IntPtr> GetThreadMainWindowHandles(uint threadId)
+        {
+            var result = new List<IntPtr>();
+            User32.EnumThreadWindows(threadId, (hwnd, lParam) =>
+            {
+                result.Add(hwnd);
+                return true;
+            }, IntPtr.Zero);
+            return result;
+        }
+
+        /// <summary>
+        /// Makes the window a tool window, so it has no taskbar button.
+        /// </summary>
+        public static void HideWindowFromToolbar(IntPtr handle)
+        {
+            int exStyle = User32.GetWindowLong(handle, User32.GWL_EXSTYLE);
+            User32.SetWindowLong(handle, User32.GWL_EXSTYLE, (exStyle | User32.WS_EX_TOOLWINDOW) & ~User32.WS_EX_APPWINDOW);
+        }
+
+        /// <summary>
+        /// The key combination that types the character in the given keyboard layout; the shortcut
+        /// then only matches while that layout is active.
+        /// </summary>
+        public static KeyboardShortcut GetKeyboardShortcutForChar(char character, InputLanguage inputLanguage)
+        {
+            short keyScan = User32.VkKeyScanEx(character, inputLanguage.Handle);
+            if (keyScan == -1)
+            {
+                throw new ArgumentException(string.Format("No key types [{0}] in the layout [{1}]", character, inputLanguage.LayoutName));
+            }
+            int shiftState = (keyScan >> 8) & 0xFF;
+            return new KeyboardShortcut((shiftState & 2) != 0, (shiftState & 1) != 0, (shiftState & 4) != 0, (Keys)(keyScan & 0xFF), inputLanguage);
         }
 
         /// <summary>

@@ -12,5 +12,11 @@ namespace Office.Common.Interop
         bool Visible { get; set; }
 
         void Delete();
+
+        /// <summary>
+        /// The first control of the bar (and, with recursive, of its popups) matching the given
+        /// type, id, tag and visibility; null when none does.
+        /// </summary>
+        ICommandBarControl FindControl([In, Optional] object type, [In, Optional] object id, [In, Optional] object tag, [In, Optional] object visible, [In, Optional] object recursive);
     }
 }

@@ -7,6 +7,11 @@ namespace Office.Common.Interop
     {
         int Count { get; }
 
+        /// <summary>
+        /// The bar by 1-based index or by name.
+        /// </summary>
+        ICommandBar this[[In] object index] { get; }
+
         ICommandBar Add([In, Optional] object name, [In, Optional] object position, [In, Optional] object menuBar, [In, Optional] object temporary);
 
         /// <summary>

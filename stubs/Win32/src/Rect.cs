@@ -1,4 +1,5 @@
 // Stand-in for the Win32 RECT structure (user32/gdi32), same layout.
+using System.Drawing;
 using System.Runtime.InteropServices;
 
 namespace SolvaTra.Common.Win32
@@ -17,6 +18,11 @@ namespace SolvaTra.Common.Win32
             Top = top;
             Right = right;
             Bottom = bottom;
+        }
+
+        public static explicit operator Rectangle(Rect rect)
+        {
+            return Rectangle.FromLTRB(rect.Left, rect.Top, rect.Right, rect.Bottom);
         }
     }
 }

@@ -28,7 +28,39 @@ namespace SolvaTra.Common.Win32
         [ThreadStatic]
         private static IntPtr _threadDpiAwarenessContext;
 
+        public const int GWL_EXSTYLE = -20;
+        public const int WS_EX_TOOLWINDOW = 0x00000080;
+        public const int WS_EX_APPWINDOW = 0x00040000;
+
+        private const string UsLayoutPlain = "`1234567890-=[]\\;',./";
+        private const string UsLayoutShifted = "~!@#$%^&*()_+{}|:\"<>?";
+        private static readonly byte[] UsLayoutKeys = { 0xC0, 0x31, 0x32, 0x33, 0x34, 0x35, 0x36, 0x37, 0x38, 0x39, 0x30, 0xBD, 0xBB, 0xDB, 0xDD, 0xDC, 0xBA, 0xDE, 0xBC, 0xBE, 0xBF };
+
         public delegate bool EnumWindowsProc(IntPtr hWnd, IntPtr lParam);
+
+        /// <summary>
+        /// Window message numbers (WM_*) of keyboard input.
+        /// </summary>
+        public static class WmConstants
+        {
+            public const int SetHotkey = 0x0032;
+            public const int GetHotkey = 0x0033;
+            public const int VkeyToItem = 0x002E;
+            public const int CharToItem = 0x002F;
+            public const int Keydown = 0x0100;
+            public const int Keyup = 0x0101;
+            public const int Char = 0x0102;
+            public const int KeyDead = 0x0103;
+            public const int SystemKeydown = 0x0104;
+            public const int SystemKeyup = 0x0105;
+            public const int SystemChar = 0x0106;
+            public const int SystemKeyDead = 0x0107;
+            public const int UniChar = 0x0109;
+            public const int ImeComposition = 0x010F;
+            public const int ImeKeydown = 0x0290;
+            public const int ImeKeyup = 0x0291;
+            public const int Hotkey = 0x0312;
+        }
 
         public static IntPtr GetDesktopWindow()
         {
@@ -102,6 +134,83 @@ namespace SolvaTra.Common.Win32
                     return index > 0 ? siblings[index - 1].Handle : IntPtr.Zero;
             }
             return IntPtr.Zero;
+        }
+
+        public static IntPtr GetWindow(IntPtr hWnd, GetWindow_Cmd uCmd)
+        {
+            return GetWindow(hWnd, (GW)uCmd);
+        }
+
+        /// <summary>
+        /// The top-level windows created on the given thread (ids as AppDomain.GetCurrentThreadId gives them).
+        /// </summary>
+        public static bool EnumThreadWindows(uint dwThreadId, EnumWindowsProc lpfn, IntPtr lParam)
+        {
+            foreach (Control window in WindowTree.GetChildren(WindowTree.DesktopHandle))
+            {
+                if (GetWindowThreadId(window) == dwThreadId && !lpfn(window.Handle, lParam))
+                {
+                    return false;
+                }
+            }
+            return true;
+        }
+
+        /// <summary>
+        /// Only GWL_EXSTYLE, and of it only whether a top-level window shows in the taskbar
+        /// (WS_EX_APPWINDOW) or not (WS_EX_TOOLWINDOW).
+        /// </summary>
+        public static int GetWindowLong(IntPtr hWnd, int nIndex)
+        {
+            var form = WindowTree.Find(hWnd) as Form;
+            if (form == null || nIndex != GWL_EXSTYLE)
+            {
+                return 0;
+            }
+            return form.ShowInTaskbar ? WS_EX_APPWINDOW : WS_EX_TOOLWINDOW;
+        }
+
+        public static int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong)
+        {
+            var form = WindowTree.Find(hWnd) as Form;
+            if (form == null || nIndex != GWL_EXSTYLE)
+            {
+                return 0;
+            }
+            int previous = GetWindowLong(hWnd, nIndex);
+            form.ShowInTaskbar = (dwNewLong & WS_EX_TOOLWINDOW) == 0;
+            return previous;
+        }
+
+        /// <summary>
+        /// The key (low byte) and shift state (high byte: 1 Shift, 2 Ctrl, 4 Alt) that type the
+        /// character, or -1. The stand-in knows the US keyboard layout only, whatever the layout asked for.
+        /// </summary>
+        public static short VkKeyScanEx(char ch, IntPtr dwhkl)
+        {
+            if (ch >= 'a' && ch <= 'z')
+            {
+                return (short)(ch - 'a' + 'A');
+            }
+            if (ch >= 'A' && ch <= 'Z')
+            {
+                return (short)(0x100 | ch);
+            }
+            if (ch == ' ' || ch == '\r' || ch == '\t' || ch == '\b' || ch == (char)0x1B)
+            {
+                return (short)ch;
+            }
+            int index = UsLayoutPlain.IndexOf(ch);
+            if (index >= 0)
+            {
+                return UsLayoutKeys[index];
+            }
+            index = UsLayoutShifted.IndexOf(ch);
+            if (index >= 0)
+            {
+                return (short)(0x100 | UsLayoutKeys[index]);
+            }
+            return -1;
         }
 
         public static IntPtr GetParent(IntPtr hWnd)
@@ -499,6 +608,13 @@ namespace SolvaTra.Common.Win32
                     return DPI_AWARENESS.DPI_AWARENESS_PER_MONITOR_AWARE;
             }
             return DPI_AWARENESS.DPI_AWARENESS_INVALID;
+        }
+
+        private static uint GetWindowThreadId(Control window)
+        {
+#pragma warning disable 618
+            return window.InvokeRequired ? (uint)window.Invoke(new Func<uint>(() => (uint)AppDomain.GetCurrentThreadId())) : (uint)AppDomain.GetCurrentThreadId();
+#pragma warning restore 618
         }
 
         internal static WindowPos GetPosition(Control control, uint flags)

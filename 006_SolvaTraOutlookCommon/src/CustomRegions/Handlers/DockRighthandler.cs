@@ -34,7 +34,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
         private Stopwatch _waitHandleVisibleWatch;
         private Timer _initRegionTimer;
 
-        private CTP.CustomTaskPane _ctp;
+        private CustomTaskPane _ctp;
         private int _lastFullPanelWidth;
 
         protected override ILog Log

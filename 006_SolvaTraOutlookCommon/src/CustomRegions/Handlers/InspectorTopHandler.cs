@@ -105,7 +105,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
         /// are rewritten in place. The returned zero does not replace the editor's own handling.
         /// </summary>
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        private IntPtr OnSubclassCallWndProc(IntPtr hwnd, int uMsg, IntPtr wParam, IntPtr lParam, ref bool handled)
+        private IntPtr OnSubclassCallWndProc(IntPtr hwnd, int uMsg, IntPtr wParam, IntPtr lParam, IntPtr refData, ref bool handled)
         {
             switch (uMsg)
             {

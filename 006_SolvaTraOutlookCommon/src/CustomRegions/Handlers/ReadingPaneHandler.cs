@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Reflection;
 using SolvaTra.Common;
 using SolvaTra.Common.Context;
-using SolvaTra.Common.BaseTypes;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common.CustomRegions.Entities;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using Office.Common;
 using SolvaTra.Common;
 using SolvaTra.Common.Context;
-using SolvaTra.Common.BaseTypes;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Win32;

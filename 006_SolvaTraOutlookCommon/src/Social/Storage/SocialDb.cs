@@ -58,9 +58,8 @@ namespace SolvaTra.Outlook.Common.Social.Storage
         {
             get
             {
-                // Cache Size=0 is passed to SQLite in the connection string, and the password
-                // makes this an encrypted database.
-                return string.Format("Data Source={0};Password=DB_PASSWORD_PLACEHOLDER;page size=4096;Cache Size=0;", DbPath);
+                // Cache Size=0 is passed to SQLite in the connection string.
+                return string.Format("Data Source={0};page size=4096;Cache Size=0;", DbPath);
             }
         }
 

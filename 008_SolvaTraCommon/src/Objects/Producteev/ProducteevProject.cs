@@ -1,6 +1,6 @@
 namespace SolvaTra.Common.Objects.Producteev
 {
-    public sealed class ProducteevProject
+    public sealed class ProducteevProject : ProducteevObjectBase
     {
         public ProducteevProject(string id, string name, string networkId)
         {
@@ -9,9 +9,9 @@ namespace SolvaTra.Common.Objects.Producteev
             NetworkId = networkId;
         }
 
-        public string Id { get; private set; }
+        public override string Id { get; }
 
-        public string Name { get; private set; }
+        public override string Name { get; }
 
         public string NetworkId { get; private set; }
 

@@ -42,7 +42,7 @@ namespace SolvaTra.Outlook.Components.Indexing
         /// Only the record key column is read from each folder table, so row[0] below is always the
         /// record key bytes.
         /// </summary>
-        private static readonly string[] messageRecordProperties = { OutlookHelper.GetSchema(MAPIPropertyTag.PR_RECORD_KEY) };
+        private static readonly string[] messageRecordProperties = { OutlookHelper.GetSchema(MAPIPropertyTag.LONGTERM_ENTRYID_FROM_TABLE) };
         private readonly RDOSession session;
         private readonly IndexingManager indexingManager;
 
@@ -325,15 +325,15 @@ namespace SolvaTra.Outlook.Components.Indexing
             var table = items.ComObject.MAPITable;
             table.Columns = messageRecordProperties;
             using var containerFilter = ComReleaser.Create(table.Filter);
-            using var restriction = ComReleaser.Create((RestrictionOr)containerFilter.ComObject.SetKind(RestrictionKind.RestrictionKindOr));
-            using var containerContent1 = ComReleaser.Create((RestrictionContent)restriction.ComObject.Add(RestrictionKind.RestrictionKindContent));
+            using var restriction = ComReleaser.Create((RestrictionOr)containerFilter.ComObject.SetKind(RestrictionKind.RES_OR));
+            using var containerContent1 = ComReleaser.Create((RestrictionContent)restriction.ComObject.Add(RestrictionKind.RES_CONTENT));
             // Prefix matching on the message class also takes subclasses, for example
             // IPM.Note.SMIME or IPM.Appointment.Occurrence.
-            containerContent1.ComObject.ulFuzzyLevel = ContentFuzzyLevel.CONTENT_FUZZYLEVEL_PREFIXONWORDS;
+            containerContent1.ComObject.ulFuzzyLevel = ContentFuzzyLevel.FL_PREFIX;
             containerContent1.ComObject.ulPropTag = PropTagMessageClass;
             containerContent1.ComObject.lpProp = "IPM.Note";
-            using var containerContent2 = ComReleaser.Create((RestrictionContent)restriction.ComObject.Add(RestrictionKind.RestrictionKindContent));
-            containerContent2.ComObject.ulFuzzyLevel = ContentFuzzyLevel.CONTENT_FUZZYLEVEL_PREFIXONWORDS;
+            using var containerContent2 = ComReleaser.Create((RestrictionContent)restriction.ComObject.Add(RestrictionKind.RES_CONTENT));
+            containerContent2.ComObject.ulFuzzyLevel = ContentFuzzyLevel.FL_PREFIX;
             containerContent2.ComObject.ulPropTag = PropTagMessageClass;
             containerContent2.ComObject.lpProp = "IPM.Appointment";
 

@@ -44,6 +44,24 @@ namespace SolvaTra.Outlook.Components.Indexing
         private string _lastMesageCreatedEntryId;
 		#endregion
 
+		#region ctor
+		public IndexStoreItemsByEventsHandler(IndexingManager indexingManager, RDOMsgStore store)
+		{
+			_indexingManager = indexingManager;
+			_rdoStore = store;
+			_outlookScopeId = store.GetStoreRecordKey();
+			_isOnlineExchange = store.IsExchangeOnlineStore();
+			_ignoreMoveFromAndToMyFolder = true;
+			_identifiedStoreFolders = new Dictionary<string, Tuple<OutlookFolderIdentity, string>>();
+			_delayQueue = new Dictionary<string, Tuple<OutlookFolderIdentity, string>>();
+			_delayTimer = new Timer(_delayTimer_TimerCallback, null, Timeout.Infinite, Timeout.Infinite);
+
+			_rdoStore.OnMessageCreated += OnMessageCreatedEvent;
+			_rdoStore.OnMessageMoved += OnMessageMovedEvent;
+			_rdoStore.OnMessageDeleted += OnMessageDeletedEvent;
+		}
+		#endregion
+
 		#region dtor
 
 		[MethodImpl(MethodImplOptions.NoInlining)]
@@ -51,6 +69,9 @@ namespace SolvaTra.Outlook.Components.Indexing
 		{
 			// The store wrapper is released without waiting, and the timer is disposed after it,
 			// so a delay tick already running may still index entries from the queue.
+			_rdoStore.OnMessageCreated -= OnMessageCreatedEvent;
+			_rdoStore.OnMessageMoved -= OnMessageMovedEvent;
+			_rdoStore.OnMessageDeleted -= OnMessageDeletedEvent;
 			ComReleaser.Release(_rdoStore, false);
 			if (_delayTimer != null)
 				_delayTimer.Dispose();
@@ -142,7 +163,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                     var folderToIdResult = GetOutlookFolderIdentityByEntryId(folderEntryIdTo);
                     // Moves out of the outbox are checked before the move-handling flag, so they
                     // are reindexed even when that flag is off.
-                    if (folderFromIdResult.Item1 == OutlookFolderIdentity.OutlookOutboxFolder)
+                    if (folderFromIdResult.Item1 == OutlookFolderIdentity.Outbox)
                     {
                         Cb.SubOperation = "FromOutbox";
                         // If trying to move from outbox (item has be sent or was sent),
@@ -163,7 +184,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                             // but the server immediately moved the item.
                             // So when the event arrives, we can't rely on the old the "new" entry id,
                             // as the server might have generated a totally different one by now.
-                            if (folderToIdResult.Item1 == OutlookFolderIdentity.OutlookDeletedFolder &&
+                            if (folderToIdResult.Item1 == OutlookFolderIdentity.RecoverableItems &&
                                 !IndexingUtils.IsIgnoredFolder(folderFromIdResult.Item1))
                             {
                                 // Exchange moved the item immediately, don't track again...
@@ -177,7 +198,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                             }
                             else if (!IndexingUtils.IsIgnoredFolder(folderToIdResult.Item1))
                             {
-                                if (folderFromIdResult.Item1 == OutlookFolderIdentity.OutlookSearchPreviewFolder)
+                                if (folderFromIdResult.Item1 == OutlookFolderIdentity.MinevioApplicationFolder)
                                 {
                                     Cb.SubOperation = "OnlineSearchPreview";
                                     log.DebugFormat("Message moved from search preview folder in online exchange store, index item... [to: {0}] [New: {1}]",
@@ -203,7 +224,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                         }
                         else if (!IndexingUtils.IsIgnoredFolder(folderToIdResult.Item1))
                         {
-                            if (folderFromIdResult.Item1 == OutlookFolderIdentity.OutlookSearchPreviewFolder)
+                            if (folderFromIdResult.Item1 == OutlookFolderIdentity.MinevioApplicationFolder)
                             {
                                 Cb.SubOperation = "SearchPreview";
                                 log.DebugFormat("Message moved from search preview folder in exchange store, index item... [to: {0}] [New: {1}]",
@@ -313,6 +334,7 @@ namespace SolvaTra.Outlook.Components.Indexing
 			Tuple<OutlookFolderIdentity, string> folderResult;
 			// Folder identities are cached per entry id for the life of this handler and never
 			// refreshed, so a renamed or moved folder keeps its first identity.
+			lock (_identifiedStoreFolders)
 			if (!_identifiedStoreFolders.ContainsKey(entryId))
 			{
 				log.InfoFormat("Identify new folder... [OnlineExchange: {0}] [{1}] [{2}]",
@@ -320,8 +342,7 @@ namespace SolvaTra.Outlook.Components.Indexing
 
 				folderResult = IdentifyFolderByEntryId(entryId);
 				log.InfoFormat("Identified folder... [{0}]", folderResult);
-				// Add throws on a duplicate key; the cache has no lock, so two events for a new
-				// folder arriving at once can both reach this line.
+				// Under the lock, so two events for a new folder arriving at once identify it once.
 				_identifiedStoreFolders.Add(entryId, folderResult);
 			}
 			else
@@ -354,7 +375,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                     log.WarnFormat("Failed to get folder object by id in online exchange, assume system folder [{0}]",
                                ex.Message.Replace("\n", " ").Replace("\r", " "));
 
-                    return Tuple.Create(OutlookFolderIdentity.OutlookInvalidFolder, "Invalid");
+                    return Tuple.Create(OutlookFolderIdentity.Ignored, "Invalid");
                 }
                 throw;
             }

@@ -257,7 +257,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                 {
                     // A null result means the message is gone or is a named view, so nothing is
                     // indexed for it.
-                    if (item.Type == IndexMessageRequestType.New)
+                    if (item.Type == IndexMessageRequestType.Index)
                     {
                         // Only add to index if item has not been deleted in the mean time
                         var newData = this.GetQueuedIndexItemsIndexData(group.PstScope, item.NewEntryId, true);

@@ -278,7 +278,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                 var entryIds = new List<string>();
                 using (var tableComReleaser = ComReleaser.Create(items.MAPITable))
                 {
-                    tableComReleaser.ComObject.Columns = new [] { OutlookHelper.GetSchema(MAPIPropertyTag.PR_ENTRYID) };
+                    tableComReleaser.ComObject.Columns = new [] { OutlookHelper.GetSchema(MAPIPropertyTag.LONGTERM_ENTRYID_FROM_TABLE) };
 
                     while (true)
                     {

@@ -5,9 +5,6 @@ using System.Diagnostics;
 using System.Diagnostics.CodeAnalysis;
 using System.IO;
 using System.Reflection;
-using IndexingHelpers;
-using IndexingModels;
-using IndexingScopeGroups;
 using SolvaTra.Common;
 using SolvaTra.Common.DbHandler;
 using SolvaTra.Common.Logging;
@@ -177,7 +174,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             }
         }
 
-        public void UpdateStoreProgressIndexingFolder(string pstScope, string folderId, int indexedItems, bool finished)
+        public void UpdateStoreProgressIndexingFolder(string pstScope, string folderId, int indexedItems, bool forceUpdate = false)
         {
             _dbThread.InvokeAsync(() =>
             {
@@ -188,7 +185,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
                         {"@pstScope", pstScope},
                         {"@folderId", folderId},
                         {"@indexedItems", indexedItems},
-                        {"@finished", finished}
+                        {"@finished", forceUpdate}
                     };
                     // The stored count is replaced, not added to, so callers must pass the
                     // folder's running total.
@@ -197,7 +194,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             });
         }
 
-        internal static List<FolderStates.FolderIndexState> GetStoreFolders(string pstScope)
+        internal static List<FolderToIndex> GetStoreProgressIndexingFolders(string pstScope)
         {
             using (var pooledHandler = PSTs_Db_Pool.GetHandler())
             {
@@ -206,12 +203,12 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
                     { "@pstScope", pstScope}
                 };
                 var dataTable = pooledHandler.DbHandler.Select("SELECT FolderId, IndexedItems, Finished FROM Indexing_Folders WHERE PstScope = @pstScope", dictionary);
-                var foldersDataList = new List<FolderStates.FolderIndexState>();
+                var foldersDataList = new List<FolderToIndex>();
                 if (dataTable != null && dataTable.Rows.Count > 0)
                 {
                     foreach (DataRow dataRow in dataTable.Rows)
                     {
-                        var folderData = new FolderStates.FolderIndexState((string)dataRow["FolderId"], (int)dataRow["IndexedItems"], (bool)dataRow["Finished"]);
+                        var folderData = new FolderToIndex((string)dataRow["FolderId"], (int)dataRow["IndexedItems"], (bool)dataRow["Finished"]);
                         foldersDataList.Add(folderData);
                     }
                 }
@@ -331,17 +328,17 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             });
         }
 
-        internal int QueueIndexingRequests(IndexingScopeSet indexingRequests)
+        internal int InsertIndexData(IndexingDbRequests indexingRequests)
         {
             return _dbThread.InvokeAsync(() =>
             {
-                _log.InfoFormat("Insert index data to DB's... [Mails: {0}] [Attachments: {1}] [Appointments: {2}] [Contacts: {3}]", indexingRequests.GetPrimaryScope().GetMetadataByData().Count, indexingRequests.GetSecondaryScope().GetMetadataByData().Count, indexingRequests.GetTertiaryScope().GetMetadataByData().Count, indexingRequests.GetQuaternaryScope().GetMetadataByData().Count);
+                _log.InfoFormat("Insert index data to DB's... [Mails: {0}] [Attachments: {1}] [Appointments: {2}] [Contacts: {3}]", indexingRequests.IndexingMailsRequest.IndexingInfo.Count, indexingRequests.IndexingAttachmentsRequest.IndexingInfo.Count, indexingRequests.IndexingAppointmentsRequest.IndexingInfo.Count, indexingRequests.IndexingContactsRequest.IndexingInfo.Count);
                 // Each scope is written to its own database, matching its store scope and item
                 // type.
-                AddItemsToDb(indexingRequests.GetPrimaryScope());
-                AddItemsToDb(indexingRequests.GetSecondaryScope());
-                AddItemsToDb(indexingRequests.GetTertiaryScope());
-                AddItemsToDb(indexingRequests.GetQuaternaryScope());
+                AddItemsToDb(indexingRequests.IndexingMailsRequest);
+                AddItemsToDb(indexingRequests.IndexingAttachmentsRequest);
+                AddItemsToDb(indexingRequests.IndexingAppointmentsRequest);
+                AddItemsToDb(indexingRequests.IndexingContactsRequest);
             });
         }
 
@@ -380,7 +377,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
                                     // stopwatch reading, so ThrottleIndexing only sees time spent
                                     // on actual work. Its return value is added to that running
                                     // total.
-                                    elapsedPerOperationMs += IndexingHelper.ThrottleIndexing(countOfDelete, dowhileWatch.ElapsedMilliseconds - elapsedPerOperationMs);
+                                    elapsedPerOperationMs += IndexingUtils.SlowIndexingSleeper(countOfDelete, dowhileWatch.ElapsedMilliseconds - elapsedPerOperationMs);
                                 }
                             }
                         }
@@ -424,26 +421,26 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             _dbThread.Stop();
         }
 
-        private static void AddItemsToDb(IndexingScope indexingScope)
+        private static void AddItemsToDb(IndexingDbRequest indexingScope)
         {
             // Empty scopes return early, so no database handler is taken and no operation timing
             // is recorded.
-            if (indexingScope.GetMetadataByData().Count > 0)
+            if (indexingScope.IndexingInfo.Count > 0)
             {
                 var itemsAdded = 0;
                 long elapsedPerOperationMs = 0;
-                using (var odc = new ODC("InsertItemsToDB", indexingScope.GetItemType().ToString(), 0))
+                using (var odc = new ODC("InsertItemsToDB", indexingScope.ItemType.ToString(), 0))
                 {
-                    using (var pooledHandler = Idx_Db_Pool.GetHandler(indexingScope.PstScope, indexingScope.GetItemType().ToString()))
+                    using (var pooledHandler = Idx_Db_Pool.GetHandler(indexingScope.PstScope, indexingScope.ItemType.ToString()))
                     {
-                        odc.AddOperationData(indexingScope.GetMetadataByData().Count);
-                        foreach (var pair in indexingScope.GetMetadataByData())
+                        odc.AddOperationData(indexingScope.IndexingInfo.Count);
+                        foreach (var pair in indexingScope.IndexingInfo)
                         {
                             ++itemsAdded;
-                            InsertAndUpdateDb(pooledHandler.DbHandler, pair.Key, pair.Value, indexingScope.GetIncludeHidden());
+                            InsertAndUpdateDb(pooledHandler.DbHandler, pair.Key, pair.Value, indexingScope.InsertOrUpdate);
                             // The same accounting applies here: sleep time already returned is
                             // excluded from the elapsed work time passed on the next call.
-                            elapsedPerOperationMs += IndexingHelper.ThrottleIndexing(itemsAdded, odc.ElapsedMilliseconds - elapsedPerOperationMs);
+                            elapsedPerOperationMs += IndexingUtils.SlowIndexingSleeper(itemsAdded, odc.ElapsedMilliseconds - elapsedPerOperationMs);
                         }
                         odc.AddOperationData("S:" + elapsedPerOperationMs);
                         odc.Successful = true;

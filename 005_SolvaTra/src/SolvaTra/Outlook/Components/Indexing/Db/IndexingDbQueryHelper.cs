@@ -241,7 +241,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             return 0;
         }
 
-        internal static HashSet<string> GetAllItemIds(string pstScope)
+        internal static HashSet<string> GetIndexedEntryIdsForStore(string pstScope)
         {
             HashSet<string> entryIds = new HashSet<string>();
             GetEntryIds(pstScope, IndexItemType.Mail, entryIds);

@@ -1,6 +1,5 @@
 using System;
 using System.Globalization;
-using IndexingHelpers;
 using SolvaTra.Common.DbHandler;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Components.Indexing.Entities;
@@ -36,7 +35,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             {
                 // PstScope and ItemType together pick the file, so two instances with the same
                 // pair share one database.
-                return IndexingHelper.GetIndexPath(this.PstScope, this.ItemType);
+                return IndexingUtils.GetIndexingDbFilePath(this.PstScope, this.ItemType);
             }
         }
 

@@ -1,0 +1,13 @@
+using System.Runtime.InteropServices;
+
+namespace SolvaTra.Outlook.Common.Interop
+{
+    /// <summary>
+    /// The PostItem object: its members and its events.
+    /// </summary>
+    [ComImport]
+    [Guid("00063024-0000-0000-C000-000000000046")]
+    public interface IPostItem : IPostItemInterface, IItemEventsEvent
+    {
+    }
+}

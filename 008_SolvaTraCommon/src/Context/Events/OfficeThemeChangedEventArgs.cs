@@ -1,0 +1,9 @@
+namespace SolvaTra.Common.Context.Events
+{
+    /// <summary>
+    /// The host's color theme (SolvaTraContext.ColorTheme) has changed.
+    /// </summary>
+    public class OfficeThemeChangedEventArgs : SolvaTraContextEventArgs
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace SolvaTra.Common.Enums
+{
+    public enum StreamSource
+    {
+        Inbox,
+        Custom
+    }
+}

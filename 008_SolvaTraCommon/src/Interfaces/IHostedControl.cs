@@ -1,0 +1,14 @@
+using System;
+
+namespace SolvaTra.Common.Interfaces
+{
+    /// <summary>
+    /// A control shown on behalf of another window: RealOwnerHandle is that window.
+    /// </summary>
+    public interface IHostedControl
+    {
+        IntPtr RealOwnerHandle { get; }
+
+        bool CloseOnFinish { get; set; }
+    }
+}

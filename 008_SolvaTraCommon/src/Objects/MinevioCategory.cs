@@ -1,0 +1,9 @@
+namespace SolvaTra.Common.Objects
+{
+    public class MinevioCategory
+    {
+        public long Id { get; set; }
+
+        public string Name { get; set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolvaTra.Common.Objects
+{
+    public class MinevioTag
+    {
+        public MinevioTag(string name)
+        {
+            Name = name;
+        }
+
+        public string Name { get; private set; }
+    }
+}

@@ -1,0 +1,12 @@
+namespace SolvaTra.Common.Objects.Producteev
+{
+    public enum TaskRepeat
+    {
+        Never,
+        Daily,
+        Weekly,
+        Monthly,
+        Yearly,
+        Periodically
+    }
+}

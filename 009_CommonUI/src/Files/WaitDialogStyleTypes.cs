@@ -1,0 +1,8 @@
+namespace CommonUI.Files
+{
+    public enum WaitDialogStyleTypes
+    {
+        Marquee,
+        ProgressBar
+    }
+}

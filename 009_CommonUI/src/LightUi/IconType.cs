@@ -1,0 +1,8 @@
+namespace CommonUI.LightUi
+{
+    public enum IconType
+    {
+        Ok,
+        Error
+    }
+}

@@ -1,0 +1,7 @@
+namespace Office.Common.Interop.Word
+{
+    public enum WdUnits
+    {
+        wdCharacter = 1
+    }
+}

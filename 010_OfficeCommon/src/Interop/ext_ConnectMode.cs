@@ -1,0 +1,15 @@
+namespace Office.Common.Interop
+{
+    /// <summary>
+    /// Why the host connects the add-in.
+    /// </summary>
+    public enum ext_ConnectMode
+    {
+        ext_cm_AfterStartup = 0,
+        ext_cm_Startup = 1,
+        ext_cm_External = 2,
+        ext_cm_CommandLine = 3,
+        ext_cm_Solution = 4,
+        ext_cm_UISetup = 5
+    }
+}
