@@ -8,7 +8,5 @@ namespace SolvaTra.Common.Interfaces
     public interface IHostedControl
     {
         IntPtr RealOwnerHandle { get; }
-
-        bool CloseOnFinish { get; set; }
     }
 }

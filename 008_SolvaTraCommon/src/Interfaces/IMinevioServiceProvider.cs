@@ -1,3 +1,7 @@
+using System;
+using SolvaTra.Common.Enums;
+using SolvaTra.Common.Objects;
+
 namespace SolvaTra.Common.Interfaces
 {
     public interface IMinevioServiceProvider
@@ -11,5 +15,36 @@ namespace SolvaTra.Common.Interfaces
         string UniqueId { get; }
 
         ISocialProvider SocialService { get; }
+
+        string DisplayName { get; }
+
+        string AccountName { get; }
+
+        string InstanceName { get; }
+
+        string ServerUri { get; }
+
+        Version ServiceVersion { get; }
+
+        ConnectionState ConnectionState { get; }
+
+        bool IsSupportsMinevioIdInPlace { get; }
+
+        SbsServerInfo SbsServerInfo { get; }
+
+        IContentService ContentService { get; }
+
+        IFileService FileService { get; }
+
+        IStreamsService StreamsService { get; }
+
+        /// <summary>
+        /// Reads the server again; true when it answers. showErrors asks to tell the user why not.
+        /// </summary>
+        bool CheckProvider(bool showErrors);
+
+        void Ping(Action<ConnectionState> callback);
+
+        string GetNotificationEmailPrefix();
     }
 }

@@ -18,6 +18,14 @@ namespace SolvaTra.Common.Objects
 
         public string MailItemEntryId { get; private set; }
 
+        public int ItemType { get; set; }
+
+        public string Prefix { get; set; }
+
+        public string RandomToken { get; set; }
+
+        public long UserId { get; set; }
+
         public override string ToString()
         {
             return string.Format("Provider: {0}, Item: {1}, Mail: {2}", ProviderUniqueId, ItemId, MailItemEntryId);

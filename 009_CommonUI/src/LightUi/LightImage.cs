@@ -15,6 +15,7 @@ namespace CommonUI.LightUi
     {
         private Image _image;
         private Rectangle _sourceOffset;
+        private Size _sourceSize;
 
         public LightImage()
             : this(null, (Image)null, false)
@@ -99,18 +100,23 @@ namespace CommonUI.LightUi
         }
 
         /// <summary>
-        /// The size of what is drawn from the image.
+        /// The size of what is drawn from the image: set, or else that of SourceOffset (or the image).
         /// </summary>
         public Size SourceSize
         {
             get
             {
+                if (!_sourceSize.IsEmpty)
+                {
+                    return _sourceSize;
+                }
                 if (_image == null)
                 {
                     return Size.Empty;
                 }
                 return _sourceOffset != Rectangle.Empty ? _sourceOffset.Size : _image.Size;
             }
+            set { _sourceSize = value; }
         }
 
         public string TooltipDisabledText { get; set; }
@@ -166,7 +172,7 @@ namespace CommonUI.LightUi
             var content = new Rectangle(LeftDeepScroll + Padding.Left, TopDeepScroll + Padding.Top,
                 Math.Max(0, Width - Padding.Horizontal), Math.Max(0, Height - Padding.Vertical));
             var sourceSize = SourceSize;
-            source = _sourceOffset != Rectangle.Empty ? _sourceOffset : new Rectangle(Point.Empty, sourceSize);
+            source = new Rectangle(_sourceOffset.Location, sourceSize);
             switch (SizeMode)
             {
                 case LightImageSizeMode.Stretch:

@@ -27,6 +27,7 @@ namespace CommonUI.Misc
         protected List<Keys> _closeKeys = new List<Keys> { Keys.Escape };
 
         private bool _filterAdded;
+        private Control _owner;
         private bool _closing;
 
         public PopupForm()
@@ -58,9 +59,10 @@ namespace CommonUI.Misc
         {
             try
             {
-                BeforeShow();
                 var ownerControl = parent as Control ?? (parent != null ? Control.FromHandle(parent.Handle) : null);
-                Location = ownerControl != null ? ownerControl.PointToScreen(new Point(left, top)) : new Point(left, top);
+                _owner = ownerControl;
+                BeforeShow();
+                Location = GetPopupLocation(ownerControl, left, top);
                 if (!_filterAdded)
                 {
                     Application.AddMessageFilter(this);
@@ -79,7 +81,7 @@ namespace CommonUI.Misc
                 {
                     Show();
                 }
-                Location = ownerControl != null ? ownerControl.PointToScreen(new Point(left, top)) : new Point(left, top);
+                Location = GetPopupLocation(ownerControl, left, top);
                 AfterShow();
             }
             catch (Exception ex)
@@ -129,6 +131,22 @@ namespace CommonUI.Misc
         protected virtual bool IsClickAllowed()
         {
             return !IsDisposed && Visible && Bounds.Contains(Control.MousePosition);
+        }
+
+        /// <summary>
+        /// The control the popup is shown for, once ShowPopup ran (null for a bare handle).
+        /// </summary>
+        protected Control PopupOwner
+        {
+            get { return _owner; }
+        }
+
+        /// <summary>
+        /// Screen position of the popup: (left, top) in the owner's client area.
+        /// </summary>
+        protected virtual Point GetPopupLocation(Control owner, int left, int top)
+        {
+            return owner != null ? owner.PointToScreen(new Point(left, top)) : new Point(left, top);
         }
 
         protected virtual void BeforeShow()

@@ -31,15 +31,57 @@ namespace CommonUI.Misc
             get { return _message; }
         }
 
+        /// <summary>
+        /// Takes the owner's width less Margin and the height of the wrapped message.
+        /// </summary>
         protected override void BeforeShow()
         {
-            var maxWidth = MaximumSize.Width > 0 ? MaximumSize.Width : HiDpiUtils.ScaleValue(400);
-            var size = TextRenderer.MeasureText(_message, Font, new Size(Math.Max(1, maxWidth - Padding.Horizontal), 100000), TextFormatFlags.WordBreak);
-            if (Width < size.Width + Padding.Horizontal)
+            var owner = PopupOwner;
+            var width = owner != null ? owner.ClientSize.Width - Margin.Horizontal : (MaximumSize.Width > 0 ? MaximumSize.Width : HiDpiUtils.ScaleValue(400));
+            width = Math.Max(HiDpiUtils.ScaleValue(50), width);
+            var size = TextRenderer.MeasureText(_message, Font, new Size(Math.Max(1, width - Padding.Horizontal), 100000), TextFormatFlags.WordBreak);
+            Size = new Size(width, size.Height + Padding.Vertical);
+        }
+
+        /// <summary>
+        /// Placed by Alignment inside the owner's client area less Margin (the given point is ignored
+        /// when there is an owner).
+        /// </summary>
+        protected override Point GetPopupLocation(Control owner, int left, int top)
+        {
+            if (owner == null)
             {
-                Width = size.Width + Padding.Horizontal;
+                return base.GetPopupLocation(owner, left, top);
             }
-            Height = size.Height + Padding.Vertical;
+            var area = new Rectangle(Margin.Left, Margin.Top, owner.ClientSize.Width - Margin.Horizontal, owner.ClientSize.Height - Margin.Vertical);
+            int x = area.Left, y = area.Top;
+            switch (Alignment)
+            {
+                case ContentAlignment.TopCenter:
+                case ContentAlignment.MiddleCenter:
+                case ContentAlignment.BottomCenter:
+                    x += (area.Width - Width) / 2;
+                    break;
+                case ContentAlignment.TopRight:
+                case ContentAlignment.MiddleRight:
+                case ContentAlignment.BottomRight:
+                    x += area.Width - Width;
+                    break;
+            }
+            switch (Alignment)
+            {
+                case ContentAlignment.MiddleLeft:
+                case ContentAlignment.MiddleCenter:
+                case ContentAlignment.MiddleRight:
+                    y += (area.Height - Height) / 2;
+                    break;
+                case ContentAlignment.BottomLeft:
+                case ContentAlignment.BottomCenter:
+                case ContentAlignment.BottomRight:
+                    y += area.Height - Height;
+                    break;
+            }
+            return owner.PointToScreen(new Point(x, y));
         }
 
         protected override void AfterShow()
@@ -56,33 +98,7 @@ namespace CommonUI.Misc
         protected override void OnPaint(PaintEventArgs e)
         {
             base.OnPaint(e);
-            var flags = TextFormatFlags.WordBreak;
-            switch (Alignment)
-            {
-                case ContentAlignment.TopCenter:
-                case ContentAlignment.MiddleCenter:
-                case ContentAlignment.BottomCenter:
-                    flags |= TextFormatFlags.HorizontalCenter;
-                    break;
-                case ContentAlignment.TopRight:
-                case ContentAlignment.MiddleRight:
-                case ContentAlignment.BottomRight:
-                    flags |= TextFormatFlags.Right;
-                    break;
-            }
-            switch (Alignment)
-            {
-                case ContentAlignment.MiddleLeft:
-                case ContentAlignment.MiddleCenter:
-                case ContentAlignment.MiddleRight:
-                    flags |= TextFormatFlags.VerticalCenter;
-                    break;
-                case ContentAlignment.BottomLeft:
-                case ContentAlignment.BottomCenter:
-                case ContentAlignment.BottomRight:
-                    flags |= TextFormatFlags.Bottom;
-                    break;
-            }
+            var flags = TextFormatFlags.WordBreak | TextFormatFlags.HorizontalCenter | TextFormatFlags.VerticalCenter;
             var rect = new Rectangle(Padding.Left, Padding.Top, ClientSize.Width - Padding.Horizontal, ClientSize.Height - Padding.Vertical);
             TextRenderer.DrawText(e.Graphics, _message, Font, rect, ForeColor, flags);
             e.Graphics.DrawRectangle(RenderUtils.BorderPen, 0, 0, Width - 1, Height - 1);

@@ -24,6 +24,7 @@ namespace SolvaTra.Common.Win32
         public const uint SWP_HIDEWINDOW = 0x0080;
 
         private static readonly IntPtr DpiAwarenessContextUnaware = new IntPtr(-1);
+        private static readonly System.Collections.Generic.Dictionary<IntPtr, int> _exStyles = new System.Collections.Generic.Dictionary<IntPtr, int>();
 
         [ThreadStatic]
         private static IntPtr _threadDpiAwarenessContext;
@@ -167,9 +168,18 @@ namespace SolvaTra.Common.Win32
             {
                 return 0;
             }
+            int exStyle;
+            if (_exStyles.TryGetValue(hWnd, out exStyle))
+            {
+                return exStyle;
+            }
             return form.ShowInTaskbar ? WS_EX_APPWINDOW : WS_EX_TOOLWINDOW;
         }
 
+        /// <summary>
+        /// The style is recorded, not applied: Windows Forms would recreate the window (new handle)
+        /// to drop its taskbar button, which Windows never does.
+        /// </summary>
         public static int SetWindowLong(IntPtr hWnd, int nIndex, int dwNewLong)
         {
             var form = WindowTree.Find(hWnd) as Form;
@@ -178,7 +188,7 @@ namespace SolvaTra.Common.Win32
                 return 0;
             }
             int previous = GetWindowLong(hWnd, nIndex);
-            form.ShowInTaskbar = (dwNewLong & WS_EX_TOOLWINDOW) == 0;
+            _exStyles[hWnd] = dwNewLong;
             return previous;
         }
 

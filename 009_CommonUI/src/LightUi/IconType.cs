@@ -1,8 +1,0 @@
-namespace CommonUI.LightUi
-{
-    public enum IconType
-    {
-        Ok,
-        Error
-    }
-}

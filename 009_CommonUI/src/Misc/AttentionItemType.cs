@@ -1,0 +1,9 @@
+namespace CommonUI.Misc
+{
+    public enum AttentionItemType
+    {
+        Info,
+        Warning,
+        Error
+    }
+}
