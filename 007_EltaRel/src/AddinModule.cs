@@ -351,7 +351,7 @@ namespace EltaRel
         /// </summary>
         private static void SetSuperSerachEnableFlag()
         {
-            if (ConfigManager.IsSettingTrue(MachineSetting.SuperSearchDisabled, false))
+            if (ConfigManager.IsSettingTrue(MachineSetting.DisableMinevioSuperSearch, false))
             {
                 OutlookContext.Context.Capabilities.SuperSearchEnabled = false;
                 return;
@@ -407,7 +407,7 @@ namespace EltaRel
             }
 
             // Add StreamsComponent only if not disabled
-            if (!ConfigManager.IsSettingTrue(MachineSetting.StreamsDisabled, false))
+            if (!ConfigManager.IsSettingTrue(MachineSetting.DisableStreamsFeature, false))
             {
                 componentsTypes.Add(typeof(StreamsComponent));
             }
@@ -436,7 +436,7 @@ namespace EltaRel
                     typeof(EastereggComponent)
                 });
 
-            if (!ConfigManager.IsSettingTrue(MachineSetting.SuperSearchDisabled, false))
+            if (!ConfigManager.IsSettingTrue(MachineSetting.DisableMinevioSuperSearch, false))
             {
                 componentsTypes.AddRange(
                     new[]

@@ -64,6 +64,16 @@ namespace SolvaTra.Common.Config
             return value == null ? defaultValue : IsTrue(value);
         }
 
+        public static bool IsSettingTrue(UserSetting name)
+        {
+            return IsTrue(ReadSetting(UserSettingsPath, name.ToString()));
+        }
+
+        public static bool IsSettingTrue(MinevioSetting name)
+        {
+            return IsTrue(ReadSetting(UserSettingsPath, name.ToString()));
+        }
+
         public static DateTime GetDateTime(SettingName name, DateTime defaultValue)
         {
             DateTime value;

@@ -12,6 +12,19 @@ namespace SolvaTra.Common.Config
         DisableOnlineExchangeIndexing,
         IndexingLastVacuumTime,
         LastReconciliation,
-        LastFullReconciliation
+        LastFullReconciliation,
+        DeleteOldDiscussionsTemplates,
+        DisableJViewPreview,
+        DisableNotificationMailsBrowser,
+        DisableStreamsFeature,
+        DisplayConvertTestMenu,
+        EmbeddSignatureRemoved,
+        Ex_UseOldSearchBar,
+        JViewContentTypeIgnoreList,
+        MinevioRibbonGroupPositionRight,
+        Producteev_Tour_shown,
+        ShowSocialBarOnStartup,
+        SuperSearchEnabled,
+        SuperSearchFirstInvocationDone
     }
 }

@@ -225,7 +225,7 @@ namespace SolvaTra.Common.DbHandler
                 else if (version < CurrentDbVersion)
                 {
                     _log.InfoFormat("Migrate database schema... [{0}] [From: {1}] [To: {2}]", DbPath, version, CurrentDbVersion);
-                    script = MigrateSchemaVersion(version);
+                    script = MigrateSchemaVersion(version) + Environment.NewLine + "PRAGMA user_version = " + CurrentDbVersion + ";";
                 }
 
                 if (!string.IsNullOrEmpty(script))

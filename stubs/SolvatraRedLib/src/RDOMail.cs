@@ -29,6 +29,12 @@ namespace SolvatraRedLib
         private string _folderPath;
         private string _filePath;
         private MimeMessage _message;
+        private Action _onModified;
+        private Action _onDeleted;
+        private Action<string, string> _onMovedEx;
+        private OnMessageCreatedEventHandler _modifiedHook;
+        private OnMessageDeletedEventHandler _deletedHook;
+        private OnMessageMovedEventHandler _movedHook;
 
         internal RDOMail(RDOSession session, LocalStore store, string folderPath, string filePath, MimeMessage message)
         {
@@ -80,6 +86,52 @@ namespace SolvatraRedLib
                 throw MapiErrors.NotFound(filePath);
             }
             return MimeMessage.Load(filePath);
+        }
+
+        /// <summary>Raised when this message is saved again, by this or any other object for it.</summary>
+        public event Action OnModified
+        {
+            add { _onModified += value; UpdateEventHooks(); }
+            remove { _onModified -= value; UpdateEventHooks(); }
+        }
+
+        public event Action OnDeleted
+        {
+            add { _onDeleted += value; UpdateEventHooks(); }
+            remove { _onDeleted -= value; UpdateEventHooks(); }
+        }
+
+        /// <summary>Raised when this message moves, with the old and the new parent folder entry ids.</summary>
+        public event Action<string, string> OnMovedEx
+        {
+            add { _onMovedEx += value; UpdateEventHooks(); }
+            remove { _onMovedEx -= value; UpdateEventHooks(); }
+        }
+
+        private void UpdateEventHooks()
+        {
+            var hub = StoreEventHub.For(_store);
+            bool wanted = _onModified != null || _onDeleted != null || _onMovedEx != null;
+            if (wanted && _deletedHook == null)
+            {
+                // The entry id is taken now: a moved message keeps answering to the id it had.
+                string entryId = EntryID;
+                _modifiedHook = (id, folderId) => { if (id == entryId && _onModified != null) _onModified(); };
+                _deletedHook = (id, folderId) => { if (id == entryId && _onDeleted != null) _onDeleted(); };
+                _movedHook = (id, fromFolderId, toFolderId, oldId) => { if (oldId == entryId && _onMovedEx != null) _onMovedEx(fromFolderId, toFolderId); };
+                hub.AddModified(_modifiedHook);
+                hub.AddDeleted(_deletedHook);
+                hub.AddMoved(_movedHook);
+            }
+            else if (!wanted && _deletedHook != null)
+            {
+                hub.RemoveModified(_modifiedHook);
+                hub.RemoveDeleted(_deletedHook);
+                hub.RemoveMoved(_movedHook);
+                _modifiedHook = null;
+                _deletedHook = null;
+                _movedHook = null;
+            }
         }
 
         internal MimeMessage Message
@@ -331,6 +383,7 @@ namespace SolvatraRedLib
             {
                 StoreEventHub.MarkOwnChange(_filePath);
                 File.Replace(temp, _filePath, null);
+                StoreEventHub.For(_store).RaiseModified(_filePath);
             }
         }
 

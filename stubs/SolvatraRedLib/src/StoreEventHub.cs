@@ -24,6 +24,7 @@ namespace SolvatraRedLib
         private OnMessageCreatedEventHandler _created;
         private OnMessageMovedEventHandler _moved;
         private OnMessageDeletedEventHandler _deleted;
+        private OnMessageCreatedEventHandler _modified;
         private FileSystemWatcher _watcher;
 
         private StoreEventHub(LocalStore store)
@@ -87,6 +88,40 @@ namespace SolvatraRedLib
             {
                 _deleted -= handler;
                 UpdateWatcher();
+            }
+        }
+
+        /// <summary>Modified messages, given as (entry id, parent folder entry id).</summary>
+        public void AddModified(OnMessageCreatedEventHandler handler)
+        {
+            lock (_lock)
+            {
+                _modified += handler;
+                UpdateWatcher();
+            }
+        }
+
+        public void RemoveModified(OnMessageCreatedEventHandler handler)
+        {
+            lock (_lock)
+            {
+                _modified -= handler;
+                UpdateWatcher();
+            }
+        }
+
+        public void RaiseModified(string fullPath)
+        {
+            var handler = _modified;
+            if (handler == null || !_store.IsVisibleMessagePath(fullPath))
+            {
+                return;
+            }
+            var entryId = _store.MessageEntryId(fullPath);
+            var folderId = _store.FolderEntryId(Path.GetDirectoryName(fullPath));
+            foreach (OnMessageCreatedEventHandler h in handler.GetInvocationList())
+            {
+                Invoke(() => h(entryId, folderId));
             }
         }
 
@@ -175,15 +210,16 @@ namespace SolvatraRedLib
 
         private void UpdateWatcher()
         {
-            bool wanted = _created != null || _moved != null || _deleted != null;
+            bool wanted = _created != null || _moved != null || _deleted != null || _modified != null;
             if (wanted && _watcher == null && Directory.Exists(_store.Path))
             {
                 _watcher = new FileSystemWatcher(_store.Path)
                 {
                     IncludeSubdirectories = true,
-                    NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName
+                    NotifyFilter = NotifyFilters.FileName | NotifyFilters.DirectoryName | NotifyFilters.LastWrite
                 };
                 _watcher.Created += (s, e) => { if (!IsOwnChange(e.FullPath)) RaiseCreated(e.FullPath); };
+                _watcher.Changed += (s, e) => { if (!IsOwnChange(e.FullPath)) RaiseModified(e.FullPath); };
                 _watcher.Deleted += (s, e) => { if (!IsOwnChange(e.FullPath)) RaiseDeleted(e.FullPath); };
                 _watcher.Renamed += (s, e) => { if (!IsOwnChange(e.OldFullPath) && !IsOwnChange(e.FullPath)) RaiseMoved(e.OldFullPath, e.FullPath); };
                 _watcher.EnableRaisingEvents = true;

@@ -207,5 +207,22 @@ namespace SolvaTra.Tests.CommonUI
                 Assert.Equal(new[] { 0, 1 }, clicked);
             }
         }
+
+        [Fact]
+        public void LayoutPanelWrapsItemsIntoLinesAtItsWidth()
+        {
+            var panel = new LightLayoutPanel { Width = 100 };
+            for (var i = 0; i < 3; i++)
+            {
+                panel.Add(new LightImage(new Bitmap(40, 10)));
+            }
+
+            panel.PerformLayout();
+
+            Assert.Equal(panel.Controls[0].Top, panel.Controls[1].Top);
+            Assert.True(panel.Controls[2].Top > panel.Controls[0].Top);
+            Assert.Equal(0, panel.Controls[2].Left);
+            Assert.Equal(panel.Controls[2].Bottom, panel.Height);
+        }
     }
 }

@@ -170,7 +170,6 @@ namespace SolvaTra.Tests.Indexing
                 var recent = DateTime.UtcNow.AddDays(-1).ToString();
                 ConfigManager.SetSetting(SettingName.IndexingLastVacuumTime, recent);
                 run.Tick("_indexingVacuumHandler", "_vacuumTimer_TimerCallback");
-                Thread.Sleep(2000);
                 Assert.Equal(recent, ConfigManager.GetSetting(SettingName.IndexingLastVacuumTime));
 
                 ConfigManager.SetSetting(SettingName.IndexingLastVacuumTime, DateTime.UtcNow.AddDays(-6).ToString());

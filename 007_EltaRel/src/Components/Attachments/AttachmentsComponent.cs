@@ -21,7 +21,6 @@ using SolvaTra.Common.Strings;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common;
-using SolvaTra.Outlook.Common.Action;
 using SolvaTra.Outlook.Common.Entities;
 using SolvaTra.Outlook.Common.Events;
 using SolvaTra.Outlook.Common.Interop;

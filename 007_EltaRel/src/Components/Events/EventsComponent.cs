@@ -39,7 +39,7 @@ namespace EltaRel.Components.Events
             OutlookFolderIdentity.MyyGroups,
             OutlookFolderIdentity.Drafts,
             OutlookFolderIdentity.RecipientCache,
-            OutlookFolderIdentity.Sent,
+            OutlookFolderIdentity.SentMail,
             OutlookFolderIdentity.GroupInbox,
             OutlookFolderIdentity.Journal,
             OutlookFolderIdentity.Notes,
@@ -297,7 +297,7 @@ namespace EltaRel.Components.Events
             OlSelectionLocation selectionLocation;
 
             ComReleaser<object> item = OutlookHelper.GetCurrentExplorerItem(explorer, out selectionLocation);
-            if (selectionLocation == OlSelectionLocation.olNormalItem)
+            if (selectionLocation == OlSelectionLocation.olViewList)
             {
                 _log.Debug("getting the entry id of the current item.");
                 string entryId = OutlookHelper.GetOutlookItemEntryId(item.ComObject);
@@ -309,7 +309,7 @@ namespace EltaRel.Components.Events
                 {
                     _log.InfoFormat("selection change to [{0}] [{1}]", entryId, downloadState);
 
-                    if (entryId == null || downloadState == OlDownloadState.olNotDownloaded)
+                    if (entryId == null || downloadState == OlDownloadState.olHeaderOnly)
                     {
                         item.Dispose();
                         if (explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.SearchResults)
@@ -339,7 +339,7 @@ namespace EltaRel.Components.Events
                     OutlookContext.Context.Invoke(this, itemSelectedEvent);
 
                     if (OutlookContext.Context.Capabilities.GlobalSocialBarEnabled &&
-                        explorerContext.SocialBarState != SocialBarState.Hidden)
+                        explorerContext.SocialBarState != SocialBarState.Disabled)
                     {
                         CommonUtils.QueueUserWorkItemSafe(_log, () => HandleContactChange(item, entryId, explorerContext.CurrentFolderStoreId, explorerContext));
                     }
@@ -462,7 +462,7 @@ namespace EltaRel.Components.Events
                             _log.InfoFormat("Contact selected... [{0}] [{1}]", senderDisplayName, sender);
                             // Async since it might cause the Social Bar and Contact Page to change state - this should happen 
                             // without messing the selection change thread
-                            OutlookContext.Context.InvokeAsync(this, new ContactSelectedEventArgs(senderDisplayName, sender, additionalContacts, explorerContext.SocialBarState == SocialBarState.Collapsed, explorerContext.ExplorerHandle, explorerContext.SelectionChangeGuid));
+                            OutlookContext.Context.InvokeAsync(this, new ContactSelectedEventArgs(senderDisplayName, sender, additionalContacts, explorerContext.SocialBarState == SocialBarState.Mini, explorerContext.ExplorerHandle, explorerContext.SelectionChangeGuid));
                         }
                         AdjustSleepTime(opp.ElapsedMilliseconds);
                         opp.Successful = true;
@@ -591,9 +591,9 @@ namespace EltaRel.Components.Events
         {
             OutlookContext.Context.Invoke(this, new SuperSearchActiveChangedEventArgs(false, args.SenderExplorerId));
             OutlookContext.Context.Invoke(this,
-                                          new MultiRegionControlShownEventArgs(args.SenderExplorerId, CustomExplorerRegionLocation.RegionBottom,
+                                          new MultiRegionControlShownEventArgs(args.SenderExplorerId, CustomExplorerRegionLocation.TableView,
                                                                                MultiRegionControlShownEventArgs.
-                                                                                   MultiRegionControl.SocialBar));
+                                                                                   MultiRegionControl.OutlookSearch));
         }
     }
 }

@@ -211,7 +211,7 @@ namespace EltaRel.Components.Indexing
             var indexingProgress = IndexingDBHandler.GetIndexingProgress();
             // If indexing is still in progress, nothing is done here. Otherwise a schedule restart
             // is raised so the removed store is filtered out.
-            if (indexingProgress.Status != IndexingProgressStatus.InProgress)
+            if (indexingProgress.Status != IndexingProgressStatus.Indexing)
             {
                 OutlookContext.Context.Invoke(this, new RestartIndexEventArgs(false, null));
             }
@@ -294,7 +294,7 @@ namespace EltaRel.Components.Indexing
                     {
                         if (_process == null || _process.HasExited)
                         {
-                            StartIndexingSubProcess(IndexingStartType.Start);
+                            StartIndexingSubProcess(IndexingStartType.Normal);
                         }
                     }
                 }
@@ -364,15 +364,15 @@ namespace EltaRel.Components.Indexing
                     if (args.DeleteExistingIndexData)
                     {
                         startType = args.PstScope == null
-                            ? IndexingStartType.LoadAll
-                            : IndexingStartType.RecoverRetrieve;
+                            ? IndexingStartType.DeleteExistingIndexData
+                            : IndexingStartType.DeleteExistingIndexDataSpecific;
                     }
-                    else startType = IndexingStartType.Schedule;
+                    else startType = IndexingStartType.Restart;
 
                     // In order to avoid deleting the locked files by the new process,
                     // disable the pooling (close connections on IndexingDbQueryHelper disconnect)
                     // WAARNING : The pooling must be enabled on the subprocess start method!!!
-                    if (startType == IndexingStartType.LoadAll || startType == IndexingStartType.RecoverRetrieve)
+                    if (startType == IndexingStartType.DeleteExistingIndexData || startType == IndexingStartType.DeleteExistingIndexDataSpecific)
                     {
                         // Pooled connections would keep the database files locked, so they must be
                         // released before the new process deletes them.

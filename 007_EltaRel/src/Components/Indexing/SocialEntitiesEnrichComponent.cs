@@ -51,7 +51,7 @@ namespace EltaRel.Components.Indexing
                 foreach (var store in OutlookContext.Context.OutlookCache.StoresData)
                 {
                     // Get All Email items For each Store
-                    var metadataList = IndexingDbQueryHelper.Query("*", store.StoreId, IndexItemType.Email, -1, 0);
+                    var metadataList = IndexingDbQueryHelper.Query("*", store.StoreId, IndexItemType.Mail, -1, 0);
 
                     // Enreach All Items in current Store
                     foreach (var metadata in metadataList)

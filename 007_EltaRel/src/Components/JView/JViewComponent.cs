@@ -19,7 +19,6 @@ using SolvaTra.Outlook.Common.Providers;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Providers.Producteev;
 using EltaRel.Components.JView.Items;
-using EltaRel.Components.Social;
 using EltaRel.UI.JView;
 
 namespace EltaRel.Components.JView
@@ -66,9 +65,9 @@ namespace EltaRel.Components.JView
         public override void Initialize()
         {
             OutlookContext.Context.CustomRegionsManager.AddCustomRegion<JViewRegion>
-                (CustomExplorerRegionLocation.BelowReadingPane, false);
+                (CustomExplorerRegionLocation.ReadingPane, false);
             OutlookContext.Context.CustomRegionsManager.AddCustomRegion<JViewInspectorRegion>
-                (CustomInspectorRegionLocation.WebReadingPane, OnInjectInspectorRegionChecker);
+                (CustomInspectorRegionLocation.InspectorContent, OnInjectInspectorRegionChecker);
 
             OutlookContext.Context.OutlookEvents.ExplorerInlineResponse += OnExplorerInlineResponse;
             OutlookContext.Context.GetEventHolder<ItemSelectedEventArgs>().Event += OnExplorerSelectionChanged;

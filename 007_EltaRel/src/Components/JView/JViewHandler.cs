@@ -249,7 +249,7 @@ namespace EltaRel.Components.JView
                     {
                         var displayName = userData.DisplayName;
                         var contact = new Contact(userData.Email, displayName);
-                        var resolveParticipants = OutlookContext.Context.GetExplorerContext(_jViewRegion.WindowHandle).SocialBarState == SocialBarState.Docked;
+                        var resolveParticipants = OutlookContext.Context.GetExplorerContext(_jViewRegion.WindowHandle).SocialBarState == SocialBarState.Full;
                         OutlookContext.Context.Invoke(null, new ContactSelectedEventArgs(contact.DisplayName, contact.Email, _participantsHandler.Participants, resolveParticipants, _jViewRegion.WindowHandle));
                         odc.Successful = true;
                     }
@@ -695,7 +695,7 @@ namespace EltaRel.Components.JView
         {
             // Previews are not shown while the notification-mail browser setting is on. Turning
             // that setting on also clears any item already shown.
-            if (_jViewRegion.WindowHandle == args.SenderExplorerId && !ConfigManager.IsSettingTrue(SettingName.DisableNotificationMailBrowser))
+            if (_jViewRegion.WindowHandle == args.SenderExplorerId && !ConfigManager.IsSettingTrue(SettingName.DisableNotificationMailsBrowser))
             {
                 try
                 {

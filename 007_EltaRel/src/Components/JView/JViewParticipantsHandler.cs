@@ -175,7 +175,7 @@ namespace EltaRel.Components.JView
 
                 // The event asks to show the social bar only when it is already open, so a closed
                 // bar stays closed.
-                bool showSocialBar = outlookContext.SocialBarState == SolvaTra.Outlook.Common.Entities.SocialBarState.Open;
+                bool showSocialBar = outlookContext.SocialBarState == SolvaTra.Outlook.Common.Entities.SocialBarState.Full;
                 // The event is raised asynchronously with this handler as sender, which the
                 // interceptor uses to skip it.
                 OutlookContext.Context.InvokeAsync(this,

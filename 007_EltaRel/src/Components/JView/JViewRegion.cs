@@ -84,8 +84,8 @@ namespace EltaRel.Components.JView
         /// </summary>
         public bool SupportSocial
         {
-            // Social support is off when the explorer shows the social bar inline.
-            get { return OutlookContext.Context.GetExplorerContext(WindowHandle).SocialBarState != SocialBarState.Inline; }
+            // Social support is off when the explorer has the social bar disabled.
+            get { return OutlookContext.Context.GetExplorerContext(WindowHandle).SocialBarState != SocialBarState.Disabled; }
         }
 
         /// <see cref="IJViewRegion.ShowJViewRegion"/>

@@ -14,7 +14,6 @@ using SolvaTra.Providers.Minevio;
 using SolvaTra.Providers.Producteev;
 using EltaRel.Components.JView.JsonWrap;
 using EltaRel.Components.Post;
-using EltaRel.Components.Social;
 using EltaRel.UI.Producteev;
 using CommonExtensions = SolvaTra.Common.Utilities.CommonExtensions;
 
@@ -203,7 +202,7 @@ namespace EltaRel.Components.JView
             if (provider.CheckProvider(false))
             {
                 // Open reply / comment on discussion
-                var args = new OpenDiscussionEventArgs(DiscussionType.Reply, subject, argItems);
+                var args = new OpenDiscussionEventArgs(DiscussionType.ReplyFromPreview, subject, argItems);
                 SolvaTraContext.Context.InvokeAsync(typeof(ReplyFromJViewHelper), args);
             }
         }

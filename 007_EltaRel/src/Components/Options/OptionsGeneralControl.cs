@@ -92,7 +92,7 @@ namespace EltaRel.Components.Options
                 }
             }
 
-            if (ConfigManager.IsSettingTrue(MachineSetting.DisableSuperSearch, false))
+            if (ConfigManager.IsSettingTrue(MachineSetting.DisableMinevioSuperSearch, false))
             {
                 _indexingGroup.Visible = false;
                 //move to the top

@@ -151,7 +151,7 @@ namespace EltaRel.Components.Post
             }
 
             string discussionTypeString = UserPropertiesHelper.GetUserPropertyValue(_postItem, PostPropertyNames.DiscussionType);
-            _discussionType = DiscussionType.Discussion;
+            _discussionType = DiscussionType.Private;
             if (!discussionTypeString.IsNullOrEmpty())
             {
                 // Enum.Parse throws on an unknown name rather than returning a non-enum, so the
@@ -235,23 +235,24 @@ namespace EltaRel.Components.Post
         }
 
         /// <summary>
-        /// Discussion and announcement are private and question is public. The boolean flag is true
+        /// Private, converted and announcement discussions are private, a public one is public. The flag is true
         /// only for announcement. An unknown type throws.
         /// </summary>
         private void InitCurrentPanelByType(DiscussionType discussionType)
         {
             switch (discussionType)
             {
-                case DiscussionType.Discussion:
+                case DiscussionType.ConvertEmail:
+                case DiscussionType.Private:
                     _currentPanel = new PostDiscussionControl(_postItem, false, DiscussionVisibilityTypes.Private);
                     break;
-                case DiscussionType.Question:
+                case DiscussionType.Public:
                     _currentPanel = new PostDiscussionControl(_postItem, false, DiscussionVisibilityTypes.Public);
                     break;
                 case DiscussionType.Announcement:
                     _currentPanel = new PostDiscussionControl(_postItem, true, DiscussionVisibilityTypes.Private);
                     break;
-                case DiscussionType.Reply:
+                case DiscussionType.ReplyFromPreview:
                     _currentPanel = new ItemReplyPanel();
                     break;
                 default:
@@ -323,7 +324,7 @@ namespace EltaRel.Components.Post
 
             if (e.Shortcut == _ctrlNShortcut)
             {
-                SolvaTraContext.Context.Invoke(this, new OpenDiscussionEventArgs(_discussionType == DiscussionType.Question ? DiscussionType.Question : DiscussionType.Discussion, string.Empty, null));
+                SolvaTraContext.Context.Invoke(this, new OpenDiscussionEventArgs(_discussionType == DiscussionType.Public ? DiscussionType.Public : DiscussionType.Private, string.Empty, null));
                 e.Cancel = true;
                 return;
             }

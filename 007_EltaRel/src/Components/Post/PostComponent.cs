@@ -25,14 +25,13 @@ using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions.Entities;
 using SolvaTra.Outlook.Common.Entities;
 using SolvaTra.Outlook.Common.Events;
-using SolvaTra.Outlook.Common.Interfaces;
+using SolvaTra.Outlook.Common.Interop;
 using SolvaTra.Outlook.Common.Mapi;
 using SolvaTra.Outlook.Common.Strings;
 using EltaRel.Components.Automation;
 using EltaRel.Components.Post.Testing;
 using EltaRel.Properties;
 using EltaRel.UI;
-using EltaRel.UI.Posting;
 using SolvaTra.Providers.Minevio;
 using SolvatraRedLib;
 using IMAPIFolder = SolvaTra.Outlook.Common.Interop.IMAPIFolder;
@@ -94,7 +93,7 @@ namespace EltaRel.Components.Post
         {
             // The discussion region is attached only to inspectors for which InjectRegionCheck
             // returns true, that is, post items whose billing information starts with MinevioPost.
-            OutlookContext.Context.CustomRegionsManager.AddCustomRegion<DiscussionInspectorRegion>(CustomInspectorRegionLocation.BelowRightPreview, InjectRegionCheck);
+            OutlookContext.Context.CustomRegionsManager.AddCustomRegion<DiscussionInspectorRegion>(CustomInspectorRegionLocation.NewMessageInspectorTop, InjectRegionCheck);
             // Version 11 gets command bars only. Version 12 gets explorer command bars plus
             // inspector ribbons. Any other version gets ribbons everywhere.
             switch (SolvaTraContext.Context.OfficeVersion)
@@ -456,7 +455,7 @@ namespace EltaRel.Components.Post
         {
             if (args.Property == RibbonPropertiesCallback.Enabled)
             {
-                var explorerContext = args.Control.GetExplorerContext();
+                var explorerContext = OutlookHelper.GetExplorerContext(args.Control);
                 return OutlookHelper.IsMailItem(explorerContext.CurrentItemMessageClass);
             }
 
@@ -492,7 +491,7 @@ namespace EltaRel.Components.Post
 
         private static object OnExplorerGetCallback(RibbonCallbackArgs args)
         {
-            var billingInfo = args.Control.GetExplorerContext().CurrentPostItemBillingInfo;
+            var billingInfo = OutlookHelper.GetExplorerContext(args.Control).CurrentPostItemBillingInfo;
             // Built-in groups are shown unless the current item is a post created by this
             // component.
             return billingInfo.IsNullOrEmpty() || !billingInfo.StartsWith(PostComponent.MinevioPostBillingInfo);
@@ -500,7 +499,7 @@ namespace EltaRel.Components.Post
 
         private static object OnInspectorGetCallback(RibbonCallbackArgs args)
         {
-            var inspectorContext = args.Control.GetInspectorContext();
+            var inspectorContext = OutlookHelper.GetInspectorContext(args.Control);
             // The result is cached on the inspector context. After the first call no COM objects
             // are touched for that inspector.
             if (inspectorContext.IsMinevioPostItem != null) return !inspectorContext.IsMinevioPostItem.Value;
@@ -764,7 +763,7 @@ namespace EltaRel.Components.Post
         {
             // Replies skip the default provider check. Every other type needs a provider before an
             // item is created.
-            if (type != DiscussionType.Reply && !ConnectivityHelper.CheckDefaultProvider())
+            if (type != DiscussionType.ReplyFromPreview && !ConnectivityHelper.CheckDefaultProvider())
             {
                 _log.Info("No provider available. Can't open new discussion");
                 return;
@@ -898,7 +897,7 @@ namespace EltaRel.Components.Post
         {
             switch (discussionType)
             {
-                case DiscussionType.Convert:
+                case DiscussionType.ConvertEmail:
                     return OStrings.O_Post_ConvertDiscussion_New_Title;
                 default:
                     return OStrings.O_Post_PublicDiscussion_New_Title;
@@ -952,7 +951,7 @@ namespace EltaRel.Components.Post
                     {
                         if (rdoMail.HasComObject)
                         {
-                            var sourceMailFromProp = (string)rdoMail.ComObject.Fields[OutlookHelper.GetSchema(MAPIPropertyTag.PR_TRANSPORT_MESSAGE_HEADERS)];
+                            var sourceMailFromProp = (string)rdoMail.ComObject.Fields[OutlookHelper.GetSchema(MAPIPropertyTag.TRANSPORT_MESSAGE_HEADERS_W)];
 
                             var sender = OutlookHelper.AddressDataExtractor.ExtractSender(rdoMail.ComObject, sourceMailFromProp);
                             UserPropertiesHelper.SetUserPropertyValue(newPostItem, PostPropertyNames.Sender, PostUtils.ToXml(sender));
@@ -967,9 +966,9 @@ namespace EltaRel.Components.Post
 
                     UserPropertiesHelper.SetUserPropertyValue(newPostItem, PostPropertyNames.ConvertedMailGuid, guid);
                     UserPropertiesHelper.SetUserPropertyValue(newPostItem, PostPropertyNames.ConvertedMailEntryId, entryId);
-                    UserPropertiesHelper.SetUserPropertyValue(newPostItem, PostPropertyNames.DiscussionType, DiscussionType.Convert.ToString());
+                    UserPropertiesHelper.SetUserPropertyValue(newPostItem, PostPropertyNames.DiscussionType, DiscussionType.ConvertEmail.ToString());
 
-                    var messageId = MapiHelper.GetProperty(mailItem, (int)MAPIPropertyTag.PR_INTERNET_MESSAGE_ID);
+                    var messageId = MapiHelper.GetProperty(mailItem, (int)MAPIPropertyTag.INTERNET_MESSAGE_ID_W);
                     if (messageId != null)
                     {
                         UserPropertiesHelper.SetUserPropertyValue(newPostItem, PostPropertyNames.MessageId, messageId.ToString());
@@ -1034,7 +1033,7 @@ namespace EltaRel.Components.Post
 
                                     // determining attachments mime type
                                     var attachMime = MapiHelper.MapiUtils.HrGetOneProp(attachment.ComObject.MAPIOBJECT,
-                                                                                       (int)MAPIPropertyTag.PR_ATTACH_MIME_TAG);
+                                                                                       (int)MAPIPropertyTag.ATTACH_MIME_TAG_W);
 
                                     fileName = attachment.ComObject.FileName;
                                     // If the attachment carries no MIME tag, the content type is
@@ -1240,9 +1239,9 @@ namespace EltaRel.Components.Post
                         RDOItems items = folder.HiddenItems;
                         using (ComReleaser.Create(items))
                         {
-                            // This finds hidden items in Drafts whose form message class is
+                            // This finds hidden items in Drafts whose message class is
                             // IPM.Post.MinevioPost and deletes them one by one with FindNext.
-                            RDOMail item = items.Find(String.Format(@"""{0}"" = 'IPM.Post.MinevioPost'", OutlookHelper.GetSchema(MAPIPropertyTag.PR_FORM_MESSAGE_CLASS)));
+                            RDOMail item = items.Find(String.Format(@"""{0}"" = 'IPM.Post.MinevioPost'", OutlookHelper.GetSchema(MAPIPropertyTag.MESSAGE_CLASS_W)));
                             try
                             {
                                 while (item != null)

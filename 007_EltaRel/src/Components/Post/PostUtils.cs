@@ -187,7 +187,7 @@ namespace EltaRel.Components.Post
 
         /// <summary>
         /// Builds the server-side properties from the user properties stored on the post. A Reply
-        /// gets ReplyItemProperties. An Import gets ConvertedDiscussionProperties, which also
+        /// gets ReplyItemProperties. A converted mail gets ConvertedDiscussionProperties, which also
         /// carries create settings, while anything else is a plain create. Every non-reply path
         /// sets question, visibility, place or private recipient data.
         /// </summary>
@@ -197,7 +197,7 @@ namespace EltaRel.Components.Post
             BaseItemProperties itemProperties;
 
             string serviceProviderId = MapiHelper.GetUserPropertyValue(item, PostPropertyNames.ServiceProviderId.ToString());
-            if(mailType == DiscussionType.Reply.ToString())
+            if(mailType == DiscussionType.ReplyFromPreview.ToString())
             {
                 itemProperties = new ReplyItemProperties();
                 itemProperties.ServiceProviderId = serviceProviderId;
@@ -209,7 +209,7 @@ namespace EltaRel.Components.Post
             }
             else
             {
-                if (mailType == DiscussionType.Import.ToString())
+                if (mailType == DiscussionType.ConvertEmail.ToString())
                 {
                     itemProperties = new ConvertedDiscussionProperties();
                     itemProperties.ServiceProviderId = serviceProviderId;
@@ -284,10 +284,10 @@ namespace EltaRel.Components.Post
             itemProperties.Subject = item.Subject;
             var body = item.HTMLBody;
             var attachments = GetAttachments(item, ref body);
-            // Outside the Import case, the post's own attachments are the discussion attachments.
-            // For Import they belong to the comment, because the cached ones were already assigned
+            // Outside the converted-mail case, the post's own attachments are the discussion attachments.
+            // For a converted mail they belong to the comment, because the cached ones were already assigned
             // above.
-            if (mailType != DiscussionType.Import.ToString())
+            if (mailType != DiscussionType.ConvertEmail.ToString())
                 itemProperties.Attachments = attachments.ToArray();
             else
                 ((ConvertedDiscussionProperties)itemProperties).CommentAttachments = attachments.ToArray();

@@ -15,7 +15,6 @@ using SolvaTra.Providers.Producteev;
 using EltaRel.Components.JView;
 using EltaRel.Components.JView.Items;
 using EltaRel.Components.JView.JsonWrap;
-using EltaRel.Components.providers;
 using EltaRel.Properties;
 using EltaRel.UI.JView;
 

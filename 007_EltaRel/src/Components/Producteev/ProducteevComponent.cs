@@ -84,9 +84,9 @@ namespace EltaRel.Components.Producteev
             // Regions are registered before any bars are generated; the calendar view region is
             // not added here but on first use, in InitCalendarViewRegion.
             OutlookContext.Context.CustomRegionsManager.AddCustomRegion<ProducteevViewRegion>(
-				CustomExplorerRegionLocation.OutlookEmailUnderPaneEx, true);
+				CustomExplorerRegionLocation.TableView, true);
             OutlookContext.Context.CustomRegionsManager.AddCustomRegion<ProducteevAppointmentInspectorRegion>(
-                CustomInspectorRegionLocation.AppointmentAfterItemEx, OnInjectInspectorRegionChecker);
+                CustomInspectorRegionLocation.NewMessageInspectorEditorHeader, OnInjectInspectorRegionChecker);
             
             GenerateBars();
             GenerateContextMenu();
@@ -373,12 +373,12 @@ namespace EltaRel.Components.Producteev
             OutlookContext.Context.BarsManager.AddCommandBarButton(
                 OutlookContext.Context.BarsManager.CreateMenuCommandBarTag, "ProducteevCreateTaskTag",
                 OStrings.O_Producteev_CreateTask_BarButton, OStrings.O_Producteev_CreateTask_BarToolTip, OpenCreateTask,
-                image: CachedResources.Bars_ProducteevTask, beginGroup: false);
+                icon: CachedResources.Bars_ProducteevTask, beginGroup: false);
             
             OutlookContext.Context.BarsManager.AddCommandBarButton(
                 OutlookContext.Context.BarsManager.CreateMenuCommandBarTag, "ProducteevConvertToTaskTag",
                 OStrings.Producteev_ConvertToTask_Caption, OStrings.Producteev_ConvertToTask_Caption, 
-                (args) => OnConvertToTask(), image: CachedResources.Bars_ProducteevConvert, beginGroup: false);
+                (args) => OnConvertToTask(), icon: CachedResources.Bars_ProducteevConvert, beginGroup: false);
         }
         #region Command Bars
 
@@ -499,7 +499,7 @@ namespace EltaRel.Components.Producteev
             // use.
             if (!ConfigManager.IsSettingTrue(MachineSetting.ProducteevShowTourOnFirstRun))
             {
-                ProducteevTour.ShowTour(producteevCheck: false);
+                ProducteevTour.ShowTour(showAnyway: false);
             }
         }
 
@@ -808,7 +808,7 @@ namespace EltaRel.Components.Producteev
                     _log.Info("Init producteev calendar view on first show...");
                     // Add producteev calendar view region.
                     OutlookContext.Context.CustomRegionsManager.AddCustomRegion<ProducteevCalendarViewRegion>(
-                        CustomExplorerRegionLocation.OutlookCalendarUnderPaneEx, true);
+                        CustomExplorerRegionLocation.TableView, true);
                     // Set only after the add succeeded, so a failed add is tried again on the next
                     // open.
                     _calendarViewInit = true;
@@ -901,7 +901,7 @@ namespace EltaRel.Components.Producteev
         private static bool OnInjectInspectorRegionChecker(IInspector inspector, object item)
         {
             // Inject inspector region for producteev appointments
-            if (!ConfigManager.IsSettingTrue(SettingName.DisableProducteevIntegration))
+            if (!ConfigManager.IsSettingTrue(MachineSetting.DisableProducteevIntegration))
             {
                 // An inspector region is injected only when the item's notification data and entry
                 // id resolve to a task service item.

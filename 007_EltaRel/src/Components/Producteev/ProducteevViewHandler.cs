@@ -18,7 +18,6 @@ using SolvaTra.Common.Objects;
 using SolvaTra.Outlook.Common.Interfaces;
 using SolvaTra.Common.Exceptions;
 using SolvaTra.Outlook.Common.CustomRegions.Entities;
-using EltaRel.UI.Providers.Producteev.ProducteevObjectsTree.ProducteevProjectsTree;
 using EltaRel.UI.Producteev;
 using EltaRel.UI.Producteev.View;
 using SolvaTra.Common.Objects.Producteev;
@@ -401,7 +400,7 @@ namespace EltaRel.Components.Producteev
                 LoadTasks();
                 // Announcing the top region makes other top-region controls in the window close
                 // themselves, as OnMultiRegionControlShownEvent does here.
-                OutlookContext.Context.InvokeAsync(this, new MultiRegionControlShownEventArgs(_region.WindowHandle, CustomExplorerRegionLocation.Top, MultiRegionControlShownEventArgs.MultiRegionControl.ProducteevView));
+                OutlookContext.Context.InvokeAsync(this, new MultiRegionControlShownEventArgs(_region.WindowHandle, CustomExplorerRegionLocation.TableView, MultiRegionControlShownEventArgs.MultiRegionControl.ProducteevView));
             }
         }
 
@@ -615,7 +614,7 @@ namespace EltaRel.Components.Producteev
                     CloseProducteevView();
                 }
             }
-            else if (_region.ViewOn && args.SenderExplorerId == _region.WindowHandle && args.FolderIdentity != OutlookFolderIdentity.AppFolder)
+            else if (_region.ViewOn && args.SenderExplorerId == _region.WindowHandle && args.FolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder)
             {
                 _log.InfoFormat("Folder switch to non app folder, close producteev view... [{0}]", args.FolderEntryId);
                 CloseProducteevView();
@@ -624,7 +623,7 @@ namespace EltaRel.Components.Producteev
 
         private void OnMultiRegionControlShownEvent(object sender, MultiRegionControlShownEventArgs args)
         {
-            if (_region.Visible && args.SenderExplorerId == _region.WindowHandle && args.Location == CustomExplorerRegionLocation.Top && args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.ProducteevView)
+            if (_region.Visible && args.SenderExplorerId == _region.WindowHandle && args.Location == CustomExplorerRegionLocation.TableView && args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.ProducteevView)
             {
                 _log.InfoFormat("Another region control opened, close producteev view... [{0}]", args.Control);
                 // The folder grid view doesn't provide its own folder, so in that case the panel

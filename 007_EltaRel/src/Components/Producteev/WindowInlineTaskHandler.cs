@@ -666,8 +666,8 @@ namespace EltaRel.Components.Producteev
         {
             var inspector = _outlookWindow as IInspector;
             return inspector != null
-                       ? PostWordEditorUtils.GetInspectorCaretLocationWordEditor(inspector)
-                       : PostWordEditorUtils.GetExplorerInlineResponseCaretLocationWordEditor(_outlookWindow as IExplorer);
+                       ? PostWordEditorUtils.GetInspectorCaretLocationWordEditor(inspector, 0, 0)
+                       : PostWordEditorUtils.GetExplorerInlineResponseCaretLocationWordEditor(_outlookWindow as IExplorer, 0, 0);
         }
 
         #endregion

@@ -328,7 +328,7 @@ namespace EltaRel.Components.Search
             {
                 case IndexItemType.Contact:
                     return FeedConverter.GetContactFeedItems(results, eventArgs);
-                case IndexItemType.MailItem:
+                case IndexItemType.Mail:
                     return FeedConverter.GetMailFeedItems(results);
                 case IndexItemType.Attachment:
                     return FeedConverter.GetAttachmentFeedItems(results);
@@ -348,7 +348,7 @@ namespace EltaRel.Components.Search
                 case SocialDataTypes.MailContact:
                     return IndexItemType.Contact;
                 case SocialDataTypes.Mail:
-                    return IndexItemType.MailItem;
+                    return IndexItemType.Mail;
                 case SocialDataTypes.Attachment:
                     return IndexItemType.Attachment;
                 case SocialDataTypes.Appointment:

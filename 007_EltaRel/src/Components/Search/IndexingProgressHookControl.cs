@@ -57,7 +57,7 @@ namespace EltaRel.Components.Search
         {
             // Nothing is drawn once indexing completes or before the first poll.
             if (!e.ClipRectangle.IsEmpty && _indexingProgress != null &&
-                _indexingProgress.Status != IndexingProgressStatus.Completed)
+                _indexingProgress.Status != IndexingProgressStatus.Finished)
             {
                 // IndexingRatio is taken as a 0..1 fraction of the width, so 0.5 on a 400 px
                 // control fills 200 px.
@@ -100,18 +100,18 @@ namespace EltaRel.Components.Search
                 // A locally set Restarting state survives polls until the database reports a
                 // different Guid. This keeps showing "restarting" until the new run replaces the
                 // old one.
-                if (_indexingProgress == null || _indexingProgress.Status != IndexingProgressStatus.Restarting ||
+                if (_indexingProgress == null || _indexingProgress.Status != IndexingProgressStatus.Restart ||
                     _indexingProgress.Guid != indexingProgress.Guid) _indexingProgress = indexingProgress;
 
                 switch (_indexingProgress.Status)
                 {
-                    case IndexingProgressStatus.Restarting:
+                    case IndexingProgressStatus.Restart:
                         _updateIndexingProgressTimer.Interval = 1000;
                         _toolTip.InitialDelay = 200;
                         _littleString = OStrings.O_SuperSearch_Bar_Indexing_Status_Restarting;
                         _toolTip.SetToolTip(_toolTipTargetControl, OStrings.O_SuperSearch_Bar_Indexing_ToolTip_Status_Restarting);
                         break;
-                    case IndexingProgressStatus.Starting:
+                    case IndexingProgressStatus.CollectingData:
                         _updateIndexingProgressTimer.Interval = 1000;
                         _toolTip.InitialDelay = 200;
                         _littleString = OStrings.O_SuperSearch_Bar_Indexing_Status_CollectingData;
@@ -161,7 +161,7 @@ namespace EltaRel.Components.Search
                         _littleString = _indexingProgress.IndexingPercentage + "%";
                         _toolTip.SetToolTip(_toolTipTargetControl, toolTip);
                         break;
-                    case IndexingProgressStatus.Completed:
+                    case IndexingProgressStatus.Finished:
                         // Polling stops once indexing completes. OnRestartIndexEvent restarts the
                         // timer.
                         _updateIndexingProgressTimer.Stop();
@@ -192,7 +192,7 @@ namespace EltaRel.Components.Search
             // The extra strip height is 9 px in one draw style and 12 px in the other, added only
             // while progress is shown.
             int newHeight = (_indexingProgress == null ||
-                             _indexingProgress.Status == IndexingProgressStatus.Completed)
+                             _indexingProgress.Status == IndexingProgressStatus.Finished)
                                 ? _baseHeight
                                 : _baseHeight + (_drawStyle ? 9 : 12);
 
@@ -210,7 +210,7 @@ namespace EltaRel.Components.Search
         private void OnRestartIndexEvent(object sender, RestartIndexEventArgs e)
         {
             string guidString = _indexingProgress.Guid;
-            _indexingProgress = new IndexingProgress(IndexingProgressStatus.Restarting);
+            _indexingProgress = new IndexingProgress(IndexingProgressStatus.Restart);
             _indexingProgress.Guid = guidString;
             _updateIndexingProgressTimer.Start();
         }

@@ -65,7 +65,7 @@ namespace EltaRel.Components.Search
             if (!SolvaTraContext.Is2003())
             {
                 OutlookContext.Context.CustomRegionsManager.AddCustomRegion<SearchToggleRegion>(
-                    CustomExplorerRegionLocation.MoreSocialRegion,
+                    CustomExplorerRegionLocation.TopTableView,
                     false);
             }
 
@@ -128,21 +128,21 @@ namespace EltaRel.Components.Search
             _initialized = true;
 
             OutlookContext.Context.CustomRegionsManager.AddCustomRegion<SearchResultsRegion>(
-                CustomExplorerRegionLocation.SearchResultsRegion,
+                CustomExplorerRegionLocation.TableView,
                 true);
 
             if (SolvaTraContext.Is2003())
             {
                 _log.Debug("Init 2003 forms...");
                 OutlookContext.Context.CustomRegionsManager.AddCustomRegion<SearchBar2003Region>(
-                    CustomExplorerRegionLocation.MoreSocialRegion,
+                    CustomExplorerRegionLocation.TopTableView,
                     false);
             }
             else
             {
                 _log.DebugFormat("Init 2007 forms...");
                 OutlookContext.Context.CustomRegionsManager.AddCustomRegion<SearchBar2007Region>(
-                    CustomExplorerRegionLocation.LeftMailFolders,
+                    CustomExplorerRegionLocation.SearchBar,
                     false);
             }
 
@@ -218,8 +218,8 @@ namespace EltaRel.Components.Search
                         this,
                         new MultiRegionControlShownEventArgs(
                             e.SenderExplorerId,
-                            CustomExplorerRegionLocation.SearchResultsRegion,
-                            MultiRegionControlShownEventArgs.MultiRegionControl.None));
+                            CustomExplorerRegionLocation.TableView,
+                            MultiRegionControlShownEventArgs.MultiRegionControl.SearchResults));
                 }
             }
         }
@@ -252,8 +252,8 @@ namespace EltaRel.Components.Search
             // that search. It switches back to the last folder only when the control is
             // GroupOrUserItemSelected.
             if (_previewHandlers.ContainsKey(args.SenderExplorerId) && args.Location ==
-                CustomExplorerRegionLocation.SearchResultsRegion &&
-                args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.None)
+                CustomExplorerRegionLocation.TableView &&
+                args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.SearchResults)
             {
                 _log.InfoFormat("Another region control opened, close super-search results view... [{0}]", args.Control);
                 OutlookContext.Context.Invoke(
@@ -365,7 +365,7 @@ namespace EltaRel.Components.Search
                 OutlookContext.Context.Invoke(this, new ItemSelectedEventArgs(e.SenderExplorerId));
                 var markAsCurrentContact =
                     OutlookContext.Context.GetExplorerContext(e.SenderExplorerId).SocialBarState ==
-                    SocialBarState.Conversation;
+                    SocialBarState.Full;
 
                 OutlookContext.Context.Invoke(
                     sender,

@@ -51,7 +51,7 @@ namespace EltaRel.Components.SocialBar
 
                     this.SuspendLayout();
                     // The initial view flag follows the explorer's current bar state.
-                    _viewOn = OutlookContext.Context.GetExplorerContext(this.WindowHandle).SocialBarState == SocialBarState.FullView;
+                    _viewOn = OutlookContext.Context.GetExplorerContext(this.WindowHandle).SocialBarState == SocialBarState.Full;
                     OutlookContext.Context.GetEventHolder<ShowHideSocialFormEventArgs>().Event += this.OnShowHideEvent;
                     new FullSocialBarControl(this);
 
@@ -100,11 +100,11 @@ namespace EltaRel.Components.SocialBar
         {
             var ec = OutlookContext.Context.GetExplorerContext(this.WindowHandle);
 
-            // All conditions must hold. For example, FullView state in a Search folder still hides
+            // All conditions must hold. For example, Full state in a Search folder still hides
             // the bar.
             return _loaded && _viewOn
                 && _shouldShow 
-                && ec.SocialBarState == SocialBarState.FullView 
+                && ec.SocialBarState == SocialBarState.Full 
                 && ec.CurrentFolderIdentity != OutlookFolderIdentity.Search;
         }
 
@@ -112,7 +112,7 @@ namespace EltaRel.Components.SocialBar
         {
             // Public folders hide the full bar. The value returned is this folder rule, not the
             // final visibility.
-            _shouldShow = folder != OutlookFolderIdentity.PublicFolder;
+            _shouldShow = folder != OutlookFolderIdentity.PublicFoldersAllPublicFolders;
 
             Visible = GetVisibleValue();
             return _shouldShow;

@@ -79,9 +79,9 @@ namespace EltaRel.Components.SocialBar
         private static void OnSearchOutlookFeedsEvent(object sender, SearchOutlookFeedsEventArgs args)
         {
             var expCtx = OutlookContext.Context.GetExplorerContext(args.SenderExplorerId);
-            // Feeds are gathered only while the explorer shows the community mini bar; in any
+            // Feeds are gathered only while the explorer shows the full social bar; in any
             // other state the request is dropped.
-            if (expCtx.SocialBarState == SocialBarState.CommunityMiniBar)
+            if (expCtx.SocialBarState == SocialBarState.Full)
             {
                 var curContact = expCtx.CurrentContact;
                 if (curContact != null)
@@ -100,7 +100,7 @@ namespace EltaRel.Components.SocialBar
                                                              // appointments, in that order. An empty list is
                                                              // still sent, which clears the panel.
                                                              var feeds = new List<SearchResultItem>();
-                                                             CollectFeedsForContact(curContact.DisplayName, IndexItemType.Message, feeds);
+                                                             CollectFeedsForContact(curContact.DisplayName, IndexItemType.Mail, feeds);
                                                              CollectFeedsForContact(curContact.DisplayName, IndexItemType.Attachment, feeds);
                                                              CollectFeedsForContact(curContact.DisplayName, IndexItemType.Appointment, feeds);
                                                              if (expCtx.CurrentContact == curContact)
@@ -127,10 +127,10 @@ namespace EltaRel.Components.SocialBar
                 IEnumerable<SearchResultItem> collected = null;
                 switch (type)
                 {
-                    case IndexItemType.Message:
+                    case IndexItemType.Mail:
                         // The index query can return other types, so each case filters again by
                         // type before converting.
-                        collected = FeedConverter.GetMailFeedItems(indexingMetadatas.Where(im => im.Type == IndexItemType.Message));
+                        collected = FeedConverter.GetMailFeedItems(indexingMetadatas.Where(im => im.Type == IndexItemType.Mail));
                         break;
                     case IndexItemType.Attachment:
                         collected = indexingMetadatas.Where(im => im.Type == IndexItemType.Attachment).Select(FeedConverter.GetAttachmentFeedItem);

@@ -60,10 +60,10 @@ namespace EltaRel.Components.SocialBar
                                                                                                               OutlookFolderIdentity.Notes,
                                                                                                               OutlookFolderIdentity.ToDo,
                                                                                                               OutlookFolderIdentity.Tasks,
-                                                                                                              OutlookFolderIdentity.RssFeeds,
+                                                                                                              OutlookFolderIdentity.RssSubscriptions,
                                                                                                               OutlookFolderIdentity.ServerFailures,
                                                                                                               OutlookFolderIdentity.SyncIssues,
-                                                                                                              OutlookFolderIdentity.PublicFolders,
+                                                                                                              OutlookFolderIdentity.PublicFoldersAllPublicFolders,
                                                                                                               OutlookFolderIdentity.ConversationHistory
                                                                                                           };
 
@@ -98,7 +98,7 @@ namespace EltaRel.Components.SocialBar
                 {
                     // A failure here is only logged, so the full region, the feeds handler and the
                     // later event hookup still go ahead without the mini region.
-                    OutlookContext.Context.CustomRegionsManager.AddCustomRegion<MiniSocialBarRegion>(CustomExplorerRegionLocation.Top, false);
+                    OutlookContext.Context.CustomRegionsManager.AddCustomRegion<MiniSocialBarRegion>(CustomExplorerRegionLocation.TopReadingPane, false);
                 }
                 catch (System.Exception ex)
                 {
@@ -286,7 +286,7 @@ namespace EltaRel.Components.SocialBar
 
             // The setting stores the integer value of the SocialBarState enum, not the gallery
             // index. The two numberings are separate and need not agree.
-            ConfigManager.SetSetting(SettingName.ExplorerSocialBarState, ((int)context.SocialBarState).ToString());
+            ConfigManager.SetSetting(SettingName.OutlookRightClickSocialBar, ((int)context.SocialBarState).ToString());
 
             // This runs only on the transition out of Disabled. Switching between Mini and Full
             // does not force a selection.
@@ -300,13 +300,13 @@ namespace EltaRel.Components.SocialBar
             // In case we're changing from full to mini - we want to close the full form and vice versa
             if (context.SocialBarState == SocialBarState.Mini)
             {
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm, context.ExplorerHandle));
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialForm, context.ExplorerHandle));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar, context.ExplorerHandle));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialBar, context.ExplorerHandle));
             }
             else
             {
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialForm, context.ExplorerHandle));
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm, context.ExplorerHandle));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialBar, context.ExplorerHandle));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar, context.ExplorerHandle));
             }
         }
 
@@ -323,7 +323,7 @@ namespace EltaRel.Components.SocialBar
                 try
                 {
                     _log.Info("Init full social bar on first show...");
-                    OutlookContext.Context.CustomRegionsManager.AddCustomRegion<FullSocialBarRegion>(CustomExplorerRegionLocation.Bottom, true);
+                    OutlookContext.Context.CustomRegionsManager.AddCustomRegion<FullSocialBarRegion>(CustomExplorerRegionLocation.DockRight, true);
                     _fullInitSuccessful = true;
                 }
                 catch (System.Exception ex)
@@ -348,16 +348,16 @@ namespace EltaRel.Components.SocialBar
                 context.ReadingPaneMiniSocialAutoSwitch = true;
                 context.SocialBarState = SocialBarState.Full;
 
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(false, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialForm, args.SenderExplorerId));
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(true, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm, args.SenderExplorerId));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(false, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialBar, args.SenderExplorerId));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(true, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar, args.SenderExplorerId));
             }
             else if (readingPaneIsVisible && context.ReadingPaneMiniSocialAutoSwitch)
             {
                 context.ReadingPaneMiniSocialAutoSwitch = false;
                 context.SocialBarState = SocialBarState.Mini;
 
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(false, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm, args.SenderExplorerId));
-                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(true, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialForm, args.SenderExplorerId));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(false, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar, args.SenderExplorerId));
+                OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(true, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialBar, args.SenderExplorerId));
             }
         }
 
@@ -387,17 +387,17 @@ namespace EltaRel.Components.SocialBar
                         // Mini becomes Full. Full and Disabled both become Mini.
                         context.SocialBarState = context.SocialBarState == SocialBarState.Mini ? SocialBarState.Full : SocialBarState.Mini;
 
-                        ConfigManager.SetSetting(SettingName.ExplorerSocialBarState, ((int)context.SocialBarState).ToString());
+                        ConfigManager.SetSetting(SettingName.OutlookRightClickSocialBar, ((int)context.SocialBarState).ToString());
 
                         if (context.SocialBarState == SocialBarState.Mini)
                         {
-                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm, args.SenderExplorerId));
-                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialForm, args.SenderExplorerId));
+                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar, args.SenderExplorerId));
+                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialBar, args.SenderExplorerId));
                         }
                         else
                         {
-                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialForm, args.SenderExplorerId));
-                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm, args.SenderExplorerId));
+                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Mini, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.MiniSocialBar, args.SenderExplorerId));
+                            OutlookContext.Context.Invoke(this, new SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs(context.SocialBarState == SocialBarState.Full, SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar, args.SenderExplorerId));
                         }
                     }
                 }
@@ -411,7 +411,7 @@ namespace EltaRel.Components.SocialBar
             // The full region is created lazily, on the first request to show the full form.
             // Folders in _ignoredFolders never trigger it. Because InitFullSocial sets its flag
             // only on success, a failed attempt is retried on the next show request.
-            if (!_fullInitSuccessful && args.FormName == SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialForm && args.Visible)
+            if (!_fullInitSuccessful && args.FormName == SolvaTra.Outlook.Common.Events.ShowHideSocialFormEventArgs.FormsNames.FullSocialBar && args.Visible)
             {
                 ExplorerContext context = OutlookContext.Context.GetExplorerContext(args.SenderExplorerId);
                 if (!_ignoredFolders.Contains(context.CurrentFolderIdentity))

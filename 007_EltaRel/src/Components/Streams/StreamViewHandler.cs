@@ -369,7 +369,7 @@ namespace EltaRel.Components.Streams
                 // Other top-region controls in the same explorer are told that streams is now
                 // showing, so they can close themselves.
                 OutlookContext.Context.InvokeAsync(this, new MultiRegionControlShownEventArgs(_region.WindowHandle,
-                    CustomExplorerRegionLocation.Top, MultiRegionControlShownEventArgs.MultiRegionControl.Streams));
+                    CustomExplorerRegionLocation.TableView, MultiRegionControlShownEventArgs.MultiRegionControl.StreamsView));
             }
         }
 
@@ -585,13 +585,13 @@ namespace EltaRel.Components.Streams
 
         private void OnMultiRegionControlShownEvent(object sender, MultiRegionControlShownEventArgs args)
         {
-            if (_region.Visible && args.SenderExplorerId == _region.WindowHandle && args.Location == CustomExplorerRegionLocation.Top && args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.Streams)
+            if (_region.Visible && args.SenderExplorerId == _region.WindowHandle && args.Location == CustomExplorerRegionLocation.TableView && args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.StreamsView)
             {
                 _log.InfoFormat("Another region control opened, close streams view... [{0}]", args.Control);
 
                 // When Tasks opens, the view still goes back to the last folder. Any other top
                 // control keeps the current folder.
-                if (args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.Tasks)
+                if (args.Control != MultiRegionControlShownEventArgs.MultiRegionControl.ProducteevView)
                 {
                     _switchToLastFolder = false;
                 }

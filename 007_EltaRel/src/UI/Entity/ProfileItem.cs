@@ -77,7 +77,7 @@ namespace EltaRel.UI.Entity
             _displayName.Click += OnDisplayNameClicked;
 
             _reason = new LightLabel(null, RenderUtils.Segoe8, RenderUtils.LightBlackColor, false);
-            _reasonIcon = new LightImage(GalleryImages.Common16Images.Question, false);
+            _reasonIcon = new LightImage(CommonUI.GalleryImages.Common16Images.Question, false);
 
             _editLink = new LightLabel(OStrings.EntityEditor_Edit, RenderUtils.Segoe9, RenderUtils.LightBlueColor, true);
             _editLink.HoverFont = RenderUtils.Segoe9Underline;
@@ -85,7 +85,7 @@ namespace EltaRel.UI.Entity
 
             _searchInfo = new LightLabel(OStrings.EntityEditor_SearchManually, RenderUtils.Segoe9, RenderUtils.BlackColor, false);
             _searchInfo.Visible = false;
-            _searchImage = new LightImage(GalleryImages.Common13Images.SearchGrey, false);
+            _searchImage = new LightImage(CommonUI.GalleryImages.Common13Images.SearchGrey, false);
             _searchImage.Visible = false;
             _searchResults = new ProfilesSearchResults();
             _searchResults.Visible = false;
@@ -409,9 +409,9 @@ namespace EltaRel.UI.Entity
 
             try
             {
-                // The first attempt uses Unknown resolution, which throws
+                // The first attempt uses Fail resolution, which throws
                 // SocialProfileAlreadyLinked when another contact already owns the profile.
-                OutlookContext.Context.SocialManager.LinkProfile(_explorerId, profileId, LinkProfileConflictResolution.Unknown);
+                OutlookContext.Context.SocialManager.LinkProfile(_explorerId, profileId, LinkProfileConflictResolution.Fail);
                 CloseEditingMode();
             }
             catch (SocialProfileAlreadyLinked e)
@@ -427,8 +427,8 @@ namespace EltaRel.UI.Entity
                         // such as cancel, leaves everything unchanged and edit mode open.
                         if (dr == DialogResult.Yes || dr == DialogResult.No)
                         {
-                            OutlookContext.Context.SocialManager.LinkProfile(_explorerId, profileId, dr == DialogResult.Yes ? LinkProfileConflictResolution.Merge :
-                                                                                                                              LinkProfileConflictResolution.Nothing);
+                            OutlookContext.Context.SocialManager.LinkProfile(_explorerId, profileId, dr == DialogResult.Yes ? LinkProfileConflictResolution.MergeEntities :
+                                                                                                                              LinkProfileConflictResolution.ForceLink);
                             CloseEditingMode();
                         }
                     }

@@ -17,7 +17,6 @@ using CommonUI;
 using Formats = SolvaTra.Outlook.Common.Formats;
 using SolvaTra.Common.Config;
 using Priority = SolvaTra.Common.Config.Priority;
-using CommonUI.Assets;
 using Settings = SolvaTra.Outlook.Common.Settings;
 
 namespace EltaRel.UI.Full

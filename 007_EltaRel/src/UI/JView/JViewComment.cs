@@ -8,8 +8,6 @@ using CommonUI.LightUi;
 using CommonUI.Misc;
 using CommonUI.Outcomes;
 using CommonUI.Properties;
-using CommonUI.RenderOptions;
-using CommonUI.Utils;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Objects;
@@ -75,10 +73,10 @@ namespace EltaRel.UI.JView
       _avatarImage.Click += OnAuthorClick;
       AddChildControl(_avatarImage);
 
-      _externalUserImage = new LightImage(GalleryImages.Common16Images.ExternalUser);
+      _externalUserImage = new LightImage(CommonUI.GalleryImages.Common16Images.ExternalUser);
       AddChildControl(_externalUserImage);
 
-      _unreadImage = new LightImage(GalleryImages.JViewImages.UnreadIcon);
+      _unreadImage = new LightImage(CommonUI.GalleryImages.JViewImages.UnreadIcon);
       AddChildControl(_unreadImage);
 
       _authorLabel = new LightLabel(null, RenderUtils.Segoe9, RenderUtils.LinkBlueColor, true) { HoverFont = RenderUtils.Segoe9Underline };
@@ -92,7 +90,7 @@ namespace EltaRel.UI.JView
       _outcomeItemList = new OutcomeItemList();
       AddChildControl(_outcomeItemList);
 
-      _replyImage = new LightImage(GalleryImages.JViewImages.ReplySimple, true);
+      _replyImage = new LightImage(CommonUI.GalleryImages.JViewImages.ReplySimple, true);
       _replyImage.Click += OnReplyClick;
       AddChildControl(_replyImage);
 
@@ -100,7 +98,7 @@ namespace EltaRel.UI.JView
       _replyLabel.Click += OnReplyClick;
       AddChildControl(_replyLabel);
 
-      _likeImage = new LightImage(GalleryImages.JViewImages.LikeSimple, true);
+      _likeImage = new LightImage(CommonUI.GalleryImages.JViewImages.LikeSimple, true);
       _likeImage.Click += OnLikeClick;
       AddChildControl(_likeImage);
 
@@ -116,7 +114,7 @@ namespace EltaRel.UI.JView
       _actionsLabel.Click += OnActionsClick;
       AddChildControl(_actionsLabel);
 
-      _actionsImage = new LightImage(GalleryImages.JViewImages.GearSimple, true);
+      _actionsImage = new LightImage(CommonUI.GalleryImages.JViewImages.GearSimple, true);
       _actionsImage.Click += OnActionsClick;
       AddChildControl(_actionsImage);
 
@@ -132,10 +130,10 @@ namespace EltaRel.UI.JView
       _onBehalfOfLabel.Click += OnOnBehalfOfClick;
       AddChildControl(_onBehalfOfLabel);
 
-      _helpfulAnswerImage = new LightImage(GalleryImages.JViewImages.HelpfulAnswer) { IgnoreImplicitClipBounds = true };
+      _helpfulAnswerImage = new LightImage(CommonUI.GalleryImages.JViewImages.HelpfulAnswer) { IgnoreImplicitClipBounds = true };
       AddChildControl(_helpfulAnswerImage);
 
-      _correctAnswerImage = new LightImage(GalleryImages.JViewImages.CorrectAnswer) { IgnoreImplicitClipBounds = true };
+      _correctAnswerImage = new LightImage(CommonUI.GalleryImages.JViewImages.CorrectAnswer) { IgnoreImplicitClipBounds = true };
       AddChildControl(_correctAnswerImage);
 
       _htmlControl = new HtmlLightControl();
@@ -174,7 +172,7 @@ namespace EltaRel.UI.JView
 
       if (_unreadImage.Visible)
       {
-        _unreadImage.ImagePart = currentTime == createdTime ? GalleryImages.JViewImages.CurrentIcon : GalleryImages.JViewImages.UnreadIcon;
+        _unreadImage.ImagePart = currentTime == createdTime ? CommonUI.GalleryImages.JViewImages.CurrentIcon : CommonUI.GalleryImages.JViewImages.UnreadIcon;
       }
 
       IContactJson author = jViewComment.Author;
@@ -354,7 +352,7 @@ namespace EltaRel.UI.JView
       }
       else
       {
-        JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.O_JView_ActionMarkAnswer_Error);
+        JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.O_JView_ActionMarkAnswer_Error, 15000, MessageLevel.Error);
       }
     }
 
@@ -416,7 +414,7 @@ namespace EltaRel.UI.JView
       }
       else
       {
-        JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionSetOutcome_Error);
+        JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionSetOutcome_Error, 15000, MessageLevel.Error);
       }
     }
 
@@ -428,7 +426,7 @@ namespace EltaRel.UI.JView
       }
       else
       {
-        JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionRemoveOutcome_Error);
+        JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionRemoveOutcome_Error, 15000, MessageLevel.Error);
       }
     }
 

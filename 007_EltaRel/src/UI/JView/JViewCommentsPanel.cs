@@ -46,7 +46,7 @@ namespace EltaRel.UI.JView
       _commentsCountLabel = new LightLabel(null, RenderUtils.Segoe11, RenderUtils.BlackColor);
       AddChildControl(_commentsCountLabel);
 
-      _addCommentImage = new LightImage(GalleryImages.JViewImages.Comment);
+      _addCommentImage = new LightImage(CommonUI.GalleryImages.JViewImages.Comment);
       AddChildControl(_addCommentImage);
 
       _addCommentLabel = new LightLabel(GStrings.O_JView_Reply_Button, RenderUtils.Segoe9, RenderUtils.LinkBlueColor, true);

@@ -169,7 +169,7 @@ namespace EltaRel.UI.JView
     {
       ArgChecker.AssertArgNotNullOrEmpty(message, "message");
       if (Visible)
-        JViewUtils.ShowMessagePopup(this, message, duration, level);
+        JViewUtils.ShowMessagePopup(this, message, duration, (MessageLevel)level);
     }
 
     public void ShowRawHtml(string html)

@@ -513,7 +513,7 @@ namespace EltaRel.UI.JView
                                                                                                                                             string msg = successful
                                                                                                                                                              ? GStrings.O_JView_ActionStopFutureNotifications_Success
                                                                                                                                                              : GStrings.O_JView_ActionStopFutureNotifications_Error;
-                                                                                                                                            JViewUtils.ShowMessagePopup(GetParentControl(), msg, successful ? 8000 : 15000, successful ? IconType.Ok : IconType.Error);
+                                                                                                                                            JViewUtils.ShowMessagePopup(GetParentControl(), msg, successful ? 8000 : 15000, successful ? MessageLevel.Info : MessageLevel.Error);
                                                                                                                                         })));
             }
 
@@ -780,7 +780,7 @@ namespace EltaRel.UI.JView
                 _jViewActions.ReloadData();
                 return;
             }
-            JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionSetOutcome_Error, 15000, IconType.Error);
+            JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionSetOutcome_Error, 15000, MessageLevel.Error);
         }
 
         private void OnRemoveOutcomeCallback(bool successful)
@@ -790,7 +790,7 @@ namespace EltaRel.UI.JView
                 _jViewActions.ReloadData();
                 return;
             }
-            JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionRemoveOutcome_Error, 15000, IconType.Error);
+            JViewUtils.ShowMessagePopup(GetParentControl(), GStrings.JView_ActionRemoveOutcome_Error, 15000, MessageLevel.Error);
         }
 
         #region UI methods

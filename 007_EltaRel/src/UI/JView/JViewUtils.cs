@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Drawing;
 using System.Windows.Forms;
-using EltaRel.UI.JView.Items;
 using SolvaTra.Common.Utilities;
 using CommonUI;
 using CommonUI.Misc;

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using EltaRel.UI.JView.Items;
 using CommonUI;
 using CommonUI.LightUi;
 using SolvaTra.Common.Strings;

@@ -72,7 +72,7 @@ namespace EltaRel.UI.Producteev
                 _emailImage = new LightImage(this, CachedResources.EmailIcon);
             }
 
-            _instructionsIcon = new LightImage(this, GalleryImages.Common16Images.Question);
+            _instructionsIcon = new LightImage(this, CommonUI.GalleryImages.Common16Images.Question);
             _instructionsIcon.TooltipText = OStrings.O_Producteev_CreateTask_Form_InstructionsTooltip;
 
             _openCreatedTaskCheckBox = new CheckBox();

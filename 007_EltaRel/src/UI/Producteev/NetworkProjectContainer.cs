@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using CommonUI;
-using CommonUI.Controls;
 using CommonUI.LightUi;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;

@@ -58,9 +58,9 @@ namespace EltaRel.UI.Search
                 // false, unlike Item, Event and Task.
                 _feeds.Clear();
                 _feeds.Add(SocialDataTypes.Contact, new SearchResultsFeedsData(SocialDataTypes.Contact, e.Guid, e.Term, false));
-                _feeds.Add(SocialDataTypes.Item, new SearchResultsFeedsData(SocialDataTypes.Item, e.Guid, e.Term));
-                _feeds.Add(SocialDataTypes.Event, new SearchResultsFeedsData(SocialDataTypes.Event, e.Guid, e.Term));
-                _feeds.Add(SocialDataTypes.Task, new SearchResultsFeedsData(SocialDataTypes.Task, e.Guid, e.Term));
+                _feeds.Add(SocialDataTypes.Item, new SearchResultsFeedsData(SocialDataTypes.Item, e.Guid, e.Term, true));
+                _feeds.Add(SocialDataTypes.Event, new SearchResultsFeedsData(SocialDataTypes.Event, e.Guid, e.Term, true));
+                _feeds.Add(SocialDataTypes.Task, new SearchResultsFeedsData(SocialDataTypes.Task, e.Guid, e.Term, true));
                 _feeds.Add(SocialDataTypes.Project, new SearchResultsFeedsData(SocialDataTypes.Project, e.Guid, e.Term, false));
                 // The task-service category exists only while that service is connected. Later
                 // events for that type depend on this feed being present.

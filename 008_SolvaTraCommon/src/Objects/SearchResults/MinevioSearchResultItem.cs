@@ -20,8 +20,6 @@ namespace SolvaTra.Common.Objects.SearchResults
 
         public long ItemId { get; private set; }
 
-        public string Description { get; private set; }
-
         public string ImageTag { get; private set; }
     }
 }

@@ -1,4 +1,5 @@
 using System;
+using SolvaTra.Common.Enums;
 
 namespace SolvaTra.Common.Objects.SearchResults
 {
@@ -7,14 +8,29 @@ namespace SolvaTra.Common.Objects.SearchResults
     /// </summary>
     public class SearchResultItem
     {
+        public SearchResultItem()
+        {
+        }
+
         public SearchResultItem(string title, DateTime time)
         {
             Title = title;
             Time = time;
         }
 
-        public string Title { get; private set; }
+        public string Title { get; set; }
 
-        public DateTime Time { get; private set; }
+        public DateTime Time { get; set; }
+
+        public SocialDataTypes Type { get; set; }
+
+        public string Description { get; set; }
+
+        public string AuthorMail { get; set; }
+
+        /// <summary>
+        /// The address the hit opens in the browser, or null when it has none.
+        /// </summary>
+        public string Link { get; set; }
     }
 }

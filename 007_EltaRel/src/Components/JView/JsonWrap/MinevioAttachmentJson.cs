@@ -19,7 +19,7 @@ namespace EltaRel.Components.JView.JsonWrap
         public GalleryImagePart Icon
         {
             // The icon key is the last part of the preview CSS class string.
-            get { return GalleryImages.MinevioSmallIconsImages.GetImagePart(_jsonObject.GetString("previewCssClass").GetLastSubString()); }
+            get { return CommonUI.GalleryImages.MinevioSmallIconsImages.GetImagePart(_jsonObject.GetString("previewCssClass").GetLastSubString()); }
         }
 
         public string Url

@@ -110,7 +110,7 @@ namespace EltaRel.Components.Post.Testing
 				{
 					if (mailItemrdo.HasComObject)
 					{
-						string fromAddressType = (string)mailItemrdo.ComObject.Fields[OutlookHelper.GetSchema(MAPIPropertyTag.PR_SENDER_ADDRTYPE)];
+						string fromAddressType = (string)mailItemrdo.ComObject.Fields[OutlookHelper.GetSchema(MAPIPropertyTag.SENDER_ADDRTYPE_W)];
 
 						_sender = OutlookHelper.AddressDataExtractor.ExtractSender(mailItemrdo.ComObject, fromAddressType);
 						_recipients = OutlookHelper.AddressDataExtractor.ExtractRecipients(mailItemrdo.ComObject, fromAddressType);
@@ -161,7 +161,7 @@ namespace EltaRel.Components.Post.Testing
 			{
 				try
 				{
-					SplittingHelper.CreateTestCase(_originalHtml, _txtTestName.Text, _resourceManager.GetString("testEnvironment"));
+					SplittingHelper.CreateTestCase(_originalHtml, _txtTestName.Text);
 					// The name is cleared only on success, so a failed name stays for another try.
 					_txtTestName.Text = string.Empty;
 				}
@@ -170,6 +170,15 @@ namespace EltaRel.Components.Post.Testing
 					MessageBox.Show("Failed to create test" + Environment.NewLine + ex.Message);
 				}
 			}
+		}
+
+		private void _txtTestName_TextChanged(object sender, EventArgs e)
+		{
+			// An empty name would make the test root itself the test folder, which CreateTestCase
+			// deletes first; a name with characters a folder name can't hold fails there.
+			_txtTestName.BackColor = _txtTestName.Text.Trim().Length == 0 || _txtTestName.Text.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0
+				? System.Drawing.Color.Red
+				: System.Drawing.SystemColors.Window;
 		}
 
 		private void _txtTestName_KeyDown(object sender, KeyEventArgs e)

@@ -1,7 +1,6 @@
 using System;
 using System.Globalization;
 using CommonUI;
-using CommonUI.DateTimePicker;
 using CommonUI.LightUi;
 using SolvaTra.Common.Objects.Producteev;
 using SolvaTra.Common.Strings;

@@ -10,6 +10,7 @@ using SolvaTra.Outlook.Common.Strings;
 using EltaRel.Components.Producteev.Export;
 using EltaRel.Properties;
 using Math = System.Math;
+using MessageBox = CommonUI.MessageBox;
 
 namespace EltaRel.UI.Producteev.Export
 {

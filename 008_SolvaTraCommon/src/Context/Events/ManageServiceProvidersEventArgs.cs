@@ -1,0 +1,17 @@
+using System.Windows.Forms;
+
+namespace SolvaTra.Common.Context.Events
+{
+    /// <summary>
+    /// The user asked to manage the service accounts; Owner is the window to show them over, or null.
+    /// </summary>
+    public class ManageServiceProvidersEventArgs : SolvaTraContextEventArgs
+    {
+        public ManageServiceProvidersEventArgs(IWin32Window owner)
+        {
+            Owner = owner;
+        }
+
+        public IWin32Window Owner { get; private set; }
+    }
+}
