@@ -552,7 +552,7 @@ namespace EltaRel
 
                 // Per-user Run key, so the helper starts at every logon of this user. A failure is
                 // logged and does not stop startup.
-                RegistryUtils.SetValue(RegHkey.HkeyCurrentUser, @"Software\Microsoft\Windows\CurrentVersion\Run",
+                RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, @"Software\Microsoft\Windows\CurrentVersion\Run",
                     "Minevio Startup", minevioStartupExePath);
             }
             catch (Exception ex)

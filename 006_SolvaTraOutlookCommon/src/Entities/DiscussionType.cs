@@ -8,6 +8,7 @@ namespace SolvaTra.Outlook.Common.Entities
         Public,
         Private,
 	   ReplyFromPreview,
-	   ConvertEmail
+	   ConvertEmail,
+	   Announcement
     }
 }

@@ -14,7 +14,9 @@ namespace SolvaTra.Outlook.Common.Events
             SearchResults,
             StreamsView,
             ProducteevView,
-            OutlookSearch
+            OutlookSearch,
+            FolderGridView,
+            GroupOrUserItemSelected
         }
 
         /// <summary>

@@ -8,6 +8,7 @@ namespace SolvaTra.Outlook.Common.Mapi
     {
         SENDER_NAME_W = 203030559u,
         SENDER_EMAIL_ADDRESS_W = 203358239u,
+        SENDER_ADDRTYPE_W = 203292703u,
         ATTACHMENT_HIDDEN = 2147352587u,
         ATTACH_CONTENT_ID_W = 923926559u,
         SMTP_ADDRESS = 972947486u,

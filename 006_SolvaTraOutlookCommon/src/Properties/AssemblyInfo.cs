@@ -1,3 +1,4 @@
 using System.Runtime.CompilerServices;
 
 [assembly: InternalsVisibleTo("SolvaTra.Tests")]
+[assembly: InternalsVisibleTo("SolvaTra.Stubs.Outlook")]

@@ -88,7 +88,7 @@ namespace EltaRel.UI {
 			if (providerId == AccountType.Minevio.ToString()) {
 				return CachedResources.Facebook;
 			}
-			if (providerId == AccountType.Linkedin.ToString()) {
+			if (providerId == AccountType.LinkedIn.ToString()) {
 				return CachedResources.Linkedin;
 			}
 			if (providerId == AccountType.Facebook.ToString()) {

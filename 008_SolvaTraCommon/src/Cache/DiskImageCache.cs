@@ -33,8 +33,35 @@ namespace SolvaTra.Common.Cache
         /// </summary>
         public string GetImageFromCache(Uri imageUri)
         {
+            if (imageUri == null)
+            {
+                return null;
+            }
+
             string path = GetLocalPath(imageUri);
             return File.Exists(path) ? path : null;
+        }
+
+        /// <summary>
+        /// The local file of the image at the address, or null when it was not downloaded yet (or the
+        /// address is not a valid absolute one).
+        /// </summary>
+        public string GetImageFromCache(string imageUrl)
+        {
+            Uri imageUri;
+            return Uri.TryCreate(imageUrl, UriKind.Absolute, out imageUri) ? GetImageFromCache(imageUri) : null;
+        }
+
+        public void DownloadImageToCacheAsync(string imageUrl, Action<string, Exception, bool> callback)
+        {
+            Uri imageUri;
+            if (!Uri.TryCreate(imageUrl, UriKind.Absolute, out imageUri))
+            {
+                callback(null, new UriFormatException("Not an absolute address: " + imageUrl), false);
+                return;
+            }
+
+            DownloadImageToCacheAsync(imageUri, callback);
         }
 
         public void DownloadImageToCacheAsync(Uri imageUri, Action<string, Exception, bool> callback)

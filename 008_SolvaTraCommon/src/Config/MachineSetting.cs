@@ -54,6 +54,7 @@ namespace SolvaTra.Common.Config
         ProducteevShowTourOnFirstRun,
         SocialBarDisabled,
         TwitterDoNotActivateTwitter,
-        UserContainersDiscussionsDisabled
+        UserContainersDiscussionsDisabled,
+        AnalyticsUrl
     }
 }

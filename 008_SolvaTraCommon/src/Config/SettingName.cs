@@ -25,6 +25,7 @@ namespace SolvaTra.Common.Config
         Producteev_Tour_shown,
         ShowSocialBarOnStartup,
         SuperSearchEnabled,
-        SuperSearchFirstInvocationDone
+        SuperSearchFirstInvocationDone,
+        AnalyticsClientId
     }
 }

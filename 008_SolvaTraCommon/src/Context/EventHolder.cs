@@ -16,6 +16,14 @@ namespace SolvaTra.Common.Context
 
         public event EventHandler<T> Interceptor;
 
+        /// <summary>
+        /// Raises the event on the calling thread.
+        /// </summary>
+        public void InvokeEvent(object sender, T args)
+        {
+            Raise(sender, args);
+        }
+
         internal void Raise(object sender, T args)
         {
             _log.DebugFormat("Raising {0}", args);

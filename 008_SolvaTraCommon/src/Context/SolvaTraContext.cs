@@ -47,6 +47,8 @@ namespace SolvaTra.Common.Context
 
         public IProvidersManager ProvidersManager { get; set; }
 
+        public IBrandingManager BrandingManager { get; set; }
+
         /// <summary>
         /// The add-in's components by name.
         /// </summary>
@@ -81,6 +83,11 @@ namespace SolvaTra.Common.Context
         public static bool Is2013OrAbove()
         {
             return Context.OfficeVersion >= 15;
+        }
+
+        public static bool Is2016OrAbove()
+        {
+            return Context.OfficeVersion >= 16;
         }
 
         public abstract Guid GetContactChangeGuid(IntPtr explorerId);
@@ -199,6 +206,14 @@ namespace SolvaTra.Common.Context
         public void InvokeAsync<T>(object sender, T args) where T : SolvaTraContextEventArgs
         {
             InvokeFormAsync(() => GetEventHolder<T>().Raise(sender, args));
+        }
+
+        /// <summary>
+        /// Queues the event to be raised on the UI thread once the delay has passed.
+        /// </summary>
+        public void InvokeAsync<T>(object sender, T args, int delayMs) where T : SolvaTraContextEventArgs
+        {
+            InvokeFormAsync(() => GetEventHolder<T>().Raise(sender, args), delayMs);
         }
     }
 }

@@ -17,7 +17,7 @@ namespace SolvaTra.Common.Context
             Guid = guid;
         }
 
-        public IntPtr SenderExplorerId { get; protected set; }
+        public IntPtr SenderExplorerId { get; set; }
 
         public Guid Guid { get; private set; }
 

@@ -10,6 +10,12 @@ namespace SolvaTra.Common.Enums
         OutlookSocialBarInlineReplyOpen = 2,
         OutlookSocialBarNewIM = 4,
         Social = 8,
-        Producteev = 16
+        Producteev = 16,
+        DashboardItemOpened = 32,
+        FirstSearchMade = 64,
+        OnStreamsView = 128,
+        OpenedProducteevView = 256,
+        OpenedProducteevCalendarView = 512,
+        UploadedAttachment = 1024
     }
 }

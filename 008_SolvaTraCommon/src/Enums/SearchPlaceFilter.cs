@@ -2,6 +2,8 @@ namespace SolvaTra.Common.Enums
 {
     public enum SearchPlaceFilter
     {
-        None
+        None,
+        Containers,
+        SbsPlacesWithLocationMember
     }
 }

@@ -54,6 +54,15 @@ namespace SolvaTra.Common.Logging
             }
         }
 
+        /// <summary>
+        /// An operation with a sub-operation name (or null) and the id that ties its log lines together.
+        /// </summary>
+        public ODC(string operation, string subOperation, Guid operationId, bool logStart)
+            : this(operation, operationId, logStart, 0)
+        {
+            SubOperation = subOperation;
+        }
+
         public bool Successful { get; set; }
 
         public string Operation

@@ -10,6 +10,11 @@ namespace SolvaTra.Common.Utilities
             return new ComReleaser<T>(comObject);
         }
 
+        public static ComReleaser<T> ToComReleaser<T>(this T comObject)
+        {
+            return new ComReleaser<T>(comObject);
+        }
+
         /// <summary>
         /// Drops one reference of the COM object, or every reference when finalRelease is set.
         /// </summary>

@@ -76,6 +76,24 @@ namespace SolvaTra.Common.Utilities
         /// <summary>
         /// The strings joined with the separator, or null for a null sequence.
         /// </summary>
+        /// <summary>
+        /// The sequence, or an empty one for null.
+        /// </summary>
+        public static IEnumerable<T> AsSafe<T>(this IEnumerable<T> source)
+        {
+            return source ?? new T[0];
+        }
+
+        public static string StripHtml(this string html, bool decodeHtml = true)
+        {
+            return CommonUtils.StripHtml(html, decodeHtml);
+        }
+
+        public static string GetLastSubString(this string text)
+        {
+            return CommonUtils.GetLastSubString(text);
+        }
+
         public static string JoinStrings(this IEnumerable<string> values, string separator)
         {
             return values == null ? null : string.Join(separator, values);

@@ -34,6 +34,17 @@ namespace SolvaTra.Common.Utilities
             }
         }
 
+        /// <summary>
+        /// Writes the value, creating the key when it is missing; a failure is thrown to the caller.
+        /// </summary>
+        public static void SetValue(RegHkey hive, string keyPath, string valueName, object value)
+        {
+            using (var key = GetBaseKey(hive).CreateSubKey(keyPath))
+            {
+                key.SetValue(valueName, value);
+            }
+        }
+
         private static RegistryKey GetBaseKey(RegHkey hive)
         {
             return hive == RegHkey.HKEY_LOCAL_MACHINE ? Registry.LocalMachine : Registry.CurrentUser;

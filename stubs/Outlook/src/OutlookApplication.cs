@@ -189,6 +189,11 @@ namespace SolvaTra.Stubs.Outlook
             _connectionPoints.Find(ref riid, out ppCP);
         }
 
+        public void EnumConnectionPoints(out IEnumConnectionPoints ppEnum)
+        {
+            throw NotSupported("EnumConnectionPoints");
+        }
+
         /// <summary>
         /// ItemSend: the sinks may cancel the send.
         /// </summary>

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using SolvatraRedLib;
 using SolvaTra.Common;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Enums;

@@ -364,7 +364,7 @@ namespace EltaRel.Components.Options
             writer.WriteLine(@"{0}: {1} ({2})", "Outlook version", Application.ProductVersion,
                 Win32Helper.Is64BitProcess() ? "x64" : "x86");
             writer.WriteLine(@"{0}: {1}", "OS Version", Environment.OSVersion);
-            writer.WriteLine(@"{0}: {1}", "IE Version", RegistryUtils.TryGetValue(RegHkey.LocalMachine,
+            writer.WriteLine(@"{0}: {1}", "IE Version", RegistryUtils.TryGetValue(RegHkey.HKEY_LOCAL_MACHINE,
                 @"Software\Microsoft\Internet Explorer", "Version", "Unknown"));
             // Max compares the version strings as text, not as numbers, so for example "4.0" sorts
             // above "10.0". Max throws on an empty list, which ends the General section at this

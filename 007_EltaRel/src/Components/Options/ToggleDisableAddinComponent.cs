@@ -125,7 +125,7 @@ namespace EltaRel.Components.Options
                     // The stored value is the inverse of the state read at startup, so repeated
                     // clicks before a restart write the same value again.
                     bool newValue = !_addinDisabled;
-                    RegistryUtils.SetValue(RegHkey.HkeyCurrentUser, @"Software\Minevio\Minevio For Outlook", "AddinDisabled",
+                    RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, @"Software\Minevio\Minevio For Outlook", "AddinDisabled",
                                            newValue.ToString(CultureInfo.InvariantCulture));
                     // Set before UpdateButtons so the caption switches to the pending-restart text
                     // and the button is hidden or greyed out.

@@ -71,14 +71,14 @@ namespace EltaRel.Components.Post
             string updatedBody = body;
             try
             {
-                using (ComReleaser ca = ComReleaser.Create(postItem.Attachments))
+                using (var ca = ComReleaser.Create(postItem.Attachments))
                 {
                     if (ca.HasComObject)
                     {
                         int count = ca.ComObject.Count;
                         for (int i = 1; i <= count; i++)
                         {
-                            using (ComReleaser attachmentReleaser = ComReleaser.Create(ca.ComObject[i]))
+                            using (var attachmentReleaser = ComReleaser.Create(ca.ComObject[i]))
                             {
                                 string contentID = attachmentReleaser.ComObject.ContentID;
                                 string attachmentName = attachmentReleaser.ComObject.FileName;
@@ -379,7 +379,7 @@ namespace EltaRel.Components.Post
 
         private static Contact FromXmlElement(XElement element)
         {
-            return new Contact(element.GetAttributeVal("Email"), element.GetAttributeVal("DisplayName"));
+            return new Contact(element.GetAttributeValueOrNull("Email"), element.GetAttributeValueOrNull("DisplayName"));
         }
 
         #endregion

@@ -3,6 +3,7 @@ using System.Diagnostics;
 using System.Windows.Forms;
 using System.Reflection;
 using SolvaTra.Common;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects.SearchResults;

@@ -6,6 +6,7 @@ using Office.Common.CommandBarUtils;
 using Office.Common.Interop;
 using Office.Common.Ribbon;
 using SolvaTra.Common;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Logging;

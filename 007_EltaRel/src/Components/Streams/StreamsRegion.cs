@@ -76,7 +76,7 @@ namespace EltaRel.Components.Streams
 		{
 			// The handler is disposed only on an explicit dispose, not from a finalizer.
 			if (disposing) 
-				_streamViewHandler.SafeDispose(disposing: true);
+				_streamViewHandler.SafeDispose(true);
 
 			base.Dispose(disposing);
 		}

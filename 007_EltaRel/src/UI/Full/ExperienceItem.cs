@@ -40,8 +40,8 @@ namespace EltaRel.UI.Full
             _companyLabel.MaxWidth = _titleLabel.MaxWidth;
             _descriptionLabel.MaxWidth = _titleLabel.MaxWidth;
 
-            _titleLabel.Text = workDetails.JobTitle;
-            _companyLabel.Text = workDetails.CompanyName;
+            _titleLabel.Text = workDetails.Title;
+            _companyLabel.Text = workDetails.Company;
             // The link lives in Tag and is read back on click, so a reused item always opens the
             // link of its current data.
             _companyLabel.Tag = workDetails.CompanyLink;

@@ -15,6 +15,8 @@ namespace SolvaTra.Common.Config.Account
 
         public string UniqueId { get; private set; }
 
+        public string UserName { get; set; }
+
         public override string ToString()
         {
             return string.Format("{0} [{1}]", AccountType, UniqueId);

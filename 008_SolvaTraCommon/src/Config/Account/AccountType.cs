@@ -11,6 +11,8 @@ namespace SolvaTra.Common.Config.Account
         MicrosoftOffice365,
         GoogleApps,
         GoogleMail,
-        SharePoint
+        SharePoint,
+        Minevio,
+        Producteev
     }
 }

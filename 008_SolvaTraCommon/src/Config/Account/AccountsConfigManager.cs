@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
+using SolvaTra.Common.Context;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 
@@ -11,7 +12,7 @@ namespace SolvaTra.Common.Config.Account
 {
     /// <summary>
     /// The accounts in Accounts.xml (&lt;Accounts&gt;&lt;Account type="Twitter" id="..."/&gt;, a service
-    /// provider account as &lt;Account id="..." priority="1"/&gt;). The file is watched: accounts that
+    /// provider account as &lt;Account id="..." priority="1" user="..." server="..." enabled="true"/&gt;). The file is watched: accounts that
     /// appear or disappear in it raise DetectedAccountAdded / DetectedAccountDeleted.
     /// </summary>
     public static class AccountsConfigManager
@@ -30,7 +31,7 @@ namespace SolvaTra.Common.Config.Account
             get { return Path.Combine(CommonUtils.AppDataPath, "Accounts.xml"); }
         }
 
-        public static IEnumerable<AccountSettings> GetAccounts()
+        public static AccountSettings[] GetAccounts()
         {
             lock (_sync)
             {
@@ -48,6 +49,15 @@ namespace SolvaTra.Common.Config.Account
 
                 return _accounts.ToArray();
             }
+        }
+
+        /// <summary>
+        /// The accounts of the types the host supports.
+        /// </summary>
+        public static AccountSettings[] GetSupportedAccounts()
+        {
+            var supported = SolvaTraContext.Context == null ? null : SolvaTraContext.Context.SupportedAccountTypes.ToList();
+            return GetAccounts().Where(a => supported == null || supported.Contains(a.AccountType)).ToArray();
         }
 
         /// <summary>
@@ -101,14 +111,22 @@ namespace SolvaTra.Common.Config.Account
                 {
                     string id = (string)element.Attribute("id");
                     string type = (string)element.Attribute("type");
+                    AccountSettings account;
                     if (type == null)
                     {
-                        accounts.Add(new MinevioAccountSettings(id, (int?)element.Attribute("priority") ?? 0));
+                        account = new MinevioAccountSettings(id, (int?)element.Attribute("priority") ?? 0)
+                        {
+                            ServerAddress = (string)element.Attribute("server"),
+                            Enabled = (bool?)element.Attribute("enabled") ?? true
+                        };
                     }
                     else
                     {
-                        accounts.Add(new AccountSettings((AccountType)Enum.Parse(typeof(AccountType), type, true), id));
+                        account = new AccountSettings((AccountType)Enum.Parse(typeof(AccountType), type, true), id);
                     }
+
+                    account.UserName = (string)element.Attribute("user");
+                    accounts.Add(account);
                 }
             }
             catch (Exception e)

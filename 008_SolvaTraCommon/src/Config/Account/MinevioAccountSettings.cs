@@ -6,11 +6,16 @@ namespace SolvaTra.Common.Config.Account
     public class MinevioAccountSettings : AccountSettings
     {
         public MinevioAccountSettings(string uniqueId, int priority)
-            : base(AccountType.NotSet, uniqueId)
+            : base(AccountType.Minevio, uniqueId)
         {
-            Priority = priority;
+            Priority = (Priority)priority;
+            Enabled = true;
         }
 
-        public int Priority { get; private set; }
+        public Priority Priority { get; private set; }
+
+        public string ServerAddress { get; set; }
+
+        public bool Enabled { get; set; }
     }
 }

@@ -16,6 +16,31 @@ namespace SolvaTra.Common.Context.Events
             AdditionalContacts = new List<Contact>();
         }
 
+        public ContactSelectedEventArgs(string displayName, string email, List<Contact> additionalContacts, bool feedsRequired, IntPtr senderExplorerId)
+            : this(displayName, email, additionalContacts, feedsRequired, senderExplorerId, Guid.NewGuid())
+        {
+        }
+
+        /// <summary>
+        /// forceReselect: handle the selection even when the person is the one already selected.
+        /// </summary>
+        public ContactSelectedEventArgs(string displayName, string email, List<Contact> additionalContacts, bool feedsRequired, IntPtr senderExplorerId, bool forceReselect)
+            : this(displayName, email, additionalContacts, feedsRequired, senderExplorerId, Guid.NewGuid())
+        {
+            ForceReselect = forceReselect;
+        }
+
+        public ContactSelectedEventArgs(string displayName, string email, List<Contact> additionalContacts, bool feedsRequired, IntPtr senderExplorerId, Guid guid)
+            : this(senderExplorerId, guid)
+        {
+            ContactDisplayName = displayName;
+            ContactEmail = email;
+            AdditionalContacts = additionalContacts ?? new List<Contact>();
+            FeedsRequired = feedsRequired;
+        }
+
+        public bool ForceReselect { get; private set; }
+
         public string ContactDisplayName { get; protected set; }
 
         public string ContactEmail { get; protected set; }
@@ -23,9 +48,14 @@ namespace SolvaTra.Common.Context.Events
         public Contact Contact
         {
             get { return ContactEmail == null ? null : new Contact(ContactEmail, ContactDisplayName); }
+            set
+            {
+                ContactEmail = value == null ? null : value.Email;
+                ContactDisplayName = value == null ? null : value.DisplayName;
+            }
         }
 
-        public List<Contact> AdditionalContacts { get; protected set; }
+        public List<Contact> AdditionalContacts { get; set; }
 
         public bool FeedsRequired { get; protected set; }
 

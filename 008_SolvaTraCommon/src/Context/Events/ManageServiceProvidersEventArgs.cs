@@ -3,15 +3,15 @@ using System.Windows.Forms;
 namespace SolvaTra.Common.Context.Events
 {
     /// <summary>
-    /// The user asked to manage the service accounts; Owner is the window to show them over, or null.
+    /// The user asked to manage the service accounts; DialogOwner is the window to show them over, or null.
     /// </summary>
     public class ManageServiceProvidersEventArgs : SolvaTraContextEventArgs
     {
         public ManageServiceProvidersEventArgs(IWin32Window owner)
         {
-            Owner = owner;
+            DialogOwner = owner;
         }
 
-        public IWin32Window Owner { get; private set; }
+        public IWin32Window DialogOwner { get; private set; }
     }
 }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 
 namespace SolvaTra.Common.Objects.SearchResults
@@ -23,5 +24,18 @@ namespace SolvaTra.Common.Objects.SearchResults
         public List<EmailResultItem> ConversationItems { get; set; }
 
         public EmailResultItem Parent { get; set; }
+
+        public int ConversationItemsCount
+        {
+            get { return ConversationItems == null ? 0 : ConversationItems.Count; }
+        }
+
+        /// <summary>
+        /// A conversation counts all its mails.
+        /// </summary>
+        public override int TotalItemsCount
+        {
+            get { return Math.Max(1, ConversationItemsCount); }
+        }
     }
 }

@@ -32,5 +32,13 @@ namespace SolvaTra.Common.Objects.SearchResults
         /// The address the hit opens in the browser, or null when it has none.
         /// </summary>
         public string Link { get; set; }
+
+        /// <summary>
+        /// How many found items this hit stands for.
+        /// </summary>
+        public virtual int TotalItemsCount
+        {
+            get { return 1; }
+        }
     }
 }

@@ -11,6 +11,16 @@ namespace SolvaTra.Common.Objects.Social
         MergeLink,
         NDCBind,
         NotExisting,
-        ForceReset
+        ForceReset,
+        LinkedInFriend,
+        LinkedInConnection,
+        LinkedInFriendsOfFriends,
+        LinkedInNameAndCompanySearch,
+        WindowsLiveNameAndCompanySearch,
+        LinkedInNameSearch,
+        WindowsLiveProfileId,
+        LinkedInEmailAddressSearch,
+        ThisIsUs,
+        YourChoice
     }
 }

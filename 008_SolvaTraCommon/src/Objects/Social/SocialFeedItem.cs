@@ -19,5 +19,10 @@ namespace SolvaTra.Common.Objects.Social
         public string Text { get; private set; }
 
         public DateTime Time { get; private set; }
+
+        /// <summary>
+        /// The address the item opens, or null.
+        /// </summary>
+        public string Link { get; set; }
     }
 }

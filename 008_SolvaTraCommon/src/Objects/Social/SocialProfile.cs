@@ -20,6 +20,11 @@ namespace SolvaTra.Common.Objects.Social
 
         public Uri AvatarUri { get; set; }
 
+        /// <summary>
+        /// The address of the profile's page at its network.
+        /// </summary>
+        public Uri ProfileUri { get; set; }
+
         public string Title { get; set; }
 
         public string Company { get; set; }

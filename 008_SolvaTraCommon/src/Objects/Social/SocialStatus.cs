@@ -19,5 +19,12 @@ namespace SolvaTra.Common.Objects.Social
         public string Text { get; private set; }
 
         public DateTime Time { get; private set; }
+
+        /// <summary>
+        /// The network the status was posted on.
+        /// </summary>
+        public string ProviderName { get; set; }
+
+        public Uri StatusUri { get; set; }
     }
 }

@@ -14,5 +14,9 @@ namespace SolvaTra.Common.Objects.Social
         public string Title { get; private set; }
 
         public string Period { get; private set; }
+
+        public string CompanyLink { get; set; }
+
+        public string Summary { get; set; }
     }
 }

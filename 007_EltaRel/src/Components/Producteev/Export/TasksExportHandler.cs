@@ -371,7 +371,7 @@ namespace EltaRel.Components.Producteev.Export
 
         private void OnExportFormClosed(object sender, EventArgs e)
         {
-            _exportTasksForm.SafeDispose(removeEvents: true);
+            _exportTasksForm.SafeDispose(true);
             _exportTasksForm = null;
         }
     }

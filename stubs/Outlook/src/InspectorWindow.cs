@@ -1,0 +1,117 @@
+// Stands in for the mail client's windows: the inspector (item) window and its panes.
+using System;
+using System.Drawing;
+using System.Windows.Forms;
+using SolvaTra.Common.Win32;
+
+namespace SolvaTra.Stubs.Outlook
+{
+    /// <summary>
+    /// The window of one item: the ribbon in MsoDockTop, then AfxWndW (content) holding
+    /// AfxWndW\#32770 (the header fields) with AfxWndA (the body editor), as the client at version
+    /// 16. An unsent item opens for editing, with a Send button.
+    /// </summary>
+    public sealed class InspectorWindow : Form
+    {
+        private const int RibbonHeight = 110;
+        private const int HeaderHeight = 60;
+
+        private readonly OutlookInspector _inspector;
+        private readonly PaneWindow _topDock = new PaneWindow("MsoCommandBarDock", "MsoDockTop");
+        private readonly PaneWindow _content = new PaneWindow("AfxWndW", string.Empty);
+        private readonly PaneWindow _document = new PaneWindow("AfxWndW", string.Empty);
+        private readonly PaneWindow _dialog = new PaneWindow("#32770", string.Empty);
+        private readonly PaneWindow _editor = new PaneWindow("AfxWndA", string.Empty);
+        private readonly TextBox _to = new TextBox();
+        private readonly TextBox _subject = new TextBox();
+        private readonly TextBox _body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
+        private readonly bool _compose;
+
+        internal InspectorWindow(OutlookInspector inspector)
+        {
+            _inspector = inspector;
+            OutlookMailItem item = inspector.Item;
+            _compose = !item.Sent;
+            Text = (string.IsNullOrEmpty(item.Subject) ? "Untitled" : item.Subject) + (_compose ? " - Message" : " - Message (Read)");
+            ClientSize = new Size(800, 600);
+
+            Ribbon = new RibbonBar(inspector.Application, _compose ? RibbonBar.ComposeRibbonId : RibbonBar.ReadRibbonId, inspector) { Dock = DockStyle.Fill };
+            if (_compose)
+            {
+                Ribbon.AddClientButton("Send", (s, e) => Send());
+            }
+            _topDock.Controls.Add(Ribbon);
+
+            _to.Text = item.To;
+            _subject.Text = item.Subject;
+            _body.Text = item.Body;
+            _to.ReadOnly = _subject.ReadOnly = _body.ReadOnly = !_compose;
+            _dialog.Controls.Add(new Label { Text = "To:", Location = new Point(8, 8), Width = 60 });
+            _dialog.Controls.Add(new Label { Text = "Subject:", Location = new Point(8, 34), Width = 60 });
+            _to.SetBounds(70, 5, 600, 22);
+            _subject.SetBounds(70, 31, 600, 22);
+            _dialog.Controls.Add(_to);
+            _dialog.Controls.Add(_subject);
+            _editor.Controls.Add(_body);
+            _dialog.Controls.Add(_editor);
+            _document.Controls.Add(_dialog);
+            _content.Controls.Add(_document);
+            Controls.Add(_topDock);
+            Controls.Add(_content);
+
+            Activated += (s, e) => _inspector.RaiseActivate();
+            Deactivate += (s, e) => _inspector.RaiseDeactivate();
+            FormClosed += (s, e) => _inspector.CloseWindow();
+            Load += (s, e) => Ribbon.Load();
+
+            CreateHandle();
+            LayoutFrame();
+        }
+
+        public RibbonBar Ribbon { get; private set; }
+
+        public void LayoutFrame()
+        {
+            Size size = ClientSize;
+            int contentHeight = Math.Max(size.Height - RibbonHeight, 0);
+            Place(_topDock, 0, 0, size.Width, RibbonHeight);
+            Place(_content, 0, RibbonHeight, size.Width, contentHeight);
+            Place(_document, 0, 0, size.Width, contentHeight);
+            Place(_dialog, 0, 0, size.Width, contentHeight);
+            Place(_editor, 0, HeaderHeight, size.Width, Math.Max(contentHeight - HeaderHeight, 0));
+        }
+
+        internal void SaveEdits()
+        {
+            if (_compose)
+            {
+                _inspector.Item.To = _to.Text;
+                _inspector.Item.Subject = _subject.Text;
+                _inspector.Item.Body = _body.Text;
+            }
+        }
+
+        protected override void OnResize(EventArgs e)
+        {
+            base.OnResize(e);
+            if (IsHandleCreated)
+            {
+                LayoutFrame();
+            }
+        }
+
+        private static void Place(Control pane, int x, int y, int width, int height)
+        {
+            User32.SetWindowPos(pane.Handle, IntPtr.Zero, x, y, width, height, User32.SWP_NOZORDER | User32.SWP_NOACTIVATE);
+        }
+
+        private void Send()
+        {
+            SaveEdits();
+            if (_inspector.Item.Send())
+            {
+                Close();
+            }
+        }
+    }
+}

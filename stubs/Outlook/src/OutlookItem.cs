@@ -1,0 +1,16 @@
+// Stands in for the mail client's object model: makes the client's item object for a message.
+using SolvatraRedLib;
+
+namespace SolvaTra.Stubs.Outlook
+{
+    internal static class OutlookItem
+    {
+        /// <summary>
+        /// The item object for a message of the local store; null for none.
+        /// </summary>
+        public static object Wrap(OutlookApplication application, RDOMail mail)
+        {
+            return mail == null ? null : new OutlookMailItem(application, mail);
+        }
+    }
+}

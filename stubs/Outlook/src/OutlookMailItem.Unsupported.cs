@@ -1,0 +1,14 @@
+// Stands in for the mail client's object model: the members of OutlookMailItem the add-in never calls.
+using System;
+using System.Collections;
+using Office.Common.Interop;
+using SolvaTra.Outlook.Common.Interop;
+
+namespace SolvaTra.Stubs.Outlook
+{
+    public sealed partial class OutlookMailItem
+    {
+        IAttachments IMailItem.Attachments { get { throw NotSupported("Attachments"); } }
+        IRecipients IMailItem.Recipients { get { throw NotSupported("Recipients"); } }
+    }
+}

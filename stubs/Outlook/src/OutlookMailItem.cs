@@ -1,0 +1,146 @@
+// Stands in for the mail client's object model: a mail item.
+using System;
+using SolvaTra.Outlook.Common.Interop;
+using SolvatraRedLib;
+
+namespace SolvaTra.Stubs.Outlook
+{
+    /// <summary>
+    /// A message of the local store, over the MAPI wrapper stand-in's message (its MAPIOBJECT).
+    /// </summary>
+    public sealed partial class OutlookMailItem : ClientObject, IMailItem
+    {
+        internal OutlookMailItem(OutlookApplication application, RDOMail mail)
+            : base(application)
+        {
+            Rdo = mail;
+        }
+
+        public RDOMail Rdo { get; private set; }
+
+        public OlObjectClass Class
+        {
+            get { return OlObjectClass.olMail; }
+        }
+
+        public string EntryID
+        {
+            get { return Rdo.EntryID; }
+        }
+
+        public object MAPIOBJECT
+        {
+            get { return Rdo; }
+        }
+
+        public string MessageClass
+        {
+            get { return Rdo.MessageClass; }
+            set { Rdo.MessageClass = value; }
+        }
+
+        public string Subject
+        {
+            get { return Rdo.Subject; }
+            set { Rdo.Subject = value; }
+        }
+
+        public string HTMLBody
+        {
+            get { return Rdo.HTMLBody; }
+            set { Rdo.HTMLBody = value; }
+        }
+
+        public string Body
+        {
+            get { return Rdo.Body; }
+            set { Rdo.Body = value; }
+        }
+
+        public string To
+        {
+            get { return Rdo.To; }
+            set { Rdo.To = value; }
+        }
+
+        public string SenderName
+        {
+            get { return Rdo.SenderName; }
+        }
+
+        public string SenderEmailAddress
+        {
+            get { return Rdo.SenderEmailAddress; }
+        }
+
+        /// <summary>
+        /// The local store has no Reply-To list: replies go to the sender.
+        /// </summary>
+        public string ReplyRecipientNames
+        {
+            get { return Rdo.SenderName; }
+        }
+
+        public bool Sent
+        {
+            get { return Rdo.Sent; }
+        }
+
+        public DateTime ReceivedTime
+        {
+            get { return Rdo.ReceivedTime; }
+        }
+
+        /// <summary>
+        /// A local store holds whole messages.
+        /// </summary>
+        public OlDownloadState DownloadState
+        {
+            get { return OlDownloadState.olFullItem; }
+        }
+
+        public IPropertyAccessor PropertyAccessor
+        {
+            get { return new PropertyAccessor(Application, this, Rdo.Fields); }
+        }
+
+        /// <summary>
+        /// Opens the item in an inspector (the one already showing it, if any).
+        /// </summary>
+        public void Display(object modal)
+        {
+            OutlookInspector inspector = Application.Inspectors.FindFor(EntryID) ?? Application.Inspectors.Open(this);
+            inspector.Display(modal);
+        }
+
+        public void Save()
+        {
+            Rdo.Save();
+        }
+
+        /// <summary>
+        /// Sends the item as the client does: ItemSend may cancel; a sent item goes to Sent Items.
+        /// </summary>
+        public bool Send()
+        {
+            if (!Application.RaiseItemSend(this))
+            {
+                return false;
+            }
+            Rdo.Save();
+            Rdo = Rdo.Move(Session.Rdo.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail));
+            return true;
+        }
+
+        public override bool Equals(object obj)
+        {
+            var other = obj as OutlookMailItem;
+            return other != null && string.Equals(other.EntryID, EntryID, StringComparison.Ordinal);
+        }
+
+        public override int GetHashCode()
+        {
+            return EntryID == null ? 0 : EntryID.GetHashCode();
+        }
+    }
+}
