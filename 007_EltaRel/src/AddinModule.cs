@@ -21,7 +21,6 @@ using SolvaTra.Common.Components;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Logging;
-using SolvaTra.Common.Proxy;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common;

@@ -9,7 +9,7 @@ namespace Office.Common
     /// </summary>
     public static class PictureDispUtils
     {
-        public static IPictureDisp GetPicture(Bitmap bitmap)
+        public static IPictureDisp GetPicture(this Bitmap bitmap)
         {
             return bitmap != null ? new PictureDisp(bitmap) : null;
         }
@@ -18,7 +18,7 @@ namespace Office.Common
         /// The picture and its mask (black where the image is opaque, white where it is
         /// transparent); both null for no image.
         /// </summary>
-        public static Tuple<IPictureDisp, IPictureDisp> GetPictureAndMask(Image image)
+        public static Tuple<IPictureDisp, IPictureDisp> GetPictureAndMask(this Image image)
         {
             if (image == null)
             {

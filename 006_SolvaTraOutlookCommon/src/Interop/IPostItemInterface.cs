@@ -397,7 +397,7 @@ namespace SolvaTra.Outlook.Common.Interop {
         ///  Displays the public folder post.
         /// </summary>
         [System.Runtime.InteropServices.DispIdAttribute(61606)]
-        void Display([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object modal);
+        void Display([System.Runtime.InteropServices.In()] [System.Runtime.InteropServices.Optional()] [System.Runtime.InteropServices.MarshalAs(System.Runtime.InteropServices.UnmanagedType.Struct)] object modal);
         
         /// <summary>
         ///  Moves the item to another Outlook folder.

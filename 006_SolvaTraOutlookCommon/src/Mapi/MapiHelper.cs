@@ -1,4 +1,9 @@
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Threading;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 using SolvatraRedLib;
@@ -7,12 +12,23 @@ namespace SolvaTra.Outlook.Common.Mapi
 {
     /// <summary>
     /// The process's MAPI session (opened by Initialize) and property access by MAPI tag.
+    /// InitializeSecondary starts the MAPI thread, with a session of its own, that runs the work
+    /// given to InvokeOnMapi/InvokeOnMapiAsync in order; work queued earlier waits for it.
     /// </summary>
     public static class MapiHelper
     {
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly MAPIUtils _mapiUtils = new MAPIUtils();
         private static RDOSession _session;
+        private static BlockingCollection<KeyValuePair<string, Action>> _mapiQueue = new BlockingCollection<KeyValuePair<string, Action>>();
+        private static Thread _mapiThread;
+        private static RDOSession _secondarySession;
+        private static string _profileName;
+
+        /// <summary>
+        /// The user properties of the mail client are named properties of this set.
+        /// </summary>
+        private const string UserPropertySchema = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/";
 
         public static RDOSession MapiSession
         {
@@ -40,8 +56,95 @@ namespace SolvaTra.Outlook.Common.Mapi
             _session = session;
         }
 
+        /// <summary>
+        /// Starts the MAPI thread over the given profile.
+        /// </summary>
+        public static void InitializeSecondary(string profileName)
+        {
+            _profileName = profileName;
+            var queue = _mapiQueue;
+            _mapiThread = new Thread(() => MapiThreadMain(queue)) { IsBackground = true, Name = "MAPI" };
+            _mapiThread.SetApartmentState(ApartmentState.STA);
+            _mapiThread.Start();
+        }
+
+        /// <summary>
+        /// Runs the action on the MAPI thread and waits for it; its exception is thrown here.
+        /// Without a MAPI thread (or on it) the action runs on the calling thread.
+        /// </summary>
+        public static void InvokeOnMapi(string name, Action action)
+        {
+            if (_mapiThread == null || Thread.CurrentThread == _mapiThread)
+            {
+                action();
+                return;
+            }
+            Exception error = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                _mapiQueue.Add(new KeyValuePair<string, Action>(name, () =>
+                {
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        error = ex;
+                    }
+                    finally
+                    {
+                        done.Set();
+                    }
+                }));
+                done.WaitOne();
+            }
+            if (error != null)
+            {
+                ExceptionDispatchInfo.Capture(error).Throw();
+            }
+        }
+
+        /// <summary>
+        /// Queues the action for the MAPI thread; a failure is logged.
+        /// </summary>
+        public static void InvokeOnMapiAsync(string name, Action action)
+        {
+            _mapiQueue.Add(new KeyValuePair<string, Action>(name, action));
+        }
+
+        /// <summary>
+        /// Runs the action on a thread of its own with a MAPI session of its own, for long work.
+        /// </summary>
+        public static void InvokeOnStandAloneMapi(Action<MapiHelperStandAlone> action)
+        {
+            var thread = new Thread(() =>
+            {
+                try
+                {
+                    using (var helper = new MapiHelperStandAlone(_profileName))
+                    {
+                        action(helper);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    _log.Error("Stand-alone MAPI work failed", ex);
+                }
+            }) { IsBackground = true, Name = "StandAloneMAPI" };
+            thread.SetApartmentState(ApartmentState.STA);
+            thread.Start();
+        }
+
         public static void Dispose()
         {
+            if (_mapiThread != null)
+            {
+                _mapiQueue.CompleteAdding();
+                _mapiThread.Join(TimeSpan.FromSeconds(10));
+                _mapiThread = null;
+                _mapiQueue = new BlockingCollection<KeyValuePair<string, Action>>();
+            }
             if (_session != null)
             {
                 _session.Logoff();
@@ -49,9 +152,69 @@ namespace SolvaTra.Outlook.Common.Mapi
             }
         }
 
+        public static ComReleaser<RDOMail> GetRdoItem(string entryId, string storeId = null)
+        {
+            return ComReleaser.Create(CurrentSession.GetMessageFromID(entryId, storeId));
+        }
+
+        /// <summary>
+        /// The MAPI object behind an object of the mail client (a message, folder or store).
+        /// </summary>
+        public static ComReleaser<T> GetRdoItemFromOutlookItem<T>(object outlookItem) where T : class
+        {
+            return ComReleaser.Create((T)CurrentSession.GetRDOObjectFromOutlookObject(outlookItem));
+        }
+
+        /// <summary>
+        /// A user property of the item as text (null when the item has none of that name).
+        /// </summary>
+        public static string GetUserPropertyValue(RDOMail item, string name)
+        {
+            var value = item.Fields[UserPropertySchema + name];
+            return value == null ? null : value.ToString();
+        }
+
         public static ComReleaser<RDOFolder> GetRdoFolder(string entryId)
         {
-            return ComReleaser.Create(_session.GetFolderFromID(entryId));
+            return ComReleaser.Create(CurrentSession.GetFolderFromID(entryId));
+        }
+
+        /// <summary>
+        /// The MAPI thread works with its own session, every other thread with the main one.
+        /// </summary>
+        private static RDOSession CurrentSession
+        {
+            get { return Thread.CurrentThread == _mapiThread && _secondarySession != null ? _secondarySession : _session; }
+        }
+
+        private static void MapiThreadMain(BlockingCollection<KeyValuePair<string, Action>> queue)
+        {
+            try
+            {
+                var session = new RDOSession();
+                session.Logon(_profileName);
+                _secondarySession = session;
+            }
+            catch (Exception ex)
+            {
+                _log.Error("MAPI thread logon failed, the main session is used", ex);
+            }
+            foreach (var work in queue.GetConsumingEnumerable())
+            {
+                try
+                {
+                    work.Value();
+                }
+                catch (Exception ex)
+                {
+                    _log.ErrorFormatEx("MAPI work failed [{0}]", ex, work.Key);
+                }
+            }
+            if (_secondarySession != null)
+            {
+                _secondarySession.Logoff();
+                _secondarySession = null;
+            }
         }
 
         /// <summary>

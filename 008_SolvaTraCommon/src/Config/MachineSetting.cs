@@ -55,6 +55,7 @@ namespace SolvaTra.Common.Config
         SocialBarDisabled,
         TwitterDoNotActivateTwitter,
         UserContainersDiscussionsDisabled,
-        AnalyticsUrl
+        AnalyticsUrl,
+        HtmlParserUpdateUrl
     }
 }

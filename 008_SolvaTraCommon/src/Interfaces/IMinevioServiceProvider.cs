@@ -22,7 +22,7 @@ namespace SolvaTra.Common.Interfaces
 
         string InstanceName { get; }
 
-        string ServerUri { get; }
+        Uri ServerUri { get; }
 
         Version ServiceVersion { get; }
 
@@ -37,6 +37,8 @@ namespace SolvaTra.Common.Interfaces
         IFileService FileService { get; }
 
         IStreamsService StreamsService { get; }
+
+        IPlaceService PlaceService { get; }
 
         /// <summary>
         /// Reads the server again; true when it answers. showErrors asks to tell the user why not.

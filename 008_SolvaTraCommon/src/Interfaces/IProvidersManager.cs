@@ -1,4 +1,4 @@
-using System.Collections.Generic;
+using System.Windows.Forms;
 
 namespace SolvaTra.Common.Interfaces
 {
@@ -11,6 +11,23 @@ namespace SolvaTra.Common.Interfaces
 
         IMinevioServiceProvider GetProviderById(string providerId);
 
-        IEnumerable<IMinevioServiceProvider> GetProviders(bool includeDisconnected);
+        /// <summary>
+        /// The connected providers.
+        /// </summary>
+        IMinevioServiceProvider[] GetProviders();
+
+        IMinevioServiceProvider[] GetProviders(bool includeDisconnected);
+
+        /// <summary>
+        /// True when no service provider account is set up.
+        /// </summary>
+        bool IsEmpty { get; }
+
+        bool HasMultipleAccounts { get; }
+
+        /// <summary>
+        /// Checks every account again; true when one of them is connected.
+        /// </summary>
+        bool VerifyAccountAvailable(IWin32Window owner);
     }
 }

@@ -1,11 +1,7 @@
 namespace SolvaTra.Common.Objects
 {
-    public class MinevioPerson
+    public class MinevioPerson : MinevioObjectBase
     {
-        public MinevioObjectId Id { get; set; }
-
-        public string Name { get; set; }
-
         public string EmailAddress { get; set; }
 
         public string UserName { get; set; }

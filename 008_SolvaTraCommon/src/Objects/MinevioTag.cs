@@ -8,5 +8,10 @@ namespace SolvaTra.Common.Objects
         }
 
         public string Name { get; private set; }
+
+        public override string ToString()
+        {
+            return Name;
+        }
     }
 }

@@ -5,24 +5,28 @@ namespace SolvaTra.Common.Objects
     /// </summary>
     public class NotificationItem
     {
-        public NotificationItem(string providerUniqueId, string itemId, string mailItemEntryId)
+        public NotificationItem()
+        {
+        }
+
+        public NotificationItem(string providerUniqueId, long itemId, string mailItemEntryId)
         {
             ProviderUniqueId = providerUniqueId;
             ItemId = itemId;
             MailItemEntryId = mailItemEntryId;
         }
 
-        public string ProviderUniqueId { get; private set; }
+        public string ProviderUniqueId { get; set; }
 
-        public string ItemId { get; private set; }
+        public long ItemId { get; set; }
 
-        public string MailItemEntryId { get; private set; }
+        public string MailItemEntryId { get; set; }
 
         public int ItemType { get; set; }
 
         public string Prefix { get; set; }
 
-        public string RandomToken { get; set; }
+        public long RandomToken { get; set; }
 
         public long UserId { get; set; }
 

@@ -23,11 +23,11 @@ namespace SolvaTra.Common.Objects
 
         public long MaxFileSize { get; set; }
 
-        public bool? CanInsertImageInComment { get; set; }
+        public bool CanInsertImageInComment { get; set; }
 
         public string ReportIssueMailAddress { get; set; }
 
-        public bool? DisableCCInReportIssue { get; set; }
+        public bool DisableCCInReportIssue { get; set; }
 
         public bool QuestionByDefault { get; set; }
 

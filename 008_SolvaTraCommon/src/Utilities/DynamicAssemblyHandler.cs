@@ -52,6 +52,11 @@ namespace SolvaTra.Common.Utilities
         {
             _latestAssemblyLoadAttempted = true;
             CallVersionUrl();
+            if (UpdateUrl.IsNullOrEmpty())
+            {
+                _log.DebugFormat("No update source for [{0}]", _assemblyFileName);
+                return;
+            }
 
             try
             {

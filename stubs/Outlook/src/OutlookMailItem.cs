@@ -123,7 +123,7 @@ namespace SolvaTra.Stubs.Outlook
         /// </summary>
         public bool Send()
         {
-            if (!Application.RaiseItemSend(this))
+            if (!RaiseBeforeSend() || !Application.RaiseItemSend(this))
             {
                 return false;
             }

@@ -33,13 +33,24 @@ namespace SolvaTra.Providers.Minevio
                 Id = new MinevioObjectId((long)person["id"], MinevioObjectTypes.PERSON),
                 Name = (string)person["name"],
                 EmailAddress = (string)person["email"],
-                UserName = (string)person["userName"]
+                UserName = (string)person["userName"],
+                IsExternal = (bool?)person["external"] ?? false
             };
         }
 
         public static string ItemsList(int itemType)
         {
-            return itemType == MinevioObjectTypes.DirectMessage ? "messages" : "discussions";
+            switch (itemType)
+            {
+                case MinevioObjectTypes.DirectMessage:
+                    return "messages";
+                case MinevioObjectTypes.Document:
+                    return "files";
+                case MinevioObjectTypes.Blogpost:
+                    return "statuses";
+                default:
+                    return "discussions";
+            }
         }
 
         public static string Url(JObject data, string kind, long id)

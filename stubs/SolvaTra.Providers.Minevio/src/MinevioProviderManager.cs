@@ -48,14 +48,14 @@ namespace SolvaTra.Providers.Minevio
             return _providers.FirstOrDefault(p => p.UniqueId == providerId);
         }
 
-        public IEnumerable<IMinevioServiceProvider> GetProviders()
+        public IMinevioServiceProvider[] GetProviders()
         {
             return GetProviders(false);
         }
 
-        public IEnumerable<IMinevioServiceProvider> GetProviders(bool includeDisconnected)
+        public IMinevioServiceProvider[] GetProviders(bool includeDisconnected)
         {
-            return _providers.Where(p => includeDisconnected || p.ConnectionState == ConnectionState.ValidSession).ToList();
+            return _providers.Where(p => includeDisconnected || p.ConnectionState == ConnectionState.ValidSession).ToArray<IMinevioServiceProvider>();
         }
 
         /// <summary>
@@ -88,7 +88,7 @@ namespace SolvaTra.Providers.Minevio
 
         private static List<MinevioServiceProvider> CreateProviders()
         {
-            return AccountsConfigManager.GetAccounts().OfType<MinevioAccountSettings>()
+            return AccountsConfigManager.GetAccounts().OfType<MinevioAccountSettings>().Where(a => a.Enabled)
                                         .OrderBy(a => a.Priority)
                                         .Select(a => new MinevioServiceProvider(a))
                                         .ToList();

@@ -27,8 +27,9 @@ namespace SolvaTra.Providers.Minevio
             UniqueId = account.UniqueId;
             _store = new MinevioStore(UniqueId);
             ContentService = new ContentService(_store, () => ServiceVersion);
-            FileService = new FileService(_store);
+            FileService = new FileService(_store, UniqueId);
             StreamsService = new StreamsService(_store);
+            PlaceService = new PlaceService(_store);
             SearchService = new SearchService(_store, UniqueId);
             UserService = new UserService(_store);
             SocialService = new MinevioSocialService(_store, this);
@@ -59,9 +60,9 @@ namespace SolvaTra.Providers.Minevio
             get { return _serverInfo == null ? UniqueId : _serverInfo.InstanceName; }
         }
 
-        public string ServerUri
+        public Uri ServerUri
         {
-            get { return _serverInfo == null ? null : _serverInfo.BaseUrl; }
+            get { return _serverInfo == null || _serverInfo.BaseUrl == null ? null : new Uri(_serverInfo.BaseUrl); }
         }
 
         public Version ServiceVersion
@@ -90,6 +91,8 @@ namespace SolvaTra.Providers.Minevio
 
         public IStreamsService StreamsService { get; private set; }
 
+        public IPlaceService PlaceService { get; private set; }
+
         public ISearchService SearchService { get; private set; }
 
         public IUserService UserService { get; private set; }
@@ -116,9 +119,9 @@ namespace SolvaTra.Providers.Minevio
                         ExtendedApisPath = (string)server["extendedApisPath"],
                         PostAttachmentLimit = (int?)server["postAttachmentLimit"] ?? 10,
                         MaxFileSize = (long?)server["maxFileSize"] ?? 50L * 1024 * 1024,
-                        CanInsertImageInComment = (bool?)server["canInsertImageInComment"],
+                        CanInsertImageInComment = (bool?)server["canInsertImageInComment"] ?? true,
                         ReportIssueMailAddress = (string)server["reportIssueMailAddress"],
-                        DisableCCInReportIssue = (bool?)server["disableCCInReportIssue"],
+                        DisableCCInReportIssue = (bool?)server["disableCCInReportIssue"] ?? false,
                         QuestionByDefault = (bool?)server["questionByDefault"] ?? false,
                         DisableUserContainerDiscussions = (bool?)server["disableUserContainerDiscussions"] ?? false,
                         NotificationEmailPrefix = (string)server["notificationEmailPrefix"] ?? "notifications",

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using SolvaTra.Common.Exceptions;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Utilities;
 

@@ -363,8 +363,7 @@ namespace EltaRel.Components.Attachments
             using (var item = ComReleaser.Create(sel.ComObject[1]))
             {
                 var expContext = OutlookContext.Context.GetExplorerContext(exp.ComObject.GetWindowHandleId());
-                return expContext.CurrentFolderIdentity != OutlookFolderIdentity.YammerFolder &&
-                       OutlookHelper.IsOutlookItemHasAttachments(item.ComObject);
+                return OutlookHelper.IsOutlookItemHasAttachments(item.ComObject);
             }
         }
 
@@ -376,7 +375,7 @@ namespace EltaRel.Components.Attachments
             // On 2003 any selected item enables the button. Later versions also require the item
             // to report attachments, where null counts as false.
             var canBeEnabled = e.ItemEntryId != null &&
-                ( SolvaTraContext.Is2003() || e.ItemHasAttachments ?? false);
+                ( SolvaTraContext.Is2003() || (e.ItemHasAttachments ?? false));
 
             // Controls are refreshed only when the state changes, which avoids invalidating on
             // every selection.

@@ -3,7 +3,6 @@ using System.Reflection;
 using System.Windows.Forms;
 using SolvaTra.Common;
 using SolvaTra.Common.Context;
-using SolvaTra.Common.HelperExtensions;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common;

@@ -41,7 +41,7 @@ namespace EltaRel.Components.AutoComplete
         {
             try
             {
-                Win32Helper.GetWindowRect(_textBoxHandle, this);
+                Win32Helper.GetWindowRect(_textBoxHandle);
 
                 // Focus is returned to the edit box after its rectangle is read.
                 User32.SetFocus(_textBoxHandle);

@@ -7,7 +7,6 @@ using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Enums;
-using SolvaTra.Common.Events;
 using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Events;

@@ -18,7 +18,6 @@ using SolvaTra.Outlook.Common.Events;
 using SolvaTra.Outlook.Common.Mapi;
 using SolvaTra.Common.Logging;
 using SolvatraRedLib;
-using SolvaTra.Outlook.Common.UI;
 
 namespace EltaRel.Components.Events
 {
@@ -35,12 +34,9 @@ namespace EltaRel.Components.Events
         private static readonly HashSet<OutlookFolderIdentity> _selectionChangeIgnoreFolders = new HashSet<OutlookFolderIdentity>
         {
             OutlookFolderIdentity.Contacts,
-            OutlookFolderIdentity.MyContacts,
-            OutlookFolderIdentity.MyyGroups,
             OutlookFolderIdentity.Drafts,
-            OutlookFolderIdentity.RecipientCache,
+            OutlookFolderIdentity.SuggestedContacts,
             OutlookFolderIdentity.SentMail,
-            OutlookFolderIdentity.GroupInbox,
             OutlookFolderIdentity.Journal,
             OutlookFolderIdentity.Notes,
             OutlookFolderIdentity.Outbox,
@@ -312,7 +308,7 @@ namespace EltaRel.Components.Events
                     if (entryId == null || downloadState == OlDownloadState.olHeaderOnly)
                     {
                         item.Dispose();
-                        if (explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.SearchResults)
+                        if (explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder)
                         {
                             opp.SubOperation = "N";
                             // We need to update the UI so streams will be updated to false,meaning the user is now

@@ -1,5 +1,4 @@
 using System;
-using SolvaTra.Common.Model;
 using EltaRel.UI.JView;
 namespace EltaRel.Components.JView
 {

@@ -10,7 +10,6 @@ using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Interop;
-using SolvaTra.Outlook.Common.Providers;
 using SolvaTra.Providers.Minevio;
 using EltaRel.Components.JView.Items;
 using EltaRel.UI.JView;

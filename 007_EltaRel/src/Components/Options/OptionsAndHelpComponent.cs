@@ -20,7 +20,6 @@ using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Strings;
 using SolvaTra.Common.Utilities;
-using SolvaTra.CredentialManagement;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Providers.Minevio;

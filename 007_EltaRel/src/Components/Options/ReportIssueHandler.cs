@@ -137,7 +137,7 @@ namespace EltaRel.Components.Options
                 try
                 {
                     _log.Info("Create and display mail item...");
-                    IMailItem mailItem = OutlookContext.Context.HostApplication.CreateItem(OlItemType.olMailItem);
+                    IMailItem mailItem = (IMailItem)OutlookContext.Context.HostApplication.CreateItem(OlItemType.olMailItem);
                     // The message is displayed before data collection starts, so the user sees the
                     // window while the wait form collects the attachments.
                     mailItem.Display(Type.Missing);

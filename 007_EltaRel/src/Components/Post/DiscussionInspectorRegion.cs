@@ -911,7 +911,7 @@ namespace EltaRel.Components.Post
                 {
                     using (ComReleaser<Window> windowReleaser = ComReleaser.Create(harwindowsReleaserndle.ComObject.Item(1)))
                     {
-                        using (ComReleaser<ISelection> selectionReleaser = ComReleaser.Create(windowReleaser.ComObject.Selection))
+                        using (ComReleaser<Office.Common.Interop.Word.ISelection> selectionReleaser = ComReleaser.Create(windowReleaser.ComObject.Selection))
                         {
                             using (ComReleaser<IRange> rangeReleaser = ComReleaser.Create(selectionReleaser.ComObject.Range))
                             {

@@ -4,6 +4,7 @@ using System.Net;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using SolvaTra.Common;
+using SolvaTra.Common.Config;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects;
@@ -72,7 +73,7 @@ namespace EltaRel.Components.Post
 
         protected override string UpdateUrl
         {
-            get { return "http://files.updates.example/extended-apis/office/libs/HtmlParser.txt"; }
+            get { return ConfigManager.GetSetting(MachineSetting.HtmlParserUpdateUrl); }
         }
 
         protected override void InterceptRequest(WebRequest request)

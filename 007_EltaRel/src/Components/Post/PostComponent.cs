@@ -567,7 +567,7 @@ namespace EltaRel.Components.Post
             using (var explorer = ComReleaser.Create((IExplorer)selection.ComObject.Parent))
             using (var item = ComReleaser.Create(selection.ComObject[1]))
             {
-                return OutlookContext.Context.GetExplorerContext(explorer.ComObject.GetWindowHandleId()).CurrentFolderIdentity != OutlookFolderIdentity.Search
+                return OutlookContext.Context.GetExplorerContext(explorer.ComObject.GetWindowHandleId()).CurrentFolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder
                     && OutlookHelper.IsMailItem(item.ComObject);
             }
         }

@@ -576,7 +576,7 @@ namespace EltaRel.Components.Post
             {
                 _postToTextBox.SearchMode = PeoplePlacesSearchMode.SearchInPeopleRecentAndPlaces;
                 _postToTextBox.SearchPlaceFilter = SearchPlaceFilter.Containers;
-                _postToTextBox.RecentPlacesContentType = MinevioObjectType.MinevioContainer;
+                _postToTextBox.RecentPlacesContentType = (int)MinevioObjectType.MinevioContainer;
                 _postToTextBox.ShowRecentPlaces = true;
                 // Place mode allows one line, because only the first item is used as the
                 // container.

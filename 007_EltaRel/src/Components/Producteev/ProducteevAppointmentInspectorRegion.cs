@@ -5,12 +5,10 @@ using CommonUI;
 using CommonUI.LightUi;
 using SolvaTra.Common;
 using SolvaTra.Common.Logging;
-using SolvaTra.Common.UI;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Entities;
-using SolvaTra.Outlook.Common.RibbonUi;
 using EltaRel.Components.JView.Items;
 using EltaRel.UI;
 using EltaRel.UI.Producteev.View;
@@ -83,8 +81,8 @@ namespace EltaRel.Components.Producteev
             //Find last selected producteev task.
             using (var currentItem = ComReleaser.Create(Inspector.CurrentItem))
             {
-                var notificationFilterData = currentItem.ComObject.GetOutlookItemNotificationData();
-                var entryId = currentItem.ComObject.GetOutlookItemEntryId();
+                var notificationFilterData = OutlookHelper.GetOutlookItemNotificationData(currentItem.ComObject);
+                var entryId = OutlookHelper.GetOutlookItemEntryId(currentItem.ComObject);
 
                 var selectedProducteevTaskItem = ProducteevUtils.GetProducteevNotificationItem(notificationFilterData,
                                                                                                entryId);

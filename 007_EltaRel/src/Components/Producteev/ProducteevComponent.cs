@@ -463,9 +463,7 @@ namespace EltaRel.Components.Producteev
             {
                 ExplorerContext explorerContext = OutlookContext.Context.GetExplorerContext(
                     explorer.ComObject.GetWindowHandleId());
-                // Hidden in the BazilFoldersView folder even for mail items.
-                if (explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.BazilFoldersView &&
-                    OutlookHelper.IsMailItem(item.ComObject))
+                if (OutlookHelper.IsMailItem(item.ComObject))
                 {
                     return true;
                 }
@@ -530,7 +528,7 @@ namespace EltaRel.Components.Producteev
         {
             // The calendar controls show only in the calendar folder; the task controls use
             // ShowTasksButton.
-            bool showCalendar = explorerContext.CurrentFolderIdentity == OutlookFolderIdentity.CalendarFolderView;
+            bool showCalendar = explorerContext.CurrentFolderIdentity == OutlookFolderIdentity.Calendar;
             // calendar
             var cb = OutlookContext.Context.BarsManager.GetCommandBarControl(CalendarCommandBarButtonTag, explorerContext.ExplorerHandle) as ICommandBarButton;
             if (cb != null)
@@ -581,12 +579,10 @@ namespace EltaRel.Components.Producteev
         private static bool ShowTasksButton(ExplorerContext explorerContext)
         {
             return !explorerContext.WebViewOn &&
-                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.CalendarFolderView &&
-                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.TasksFolderView &&
-                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.ProducteevCalendarFolderView &&
-                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.ProducteevFolderView &&
-                   explorerContext.CurrentFolderIdentity != (OutlookFolderIdentity)XOutlookFolderIdentity.UnreadMail &&
-                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.XmppFolderView &&
+                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.Calendar &&
+                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.Tasks &&
+                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder &&
+                   explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.SearchFolders &&
                    explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.Notes &&
                    explorerContext.CurrentFolderIdentity != OutlookFolderIdentity.DeletedItems;
         }

@@ -15,16 +15,13 @@ using SolvaTra.Outlook.Common.Interop;
 using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Common;
 using SolvaTra.Common.Objects;
-using SolvaTra.Outlook.Common.Interfaces;
 using SolvaTra.Common.Exceptions;
 using SolvaTra.Outlook.Common.CustomRegions.Entities;
 using EltaRel.UI.Producteev;
 using EltaRel.UI.Producteev.View;
 using SolvaTra.Common.Objects.Producteev;
-using SolvaTra.Common.Interfaces.Producteev;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Win32;
-using SolvaTra.Common.Filters;
 
 namespace EltaRel.Components.Producteev
 {
@@ -375,7 +372,7 @@ namespace EltaRel.Components.Producteev
                     }
                     else
                     {
-                        _log.WarnFormat("Not appointment item in drag-drop inspector detected [{0}]", item.ComObject.GetOutlookItemMessageClass());
+                        _log.WarnFormat("Not appointment item in drag-drop inspector detected [{0}]", OutlookHelper.GetOutlookItemMessageClass(item.ComObject));
                     }
                 }
             }
@@ -455,7 +452,7 @@ namespace EltaRel.Components.Producteev
                         _tasksItems.Insert(i, args.JsonObject);
                         OutlookContext.Context.InvokeFormAsync(delegate
                         {
-                            _region.ProducteevViewControl.ShowTasksList(_tasksItems, _hasMoreTasks, false);
+                            _region.ProducteevViewControl.ShowTasksList(_tasksItems, _hasMoreTasks, false, 0);
                         });
                         break;
                     }
@@ -522,7 +519,7 @@ namespace EltaRel.Components.Producteev
                                 }
                                 else
                                 {
-                                    _region.ProducteevViewControl.ShowTasksList(_tasksItems, false, true);
+                                    _region.ProducteevViewControl.ShowTasksList(_tasksItems, false, true, 0);
                                 }
                                 op.AddOperationData(0);
                             }
@@ -535,7 +532,7 @@ namespace EltaRel.Components.Producteev
                                 // A full page (20 of 20) means there may be more tasks. A shorter
                                 // page ends paging.
                                 _hasMoreTasks = pageSize <= tasksItems.Length;
-                                _region.ProducteevViewControl.ShowTasksList(_tasksItems, _hasMoreTasks, true);
+                                _region.ProducteevViewControl.ShowTasksList(_tasksItems, _hasMoreTasks, true, 0);
 
                                 op.AddOperationData(tasksItems.Length);
                                 op.AddOperationData(_hasMoreTasks);
@@ -608,7 +605,7 @@ namespace EltaRel.Components.Producteev
             {
                 // The calendar view stays open only while the window shows an appointments folder;
                 // the mail view only while it shows the app folder.
-                if (_region.ViewOn && args.SenderExplorerId == _region.WindowHandle && args.FolderIdentity != OutlookFolderIdentity.AppointmentsFolder)
+                if (_region.ViewOn && args.SenderExplorerId == _region.WindowHandle && args.FolderIdentity != OutlookFolderIdentity.Calendar)
                 {
                     _log.InfoFormat("Folder switch to non calendar folder, close producteev calendar view... [{0}]", args.FolderEntryId);
                     CloseProducteevView();

@@ -7,7 +7,6 @@ using CommonUI;
 using HtmlAgilityPack;
 using SolvaTra.Common;
 using SolvaTra.Common.Context;
-using SolvaTra.Common.Context.Producteev;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects.Producteev;

@@ -7,13 +7,9 @@ using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects.SearchResults;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
-using SolvaTra.Outlook.Common.Cache;
 using SolvaTra.Outlook.Common.Events.Search;
-using SolvaTra.Outlook.Common.Handlers;
 using SolvaTra.Outlook.Components.Indexing.Db;
 using SolvaTra.Outlook.Components.Indexing.Entities;
-using SolvaTra.Outlook.Components.MailAppItem.Data;
-using SolvaTra.Providers.Common.Parsers;
 
 namespace EltaRel.Components.Search
 {

@@ -428,9 +428,9 @@ namespace EltaRel.Components.Search
 
 		private void OnExplorerFolderChangedEvent(object sender, ExplorerFolderChangedEventArgs e)
 		{
-			// Conversation History and Sync Issues folders keep the previous name on display. The
+			// Sync Issues folders keep the previous name on display. The
 			// layout is refreshed either way.
-			if (_region.WindowHandle == e.SenderExplorerId && e.FolderIdentity != OutlookFolderIdentity.ConversationHistory && e.FolderIdentity != OutlookFolderIdentity.SyncIssues)
+			if (_region.WindowHandle == e.SenderExplorerId && e.FolderIdentity != OutlookFolderIdentity.SyncIssues)
 			{
 				_currentFolderName = e.FolderName;
 			}

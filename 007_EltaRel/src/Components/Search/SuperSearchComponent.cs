@@ -4,7 +4,6 @@ using System.Reflection;
 using Office.Common.ContextEvents;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
-using SolvaTra.Common.Context.Mail;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects;
@@ -288,7 +287,7 @@ namespace EltaRel.Components.Search
                 SearchPreviewHandler view;
                 // Switching to the community feeds folder keeps the search open. Any other folder
                 // closes it and switches back to the last folder.
-                if (e.FolderIdentity != StoreId.CommunityFeedsFolder && _previewHandlers.TryGetValue(
+                if (e.FolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder && _previewHandlers.TryGetValue(
                     e.SenderExplorerId,
                     out view))
                 {

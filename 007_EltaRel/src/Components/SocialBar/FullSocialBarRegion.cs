@@ -105,7 +105,7 @@ namespace EltaRel.Components.SocialBar
             return _loaded && _viewOn
                 && _shouldShow 
                 && ec.SocialBarState == SocialBarState.Full 
-                && ec.CurrentFolderIdentity != OutlookFolderIdentity.Search;
+                && ec.CurrentFolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder;
         }
 
         public override bool ValidateRegionVisibility(OutlookFolderIdentity folder)

@@ -54,7 +54,7 @@ namespace EltaRel.Components.SocialBar
         {
             var ec = OutlookContext.Context.GetExplorerContext(WindowHandle);
 
-            return _shouldShow && ec.SocialBarState == SocialBarState.Mini && ec.CurrentFolderIdentity != OutlookFolderIdentity.Search;
+            return _shouldShow && ec.SocialBarState == SocialBarState.Mini && ec.CurrentFolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder;
         }
 
         private void OnShowHideEvent(object sender, ShowHideSocialFormEventArgs e)

@@ -64,8 +64,7 @@ namespace EltaRel.Components.SocialBar
                                                                                                               OutlookFolderIdentity.RssSubscriptions,
                                                                                                               OutlookFolderIdentity.ServerFailures,
                                                                                                               OutlookFolderIdentity.SyncIssues,
-                                                                                                              OutlookFolderIdentity.PublicFoldersAllPublicFolders,
-                                                                                                              OutlookFolderIdentity.ConversationHistory
+                                                                                                              OutlookFolderIdentity.PublicFoldersAllPublicFolders
                                                                                                           };
 
         #endregion

@@ -14,9 +14,9 @@ using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.CustomRegions.Entities;
+using SolvaTra.Outlook.Common.Entities;
 using SolvaTra.Outlook.Common.Events;
 using SolvaTra.Common.Strings;
-using SolvaTra.Outlook.Common.HTMLGenerator;
 using SolvaTra.Outlook.Common.Strings;
 using System.Threading;
 
@@ -552,7 +552,7 @@ namespace EltaRel.Components.Streams
 
         private void OnExplorerFolderChangedEvent(object sender, ExplorerFolderChangedEventArgs args)
         {
-            if (_region.ViewOn && args.SenderExplorerId == _region.WindowHandle && args.FolderIdentity != FolderIdentities.AppFolder)
+            if (_region.ViewOn && args.SenderExplorerId == _region.WindowHandle && args.FolderIdentity != OutlookFolderIdentity.MinevioApplicationFolder)
             {
                 _log.InfoFormat("Folder switch to non app folder, close streams view... [{0}]", args.FolderIdentity);
                 CloseStreamView();

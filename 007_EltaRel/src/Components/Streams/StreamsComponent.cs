@@ -1,6 +1,7 @@
 using System;
 using System.Reflection;
 using Office.Common.CommandBarUtils;
+using Office.Common.Interop;
 using Office.Common.Ribbon;
 using SolvaTra.Common;
 using SolvaTra.Common.Config;

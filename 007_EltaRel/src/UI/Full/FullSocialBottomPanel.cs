@@ -18,7 +18,6 @@ using SolvaTra.Outlook.Common.Social;
 using SolvaTra.Outlook.Common.Strings;
 
 using CommonUI;
-using OfficeCommon;
 using CommonUI.LightUi;
 
 namespace EltaRel.UI.Full

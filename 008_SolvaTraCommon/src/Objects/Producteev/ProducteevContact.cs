@@ -14,5 +14,7 @@ namespace SolvaTra.Common.Objects.Producteev
         public override string Name { get; }
 
         public string Email { get; }
+
+        public string AvatarUrl { get; set; }
     }
 }

@@ -19,5 +19,10 @@ namespace SolvaTra.Common.Objects.Producteev
         public Color ForegroundColor { get; }
 
         public Color BackgroundColor { get; }
+
+        public override Color IconColor
+        {
+            get { return BackgroundColor; }
+        }
     }
 }

@@ -1,3 +1,5 @@
+using System.Drawing;
+
 namespace SolvaTra.Common.Objects.Producteev
 {
     /// <summary>
@@ -17,5 +19,23 @@ namespace SolvaTra.Common.Objects.Producteev
         public override string Name { get; }
 
         public int Status { get; }
+
+        public bool Done
+        {
+            get { return Status == 0; }
+        }
+
+        /// <summary>
+        /// A ticked box when done, an empty one when open.
+        /// </summary>
+        public override char Icon
+        {
+            get { return Done ? '\u2611' : '\u2610'; }
+        }
+
+        public override Color IconColor
+        {
+            get { return Done ? Color.FromArgb(76, 175, 80) : base.IconColor; }
+        }
     }
 }

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using SolvaTra.Common.Enums;
+using SolvaTra.Common.Exceptions;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;

@@ -38,10 +38,12 @@ namespace SolvaTra.Providers.Minevio.Services
             {
                 var found = MinevioStore.List(data, "discussions").OfType<JObject>()
                                         .Where(d => Contains((string)d["subject"], query) || Contains((string)d["html"], query) || ((JArray)d["tags"] ?? new JArray()).Any(t => Contains((string)t, query)))
-                                        .Select(d => Item(data, (string)d["subject"], d["created"], MinevioObjectTypes.Discussion, (long)d["id"], (long)d["author"], "discussion"))
+                                        .Select(d => Item(data, (string)d["subject"], d["created"], MinevioObjectTypes.Discussion, (long)d["id"], (long)d["author"], "discussion",
+                                                           SocialDataTypes.Discussion, "discussions"))
                                         .Concat(MinevioStore.List(data, "files").OfType<JObject>()
                                                             .Where(f => Contains((string)f["title"], query) || Contains((string)f["description"], query))
-                                                            .Select(f => Item(data, (string)f["title"], f["created"], MinevioObjectTypes.Document, long.Parse((string)f["id"]), (long)f["author"], "document")));
+                                                            .Select(f => Item(data, (string)f["title"], f["created"], MinevioObjectTypes.Document, long.Parse((string)f["id"]), (long)f["author"], "document",
+                                                                              SocialDataTypes.Document, "files")));
                 if (includePeople)
                 {
                     found = found.Concat(People(data, query));
@@ -60,14 +62,18 @@ namespace SolvaTra.Providers.Minevio.Services
         private SearchResultItem[] People(JObject data, string query)
         {
             return MinevioStore.List(data, "people").OfType<JObject>().Where(p => MatchesPerson(p, query))
-                               .Select(p => Item(data, (string)p["name"], null, MinevioObjectTypes.PERSON, (long)p["id"], (long)p["id"], "person")).ToArray();
+                               .Select(p => Item(data, (string)p["name"], null, MinevioObjectTypes.PERSON, (long)p["id"], (long)p["id"], "person", SocialDataTypes.User, "people")).ToArray();
         }
 
-        private SearchResultItem Item(JObject data, string title, JToken created, int type, long id, long author, string imageTag)
+        private SearchResultItem Item(JObject data, string title, JToken created, int type, long id, long author, string imageTag, SocialDataTypes dataType, string kind)
         {
             DateTime time = created == null || created.Type == JTokenType.Null ? DateTime.MinValue : ((DateTime)created).ToLocalTime();
             var person = MinevioJson.PersonJson(data, author);
-            return new MinevioSearchResultItem(title, time, _uniqueId, type, id, (string)person["displayName"], imageTag);
+            return new MinevioSearchResultItem(title, time, _uniqueId, type, id, (string)person["displayName"], imageTag)
+            {
+                Type = dataType,
+                Link = MinevioJson.Url(data, kind, id)
+            };
         }
 
         private static bool MatchesPerson(JObject person, string query)

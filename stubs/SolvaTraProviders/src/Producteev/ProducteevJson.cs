@@ -1,9 +1,9 @@
 // Stand-in for the Producteev service's answers: builds the JSON the service sends from the stored data.
 using System;
-using System.Drawing;
 using System.Linq;
 using Newtonsoft.Json.Linq;
 using SolvaTra.Common.Objects.Producteev;
+using SolvaTra.Common.Utilities;
 
 namespace SolvaTra.Providers.Producteev
 {
@@ -80,15 +80,12 @@ namespace SolvaTra.Providers.Producteev
 
         public static ProducteevContact ToContact(JObject person)
         {
-            string name = string.Format("{0} {1}", (string)person["firstname"], (string)person["lastname"]).Trim();
-            return new ProducteevContact((string)person["id"], name, (string)person["email"]);
+            return ProducteevParsingHelper.ParseUser(new JsonObject(person));
         }
 
         public static ProducteevLabel ToLabel(JObject label)
         {
-            return new ProducteevLabel((string)label["id"], (string)label["title"],
-                                       ColorTranslator.FromHtml((string)label["foreground_color"] ?? "#FFFFFF"),
-                                       ColorTranslator.FromHtml((string)label["background_color"] ?? "#808080"));
+            return ProducteevParsingHelper.ParseLabel(new JsonObject(label));
         }
 
         public static ProducteevProject ToProject(JObject network, JObject project)

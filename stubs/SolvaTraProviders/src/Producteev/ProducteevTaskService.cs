@@ -462,7 +462,7 @@ namespace SolvaTra.Providers.Producteev
 
         private static ProducteevSubtask ToSubtask(JObject subtask)
         {
-            return new ProducteevSubtask((string)subtask["id"], (string)subtask["title"], (int?)subtask["status"] ?? 1);
+            return ProducteevParsingHelper.ParseSubtask(new JsonObject(subtask));
         }
     }
 }

@@ -33,7 +33,7 @@ namespace EltaRel.Components.JView.JsonWrap
 
         public IContactJson Author { get { return new ProducteevContactJson(_jViewItem["task"]["creator"]); } }
 
-        public GalleryImagePart Icon { get { return null; } }
+        public GalleryImagePart Icon { get { return default(GalleryImagePart); } }
 
         public string ExternalObjectIconUrl { get { return null; } }
 

@@ -9,7 +9,6 @@ namespace EltaRel.UI.Producteev.View
     using SolvaTra.Common.Interfaces;
     using SolvaTra.Common.Logging;
     using SolvaTra.Common.Utilities;
-    using SolvaTra.Providers.Base.Base;
     using SolvaTra.Common.Objects.Producteev;
     using SolvaTra.Providers.Producteev;
     using SolvaTra.Outlook.Common;

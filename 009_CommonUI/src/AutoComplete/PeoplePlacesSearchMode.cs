@@ -1,0 +1,11 @@
+namespace CommonUI.AutoComplete
+{
+    public enum PeoplePlacesSearchMode
+    {
+        People,
+        Peoples,
+        ContainersByDefaultAndPeopleFromCollab,
+        ExactSearchInPeopleAndPlaces,
+        SearchInPeopleRecentAndPlaces
+    }
+}
