@@ -6,9 +6,13 @@ using System.IO;
 using System.Reflection;
 using System.Text.RegularExpressions;
 using System.Windows.Forms;
+using CommonUI.GalleryImages;
 using CommonUI.LightUi;
 using SolvaTra.Common.Cache;
 using SolvaTra.Common.Config;
+using SolvaTra.Common.Enums;
+using SolvaTra.Common.Objects;
+using SolvaTra.Common.Objects.SearchResults;
 using SolvaTra.Common.Logging;
 
 namespace CommonUI
@@ -161,6 +165,43 @@ namespace CommonUI
                 }
             }
             return Application.ProductName;
+        }
+
+        /// <summary>
+        /// The small icon of a search result by its kind: mails, attachments (by the file's extension when
+        /// the result names a file), appointments, contacts and people; anything else gets the "all" icon.
+        /// </summary>
+        public static GalleryImagePart GetSearchResultItemIcon(SearchResultItem item)
+        {
+            switch (item.Type)
+            {
+                case SocialDataTypes.Email:
+                case SocialDataTypes.Mail:
+                case SocialDataTypes.EmailItem:
+                case SocialDataTypes.ConversationMail:
+                case SocialDataTypes.TopMessages:
+                case SocialDataTypes.EmailFirstRecipient:
+                    return Common16Images.Email;
+                case SocialDataTypes.Attachment:
+                case SocialDataTypes.AttachmentItem:
+                case SocialDataTypes.File:
+                case SocialDataTypes.Doc:
+                case SocialDataTypes.Document:
+                    var extension = item.Title != null ? Path.GetExtension(item.Title) : null;
+                    return string.IsNullOrEmpty(extension) ? Common16Images.Attachment : ExtensionsImages.GetImagePart(extension.TrimStart('.'));
+                case SocialDataTypes.Appointment:
+                case SocialDataTypes.AppointmentItem:
+                case SocialDataTypes.EmailFirstRecipientAppoinment:
+                case SocialDataTypes.Event:
+                    return Common16Images.Appointment;
+                case SocialDataTypes.Contact:
+                case SocialDataTypes.MailContact:
+                case SocialDataTypes.ContactFeed:
+                case SocialDataTypes.User:
+                    return Common16Images.Contact;
+                default:
+                    return Common16Images.All;
+            }
         }
 
         /// <summary>

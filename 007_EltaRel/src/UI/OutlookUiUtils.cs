@@ -77,7 +77,7 @@ namespace EltaRel.UI {
 				dataContext.SelectedNameIndex = dataContext.Participants.FindIndex(contact1 => contact1 == contact);
 				ExplorerContext explorerContext = OutlookContext.Context.GetExplorerContext(windowHandle);
 				// Passes whether chat is open so the selection event can keep the chat view.
-				bool chatOpened = explorerContext.SocialBarState == SocialBarState.Chat;
+				bool chatOpened = explorerContext.SocialBarState == SocialBarState.Full;
 				SolvaTraContext.Context.InvokeAsync(parent, new ContactSelectedEventArgs(contact.DisplayName, contact.Email, dataContext.Participants, chatOpened, windowHandle, false));
 			});
 			popup.SetOptions(contacts);

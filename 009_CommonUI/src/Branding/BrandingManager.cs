@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Reflection;
 using CommonUI.Properties;
-using Newtonsoft.Json.Linq;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Interfaces;
@@ -92,7 +92,7 @@ namespace CommonUI.Branding
             {
                 if (text.StartsWith("{", StringComparison.Ordinal))
                 {
-                    text = (string)JObject.Parse(text)["backColor"];
+                    text = JsonObject.Parse(text).TryGetString("backColor");
                     if (string.IsNullOrWhiteSpace(text))
                     {
                         return false;

@@ -1,5 +1,6 @@
 using System;
 using System.Reflection;
+using CommonUI;
 using Office.Common.CommandBarUtils;
 using Office.Common.Interop;
 using Office.Common.Ribbon;

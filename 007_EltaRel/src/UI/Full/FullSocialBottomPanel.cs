@@ -5,10 +5,9 @@ using System.Windows.Forms;
 
 using SolvaTra.Common;
 using SolvaTra.Common.Config;
-using SolvaTra.Common.Config.Notifications;
-using SolvaTra.Common.Config.Services;
+using SolvaTra.Common.Config.Account;
+using Account = SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Logging;
-using SolvaTra.Common.Services.Notifications;
 using SolvaTra.Common.Utilities;
 
 using SolvaTra.Outlook.Common;

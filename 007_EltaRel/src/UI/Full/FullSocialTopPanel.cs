@@ -8,6 +8,7 @@ using EltaRel.Properties;
 using EltaRel.UI.Entity;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
+using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;

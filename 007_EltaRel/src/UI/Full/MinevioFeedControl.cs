@@ -8,16 +8,12 @@ using CommonUI.Misc;
 using SolvaTra.Common.CommonUI.LightUi;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
-using SolvaTra.Common.Extensions;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Social;
 using SolvaTra.Outlook.Common.Strings;
 using CommonUI;
-using Formats = SolvaTra.Outlook.Common.Formats;
 using SolvaTra.Common.Config;
-using Priority = SolvaTra.Common.Config.Priority;
-using Settings = SolvaTra.Outlook.Common.Settings;
 
 namespace EltaRel.UI.Full
 {

@@ -4,7 +4,6 @@ using SolvaTra.Common.Objects;
 using SolvaTra.Common.Interfaces;
 using SolvaTra.Common.Utilities;
 using EltaRel.Components.JView.JsonWrap;
-using SolvaTra.Common.ServiceProviders.Minevio;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Objects.Producteev;
 using SolvaTra.Providers.Producteev;

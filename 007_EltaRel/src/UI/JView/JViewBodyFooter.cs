@@ -7,12 +7,9 @@ using System.Windows.Forms;
 using CommonUI;
 using CommonUI.GalleryImages;
 using CommonUI.LightUi;
-using SolvaTra.Common.OutlookServices.UIAbstractions;
 using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Common.Strings;
-using SolvaTra.Common.Transports;
 using SolvaTra.Common.Utilities;
-using SolvaTra.Outlook.Common.Transports;
 using EltaRel.Components.JView.JsonWrap;
 
 namespace EltaRel.UI.JView

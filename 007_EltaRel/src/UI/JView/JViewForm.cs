@@ -8,7 +8,6 @@ using CommonUI.JView;
 using CommonUI.LightUi;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
-using SolvaTra.JVAddin.MessagesData;
 using EltaRel.Components.JView;
 using EltaRel.Properties;
 using EltaRel.UI.JView.Producteev;

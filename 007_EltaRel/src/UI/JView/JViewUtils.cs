@@ -105,7 +105,7 @@ namespace EltaRel.UI.JView
         /// A missing array is treated as empty, and entries whose value is not a positive number
         /// are dropped.
         /// </summary>
-        public static JsonObject[] GetConversationBetweenArray(JsonObject jViewItem)
+        public static JsonObject[] GetConversationBetweenArray(this JsonObject jViewItem)
         {
             var conversationUsers = CommonExtensions.AsSafe(jViewItem.TryGetArray("conversationUsers", false));
             var validUsers = conversationUsers.Where(json => json.Long > 0);

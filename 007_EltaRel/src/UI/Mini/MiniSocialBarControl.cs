@@ -9,7 +9,6 @@ using CommonUI.LightUi;
 using CommonUI.Properties;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Config.Account;
-using SolvaTra.Common.Config.Notifications;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Interfaces;

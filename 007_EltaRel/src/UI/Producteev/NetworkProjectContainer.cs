@@ -7,7 +7,6 @@ using CommonUI.LightUi;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Objects.Producteev;
-using SolvaTra.Common.UI;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Strings;

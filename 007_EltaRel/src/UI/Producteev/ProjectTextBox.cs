@@ -1,4 +1,4 @@
-using System; using System.Collections.Generic; using System.Drawing; using System.Windows.Forms; using CommonUI; using CommonUI.AutoComplete; using CommonUI.LightUi; using CommonUI.Misc; using SolvaTra.Common.Context; using SolvaTra.Common.Enums; using SolvaTra.Common.Interfaces; using SolvaTra.Common.Objects.Common; using SolvaTra.Common.Objects.Producteev; using SolvaTra.Common.Strings; using SolvaTra.Common.Utilities; using SolvaTra.Common.Win32; using SolvaTra.Providers.Producteev;
+using System; using System.Collections.Generic; using System.Drawing; using System.Windows.Forms; using CommonUI; using CommonUI.AutoComplete; using CommonUI.LightUi; using CommonUI.Misc; using SolvaTra.Common.Context; using SolvaTra.Common.Enums; using SolvaTra.Common.Interfaces; using SolvaTra.Common.Objects.Producteev; using SolvaTra.Common.Strings; using SolvaTra.Common.Utilities; using SolvaTra.Common.Win32; using SolvaTra.Providers.Producteev;
 
 namespace EltaRel.UI.Producteev {
     /// <summary>

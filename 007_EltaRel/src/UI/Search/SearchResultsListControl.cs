@@ -9,7 +9,6 @@ using SolvaTra.Common.Enums;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects.SearchResults;
 using SolvaTra.Common.Win32;
-using SolvaTra.Common.Win32.DataObjects;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Events;
 using SolvaTra.Outlook.Common.Events.Search;

@@ -10,6 +10,7 @@ using CommonUI.LightUi;
 using CommonUI.Misc;
 using SolvaTra.Common.Cache;
 using SolvaTra.Common.Context;
+using SolvaTra.Common.Enums;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Strings;

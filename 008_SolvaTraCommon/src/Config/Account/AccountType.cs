@@ -13,6 +13,8 @@ namespace SolvaTra.Common.Config.Account
         GoogleMail,
         SharePoint,
         Minevio,
-        Producteev
+        Producteev,
+        PersonalConnect,
+        SharedConnect
     }
 }
