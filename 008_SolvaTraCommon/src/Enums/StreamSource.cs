@@ -3,6 +3,7 @@ namespace SolvaTra.Common.Enums
     public enum StreamSource
     {
         Inbox,
+        Activity = Inbox,
         Custom
     }
 }

@@ -614,7 +614,7 @@ namespace EltaRel.Components.JView
       if (msg != null)
       {
         _log.InfoFormat("User missing permissions rights [{0}] [user permissions {1}]", permissions, _permissions);
-        _jViewRegion.JViewControl.ShowMessagePopup(msg, 15000, ControlMessagePopup.Style.Warning);
+        _jViewRegion.JViewControl.ShowMessagePopup(msg, 15000, (int)CommonUI.Misc.MessageLevel.Warn);
       }
 
       return msg == null;
@@ -754,13 +754,13 @@ namespace EltaRel.Components.JView
             ReloadItem();
           }
           else
-            _jViewRegion.JViewControl.ShowMessagePopup(ex.Message, 15000, ControlMessagePopup.Style.Error);
+            _jViewRegion.JViewControl.ShowMessagePopup(ex.Message, 15000, (int)CommonUI.Misc.MessageLevel.Error);
         }
         else
         {
           // Any error that is not a server error gets a general message. It forces a reload, so
           // the refreshed data is accepted even if its timestamp did not change.
-          _jViewRegion.JViewControl.ShowMessagePopup(OStrings.O_JView_LoadItemDataFailed_GeneralError, 15000, ControlMessagePopup.Style.Error);
+          _jViewRegion.JViewControl.ShowMessagePopup(OStrings.O_JView_LoadItemDataFailed_GeneralError, 15000, (int)CommonUI.Misc.MessageLevel.Error);
           ReloadItem(true);
         }
       }

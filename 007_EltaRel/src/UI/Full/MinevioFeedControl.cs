@@ -220,7 +220,7 @@ namespace EltaRel.UI.Full
         {
             if (_selectedItem != null)
             {
-                CommonUtils.OpenUrlSafe(_selectedItem.Tag as Uri);
+                CommonUtils.OpenUrlSafe(_selectedItem.Tag as string);
             }
             base.MouseClick(e);
         }
