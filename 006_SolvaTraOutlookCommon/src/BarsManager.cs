@@ -208,9 +208,9 @@ namespace SolvaTra.Outlook.Common
                                                                 "Minevio",
                                                                 CachedResources.Minevio,
                                                                 null);
-                    // Without full enablement the group is placed before the built-in delete
-                    // group; with it the group falls to the ribbon's default position.
-                    if (!ConfigManager.IsSettingTrue(SettingName.AddinFullEnabled))
+                    // Unless the user chose the right-hand position in the options, the group is
+                    // placed before the built-in delete group; otherwise it falls to the end of the tab.
+                    if (!ConfigManager.IsSettingTrue(SettingName.MinevioRibbonGroupPositionRight))
                     {
                         ExplorerRibbonMailMinevioGroup.SetProperty(RibbonProperties.InsertBeforeMso, "GroupMailDelete");
                     }

@@ -367,12 +367,11 @@ namespace EltaRel
                 return;
             }
 
-            // When SuperSearchFirstInvocationDone is missing, it defaults to true here, so
-            // firstTime is then false.
-            bool firstTime = !ConfigManager.IsSettingTrue(SettingName.SuperSearchFirstInvocationDone, true);
+            bool firstTime = !ConfigManager.IsSettingTrue(SettingName.SuperSearchFirstInvocationDone, false);
             if (firstTime)
             {
                 ConfigManager.SetSetting(SettingName.SuperSearchEnabled, "true");
+                ConfigManager.SetSetting(SettingName.SuperSearchFirstInvocationDone, "true");
             }
 
             OutlookContext.Context.Capabilities.SuperSearchEnabled =

@@ -13,8 +13,14 @@ namespace Office.Common
     {
         private const uint Flags = User32.SWP_NOZORDER | User32.SWP_NOACTIVATE | User32.SWP_FRAMECHANGED;
 
+        [ThreadStatic]
+        private static bool _forcing;
+
         /// <summary>
-        /// Re-applies the window's current position.
+        /// Re-applies the window's current position, then makes the host lay out its panes again,
+        /// as it does when its frame changes size: the top-level window is grown by one pixel and
+        /// set back, so every pane is placed where the host wants it and the regions next to it
+        /// take their share again.
         /// </summary>
         public static void ForceRegionResize(IntPtr handle)
         {
@@ -24,6 +30,23 @@ namespace Office.Common
             }
             WindowPos pos = Win32Helper.GetWindowsPos(handle);
             User32.SetWindowPos(handle, IntPtr.Zero, pos.x, pos.y, pos.cx, pos.cy, Flags);
+            if (_forcing)
+            {
+                // A region asking again while the host lays out: the layout under way places it.
+                return;
+            }
+            IntPtr frame = User32.GetAncestor(handle, User32.GA_ROOT);
+            WindowPos framePos = Win32Helper.GetWindowsPos(frame);
+            _forcing = true;
+            try
+            {
+                User32.SetWindowPos(frame, IntPtr.Zero, framePos.x, framePos.y, framePos.cx, framePos.cy + 1, Flags | User32.SWP_NOMOVE);
+                User32.SetWindowPos(frame, IntPtr.Zero, framePos.x, framePos.y, framePos.cx, framePos.cy, Flags | User32.SWP_NOMOVE);
+            }
+            finally
+            {
+                _forcing = false;
+            }
         }
 
         /// <summary>

@@ -60,7 +60,9 @@ namespace SolvaTra.Outlook.Common.CustomRegions
 
         private void OnSubRegionsVisibleChanged(object sender, EventArgs e)
         {
-            this.Visible = ((System.Windows.Forms.Control)sender).Visible;
+            // A child shown while this host is hidden still reads as hidden, so the host is shown
+            // and asks its children again.
+            this.Visible = ((System.Windows.Forms.Control)sender).Visible || !this.Visible;
         }
 
         protected internal override bool OnBeforeCustomRegionVisibleChange(bool value)

@@ -308,10 +308,10 @@ namespace SolvaTra.Outlook.Common.Social
             if (null == accountSettings || AccountType.NotSet == accountSettings.AccountType)
                 return;
 
-            string id = accountSettings.UniqueId;
-            ISocialProvider socialProvider;
-            if (_socialProviders.TryGetValue(id, out socialProvider))
+            ISocialProvider socialProvider = _socialProviders.Values.FirstOrDefault(p => p.Account.UniqueId == accountSettings.UniqueId);
+            if (socialProvider != null)
             {
+                string id = socialProvider.ProviderName;
                 // The timer is disposed before both entries are dropped, so a pending callback
                 // cannot re-arm it through _timers.
                 _timers[id].Dispose();

@@ -4,12 +4,13 @@ namespace SolvaTra.Common.Context
 {
     /// <summary>
     /// Base of the messages sent over the context's event bus. Guid ties an event to the operation
-    /// that started it; events made without one carry Guid.Empty.
+    /// that started it; an event made without one starts a new operation.
     /// </summary>
     public class SolvaTraContextEventArgs : EventArgs
     {
         public SolvaTraContextEventArgs()
         {
+            Guid = Guid.NewGuid();
         }
 
         public SolvaTraContextEventArgs(Guid guid)

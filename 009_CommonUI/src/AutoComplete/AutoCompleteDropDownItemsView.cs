@@ -5,7 +5,7 @@ using System.Windows.Forms;
 namespace CommonUI.AutoComplete
 {
     /// <summary>
-    /// A list of items (shown by ToString) with a selected row that follows the mouse and the
+    /// A list of items (task service objects by name, others by ToString) with a selected row that follows the mouse and the
     /// arrow keys; its height follows the items up to MaximumSize.
     /// </summary>
     [System.ComponentModel.DesignerCategory("")]
@@ -133,7 +133,8 @@ namespace CommonUI.AutoComplete
                     e.Graphics.FillRectangle(RenderUtils.GetBrush(RenderUtils.LightBlueColor), rect);
                 }
                 rect.Inflate(-HiDpiUtils.ScaleValue(4), 0);
-                TextRenderer.DrawText(e.Graphics, Convert.ToString(_items[i]), Font, rect, RenderUtils.BlackColor,
+                var named = _items[i] as SolvaTra.Common.Objects.Producteev.ProducteevObjectBase;
+                TextRenderer.DrawText(e.Graphics, named != null ? named.Name : Convert.ToString(_items[i]), Font, rect, RenderUtils.BlackColor,
                     TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
             }
         }

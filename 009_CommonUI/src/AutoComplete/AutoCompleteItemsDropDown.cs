@@ -121,13 +121,16 @@ namespace CommonUI.AutoComplete
             }
         }
 
+        /// <summary>
+        /// The owner gets the item before the popup closes: closing ends the owner's search.
+        /// </summary>
         private void Pick(object item)
         {
-            ClosePopup();
             if (_onItemSelected != null)
             {
                 _onItemSelected(item);
             }
+            ClosePopup();
         }
 
         private void FitHeight()

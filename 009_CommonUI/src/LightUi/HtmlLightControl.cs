@@ -263,7 +263,7 @@ namespace CommonUI.LightUi
                 var font = GetFont(run.Style);
                 foreach (Match word in _words.Matches(run.Text))
                 {
-                    var size = TextRenderer.MeasureText(word.Value, font, new Size(100000, 100000), PieceFlags);
+                    var size = MeasurePiece(word.Value, font);
                     if (x > 0 && x + TextRenderer.MeasureText(word.Value.TrimEnd(), font, new Size(100000, 100000), PieceFlags).Width > maxWidth)
                     {
                         newLine();
@@ -474,6 +474,16 @@ namespace CommonUI.LightUi
             public Font Font;
             public Image Image;
             public Rectangle Bounds;
+        }
+
+        /// <summary>
+        /// The width of a piece with its trailing spaces (which some renderers leave out of a measurement).
+        /// </summary>
+        private static Size MeasurePiece(string text, Font font)
+        {
+            var size = TextRenderer.MeasureText(text + "|", font, new Size(100000, 100000), PieceFlags);
+            size.Width -= TextRenderer.MeasureText("|", font, new Size(100000, 100000), PieceFlags).Width;
+            return size;
         }
     }
 }

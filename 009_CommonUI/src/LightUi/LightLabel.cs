@@ -67,7 +67,14 @@ namespace CommonUI.LightUi
         public string Text
         {
             get { return _text; }
-            set { _text = value; }
+            set
+            {
+                if (_text != value)
+                {
+                    _text = value;
+                    PerformLayout();
+                }
+            }
         }
 
         public Font Font { get; set; }
@@ -274,7 +281,7 @@ namespace CommonUI.LightUi
             {
                 g.TextRenderingHint = TextRenderingHint.AntiAliasGridFit;
             }
-            TextRenderer.DrawText(g, text, CurrentFont, rect, Enabled ? Color : SystemColors.GrayText, flags);
+            TextRenderer.DrawText(g, text, CurrentFont, rect, !Enabled ? SystemColors.GrayText : Color.IsEmpty ? RenderUtils.BlackColor : Color, flags);
             g.TextRenderingHint = oldHint;
         }
     }

@@ -118,7 +118,7 @@ namespace CommonUI.LightUi
             {
                 piece.Visible = true;
                 piece.Shown = piece.Text;
-                var size = TextRenderer.MeasureText(piece.Text, GetFont(piece), new Size(100000, 100000), PieceFlags);
+                var size = MeasurePiece(piece.Text, GetFont(piece));
                 if (x > 0 && x + size.Width > maxWidth && wrap && (MaxHeight <= 0 || y + 2 * lineHeight <= MaxHeight - Padding.Vertical))
                 {
                     x = 0;
@@ -133,7 +133,7 @@ namespace CommonUI.LightUi
                 {
                     _isTrimmed = true;
                     piece.Shown = FitWithEllipsis(piece, maxWidth - x);
-                    size = TextRenderer.MeasureText(piece.Shown, GetFont(piece), new Size(100000, 100000), PieceFlags);
+                    size = MeasurePiece(piece.Shown, GetFont(piece));
                 }
                 piece.Bounds = new Rectangle(x, y, size.Width, lineHeight);
                 x += size.Width;
@@ -255,6 +255,16 @@ namespace CommonUI.LightUi
             public int LinkIndex;
             public bool Visible;
             public Rectangle Bounds;
+        }
+
+        /// <summary>
+        /// The width of a piece with its trailing spaces (which some renderers leave out of a measurement).
+        /// </summary>
+        private static Size MeasurePiece(string text, Font font)
+        {
+            var size = TextRenderer.MeasureText(text + "|", font, new Size(100000, 100000), PieceFlags);
+            size.Width -= TextRenderer.MeasureText("|", font, new Size(100000, 100000), PieceFlags).Width;
+            return size;
         }
     }
 }

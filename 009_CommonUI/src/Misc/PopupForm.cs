@@ -91,6 +91,24 @@ namespace CommonUI.Misc
             }
         }
 
+        /// <summary>
+        /// Mono gives a form the focus when it is shown, whatever ShowWithoutActivation says: a popup
+        /// shown without activation is disabled while it is shown, so the focus stays where it was.
+        /// </summary>
+        protected override void SetVisibleCore(bool value)
+        {
+            bool keepFocus = value && ShowWithoutActivation && Enabled;
+            if (keepFocus)
+            {
+                Enabled = false;
+            }
+            base.SetVisibleCore(value);
+            if (keepFocus)
+            {
+                Enabled = true;
+            }
+        }
+
         public void ClosePopup()
         {
             if (_closing)

@@ -26,7 +26,9 @@ namespace CommonUI.Misc
             SetStyle(ControlStyles.AllPaintingInWmPaint | ControlStyles.UserPaint | ControlStyles.ResizeRedraw | ControlStyles.Selectable, true);
             _scrollBar = new VScrollBar { Visible = false, Minimum = 0, SmallChange = WheelStep / 2 };
             _scrollBar.ValueChanged += OnScrollBarValueChanged;
+            SuspendLayout();
             Controls.Add(_scrollBar);
+            ResumeLayout(false);
         }
 
         public bool ScrollVisible

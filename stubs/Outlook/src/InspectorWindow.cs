@@ -3,6 +3,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using SolvaTra.Common.Win32;
+using SolvaTra.Outlook.Common.Interop;
 
 namespace SolvaTra.Stubs.Outlook
 {
@@ -14,7 +15,7 @@ namespace SolvaTra.Stubs.Outlook
     public sealed class InspectorWindow : Form
     {
         private const int RibbonHeight = 110;
-        private const int HeaderHeight = 60;
+        private const int HeaderHeight = 84;
 
         private readonly OutlookInspector _inspector;
         private readonly PaneWindow _topDock = new PaneWindow("MsoCommandBarDock", "MsoDockTop");
@@ -24,6 +25,7 @@ namespace SolvaTra.Stubs.Outlook
         private readonly PaneWindow _editor = new PaneWindow("AfxWndA", string.Empty);
         private readonly TextBox _to = new TextBox();
         private readonly TextBox _subject = new TextBox();
+        private readonly Label _attachments = new Label { Location = new Point(8, 60), Size = new Size(662, 20) };
         private readonly TextBox _body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
         private readonly bool _compose;
 
@@ -42,9 +44,7 @@ namespace SolvaTra.Stubs.Outlook
             }
             _topDock.Controls.Add(Ribbon);
 
-            _to.Text = item.To;
-            _subject.Text = item.Subject;
-            _body.Text = item.Body;
+            ShowItem();
             _to.ReadOnly = _subject.ReadOnly = _body.ReadOnly = !_compose;
             _dialog.Controls.Add(new Label { Text = "To:", Location = new Point(8, 8), Width = 60 });
             _dialog.Controls.Add(new Label { Text = "Subject:", Location = new Point(8, 34), Width = 60 });
@@ -52,6 +52,7 @@ namespace SolvaTra.Stubs.Outlook
             _subject.SetBounds(70, 31, 600, 22);
             _dialog.Controls.Add(_to);
             _dialog.Controls.Add(_subject);
+            _dialog.Controls.Add(_attachments);
             _editor.Controls.Add(_body);
             _dialog.Controls.Add(_editor);
             _document.Controls.Add(_dialog);
@@ -61,6 +62,9 @@ namespace SolvaTra.Stubs.Outlook
 
             Activated += (s, e) => _inspector.RaiseActivate();
             Deactivate += (s, e) => _inspector.RaiseDeactivate();
+            EventHandler itemChanged = (s, e) => BeginInvoke((Action)ShowItem);
+            item.Changed += itemChanged;
+            FormClosed += (s, e) => item.Changed -= itemChanged;
             FormClosed += (s, e) => _inspector.CloseWindow();
             Load += (s, e) => Ribbon.Load();
 
@@ -79,6 +83,28 @@ namespace SolvaTra.Stubs.Outlook
             Place(_document, 0, 0, size.Width, contentHeight);
             Place(_dialog, 0, 0, size.Width, contentHeight);
             Place(_editor, 0, HeaderHeight, size.Width, Math.Max(contentHeight - HeaderHeight, 0));
+        }
+
+        /// <summary>
+        /// Shows the item's fields and the names of its attachments; changes made by code show up here.
+        /// </summary>
+        private void ShowItem()
+        {
+            if (IsDisposed)
+            {
+                return;
+            }
+            OutlookMailItem item = _inspector.Item;
+            _to.Text = item.To;
+            _subject.Text = item.Subject;
+            _body.Text = item.Body;
+            IAttachments attachments = item.Attachments;
+            var names = new string[attachments.Count];
+            for (int i = 0; i < names.Length; i++)
+            {
+                names[i] = attachments[i + 1].DisplayName;
+            }
+            _attachments.Text = names.Length == 0 ? string.Empty : "Attached: " + string.Join("; ", names);
         }
 
         internal void SaveEdits()

@@ -9,7 +9,6 @@ namespace SolvaTra.Stubs.Outlook
     public sealed partial class OutlookExplorer
     {
         ICommandBars IExplorer.CommandBars { get { throw NotSupported("CommandBars"); } }
-        object IExplorer.CurrentView { get { throw NotSupported("CurrentView"); } set { throw NotSupported("CurrentView"); } }
         IPanes IExplorer.Panes { get { throw NotSupported("Panes"); } }
         object IExplorer.Views { get { throw NotSupported("Views"); } }
         object IExplorer.HTMLDocument { get { throw NotSupported("HTMLDocument"); } }

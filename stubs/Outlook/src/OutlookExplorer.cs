@@ -148,6 +148,12 @@ namespace SolvaTra.Stubs.Outlook
             Window.ShowItems(null);
         }
 
+        object IExplorer.CurrentView
+        {
+            get { return new OutlookView(Application, this); }
+            set { throw NotSupported("CurrentView"); }
+        }
+
         public void GetWindow(out IntPtr wnd)
         {
             wnd = Window.Handle;

@@ -8,7 +8,6 @@ namespace SolvaTra.Stubs.Outlook
 {
     public sealed partial class OutlookMailItem
     {
-        IAttachments IMailItem.Attachments { get { throw NotSupported("Attachments"); } }
         IRecipients IMailItem.Recipients { get { throw NotSupported("Recipients"); } }
     }
 }

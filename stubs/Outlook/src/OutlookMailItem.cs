@@ -18,6 +18,20 @@ namespace SolvaTra.Stubs.Outlook
 
         public RDOMail Rdo { get; private set; }
 
+        /// <summary>
+        /// Raised, on the thread that made the change, when To, Subject, the body or the attachments change.
+        /// </summary>
+        internal event EventHandler Changed;
+
+        internal void RaiseChanged()
+        {
+            EventHandler handler = Changed;
+            if (handler != null)
+            {
+                handler(this, EventArgs.Empty);
+            }
+        }
+
         public OlObjectClass Class
         {
             get { return OlObjectClass.olMail; }
@@ -42,25 +56,30 @@ namespace SolvaTra.Stubs.Outlook
         public string Subject
         {
             get { return Rdo.Subject; }
-            set { Rdo.Subject = value; }
+            set { Rdo.Subject = value; RaiseChanged(); }
         }
 
         public string HTMLBody
         {
             get { return Rdo.HTMLBody; }
-            set { Rdo.HTMLBody = value; }
+            set { Rdo.HTMLBody = value; RaiseChanged(); }
         }
 
         public string Body
         {
             get { return Rdo.Body; }
-            set { Rdo.Body = value; }
+            set { Rdo.Body = value; RaiseChanged(); }
         }
 
         public string To
         {
             get { return Rdo.To; }
-            set { Rdo.To = value; }
+            set { Rdo.To = value; RaiseChanged(); }
+        }
+
+        public IAttachments Attachments
+        {
+            get { return new OutlookAttachments(Application, this, Rdo); }
         }
 
         public string SenderName
@@ -74,11 +93,11 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// The local store has no Reply-To list: replies go to the sender.
+        /// The Reply-To list; without one, replies go to the sender.
         /// </summary>
         public string ReplyRecipientNames
         {
-            get { return Rdo.SenderName; }
+            get { return string.IsNullOrEmpty(Rdo.ReplyRecipientNames) ? Rdo.SenderName : Rdo.ReplyRecipientNames; }
         }
 
         public bool Sent

@@ -145,6 +145,8 @@ namespace SolvaTra.Stubs.Outlook
                 }
             }
             box.Controls.Add(panel);
+            int width = panel.Controls.Cast<Control>().Sum(c => c.GetPreferredSize(Size.Empty).Width + c.Margin.Horizontal);
+            box.Width = Math.Max(box.Width, width + box.Padding.Horizontal + 8);
             Controls.Add(box);
         }
 
@@ -198,7 +200,7 @@ namespace SolvaTra.Stubs.Outlook
                     menu.Items.Add(items[i].Item2, null, (s, e) => Invoke(addIn, element, "onAction", control, items[index].Item1, index));
                 }
             }
-            else
+            // A gallery shows its buttons below its items, as a menu does.
             {
                 foreach (XElement child in element.Elements().Where(e => e.Name.LocalName == "button" && e.Attribute("idMso") == null && IsVisible(addIn, e)))
                 {

@@ -8,13 +8,25 @@ namespace SolvatraRedLib
     /// <summary>The attachments of a message, 1-based, also as a MAPITable (default column PR_ATTACH_NUM).</summary>
     public sealed class RDOAttachments
     {
-        private readonly List<RDOAttachment> _attachments;
+        private readonly RDOMail _mail;
+        private List<RDOAttachment> _attachments;
 
         internal RDOAttachments(RDOMail mail)
         {
+            _mail = mail;
             _attachments = mail.Message.BodyParts.Where(p => !RDOMail.IsBodyText(p))
                 .Select((p, i) => new RDOAttachment(mail, p, i + 1))
                 .ToList();
+        }
+
+        /// <summary>
+        /// Attaches a copy of the file at source (by value; written by the message's Save()).
+        /// </summary>
+        public RDOAttachment Add(object source, object type = null, object position = null, object displayName = null)
+        {
+            _mail.AddAttachment((string)source, displayName as string);
+            _attachments = new RDOAttachments(_mail)._attachments;
+            return _attachments[_attachments.Count - 1];
         }
 
         public int Count

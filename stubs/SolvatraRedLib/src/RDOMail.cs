@@ -194,6 +194,11 @@ namespace SolvatraRedLib
             set { SetAddresses(Message.To, value); }
         }
 
+        public string ReplyRecipientNames
+        {
+            get { return DisplayNames(Message.ReplyTo); }
+        }
+
         public string CC
         {
             get { return DisplayNames(Message.Cc); }
@@ -586,7 +591,17 @@ namespace SolvatraRedLib
             return text != null && !text.IsAttachment && (text.IsPlain || text.IsHtml);
         }
 
-        private void SetBodies(string text, string html)
+        /// <summary>
+        /// Adds a copy of the file as an attachment named displayName (the file's name when empty).
+        /// </summary>
+        internal void AddAttachment(string path, string displayName)
+        {
+            var builder = new BodyBuilder();
+            builder.Attachments.Add(string.IsNullOrEmpty(displayName) ? Path.GetFileName(path) : displayName, File.ReadAllBytes(path));
+            SetBodies(Message.TextBody, Message.HtmlBody, builder.Attachments[0]);
+        }
+
+        private void SetBodies(string text, string html, MimeEntity added = null)
         {
             var message = Message;
             var others = message.BodyParts.Where(p => !IsBodyText(p)).ToList();
@@ -601,6 +616,10 @@ namespace SolvatraRedLib
                 {
                     builder.Attachments.Add(part);
                 }
+            }
+            if (added != null)
+            {
+                builder.Attachments.Add(added);
             }
             message.Body = builder.ToMessageBody();
         }

@@ -16,6 +16,7 @@ namespace SolvaTra.Common.Win32
         private const int WM_DESTROY = 0x0002;
         private const int WM_WINDOWPOSCHANGING = 0x0046;
         private const int WM_WINDOWPOSCHANGED = 0x0047;
+        private const int WM_NCCALCSIZE = 0x0083;
         private const int MaxNesting = 8;
 
         private sealed class Entry
@@ -104,6 +105,12 @@ namespace SolvaTra.Common.Win32
 
             if (_inRealMessage && _realMessage.Msg == msg)
             {
+                if (msg == WM_NCCALCSIZE)
+                {
+                    // Mono hands the message to the window's own procedure as well, which has taken
+                    // its frame off the rectangle already; the default procedure would take it off again.
+                    return IntPtr.Zero;
+                }
                 Message message = _realMessage;
                 message.WParam = wParam;
                 message.LParam = lParam;

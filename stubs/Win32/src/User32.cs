@@ -238,6 +238,38 @@ namespace SolvaTra.Common.Win32
             return form != null && form.Owner != null ? form.Owner.Handle : IntPtr.Zero;
         }
 
+        public const uint GA_PARENT = 1;
+        public const uint GA_ROOT = 2;
+        public const uint GA_ROOTOWNER = 3;
+
+        /// <summary>
+        /// GA_PARENT: the parent window (not the owner); GA_ROOT: the top-level window holding it;
+        /// GA_ROOTOWNER: that window's topmost owner.
+        /// </summary>
+        public static IntPtr GetAncestor(IntPtr hwnd, uint gaFlags)
+        {
+            Control control = WindowTree.Find(hwnd);
+            if (control == null)
+            {
+                return IntPtr.Zero;
+            }
+            if (gaFlags == GA_PARENT)
+            {
+                return control.Parent != null ? control.Parent.Handle : WindowTree.DesktopHandle;
+            }
+            while (control.Parent != null)
+            {
+                control = control.Parent;
+            }
+            var form = control as Form;
+            while (gaFlags == GA_ROOTOWNER && form != null && form.Owner != null)
+            {
+                form = form.Owner;
+                control = form;
+            }
+            return control.Handle;
+        }
+
         public static IntPtr SetParent(IntPtr hWndChild, IntPtr hWndNewParent)
         {
             Control child = WindowTree.Find(hWndChild);

@@ -264,8 +264,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions.CTP
 					if (_ctpFactory != null)
 					{
 						// creates a custom task pane.
-						ctp = (CustomTaskPane)Marshal.GetUniqueObjectForIUnknown(
-							Marshal.GetIUnknownForObject(_ctpFactory.CreateCTP("OutlookCommon.CustomTaskPaneControl", "Northwind Pane", context)));
+						ctp = _ctpFactory.CreateCTP("OutlookCommon.CustomTaskPaneControl", "Northwind Pane", context);
 					}
 
 					// Marked successful even when no factory exists and null is returned.

@@ -307,8 +307,9 @@ namespace EltaRel.Components.Indexing
 
         /// <summary>
         /// Always signals the close event. With force set, it waits up to 5 seconds, then kills the
-        /// process and waits up to 3 more seconds. Without force, it only signals and drops the
-        /// handle, without waiting.
+        /// process and waits up to 3 more seconds. Without force, it waits up to 1 second, kills the
+        /// process if it is still running (the named event does not cross processes under Mono) and
+        /// drops the handle.
         /// </summary>
         private void CloseIndexingProcess(bool force)
         {
@@ -331,6 +332,10 @@ namespace EltaRel.Components.Indexing
                     // The pause gives the killed process time to release file locks before a new
                     // process starts.
                     Thread.Sleep(500);
+                }
+                else if (!_process.WaitForExit(1000))
+                {
+                    _process.Kill();
                 }
 
                 _process.Close();

@@ -27,6 +27,7 @@ using EltaRel.Components.JView.JsonWrap;
 using EltaRel.UI.JView;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Providers.Producteev;
+using EltaRel.Components.Automation.Events;
 
 namespace EltaRel.Components.JView
 {
@@ -76,6 +77,8 @@ namespace EltaRel.Components.JView
             OutlookContext.Context.GetEventHolder<DisableNotificationMailBrowserSettingChangedEventArgs>().Event += OnDisableWebBrowserChanged;
             OutlookContext.Context.GetEventHolder<MinevioProvidersChangedEventArgs>().Event += OnProviderManagerChangedEvent;
             OutlookContext.Context.GetEventHolder<ProducteevProvidersChangedEventArgs>().Event += OnProducteevProviderChangedEvent;
+            OutlookContext.Context.GetEventHolder<AutomationCloseJViewEventArgs>().Event += OnAutomationCloseJView;
+            OutlookContext.Context.GetEventHolder<AutomationAddCommentEventArgs>().Event += OnAutomationAddComment;
         }
 
         public void Dispose()
@@ -89,6 +92,8 @@ namespace EltaRel.Components.JView
             OutlookContext.Context.GetEventHolder<DisableNotificationMailBrowserSettingChangedEventArgs>().Event -= OnDisableWebBrowserChanged;
             OutlookContext.Context.GetEventHolder<MinevioProvidersChangedEventArgs>().Event -= OnProviderManagerChangedEvent;
             OutlookContext.Context.GetEventHolder<ProducteevProvidersChangedEventArgs>().Event -= OnProducteevProviderChangedEvent;
+            OutlookContext.Context.GetEventHolder<AutomationCloseJViewEventArgs>().Event -= OnAutomationCloseJView;
+            OutlookContext.Context.GetEventHolder<AutomationAddCommentEventArgs>().Event -= OnAutomationAddComment;
     
             ClearJView(true);
             _slowConnectionNotifier.SafeDispose();
@@ -737,6 +742,22 @@ namespace EltaRel.Components.JView
                     minevioItem.ItemType = e.ItemType;
                     LoadNotificationItemAsync(_currentItem, true);
                 }
+            }
+        }
+
+        private void OnAutomationCloseJView(object sender, AutomationCloseJViewEventArgs e)
+        {
+            ClearJView(true);
+        }
+
+        /// <summary>
+        /// Opens the reply to the item shown here, as its comment box does; a region showing nothing is left alone.
+        /// </summary>
+        private void OnAutomationAddComment(object sender, AutomationAddCommentEventArgs e)
+        {
+            if (_currentJViewData != null)
+            {
+                ((IJViewActions)this).AddComment(_currentJViewData, null);
             }
         }
 

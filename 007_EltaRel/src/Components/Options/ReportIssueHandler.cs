@@ -955,7 +955,7 @@ namespace EltaRel.Components.Options
             // earlier run count toward the size limit.
             using (var package = Package.Open(logZip, FileMode.OpenOrCreate))
             {
-                var logsDir = new DirectoryInfo(Path.Combine(CommonUtils.BigAppDataPath, "Logs"));
+                var logsDir = new DirectoryInfo(Path.Combine(CommonUtils.AppDataPath, "Logs"));
 
                 // Only files whose names start with "Outlook" are packed; other files in the Logs
                 // folder are ignored.

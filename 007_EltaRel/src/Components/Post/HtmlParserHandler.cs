@@ -37,7 +37,7 @@ namespace EltaRel.Components.Post
             {
                 try
                 {
-                    return (List<EmailThread>)_splitMailMethod.Invoke(null, new object[] { htmlBody, originalMailHasAttachments, sender, recipients });
+                    return (List<EmailThread>)_splitMailMethod.Invoke(null, new object[] { htmlBody, originalMailHasAttachments, sender, recipients, serviceProviderId });
                 }
                 catch (Exception e)
                 {
@@ -53,7 +53,7 @@ namespace EltaRel.Components.Post
             {
                 LoadLatestAssembly();
             }
-            if (_splitMailMethod != null)
+            if (_cleanHtmlMethod != null)
             {
                 try
                 {

@@ -470,16 +470,16 @@ namespace EltaRel.Components.Post
             }
 
             // read
-            var readPostRoot = OutlookContext.Context.BarsManager.AddRibbonRoot("Microsoft.Outlook.Post.Read", RibbonControlType.Menu);
-            var readPostMenu = readPostRoot.AddChild(RibbonControlType.MenuSeperator);
+            var readPostRoot = OutlookContext.Context.BarsManager.AddRibbonRoot("Microsoft.Outlook.Post.Read", RibbonControlType.Ribbon);
+            var readPostMenu = readPostRoot.AddChild(RibbonControlType.AppMenu);
             var readPostTab = readPostMenu.AddBuiltInChild(RibbonControlType.Tab, "TabReadMessage");
             
             readPostTab.AddBuiltInChild(RibbonControlType.Group, "GroupRespond", null, OnInspectorGetCallback).AddPropertyCallback(RibbonPropertiesCallback.Visible);
             readPostMenu.AddBuiltInChild(RibbonControlType.Tab, "TabOptions", null, OnInspectorGetCallback).AddPropertyCallback(RibbonPropertiesCallback.Visible);
 
             // compose
-            var composePostRoot = OutlookContext.Context.BarsManager.AddRibbonRoot("Microsoft.Outlook.Post.Compose", RibbonControlType.Menu);
-            var composePostMenu = composePostRoot.AddChild(RibbonControlType.MenuSeperator);
+            var composePostRoot = OutlookContext.Context.BarsManager.AddRibbonRoot("Microsoft.Outlook.Post.Compose", RibbonControlType.Ribbon);
+            var composePostMenu = composePostRoot.AddChild(RibbonControlType.AppMenu);
             
             var composePostTab = composePostMenu.AddBuiltInChild(RibbonControlType.Tab, "TabNewMailMessage");
             composePostTab.AddBuiltInChild(RibbonControlType.Group, "GroupMessageOptions", null, OnInspectorGetCallback).AddPropertyCallback(RibbonPropertiesCallback.Visible);
@@ -1575,10 +1575,9 @@ namespace EltaRel.Components.Post
 
         public static bool DisablePostComponent 
         {
-            // True only when every one of the five feature switches is on and the
-            // DisablePostComponent machine setting is also true. Turning off all five features
-            // without that setting still leaves the component enabled.
-            get { return DisableConvertToDiscussion && DisablePrivateDiscussion && DisablePublicDiscussion && DisableStatusUpdate && DisableDirectMessage && ConfigManager.IsSettingTrue(MachineSetting.DisablePostComponent, false); }
+            // True when every one of the five feature switches is on, or when the
+            // DisablePostComponent machine setting is true.
+            get { return DisableConvertToDiscussion && DisablePrivateDiscussion && DisablePublicDiscussion && DisableStatusUpdate && DisableDirectMessage || ConfigManager.IsSettingTrue(MachineSetting.DisablePostComponent, false); }
         }
 
         #endregion Properties

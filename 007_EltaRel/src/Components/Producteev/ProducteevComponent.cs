@@ -100,15 +100,15 @@ namespace EltaRel.Components.Producteev
         {
             // Runs on a background thread, so ProducteevManager can still be null when a UI
             // callback fires; the visibility callbacks below check for null for this reason.
+            // Invalidate command bars; subscribed first, as Initialize raises the change.
+            SolvaTraContext.Context.GetEventHolder<ProducteevProvidersChangedEventArgs>().Event +=
+                OnProducteevProvidersChangedEvent;
+
             OutlookContext.Context.ProducteevManager.Initialize();
 
             // Init search handler.
             _searchHandler = new ProducteevSearchHandler();
             _inlineTaskHandler = new ProducteevInlineTaskHandler();
-
-            // Invalidate command bars.
-            SolvaTraContext.Context.GetEventHolder<ProducteevProvidersChangedEventArgs>().Event +=
-                OnProducteevProvidersChangedEvent;
 
             // Open task preview catch event.
             SolvaTraContext.Context.GetEventHolder<OpenProducteevTaskPreviewEventArgs>().Event += OnOpenProducteevTaskPreviewEvent;
@@ -202,7 +202,7 @@ namespace EltaRel.Components.Producteev
             // two shows for any provider count.
             _gallery.AddPropertyCallback(RibbonPropertiesCallback.Visible);
             // ItemsCount, ItemsLabels, ItemsImages and ItemsIds are all routed to
-            // OnRibbonGalleryCallback, which has no case for ItemsIds and so throws for it.
+            // OnRibbonGalleryCallback.
             _gallery.AddPropertyCallback(RibbonPropertiesCallback.ItemsCount);
             _gallery.AddPropertyCallback(RibbonPropertiesCallback.ItemsLabels);
             _gallery.AddPropertyCallback(RibbonPropertiesCallback.ItemsImages);
@@ -312,6 +312,8 @@ namespace EltaRel.Components.Producteev
                     // args.Data holds the zero-based item index; ElementAt walks the collection,
                     // so the order follows the collection's enumeration order.
                     return OutlookContext.Context.ProducteevManager.Providers.ElementAt((int)args.Data).ProviderName;
+                case RibbonPropertiesCallback.ItemsIds:
+                    return OutlookContext.Context.ProducteevManager.Providers.ElementAt((int)args.Data).ProviderId;
                 case RibbonPropertiesCallback.ItemsImages:
                     // The gallery asks for a padded icon; GetItemImage caches the first image
                     // built, padded or not, for every later call.

@@ -66,7 +66,7 @@ namespace EltaRel.Components.Producteev
 
         private static bool IsProducteevReplyToSignature(string inReplyTo)
         {
-            if (!inReplyTo.IsNullOrEmpty() && OutlookContext.Context.ProducteevManager.Providers.Any())
+            if (!inReplyTo.IsNullOrEmpty() && OutlookContext.Context.ProducteevManager != null && OutlookContext.Context.ProducteevManager.Providers.Any())
             {
                 // Matched without regard to case. Any providers must also be registered; otherwise
                 // no item is decoded.

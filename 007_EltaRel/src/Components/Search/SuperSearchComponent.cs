@@ -345,11 +345,11 @@ namespace EltaRel.Components.Search
             {
                 _log.InfoFormat("Search feed selected... [{0}]", e.Feed.Type);
 
-                if (e.Feed.Type == SocialDataTypes.Doc || e.Feed.Type == SocialDataTypes.Action ||
-                    e.Feed.Type == SocialDataTypes.File)
+                if (e.Feed.Type == SocialDataTypes.EmailFirstRecipient || e.Feed.Type == SocialDataTypes.EmailFirstRecipientAppoinment ||
+                    e.Feed.Type == SocialDataTypes.Attachment)
                 {
-                    // Only documents, actions and files get a preview. Other search result types
-                    // leave the current preview as it is.
+                    // Only mails, appointments and attachments get a preview. Other search result
+                    // types leave the current preview as it is.
                     _previewHandlers[e.SenderExplorerId].PreviewItem(item);
                 }
             }

@@ -162,13 +162,13 @@ namespace EltaRel.Components.SocialBar
                     var entryId = searchItem.EntryId;
                     switch (searchItem.Type)
                     {
-                        case SocialDataTypes.Email:
+                        case SocialDataTypes.EmailFirstRecipient:
                             ShowEmailItem(entryId);
                             break;
                         case SocialDataTypes.Attachment:
                             ShowAttachment(entryId, searchItem.Data);
                             break;
-                        case SocialDataTypes.Appointment:
+                        case SocialDataTypes.EmailFirstRecipientAppoinment:
                             ShowAppointment(entryId);
                             break;
                     }

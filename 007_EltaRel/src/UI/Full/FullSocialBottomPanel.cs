@@ -13,6 +13,7 @@ using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Events;
+using SolvaTra.Outlook.Common.Events.Automation;
 using SolvaTra.Outlook.Common.Social;
 using SolvaTra.Outlook.Common.Strings;
 
@@ -98,9 +99,22 @@ namespace EltaRel.UI.Full
             OutlookContext.Context.GetEventHolder<SuperSearchEnableChangedEventArgs>().Event += OnSuperSearchEnableChanged;
             AccountsConfigManager.DetectedAccountAdded += OnAccountAdded;
             AccountsConfigManager.DetectedAccountDeleted += OnAccountRemoved;
+            OutlookContext.Context.GetEventHolder<AutomationSelectStreamTabEventArgs>().Event += OnAutomationSelectStreamTab;
         }
 
         #region Private methods
+
+        /// <summary>
+        /// Feed tabs by index: 0 the service, 1 public networks, 2 mail; a tab that is not offered is not selected.
+        /// </summary>
+        private void OnAutomationSelectStreamTab(object sender, AutomationSelectStreamTabEventArgs e)
+        {
+            var tabs = new[] { _minevioLabel, _publicLabel, _outlookLabel };
+            if (e.SenderExplorerId == _region.WindowHandle && e.TabIndex >= 0 && e.TabIndex < tabs.Length && tabs[e.TabIndex].Visible)
+            {
+                ChangeCurrentFeedsTab(tabs[e.TabIndex]);
+            }
+        }
 
         private void OnMinevioLabelClick(LightComponent control, LightMouseEventArgs e)
         {
@@ -298,6 +312,7 @@ namespace EltaRel.UI.Full
                 OutlookContext.Context.GetEventHolder<SuperSearchEnableChangedEventArgs>().Event -= OnSuperSearchEnableChanged;
                 AccountsConfigManager.DetectedAccountAdded -= OnAccountAdded;
                 AccountsConfigManager.DetectedAccountDeleted -= OnAccountRemoved;
+                OutlookContext.Context.GetEventHolder<AutomationSelectStreamTabEventArgs>().Event -= OnAutomationSelectStreamTab;
                 _buttonsGradient.SafeDispose();
             }
             base.Dispose(disposing);

@@ -14,6 +14,7 @@ using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Events;
+using SolvaTra.Outlook.Common.Events.Automation;
 using SolvaTra.Outlook.Common.Social;
 using SolvaTra.Outlook.Common.Strings;
 
@@ -104,6 +105,8 @@ namespace EltaRel.UI.Full
 			_region.Controls.Add(_contactDataControl);
 
 			SolvaTraContext.Context.GetEventHolder<BrandingChangedEventArgs>().Event += OnBrandingChangedEvent;
+			SolvaTraContext.Context.GetEventHolder<AutomationOpenSocialDropDownEventArgs>().Event += OnAutomationOpenSocialDropDown;
+			SolvaTraContext.Context.GetEventHolder<AutomationSelectSocialProfileTabEventArgs>().Event += OnAutomationSelectSocialProfileTab;
 		}
 
 		private void OnParticipantsChanged()
@@ -210,6 +213,26 @@ namespace EltaRel.UI.Full
 		{
 			// The dropdown opens just under the name label, 3 pixels below its bottom edge.
 			OutlookUiUtils.ShowContactsDropdown(this, _region.WindowHandle, _dataContext, _contactNameLabel.Location.X, _contactNameLabel.Location.Y + _contactNameLabel.Height + 3);
+		}
+
+		private void OnAutomationOpenSocialDropDown(object sender, AutomationOpenSocialDropDownEventArgs e)
+		{
+			if (e.SenderExplorerId == _region.WindowHandle && _region.Visible)
+			{
+				OnMoreContactsLabelClick(_contactNameLabel, null);
+			}
+		}
+
+		/// <summary>
+		/// Tabs by index: 0 info, 1 bio, 2 experience; a tab that is not offered is not selected.
+		/// </summary>
+		private void OnAutomationSelectSocialProfileTab(object sender, AutomationSelectSocialProfileTabEventArgs e)
+		{
+			var tabs = new[] { _contactInfoTabLabel, _contactBioTabLabel, _contactExpTabLabel };
+			if (e.SenderExplorerId == _region.WindowHandle && e.TabIndex >= 0 && e.TabIndex < tabs.Length && tabs[e.TabIndex].Visible)
+			{
+				ChangeCurrentContactTab(tabs[e.TabIndex]);
+			}
 		}
 
 		private void OnInfoTabClick(LightComponent control, LightMouseEventArgs e)
@@ -389,6 +412,8 @@ namespace EltaRel.UI.Full
 		{
 			if (disposing)
 			{
+				SolvaTraContext.Context.GetEventHolder<AutomationOpenSocialDropDownEventArgs>().Event -= OnAutomationOpenSocialDropDown;
+				SolvaTraContext.Context.GetEventHolder<AutomationSelectSocialProfileTabEventArgs>().Event -= OnAutomationSelectSocialProfileTab;
 				_brandBackColorBrush.Dispose();
 				if (_dataContext != null)
 				{

@@ -18,6 +18,7 @@ using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Events;
+using SolvaTra.Outlook.Common.Events.Automation;
 using SolvaTra.Outlook.Common.Events.Search;
 using SolvaTra.Outlook.Common.Social;
 using SolvaTra.Outlook.Common.Strings;
@@ -180,6 +181,7 @@ namespace EltaRel.UI.Mini
             AccountsConfigManager.DetectedAccountDeleted += OnAccountRemoved;
 
             SolvaTraContext.Context.GetEventHolder<MinevioProvidersChangedEventArgs>().Event += OnServiceProviderChanged;
+            SolvaTraContext.Context.GetEventHolder<AutomationOpenSocialDropDownEventArgs>().Event += OnAutomationOpenSocialDropDown;
             // Runs the provider check once at start so the alert label and default image reflect
             // the current state. It must come after _accountAlertLabel and
             // _defaultMinevioProfileImage exist.
@@ -382,6 +384,14 @@ namespace EltaRel.UI.Mini
         private void OnMoreContactsLabelClick(LightComponent lightControl, LightMouseEventArgs lightMouseEventArgs)
         {
             OutlookUiUtils.ShowContactsDropdown(_region, _region.WindowHandle, _dataContext, _moreContactsLabel.Location.X, _moreContactsLabel.Location.Y + _moreContactsLabel.Height + 3);
+        }
+
+        private void OnAutomationOpenSocialDropDown(object sender, AutomationOpenSocialDropDownEventArgs e)
+        {
+            if (e.SenderExplorerId == _region.WindowHandle && _region.Visible)
+            {
+                OnMoreContactsLabelClick(_moreContactsLabel, null);
+            }
         }
 
         private void OnEditClicked(LightComponent control, LightMouseEventArgs e)
@@ -778,6 +788,7 @@ namespace EltaRel.UI.Mini
             SolvaTraContext.Context.GetEventHolder<SuperSearchEnableChangedEventArgs>().Event -= OnSuperSearchEnableChangedEvent;
             SolvaTraContext.Context.GetEventHolder<BrandingChangedEventArgs>().Event -= OnBrandingChangedEvent;
             SolvaTraContext.Context.GetEventHolder<MinevioProvidersChangedEventArgs>().Event -= OnServiceProviderChanged;
+            SolvaTraContext.Context.GetEventHolder<AutomationOpenSocialDropDownEventArgs>().Event -= OnAutomationOpenSocialDropDown;
             AccountsConfigManager.DetectedAccountAdded -= OnAccountAdded;
             AccountsConfigManager.DetectedAccountDeleted -= OnAccountRemoved;
             

@@ -9,7 +9,9 @@ using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
+using SolvaTra.Common.Enums;
 using SolvaTra.Outlook.Common.CustomRegions;
+using SolvaTra.Outlook.Common.Events.Automation;
 using SolvaTra.Outlook.Common.Strings;
 using Office.Common;
 
@@ -101,6 +103,7 @@ namespace EltaRel.UI.Search
             // control alive.
             SolvaTraContext.Context.GetEventHolder<BrandingChangedEventArgs>().Event += OnBrandingChangedEvent;
             SolvaTraContext.Context.GetEventHolder<MinevioProvidersChangedEventArgs>().Event += OnMinevioProvidersChanged;
+            SolvaTraContext.Context.GetEventHolder<AutomationSelectSearchFilterEventArgs>().Event += OnAutomationSelectSearchFilter;
         }
 
         protected override void Paint(Graphics g, Rectangle clipRectangle)
@@ -184,6 +187,16 @@ namespace EltaRel.UI.Search
             _resultsList.ExpandedGroupIndex = (int) control.Tag;
         }
 
+        /// <summary>
+        /// The automation keys pick all results, people (Communities), or the service's content
+        /// (posts, groups, communities).
+        /// </summary>
+        private void OnAutomationSelectSearchFilter(object sender, AutomationSelectSearchFilterEventArgs e)
+        {
+            OnFilterBottonClick(e.SocialDataType == null ? _allFilterImage
+                : e.SocialDataType == SocialDataTypes.Communities ? _contactsFilterImage : _minevioFilterImage, null);
+        }
+
         private void OnExpandedGroupChanged(int expandedGroupIndex)
         {
             UpdateFilterImageByExpandedGroup(_allFilterImage, expandedGroupIndex);
@@ -229,6 +242,7 @@ namespace EltaRel.UI.Search
             _resultsList.ExpandedGroupChanged -= OnExpandedGroupChanged;
             SolvaTraContext.Context.GetEventHolder<BrandingChangedEventArgs>().Event -= OnBrandingChangedEvent;
             SolvaTraContext.Context.GetEventHolder<MinevioProvidersChangedEventArgs>().Event -= OnMinevioProvidersChanged;
+            SolvaTraContext.Context.GetEventHolder<AutomationSelectSearchFilterEventArgs>().Event -= OnAutomationSelectSearchFilter;
             base.Disposed();
         }
     }

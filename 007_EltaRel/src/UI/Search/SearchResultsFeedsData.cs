@@ -134,14 +134,14 @@ namespace EltaRel.UI.Search
             {
                 // Only mail-like groups support removal by entry ID; for all other types the call
                 // does nothing.
-                if (_type == SocialDataTypes.Email || _type == SocialDataTypes.ConversationMail || _type == SocialDataTypes.TopMessages)
+                if (_type == SocialDataTypes.Mail || _type == SocialDataTypes.ConversationMail || _type == SocialDataTypes.TopMessages)
                 {
                     _feeds.RemoveAll(item =>
                     {
                         bool removed = false;
                         switch (_type)
                         {
-                            case SocialDataTypes.Email:
+                            case SocialDataTypes.Mail:
                                 EmailResultItem emailItem = (EmailResultItem)item;
                                 if (emailItem.ConversationItemsCount > 1)
                                 {

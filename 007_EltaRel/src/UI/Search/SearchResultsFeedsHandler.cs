@@ -54,14 +54,14 @@ namespace EltaRel.UI.Search
             if (e.SenderExplorerId == _explorerHandle)
             {
                 _currentSearchGuid = e.Guid;
-                // Each new search starts from empty feeds. Contact and Project are created with
-                // false, unlike Item, Event and Task.
+                // Each new search starts from empty feeds. Contacts and the service's files are
+                // created with false, unlike mails, appointments and attachments.
                 _feeds.Clear();
-                _feeds.Add(SocialDataTypes.Contact, new SearchResultsFeedsData(SocialDataTypes.Contact, e.Guid, e.Term, false));
-                _feeds.Add(SocialDataTypes.Item, new SearchResultsFeedsData(SocialDataTypes.Item, e.Guid, e.Term, true));
-                _feeds.Add(SocialDataTypes.Event, new SearchResultsFeedsData(SocialDataTypes.Event, e.Guid, e.Term, true));
-                _feeds.Add(SocialDataTypes.Task, new SearchResultsFeedsData(SocialDataTypes.Task, e.Guid, e.Term, true));
-                _feeds.Add(SocialDataTypes.Project, new SearchResultsFeedsData(SocialDataTypes.Project, e.Guid, e.Term, false));
+                _feeds.Add(SocialDataTypes.MailContact, new SearchResultsFeedsData(SocialDataTypes.MailContact, e.Guid, e.Term, false));
+                _feeds.Add(SocialDataTypes.Mail, new SearchResultsFeedsData(SocialDataTypes.Mail, e.Guid, e.Term, true));
+                _feeds.Add(SocialDataTypes.Appointment, new SearchResultsFeedsData(SocialDataTypes.Appointment, e.Guid, e.Term, true));
+                _feeds.Add(SocialDataTypes.Attachment, new SearchResultsFeedsData(SocialDataTypes.Attachment, e.Guid, e.Term, true));
+                _feeds.Add(SocialDataTypes.File, new SearchResultsFeedsData(SocialDataTypes.File, e.Guid, e.Term, false));
                 // The task-service category exists only while that service is connected. Later
                 // events for that type depend on this feed being present.
                 if (OutlookContext.Context.ProducteevManager.ConnectionState != ConnectionState.NotConnected)
@@ -85,7 +85,7 @@ namespace EltaRel.UI.Search
             {
                 // Indexing throws if ResultType has no feed, for example a task-service type when
                 // that category was not added because the service was not connected.
-                _feeds[e.ResultType].IncrementSearches();
+                _feeds[GetFeedsType(e.ResultType)].IncrementSearches();
                 RaiseFeedsUpdatedEvent();
             }
         }
@@ -95,9 +95,9 @@ namespace EltaRel.UI.Search
             {
                 // Contact counts are skipped because contact results are merged by name, so a raw
                 // count would not match the number of cards shown.
-                if (e.ResultType != SocialDataTypes.Contact)
+                if (e.ResultType != SocialDataTypes.MailContact)
                 {
-                    _feeds[e.ResultType].UpdateCount(e.Count, e.HasMore);
+                    _feeds[GetFeedsType(e.ResultType)].UpdateCount(e.Count, e.HasMore);
                     RaiseFeedsUpdatedEvent();
                 }
             }
@@ -106,14 +106,14 @@ namespace EltaRel.UI.Search
         {
             if (e.SenderExplorerId == _explorerHandle && e.Guid == _currentSearchGuid)
             {
-                _feeds[e.ResultType].DecrementSearches();
-                if (e.ResultType == SocialDataTypes.Contact)
+                _feeds[GetFeedsType(e.ResultType)].DecrementSearches();
+                if (e.ResultType == SocialDataTypes.MailContact)
                 {
                     AddContactsFeeds(e.Results);
                 }
                 else
                 {
-                    _feeds[e.ResultType].AddFeeds(e.Results);
+                    _feeds[GetFeedsType(e.ResultType)].AddFeeds(e.Results);
                 }
                 // The finished notice is sent only once every category has no outstanding
                 // searches. Each started search increments a count and each result batch
@@ -133,9 +133,9 @@ namespace EltaRel.UI.Search
         {
             if (e.SenderExplorerId == _explorerHandle)
             {
-                _feeds[SocialDataTypes.Item].RemoveFeedByEntryId(e.ItemEntryId);
-                _feeds[SocialDataTypes.Task].RemoveFeedByEntryId(e.ItemEntryId);
-                _feeds[SocialDataTypes.Event].RemoveFeedByEntryId(e.ItemEntryId);
+                _feeds[SocialDataTypes.Mail].RemoveFeedByEntryId(e.ItemEntryId);
+                _feeds[SocialDataTypes.Attachment].RemoveFeedByEntryId(e.ItemEntryId);
+                _feeds[SocialDataTypes.Appointment].RemoveFeedByEntryId(e.ItemEntryId);
                 RaiseFeedsUpdatedEvent();
             }
         }
@@ -148,7 +148,7 @@ namespace EltaRel.UI.Search
         {
             if (!results.IsNullOrEmpty())
             {
-                var contactsFeedData = _feeds[SocialDataTypes.Contact];
+                var contactsFeedData = _feeds[SocialDataTypes.MailContact];
                 var groupedData = new List<SearchResultItem>();
                 // Union removes only duplicates by reference or equality. Same-named contacts are
                 // merged by the grouping below, not here.
@@ -261,6 +261,14 @@ namespace EltaRel.UI.Search
                 return iterated;
             }
             return first;
+        }
+
+        /// <summary>
+        /// The service's people are shown in its group, with its files.
+        /// </summary>
+        private static SocialDataTypes GetFeedsType(SocialDataTypes resultType)
+        {
+            return resultType == SocialDataTypes.User ? SocialDataTypes.File : resultType;
         }
 
         private void RaiseFeedsUpdatedEvent()

@@ -39,12 +39,12 @@ namespace EltaRel.UI.SearchFeeds
         {
             _item = (ProducteevTaskSearchResultItem)feedItem;
 
-            // The glyph and colour are chosen by comparing Status with ProducteevStatus.New; keep
+            // The glyph and colour are chosen by comparing Status with ProducteevStatus.Completed; keep
             // these three lines in step when changing that test.
-            _iconImage.Text = (_item.Status != ProducteevStatus.New ? ProducteevFontCharacters.Unchecked : ProducteevFontCharacters.Checked).ToString(CultureInfo.InvariantCulture);
-            _iconImage.Color = _item.Status == ProducteevStatus.New ? ProducteevUiUtils.GreenColor : ProducteevUiUtils.ForeColor;
+            _iconImage.Text = (_item.Status != ProducteevStatus.Completed ? ProducteevFontCharacters.Unchecked : ProducteevFontCharacters.Checked).ToString(CultureInfo.InvariantCulture);
+            _iconImage.Color = _item.Status == ProducteevStatus.Completed ? ProducteevUiUtils.GreenColor : ProducteevUiUtils.ForeColor;
             _titleLabel.Text = CommonUiUtils.CleanString(feedItem.Title);
-            _titleLabel.Font = _item.Status == ProducteevStatus.New ? RenderUtils.Segoe9Strikeout : RenderUtils.Segoe9;
+            _titleLabel.Font = _item.Status == ProducteevStatus.Completed ? RenderUtils.Segoe9Strikeout : RenderUtils.Segoe9;
             _fromLabel.Text = string.Format("{0} ({1} - {2})", _item.Creator, _item.Project, _item.NetworkName);
             _timeLabel.Text = CommonUiUtils.ToNiceDateString(feedItem.Time);
             _timeLabel.TooltipText = feedItem.Time.ToString("F");

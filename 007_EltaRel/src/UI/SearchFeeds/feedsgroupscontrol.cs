@@ -146,11 +146,11 @@ namespace EltaRel.UI.SearchFeeds
             // First throws InvalidOperationException if the collection lacks a contact, email,
             // attachment, appointment or Minevio entry; only the task entry is optional, and the task
             // group keeps its previous data when that entry is absent.
-            SearchResultsFeedsData contactFeeds = feeds.First(data => data.Type == SocialDataTypes.ContactFeed);
-            SearchResultsFeedsData emailFeeds = feeds.First(data => data.Type == SocialDataTypes.EmailItem);
-            SearchResultsFeedsData attachmentFeeds = feeds.First(data => data.Type == SocialDataTypes.AttachmentItem);
-            SearchResultsFeedsData appointmentFeeds = feeds.First(data => data.Type == SocialDataTypes.AppointmentItem);
-            SearchResultsFeedsData minevioFeeds = feeds.First(data => data.Type == SocialDataTypes.MinevioData);
+            SearchResultsFeedsData contactFeeds = feeds.First(data => data.Type == SocialDataTypes.MailContact);
+            SearchResultsFeedsData emailFeeds = feeds.First(data => data.Type == SocialDataTypes.Mail);
+            SearchResultsFeedsData attachmentFeeds = feeds.First(data => data.Type == SocialDataTypes.Attachment);
+            SearchResultsFeedsData appointmentFeeds = feeds.First(data => data.Type == SocialDataTypes.Appointment);
+            SearchResultsFeedsData minevioFeeds = feeds.First(data => data.Type == SocialDataTypes.File);
             SearchResultsFeedsData producteevTasks = feeds.FirstOrDefault(data => data.Type == SocialDataTypes.ProducteevTask);
 
             _contactsGroup.Tag = (contactFeeds.Feeds.Count > 0);

@@ -7,10 +7,8 @@ namespace SolvaTra.Common.Objects.SearchResults
     /// A mail found in the local index. The newest mail of a conversation holds the others in
     /// ConversationItems; each of those points back to it through Parent.
     /// </summary>
-    public class EmailResultItem : SearchResultItem, ISearchResultItem
+    public class EmailResultItem : IndexingResultItem
     {
-        public string EntryId { get; set; }
-
         public string PstScope { get; set; }
 
         public string SenderName { get; set; }

@@ -1,7 +1,7 @@
 namespace SolvaTra.Common.Objects.SearchResults
 {
     /// <summary>
-    /// An appointment or attachment found in the local index; Data holds what opens it (for an
+    /// A mail, appointment or attachment found in the local index; Data holds what opens it (for an
     /// attachment, its file name).
     /// </summary>
     public class IndexingResultItem : SearchResultItem, ISearchResultItem

@@ -8,9 +8,9 @@ namespace SolvaTra.Stubs.Outlook.Host
 {
     /// <summary>
     /// Does the client's part and no more: on an STA thread with a Windows Forms message loop it
-    /// logs on to the store, registers the add-in (default "EltaRel.AddinModule, EltaRel", loaded
-    /// by name), connects it, shows the explorer on the Inbox (which asks the add-in for its
-    /// ribbon), tells it that start-up is complete, and on close disconnects it.
+    /// logs on to the store, shows the explorer on the Inbox, registers the add-in (default
+    /// "EltaRel.AddinModule, EltaRel", loaded by name), connects it (which asks it for its ribbon),
+    /// tells it that start-up is complete, and on close disconnects it.
     /// Usage: OutlookHost [--store DIR] [--addin "Type, Assembly"] [--progid ProgId] [--no-addin]
     /// </summary>
     internal static class Program
@@ -50,6 +50,7 @@ namespace SolvaTra.Stubs.Outlook.Host
             application.Session.Logon(null, null, false, false);
             var inbox = (OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
             OutlookExplorer explorer = application.Explorers.OpenStartupExplorer(inbox);
+            explorer.Display();
 
             if (loadAddIn)
             {
@@ -65,7 +66,6 @@ namespace SolvaTra.Stubs.Outlook.Host
                 }
             }
 
-            explorer.Display();
             application.COMAddIns.StartupComplete();
             application.Ended += (s, e) => Application.ExitThread();
             Application.Run();

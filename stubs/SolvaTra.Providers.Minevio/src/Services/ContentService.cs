@@ -108,23 +108,7 @@ namespace SolvaTra.Providers.Minevio.Services
             MinevioStore.Run(operationHandle, () => new JsonObject(_store.Update(data =>
             {
                 var item = MinevioStore.Find(data, MinevioJson.ItemsList(itemType), itemId);
-                var json = (JObject)item.DeepClone();
-                json["type"] = itemType;
-                json["url"] = MinevioJson.Url(data, MinevioJson.ItemsList(itemType), itemId);
-                json["author"] = MinevioJson.PersonJson(data, (long)item["author"]);
-                json["likes"] = new JArray(((JArray)item["likes"] ?? new JArray()).Select(l => MinevioJson.PersonJson(data, (long)l)));
-                if (includeComments)
-                {
-                    json["comments"] = new JArray(MinevioStore.List(data, "comments").OfType<JObject>()
-                                                               .Where(c => (long)c["root"] == itemId && (int)c["rootType"] == itemType)
-                                                               .Select(c =>
-                                                               {
-                                                                   var comment = (JObject)c.DeepClone();
-                                                                   comment["author"] = MinevioJson.PersonJson(data, (long)c["author"]);
-                                                                   return comment;
-                                                               }));
-                }
-
+                var json = MinevioJson.Preview(data, itemType, item, includeComments);
                 if (markAsRead)
                 {
                     foreach (var activity in MinevioStore.List(data, "activities").OfType<JObject>().Where(a => (long)a["objectId"] == itemId))
@@ -164,7 +148,7 @@ namespace SolvaTra.Providers.Minevio.Services
         }
 
         /// <summary>
-        /// Marks the comment as the answer of its question (or takes the mark away).
+        /// Marks the comment as the correct ("correct") or a helpful ("helpful") answer of its question (or takes the mark away).
         /// </summary>
         public void MarkAnswer(long commentId, string itemType, bool mark, Action<Exception> callback)
         {
@@ -177,7 +161,20 @@ namespace SolvaTra.Providers.Minevio.Services
                     throw new MinevioServerException(4000, "Not a question: " + root["id"]);
                 }
 
-                root["answer"] = mark ? (JToken)commentId : null;
+                if (itemType == "helpful")
+                {
+                    var helpful = ((JArray)root["helpful"] ?? new JArray()).Select(h => (long)h).Where(h => h != commentId).ToList();
+                    if (mark)
+                    {
+                        helpful.Add(commentId);
+                    }
+
+                    root["helpful"] = new JArray(helpful);
+                }
+                else
+                {
+                    root["answer"] = mark ? (JToken)commentId : null;
+                }
             }), callback);
         }
 

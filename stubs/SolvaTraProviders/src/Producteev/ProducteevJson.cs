@@ -12,7 +12,13 @@ namespace SolvaTra.Providers.Producteev
         public static JObject User(JObject network, string userId)
         {
             var person = ProducteevStore.List(network, "people").OfType<JObject>().FirstOrDefault(p => (string)p["id"] == userId);
-            return person == null ? new JObject { { "id", userId } } : (JObject)person.DeepClone();
+            var json = person == null ? new JObject { { "id", userId } } : (JObject)person.DeepClone();
+            if (!json.ContainsKey("avatar_path"))
+            {
+                json["avatar_path"] = null;
+            }
+
+            return json;
         }
 
         public static JObject Label(JObject network, string labelId)
@@ -69,6 +75,7 @@ namespace SolvaTra.Providers.Producteev
             var json = (JObject)file.DeepClone();
             json.Remove("path");
             json["url"] = new Uri((string)file["path"]).AbsoluteUri;
+            json["file_extension"] = System.IO.Path.GetExtension((string)file["title"] ?? string.Empty).TrimStart('.').ToLowerInvariant();
             return json;
         }
 

@@ -82,7 +82,7 @@ namespace SolvaTra.Providers.Producteev
 
         public static string NewId()
         {
-            return Guid.NewGuid().ToString("N").Substring(0, 12);
+            return Guid.NewGuid().ToString("N").Substring(0, 24);
         }
 
         private static JObject Load()

@@ -350,6 +350,12 @@ namespace SolvaTra.Providers.Producteev
                 { "labels", new JArray() },
                 { "subtasks", new JArray() }
             };
+            task["title"] = ProducteevSmartText.Apply(network, task, title ?? string.Empty);
+            if (((string)task["title"]).Length == 0)
+            {
+                throw new ProducteevServerException(400, "A task needs a title");
+            }
+
             ProducteevStore.List(network, "tasks").Add(task);
             return task;
         }

@@ -56,9 +56,9 @@ namespace EltaRel.Components.Search.Regions
             }
 
             _backgroundImage = OutlookContext.Context.BrandingManager.PoweredByImage;
-            // The stored setting is the inverse of the checkbox: SuperSearchEnabled true means the
+            // The stored setting is the inverse of the checkbox: Ex_UseOldSearchBar true means the
             // checkbox starts unchecked, and a missing setting defaults to true.
-            _currentToSolvaTra = !ConfigManager.IsSettingTrue(SettingName.SuperSearchEnabled, true);
+            _currentToSolvaTra = !ConfigManager.IsSettingTrue(SettingName.Ex_UseOldSearchBar, true);
             _toggleProviderCheckBox.Checked = _currentToSolvaTra;
             var textSize = TextRenderer.MeasureText(_toggleProviderCheckBox.Text, _toggleProviderCheckBox.Font);
             _textWidth = textSize.Width;
@@ -125,7 +125,7 @@ namespace EltaRel.Components.Search.Regions
                 _toggleProviderCheckBox.Checked = e.SuperSearchActive;
                 // Persist the inverted value so the constructor's negation restores the same
                 // checkbox state on next load; e.g. active=true stores "False".
-                ConfigManager.SetSetting(SettingName.SuperSearchEnabled, (!_currentToSolvaTra).ToString(CultureInfo.InvariantCulture));
+                ConfigManager.SetSetting(SettingName.Ex_UseOldSearchBar, (!_currentToSolvaTra).ToString(CultureInfo.InvariantCulture));
             }
         }
 

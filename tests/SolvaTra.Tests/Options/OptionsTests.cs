@@ -1,0 +1,91 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using EltaRel.Components.Options;
+using SolvaTra.Common.Config;
+using SolvaTra.Common.Context;
+using SolvaTra.Common.Context.Events;
+using SolvaTra.Common.Utilities;
+using SolvaTra.Outlook.Common;
+using Xunit;
+
+namespace SolvaTra.Tests.Options
+{
+    /// <summary>
+    /// The general options and the add-in's disabled flag, as the options dialog and the
+    /// enable/disable button keep them.
+    /// </summary>
+    public class OptionsTests : IDisposable
+    {
+        private const string AddinKey = @"Software\Minevio\Minevio For Outlook";
+
+        private readonly string _savedSettings;
+        private readonly string _savedFlag;
+
+        public OptionsTests()
+        {
+            _savedSettings = File.Exists(ConfigManager.UserSettingsPath) ? File.ReadAllText(ConfigManager.UserSettingsPath) : null;
+            _savedFlag = RegistryUtils.TryGetValue<string>(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", null);
+            SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
+        }
+
+        public void Dispose()
+        {
+            if (_savedSettings == null)
+            {
+                File.Delete(ConfigManager.UserSettingsPath);
+            }
+            else
+            {
+                File.WriteAllText(ConfigManager.UserSettingsPath, _savedSettings);
+            }
+            RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", _savedFlag ?? string.Empty);
+        }
+
+        [Fact]
+        public void SavingTheOptionsStoresEachGeneralOptionAndAnnouncesTheStreamsChoice()
+        {
+            bool? streamsDisabled = null;
+            EventHandler<DisableStreamsFeatureSettingChangedEventArgs> listener = (s, e) => streamsDisabled = e.DisableStreamsFeature;
+            SolvaTraContext.Context.GetEventHolder<DisableStreamsFeatureSettingChangedEventArgs>().Event += listener;
+            try
+            {
+                using (var control = new OptionsGeneralControl())
+                {
+                    Check(control, "_disableStreamsFeatureCheckBox", true);
+                    Check(control, "_disableNotificationMailsBrowserCheckBox", true);
+                    Check(control, "_minevioRibbonGroupPosEndcheckBox", true);
+
+                    Assert.True(control.SaveSettings());
+                }
+            }
+            finally
+            {
+                SolvaTraContext.Context.GetEventHolder<DisableStreamsFeatureSettingChangedEventArgs>().Event -= listener;
+            }
+
+            Assert.True(ConfigManager.IsSettingTrue(SettingName.DisableStreamsFeature, false));
+            Assert.True(ConfigManager.IsSettingTrue(SettingName.DisableNotificationMailsBrowser, false));
+            Assert.True(ConfigManager.IsSettingTrue(SettingName.MinevioRibbonGroupPositionRight, false));
+            Assert.True(streamsDisabled);
+        }
+
+        [Fact]
+        public void TheFlagTheToggleWritesDisablesTheAddinAndItsOppositeEnablesIt()
+        {
+            // The toggle stores bool.ToString(): "True" or "False".
+            RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", true.ToString());
+            Assert.True(OutlookHelper.IsAddinDisabled());
+
+            RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", false.ToString());
+            Assert.False(OutlookHelper.IsAddinDisabled());
+        }
+
+        private static void Check(Control control, string field, bool value)
+        {
+            var checkBox = (CheckBox)control.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(control);
+            checkBox.Checked = value;
+        }
+    }
+}
