@@ -16,6 +16,7 @@ namespace CommonUI.AutoComplete
     {
         private readonly Action<object> _onItemSelected;
         private readonly AutoCompleteDropDownItemsView _itemsView;
+        private bool _itemsShown;
         private readonly Label _infoLabel;
         private Control _parentControl;
 
@@ -59,6 +60,7 @@ namespace CommonUI.AutoComplete
 
         public void SetItems(object[] items)
         {
+            _itemsShown = true;
             _infoLabel.Visible = false;
             _itemsView.Visible = true;
             _itemsView.SetItems(items);
@@ -67,6 +69,7 @@ namespace CommonUI.AutoComplete
 
         public void SetInfoText(string text)
         {
+            _itemsShown = false;
             _infoLabel.Text = text;
             _infoLabel.Visible = true;
             _itemsView.Visible = false;
@@ -137,7 +140,8 @@ namespace CommonUI.AutoComplete
         {
             _itemsView.Width = ClientSize.Width - 2;
             _infoLabel.Width = ClientSize.Width - 2;
-            var content = _itemsView.Visible ? _itemsView.Height : _infoLabel.Height;
+            // Visible reads false until the popup is shown, so the kind of content is kept apart.
+            var content = _itemsShown ? _itemsView.Height : _infoLabel.Height;
             ClientSize = new Size(ClientSize.Width, content + 2);
         }
 

@@ -60,7 +60,16 @@ namespace SolvaTra.Stubs.Outlook
             {
                 if (bar._application == application && (ribbonId == null || bar._ribbonId == ribbonId))
                 {
-                    bar.Reload();
+                    // A call from another thread waits for the window's own thread, as a COM call
+                    // into the client does.
+                    if (bar.InvokeRequired)
+                    {
+                        bar.Invoke(new Action(bar.Reload));
+                    }
+                    else
+                    {
+                        bar.Reload();
+                    }
                 }
             }
         }

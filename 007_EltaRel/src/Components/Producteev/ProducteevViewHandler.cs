@@ -48,7 +48,7 @@ namespace EltaRel.Components.Producteev
         private List<JsonObject> _tasksItems;
         private bool _hasMoreTasks;
         private bool _switchToLastFolder;
-        private ProducteevViewAlias _alias = ProducteevViewAlias.ActiveTasks;
+        private ProducteevViewAlias _alias = ProducteevViewAlias.Active;
         private ProducteevViewSort _sort = ProducteevViewSort.Project;
         private ProducteevViewSortOrder _sortOrder = ProducteevViewSortOrder.Ascending;
 

@@ -4,7 +4,6 @@ namespace SolvaTra.Common.Objects.Producteev
     {
         All,
         Active,
-        ActiveTasks = Active,
         AssignedToMe,
         CreatedByMe,
         Completed,

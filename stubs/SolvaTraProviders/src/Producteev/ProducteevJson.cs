@@ -39,6 +39,12 @@ namespace SolvaTra.Providers.Producteev
             var json = (JObject)task.DeepClone();
             string me = (string)network["me"];
             json["url"] = BaseUrl(network) + "/tasks/" + (string)task["id"];
+            if (json["deadline"] == null || json["deadline"].Type == JTokenType.Null)
+            {
+                // The service leaves out a deadline the task does not have.
+                json.Remove("deadline");
+            }
+
             json["creator"] = User(network, (string)task["creator"]);
             json["project"] = Project(network, (string)task["project"]);
             json["responsibles"] = new JArray(Ids(task, "responsibles").Select(id => User(network, id)));
