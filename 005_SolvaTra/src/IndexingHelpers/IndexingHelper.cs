@@ -434,7 +434,8 @@ namespace SolvaTra.Outlook.Components.Indexing
                 OutlookFolderIdentity.ManagedEmail,
                 OutlookFolderIdentity.ToDo,
                 OutlookFolderIdentity.Junk,
-                OutlookFolderIdentity.Tasks
+                OutlookFolderIdentity.Tasks,
+                OutlookFolderIdentity.MinevioApplicationFolder
             };
 
             ShortIdle = TimeSpan.FromSeconds(30);

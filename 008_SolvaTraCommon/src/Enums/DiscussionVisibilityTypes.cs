@@ -1,12 +1,16 @@
 namespace SolvaTra.Common.Enums
 {
+    /// <summary>
+    /// The values are the indexes of the options of the discussion panel: in a place (a public
+    /// discussion), specific people (a private one), the entire community.
+    /// </summary>
     public enum DiscussionVisibilityTypes
     {
-        Public = 0,
-        EntireCommunity = Public,
-        Place = 1,
+        Place = 0,
         Container = Place,
-        Private = 2,
-        SpecificPeople = Private
+        Public = Place,
+        Private = 1,
+        SpecificPeople = Private,
+        EntireCommunity = 2
     }
 }

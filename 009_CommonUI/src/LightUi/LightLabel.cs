@@ -17,6 +17,7 @@ namespace CommonUI.LightUi
         private string _text;
         private bool _isTrimmed;
         private Size _textSize;
+        private Size _laidOutSize;
 
         public LightLabel(string text, Font font)
             : this(text, font, RenderUtils.BlackColor)
@@ -133,6 +134,7 @@ namespace CommonUI.LightUi
                 CalculateTextSize();
             }
             UpdateAllignment();
+            _laidOutSize = Size;
         }
 
         /// <summary>
@@ -258,6 +260,11 @@ namespace CommonUI.LightUi
             if (string.IsNullOrEmpty(_text))
             {
                 return;
+            }
+            if (!AutoSize && _laidOutSize != Size)
+            {
+                // resized since the last layout: measure again within the new size
+                PerformLayout();
             }
             var textBounds = TextBounds;
             if (textBounds.Width == 0 && textBounds.Height == 0)

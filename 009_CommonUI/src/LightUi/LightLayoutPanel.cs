@@ -134,6 +134,11 @@ namespace CommonUI.LightUi
                 {
                     component.MaxWidth = ItemMaxWidth;
                 }
+                if (SingleItemInRow && !AutoSize && _items.Contains(component))
+                {
+                    // An item alone on its line takes the whole line.
+                    component.Width = Math.Max(1, Width - Padding.Horizontal);
+                }
                 component.PerformLayout();
             }
 

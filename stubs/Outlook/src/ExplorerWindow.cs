@@ -278,7 +278,8 @@ namespace SolvaTra.Stubs.Outlook
 
         private void ShowReadingPane()
         {
-            var item = SelectedItems.FirstOrDefault() as OutlookMailItem;
+            var post = SelectedItems.FirstOrDefault() as OutlookPostItem;
+            var item = post != null ? post.Mail : SelectedItems.FirstOrDefault() as OutlookMailItem;
             _reading.Text = item == null
                 ? string.Empty
                 : "From: " + item.SenderName + " <" + item.SenderEmailAddress + ">\r\nTo: " + item.To + "\r\nSubject: " + item.Subject + "\r\n\r\n" + item.Body;
@@ -290,6 +291,11 @@ namespace SolvaTra.Stubs.Outlook
             if (item != null)
             {
                 item.Display(false);
+            }
+            var post = SelectedItems.FirstOrDefault() as OutlookPostItem;
+            if (post != null)
+            {
+                post.Display(false);
             }
         }
 

@@ -28,6 +28,9 @@ namespace SolvaTra.Stubs.Outlook
         private readonly Label _attachments = new Label { Location = new Point(8, 60), Size = new Size(662, 20) };
         private readonly TextBox _body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
         private readonly bool _compose;
+        private string _shownTo;
+        private string _shownSubject;
+        private string _shownBody;
 
         internal InspectorWindow(OutlookInspector inspector)
         {
@@ -38,7 +41,7 @@ namespace SolvaTra.Stubs.Outlook
             ClientSize = new Size(800, 600);
 
             Ribbon = new RibbonBar(inspector.Application, _compose ? RibbonBar.ComposeRibbonId : RibbonBar.ReadRibbonId, inspector) { Dock = DockStyle.Fill };
-            if (_compose)
+            if (_compose && !(inspector.CurrentItem is OutlookPostItem))
             {
                 Ribbon.AddClientButton("Send", (s, e) => Send());
             }
@@ -86,7 +89,8 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// Shows the item's fields and the names of its attachments; changes made by code show up here.
+        /// Shows the item's fields and the names of its attachments; changes made by code show up here
+        /// without dropping what the user typed into the other fields.
         /// </summary>
         private void ShowItem()
         {
@@ -95,9 +99,9 @@ namespace SolvaTra.Stubs.Outlook
                 return;
             }
             OutlookMailItem item = _inspector.Item;
-            _to.Text = item.To;
-            _subject.Text = item.Subject;
-            _body.Text = item.Body;
+            Show(_to, item.To, ref _shownTo);
+            Show(_subject, item.Subject, ref _shownSubject);
+            Show(_body, item.Body, ref _shownBody);
             IAttachments attachments = item.Attachments;
             var names = new string[attachments.Count];
             for (int i = 0; i < names.Length; i++)
@@ -107,13 +111,34 @@ namespace SolvaTra.Stubs.Outlook
             _attachments.Text = names.Length == 0 ? string.Empty : "Attached: " + string.Join("; ", names);
         }
 
+        private static void Show(TextBox box, string value, ref string shown)
+        {
+            if (value != shown)
+            {
+                box.Text = shown = value;
+            }
+        }
+
+        /// <summary>
+        /// Writes the fields the user changed to the item.
+        /// </summary>
         internal void SaveEdits()
         {
             if (_compose)
             {
-                _inspector.Item.To = _to.Text;
-                _inspector.Item.Subject = _subject.Text;
-                _inspector.Item.Body = _body.Text;
+                ShowItem();
+                if (_to.Text != _shownTo)
+                {
+                    _inspector.Item.To = _shownTo = _to.Text;
+                }
+                if (_subject.Text != _shownSubject)
+                {
+                    _inspector.Item.Subject = _shownSubject = _subject.Text;
+                }
+                if (_body.Text != _shownBody)
+                {
+                    _inspector.Item.Body = _shownBody = _body.Text;
+                }
             }
         }
 

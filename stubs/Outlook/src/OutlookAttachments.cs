@@ -60,6 +60,11 @@ namespace SolvaTra.Stubs.Outlook
             {
                 item.RaiseChanged();
             }
+            var post = _parent as OutlookPostItem;
+            if (post != null)
+            {
+                post.RaiseAttachmentAdd(this[Count]);
+            }
             return this[Count];
         }
 

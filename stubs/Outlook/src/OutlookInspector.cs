@@ -9,11 +9,17 @@ namespace SolvaTra.Stubs.Outlook
     {
         private readonly ConnectionPoints _connectionPoints;
 
-        internal OutlookInspector(OutlookApplication application, OutlookMailItem item)
+        private readonly object _currentItem;
+
+        /// <summary>
+        /// An inspector on a mail item, or on another item (currentItem) whose message that mail item holds.
+        /// </summary>
+        internal OutlookInspector(OutlookApplication application, OutlookMailItem item, object currentItem = null)
             : base(application)
         {
             _connectionPoints = new ConnectionPoints(this, ClientEvents.InspectorEvents);
             Item = item;
+            _currentItem = currentItem;
             Window = new InspectorWindow(this);
         }
 
@@ -35,7 +41,7 @@ namespace SolvaTra.Stubs.Outlook
 
         public object CurrentItem
         {
-            get { return Item; }
+            get { return _currentItem ?? Item; }
         }
 
         public string Caption

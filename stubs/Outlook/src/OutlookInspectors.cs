@@ -58,7 +58,8 @@ namespace SolvaTra.Stubs.Outlook
         /// </summary>
         public IInspector Add(object item)
         {
-            return Open((OutlookMailItem)item);
+            var post = item as OutlookPostItem;
+            return post != null ? Open(post.Mail, post) : Open((OutlookMailItem)item);
         }
 
         public IEnumerator GetEnumerator()
@@ -71,9 +72,9 @@ namespace SolvaTra.Stubs.Outlook
             return entryId == null ? null : OpenInspectors.FirstOrDefault(i => string.Equals(i.Item.EntryID, entryId, StringComparison.Ordinal));
         }
 
-        internal OutlookInspector Open(OutlookMailItem item)
+        internal OutlookInspector Open(OutlookMailItem item, object currentItem = null)
         {
-            var inspector = new OutlookInspector(Application, item);
+            var inspector = new OutlookInspector(Application, item, currentItem);
             _inspectors.Add(inspector);
             NewInspector?.Invoke(inspector);
             return inspector;

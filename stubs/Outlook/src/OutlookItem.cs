@@ -10,6 +10,10 @@ namespace SolvaTra.Stubs.Outlook
         /// </summary>
         public static object Wrap(OutlookApplication application, RDOMail mail)
         {
+            if (mail is RDOPostItem)
+            {
+                return new OutlookPostItem(application, new OutlookMailItem(application, mail));
+            }
             return mail == null ? null : new OutlookMailItem(application, mail);
         }
     }

@@ -26,10 +26,11 @@ namespace SolvatraRedLib
         {
             foreach (var line in lines)
             {
+                // An empty value has an empty base64 part.
                 var parts = line.Trim().Split(' ');
-                if (parts.Length == 3 && parts[0] == key)
+                if (parts.Length >= 2 && parts[0] == key)
                 {
-                    return Decode(parts[1], Encoding.UTF8.GetString(Convert.FromBase64String(parts[2])));
+                    return Decode(parts[1], parts.Length == 3 ? Encoding.UTF8.GetString(Convert.FromBase64String(parts[2])) : string.Empty);
                 }
             }
             return null;

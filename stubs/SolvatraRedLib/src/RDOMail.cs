@@ -753,6 +753,13 @@ namespace SolvatraRedLib
                 case 0x0017:
                     Importance = Convert.ToInt32(value, CultureInfo.InvariantCulture);
                     break;
+                case 0x0071:
+                    Message.Headers.Remove("Thread-Index");
+                    if (value != null)
+                    {
+                        Message.Headers.Add("Thread-Index", Convert.ToBase64String((byte[])value));
+                    }
+                    break;
                 case 0x0FFF:
                 case 0x0FF9:
                 case 0x6670:

@@ -502,7 +502,7 @@ namespace EltaRel.Components.Post
 
                 // Options are added in the order Enum.GetValues returns them, so their combo index
                 // follows the enum order.
-                foreach (DiscussionVisibilityTypes visibilityType in Enum.GetValues(typeof(DiscussionVisibilityTypes)))
+                foreach (DiscussionVisibilityTypes visibilityType in Enum.GetValues(typeof(DiscussionVisibilityTypes)).Cast<DiscussionVisibilityTypes>().Distinct())
                 {
                     switch (visibilityType)
                     {

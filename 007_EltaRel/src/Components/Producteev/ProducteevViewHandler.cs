@@ -49,8 +49,8 @@ namespace EltaRel.Components.Producteev
         private bool _hasMoreTasks;
         private bool _switchToLastFolder;
         private ProducteevViewAlias _alias = ProducteevViewAlias.Active;
-        private ProducteevViewSort _sort = ProducteevViewSort.Project;
-        private ProducteevViewSortOrder _sortOrder = ProducteevViewSortOrder.Ascending;
+        private ProducteevViewSort _sort = ProducteevViewSort.SortProject;
+        private ProducteevViewSortOrder _sortOrder = ProducteevViewSortOrder.Asc;
 
         private OperationHandle _operationHandle = new OperationHandle();
         private int _nextPage;

@@ -8,7 +8,6 @@ namespace SolvaTra.Common.Objects.Producteev
         SortDeadline,
         SortPriority,
         SortProject,
-        Project = SortProject,
         SortStatus,
         SortTitle
     }

@@ -3,7 +3,6 @@ namespace SolvaTra.Common.Objects.Producteev
     public enum ProducteevViewSortOrder
     {
         Desc,
-        Asc,
-        Ascending = Asc
+        Asc
     }
 }

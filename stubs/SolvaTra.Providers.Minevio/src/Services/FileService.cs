@@ -89,7 +89,7 @@ namespace SolvaTra.Providers.Minevio.Services
                         files.Add(file);
                     }
 
-                    var visibility = collaborationInfo == null ? DiscussionVisibilityTypes.Public : collaborationInfo.VisibilityType;
+                    var visibility = collaborationInfo == null ? DiscussionVisibilityTypes.EntireCommunity : collaborationInfo.VisibilityType;
                     file["version"] = ((int?)file["version"] ?? 0) + 1;
                     file["title"] = title;
                     file["name"] = fileName;

@@ -39,7 +39,8 @@ namespace SolvaTra.Providers.Producteev
             var json = (JObject)task.DeepClone();
             string me = (string)network["me"];
             json["url"] = BaseUrl(network) + "/tasks/" + (string)task["id"];
-            if (json["deadline"] == null || json["deadline"].Type == JTokenType.Null)
+            var deadline = json["deadline"] as JValue;
+            if (deadline == null || deadline.Value == null)
             {
                 // The service leaves out a deadline the task does not have.
                 json.Remove("deadline");
