@@ -280,6 +280,11 @@ namespace SolvaTra.Stubs.Outlook
         {
             var post = SelectedItems.FirstOrDefault() as OutlookPostItem;
             var item = post != null ? post.Mail : SelectedItems.FirstOrDefault() as OutlookMailItem;
+            var appointment = SelectedItems.FirstOrDefault() as OutlookAppointmentItem;
+            if (appointment != null)
+            {
+                item = appointment.Mail;
+            }
             _reading.Text = item == null
                 ? string.Empty
                 : "From: " + item.SenderName + " <" + item.SenderEmailAddress + ">\r\nTo: " + item.To + "\r\nSubject: " + item.Subject + "\r\n\r\n" + item.Body;
@@ -296,6 +301,11 @@ namespace SolvaTra.Stubs.Outlook
             if (post != null)
             {
                 post.Display(false);
+            }
+            var appointment = SelectedItems.FirstOrDefault() as OutlookAppointmentItem;
+            if (appointment != null)
+            {
+                appointment.Display(false);
             }
         }
 

@@ -41,7 +41,7 @@ namespace SolvaTra.Stubs.Outlook
             ClientSize = new Size(800, 600);
 
             Ribbon = new RibbonBar(inspector.Application, _compose ? RibbonBar.ComposeRibbonId : RibbonBar.ReadRibbonId, inspector) { Dock = DockStyle.Fill };
-            if (_compose && !(inspector.CurrentItem is OutlookPostItem))
+            if (_compose && !(inspector.CurrentItem is OutlookPostItem) && !(inspector.CurrentItem is OutlookAppointmentItem))
             {
                 Ribbon.AddClientButton("Send", (s, e) => Send());
             }
@@ -57,6 +57,7 @@ namespace SolvaTra.Stubs.Outlook
             _dialog.Controls.Add(_subject);
             _dialog.Controls.Add(_attachments);
             _editor.Controls.Add(_body);
+            Word = new WordDocument(_body);
             _dialog.Controls.Add(_editor);
             _document.Controls.Add(_dialog);
             _content.Controls.Add(_document);
@@ -76,6 +77,11 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         public RibbonBar Ribbon { get; private set; }
+
+        /// <summary>
+        /// The body editor as a Word document.
+        /// </summary>
+        public WordDocument Word { get; private set; }
 
         public void LayoutFrame()
         {
@@ -138,6 +144,12 @@ namespace SolvaTra.Stubs.Outlook
                 if (_body.Text != _shownBody)
                 {
                     _inspector.Item.Body = _shownBody = _body.Text;
+                }
+                if (Word.Links.Count > 0)
+                {
+                    // The links of the Word editor live in the HTML body.
+                    _inspector.Item.HTMLBody = Word.ToHtml();
+                    _shownBody = _inspector.Item.Body;
                 }
             }
         }

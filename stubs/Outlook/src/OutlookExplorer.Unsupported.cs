@@ -12,7 +12,6 @@ namespace SolvaTra.Stubs.Outlook
         IPanes IExplorer.Panes { get { throw NotSupported("Panes"); } }
         object IExplorer.Views { get { throw NotSupported("Views"); } }
         object IExplorer.HTMLDocument { get { throw NotSupported("HTMLDocument"); } }
-        INavigationPane IExplorer.NavigationPane { get { throw NotSupported("NavigationPane"); } }
         void IExplorer.SelectFolder(IMAPIFolder folder) { throw NotSupported("SelectFolder"); }
         void IExplorer.DeselectFolder(IMAPIFolder folder) { throw NotSupported("DeselectFolder"); }
         bool IExplorer.IsFolderSelected(IMAPIFolder folder) { throw NotSupported("IsFolderSelected"); }

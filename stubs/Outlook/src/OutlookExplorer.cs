@@ -112,6 +112,11 @@ namespace SolvaTra.Stubs.Outlook
             Window.Close();
         }
 
+        public INavigationPane NavigationPane
+        {
+            get { return new NavigationPane(Application); }
+        }
+
         public bool IsPaneVisible(OlPane pane)
         {
             switch (pane)

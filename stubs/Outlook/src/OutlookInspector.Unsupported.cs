@@ -11,7 +11,6 @@ namespace SolvaTra.Stubs.Outlook
         ICommandBars IInspector.CommandBars { get { throw NotSupported("CommandBars"); } }
         object IInspector.ModifiedFormPages { get { throw NotSupported("ModifiedFormPages"); } }
         object IInspector.HTMLEditor { get { throw NotSupported("HTMLEditor"); } }
-        object IInspector.WordEditor { get { throw NotSupported("WordEditor"); } }
         void IInspector.HideFormPage(string pageName) { throw NotSupported("HideFormPage"); }
         void IInspector.SetCurrentFormPage(string pageName) { throw NotSupported("SetCurrentFormPage"); }
         void IInspector.ShowFormPage(string pageName) { throw NotSupported("ShowFormPage"); }

@@ -27,6 +27,11 @@ namespace SolvaTra.Stubs.Outlook
 
         public InspectorWindow Window { get; private set; }
 
+        public object WordEditor
+        {
+            get { return Window.Word; }
+        }
+
         public bool IsOpen { get; private set; } = true;
 
         public OlObjectClass Class

@@ -59,7 +59,8 @@ namespace SolvaTra.Stubs.Outlook
         public IInspector Add(object item)
         {
             var post = item as OutlookPostItem;
-            return post != null ? Open(post.Mail, post) : Open((OutlookMailItem)item);
+            var appointment = item as OutlookAppointmentItem;
+            return post != null ? Open(post.Mail, post) : appointment != null ? Open(appointment.Mail, appointment) : Open((OutlookMailItem)item);
         }
 
         public IEnumerator GetEnumerator()

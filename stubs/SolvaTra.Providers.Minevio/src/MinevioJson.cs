@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Newtonsoft.Json.Linq;
+using SolvaTra.Common.Enums;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Utilities;
 
@@ -237,6 +238,14 @@ namespace SolvaTra.Providers.Minevio
                 default:
                     return "discussions";
             }
+        }
+
+        /// <summary>
+        /// The name kept in the data for a visibility: Place, Private or Public (the entire community).
+        /// </summary>
+        public static string Visibility(DiscussionVisibilityTypes visibility)
+        {
+            return visibility == DiscussionVisibilityTypes.Place ? "Place" : visibility == DiscussionVisibilityTypes.Private ? "Private" : "Public";
         }
 
         public static string Url(JObject data, string kind, long id)

@@ -145,6 +145,12 @@ namespace SolvatraRedLib
                 case rdoDefaultFolders.olFolderDrafts:
                     name = "Drafts";
                     break;
+                case rdoDefaultFolders.olFolderCalendar:
+                    name = "Calendar";
+                    break;
+                case rdoDefaultFolders.olFolderTasks:
+                    name = "Tasks";
+                    break;
                 default:
                     throw MapiErrors.NotFound("default folder " + folderType);
             }

@@ -7,6 +7,8 @@ namespace SolvatraRedLib
         olFolderOutbox = 4,
         olFolderSentMail = 5,
         olFolderInbox = 6,
+        olFolderCalendar = 9,
+        olFolderTasks = 13,
         olFolderDrafts = 16
     }
 }

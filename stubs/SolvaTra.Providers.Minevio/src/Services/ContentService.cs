@@ -107,6 +107,14 @@ namespace SolvaTra.Providers.Minevio.Services
         {
             MinevioStore.Run(operationHandle, () => new JsonObject(_store.Update(data =>
             {
+                if (itemType == MinevioObjectTypes.Comment)
+                {
+                    // A comment is shown as the item it answers.
+                    var comment = MinevioStore.Find(data, "comments", itemId);
+                    itemType = (int)comment["rootType"];
+                    itemId = (long)comment["root"];
+                }
+
                 var item = MinevioStore.Find(data, MinevioJson.ItemsList(itemType), itemId);
                 var json = MinevioJson.Preview(data, itemType, item, includeComments);
                 if (markAsRead)
@@ -251,7 +259,7 @@ namespace SolvaTra.Providers.Minevio.Services
                 { "html", properties.HtmlBody },
                 { "author", me },
                 { "created", MinevioStore.Now() },
-                { "visibility", properties.VisibilityType.ToString() },
+                { "visibility", MinevioJson.Visibility(properties.VisibilityType) },
                 { "place", place },
                 { "recipients", new JArray(recipients) },
                 { "categories", new JArray((properties.Categories ?? new MinevioCategory[0]).Select(c => c.Name)) },
@@ -265,7 +273,11 @@ namespace SolvaTra.Providers.Minevio.Services
             {
                 foreach (var part in converted.SplittedEmail ?? new List<EmailThread>())
                 {
-                    AddCommentRecord(data, id, MinevioObjectTypes.Discussion, id, part.HtmlBody, part.Sender == null ? null : part.Sender.DisplayName, null);
+                    // A sender who is one of the people writes as that person, anyone else as a guest.
+                    var person = part.Sender == null ? null : MinevioStore.List(data, "people").OfType<JObject>()
+                        .FirstOrDefault(p => string.Equals((string)p["email"], part.Sender.Email, StringComparison.OrdinalIgnoreCase));
+                    AddCommentRecord(data, id, MinevioObjectTypes.Discussion, id, part.HtmlBody, person != null || part.Sender == null ? null : part.Sender.DisplayName, null,
+                                     person == null ? (long?)null : (long)person["id"]);
                 }
 
                 if (converted.CommentAttachments != null && converted.CommentAttachments.Length > 0)
@@ -295,7 +307,7 @@ namespace SolvaTra.Providers.Minevio.Services
             return new MinevioObjectId(id, MinevioObjectTypes.Comment, browseId);
         }
 
-        private long AddCommentRecord(JObject data, long rootId, int rootType, long parent, string html, string guestName, SolvaTraAttachment[] attachments)
+        private long AddCommentRecord(JObject data, long rootId, int rootType, long parent, string html, string guestName, SolvaTraAttachment[] attachments, long? author = null)
         {
             long id = MinevioStore.NewId(data);
             MinevioStore.List(data, "comments").Add(new JObject
@@ -304,7 +316,7 @@ namespace SolvaTra.Providers.Minevio.Services
                 { "root", rootId },
                 { "rootType", rootType },
                 { "parent", parent },
-                { "author", MinevioJson.Me(data) },
+                { "author", author ?? MinevioJson.Me(data) },
                 { "guestName", guestName },
                 { "html", html },
                 { "created", MinevioStore.Now() },

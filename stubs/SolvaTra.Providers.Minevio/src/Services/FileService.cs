@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Threading;
 using Newtonsoft.Json.Linq;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Exceptions;
@@ -58,8 +59,10 @@ namespace SolvaTra.Providers.Minevio.Services
             // The callback is called after a cancel too (with no document), so the uploader learns that the upload ended.
             MinevioStore.Run(null, () =>
             {
+                long bytesPerSecond = 0;
                 var errors = _store.Read(data =>
                 {
+                    bytesPerSecond = (long?)data["server"]?["uploadBytesPerSecond"] ?? 0;
                     if (isNewVersion && !MinevioStore.List(data, "files").OfType<JObject>().Any(f => (string)f["key"] == uploadKey))
                     {
                         throw new MinevioServerException(4035, "No document uploaded as " + uploadKey);
@@ -74,7 +77,7 @@ namespace SolvaTra.Providers.Minevio.Services
 
                 string fileName = Path.GetFileName(filePath);
                 string target = Path.Combine(_store.FilesPath, "documents", uploadKey, fileName);
-                if (!Upload(filePath, target, operationHandle))
+                if (!Upload(filePath, target, operationHandle, bytesPerSecond))
                 {
                     return null;
                 }
@@ -96,7 +99,7 @@ namespace SolvaTra.Providers.Minevio.Services
                     file["description"] = description;
                     file["tags"] = new JArray(tags ?? new string[0]);
                     file["categories"] = new JArray(categoriesIds ?? new long[0]);
-                    file["visibility"] = visibility.ToString();
+                    file["visibility"] = MinevioJson.Visibility(visibility);
                     file["place"] = visibility == DiscussionVisibilityTypes.Place ? collaborationInfo.Container.Id.Id : 0;
                     file["people"] = new JArray(visibility == DiscussionVisibilityTypes.Private ? collaborationInfo.People.Select(p => p.Id.Id) : new long[0]);
                     file["path"] = target;
@@ -170,9 +173,10 @@ namespace SolvaTra.Providers.Minevio.Services
         }
 
         /// <summary>
-        /// Copies the file to the server's store, reporting the share done; false when canceled on the way.
+        /// Copies the file to the server's store, reporting the share done, at most bytesPerSecond fast (the
+        /// server's uploadBytesPerSecond, 0 for no limit); false when canceled on the way.
         /// </summary>
-        private static bool Upload(string filePath, string target, IOperationHandle operationHandle)
+        private static bool Upload(string filePath, string target, IOperationHandle operationHandle, long bytesPerSecond)
         {
             Directory.CreateDirectory(Path.GetDirectoryName(target));
             using (var source = File.OpenRead(filePath))
@@ -190,6 +194,10 @@ namespace SolvaTra.Providers.Minevio.Services
 
                     destination.Write(buffer, 0, read);
                     done += read;
+                    if (bytesPerSecond > 0)
+                    {
+                        Thread.Sleep((int)(read * 1000L / bytesPerSecond));
+                    }
                     if (operationHandle != null)
                     {
                         operationHandle.ReportProgress(source.Length == 0 ? 1 : (double)done / source.Length);

@@ -1,0 +1,105 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using EltaRel;
+using SolvaTra.Outlook.Common;
+using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Stubs.Outlook;
+using Xunit;
+
+namespace SolvaTra.Tests.Addin
+{
+    public class AddinStartTests
+    {
+        [Fact]
+        public void AddinConnectsInStandInClientAndReleasesAllOnQuit()
+        {
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            string store = Path.Combine(Path.GetTempPath(), "addin-start-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(store);
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            SynchronizationContext previousContext = SynchronizationContext.Current;
+            try
+            {
+                // This thread plays the client's UI thread, with its own message loop.
+                SynchronizationContext.SetSynchronizationContext(new ClientThreadContext());
+                StartAndQuit();
+            }
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previousContext);
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                Directory.Delete(store, true);
+            }
+        }
+
+        /// <summary>
+        /// Runs posted work on this thread's message loop. Mono's WindowsFormsSynchronizationContext
+        /// posts to the thread that first used it, which in a test run is another test's thread.
+        /// </summary>
+        private sealed class ClientThreadContext : SynchronizationContext
+        {
+            private readonly Control _control = new Control();
+
+            public ClientThreadContext()
+            {
+                _control.CreateControl();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _control.BeginInvoke(d, state);
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                _control.Invoke(d, state);
+            }
+        }
+
+        private static void StartAndQuit()
+        {
+            var application = new OutlookApplication();
+            application.Session.Logon(null, null, false, false);
+            var inbox = (OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+            OutlookExplorer explorer = application.Explorers.OpenStartupExplorer(inbox);
+            explorer.Display();
+            ComAddIn addIn = application.COMAddIns.Register("EltaRel.AddinModule", "EltaRel", () => new AddinModule());
+
+            addIn.Connect = true;
+
+            OutlookContext context = OutlookContext.Context;
+            Assert.Contains("EventsComponent", context.Components.Keys);
+            Assert.Contains("SocialBar", context.Components.Keys);
+            Assert.Contains("IndexingBridgeComponent", context.Components.Keys);
+            Assert.NotNull(context.CustomRegionsManager);
+            Assert.Contains(explorer.Window.Ribbon.AddInButtons, b => b.Text == "Options");
+
+            application.COMAddIns.StartupComplete();
+            DateTime until = DateTime.Now.AddSeconds(30);
+            var poll = new System.Windows.Forms.Timer { Interval = 20 };
+            poll.Tick += (s, e) =>
+            {
+                if (OutlookInitializeExecuter.IsInitializationComplete || DateTime.Now > until)
+                {
+                    poll.Stop();
+                    Application.ExitThread();
+                }
+            };
+            poll.Start();
+            Application.Run();
+            Assert.True(OutlookInitializeExecuter.IsInitializationComplete, "start-up complete did not run to its end");
+            Assert.NotNull(context.ProducteevManager);
+
+            application.Quit();
+
+            Assert.False(addIn.Connect);
+            Assert.Null(context.BarsManager);
+            Assert.Null(context.CustomRegionsManager);
+            Assert.Null(context.OutlookEvents);
+            Assert.Empty(Application.OpenForms.OfType<ExplorerWindow>());
+        }
+    }
+}

@@ -1,0 +1,252 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using CommonUI.Files;
+using EltaRel.Components.JView.JsonWrap;
+using Newtonsoft.Json.Linq;
+using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Enums;
+using SolvaTra.Common.Objects;
+using SolvaTra.Common.Objects.Documents;
+using SolvaTra.Common.Utilities;
+using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Providers.Minevio;
+using SolvaTra.Stubs.Outlook;
+using SolvatraRedLib;
+using Xunit;
+
+namespace SolvaTra.Tests.Minevio
+{
+    /// <summary>
+    /// Posting a discussion, converting a mail and uploading an attachment, through the add-in's own code
+    /// over the stand-in client's post items and the Minevio stand-in.
+    /// </summary>
+    public class PostingJobsTests
+    {
+        private const string UserPropertySchema = "http://schemas.microsoft.com/mapi/string/{00020329-0000-0000-C000-000000000046}/";
+        private const string Thread = "<html><body><p>I will send the report tomorrow.</p>" +
+            "<div style=\"border:none;border-top:solid #E1E1E1 1.0pt;padding:3.0pt 0in 0in 0in\"><p class=\"MsoNormal\"><b>From:</b> Bob Stone &lt;bob@example.com&gt;<br>" +
+            "<b>Sent:</b> Monday, May 6, 2024 9:00 AM<br><b>To:</b> Carol King &lt;carol@example.com&gt;<br><b>Subject:</b> Quarterly report</p></div>" +
+            "<p>Can you send the quarterly report?</p></body></html>";
+
+        private static readonly Type PostComponentType = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Post.PostComponent", true);
+        private static readonly Type PostUtilsType = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Post.PostUtils", true);
+
+        [Fact]
+        public void PublicDiscussionIsPostedToItsPlaceWithCategoriesAndTags()
+        {
+            WithClientAndServer((application, provider, data) =>
+            {
+                IPostItem post = NewPost(application, new Dictionary<string, string>
+                {
+                    { "DiscussionType", "Public" }, { "DiscussionVisibilityType", "0" }, { "FolderId", "14^10^5010" },
+                    { "PlaceCategories", "20^Planning" }, { "Tags", "launch" }, { "MarkAsQuestion", "True" }
+                });
+                post.Subject = "Launch checklist";
+                post.HTMLBody = "<p>Review it before Friday.</p>";
+                var properties = ReadPost(post);
+                Assert.Null(Validate(properties));
+
+                provider.ContentService.CreateItem(properties, new OperationHandle());
+
+                var discussion = (JObject)JObject.Parse(File.ReadAllText(data))["discussions"].Last;
+                Assert.Equal("Launch checklist", (string)discussion["subject"]);
+                Assert.Equal(10, (long)discussion["place"]);
+                Assert.Equal(new[] { "Planning" }, discussion["categories"].Select(c => (string)c));
+                Assert.Equal(new[] { "launch" }, discussion["tags"].Select(t => (string)t));
+                Assert.True((bool)discussion["question"]);
+            });
+        }
+
+        [Fact]
+        public void PostWithoutTextOrWithoutPeopleIsRefused()
+        {
+            WithClientAndServer((application, provider, data) =>
+            {
+                IPostItem post = NewPost(application, new Dictionary<string, string> { { "DiscussionType", "Public" }, { "DiscussionVisibilityType", "2" } });
+                post.Subject = "Empty";
+                post.HTMLBody = "<p> </p>";
+                Assert.Equal(Strings("Post_MissingBodyMessage"), Validate(ReadPost(post)));
+
+                UserProperty(post, "DiscussionVisibilityType", "1");
+                post.HTMLBody = "<p>Text</p>";
+                Assert.Equal(Strings("Post_ChoosePeopleMessage"), Validate(ReadPost(post)));
+            });
+        }
+
+        [Fact]
+        public void ConvertedMailBecomesADiscussionWithOneCommentPerSender()
+        {
+            WithClientAndServer((application, provider, data) =>
+            {
+                IPostItem post = NewPost(application, new Dictionary<string, string>
+                {
+                    { "DiscussionType", "ConvertEmail" }, { "DiscussionVisibilityType", "1" }, { "PrivateRecipients", "2^Bob Stone;3^Carol King" },
+                    { "Sender", "<Contact Email=\"carol@example.com\" DisplayName=\"Carol King\" />" },
+                    { "Recipients", "<Contacts><Contact Email=\"ann@example.com\" DisplayName=\"Ann Miller\" /></Contacts>" },
+                    { "ConvertedMailBody", Thread }, { "ConvertedMailGuid", Guid.NewGuid().ToString() }, { "MessageId", "<thread-1@example.com>" }
+                });
+                post.Subject = "Quarterly report";
+                post.HTMLBody = string.Empty;
+                var properties = ReadPost(post);
+                Assert.Null(Validate(properties));
+
+                var id = provider.ContentService.CreateItem(properties, new OperationHandle());
+
+                var json = JObject.Parse(File.ReadAllText(data));
+                var discussion = json["discussions"].Single(d => (long)d["id"] == id.Id);
+                Assert.Equal(new long[] { 2, 3 }, discussion["recipients"].Select(r => (long)r));
+                Assert.Equal("<thread-1@example.com>", (string)discussion["messageId"]);
+                var comments = json["comments"].Where(c => (long)c["root"] == id.Id).ToList();
+                Assert.Equal(new long[] { 3, 2 }, comments.Select(c => (long)c["author"]));
+                Assert.Contains("quarterly report", (string)comments[1]["html"]);
+            });
+        }
+
+        [Fact]
+        public void AttachmentUploadReportsProgressAndStopsWhenCanceled()
+        {
+            WithClientAndServer((application, provider, data) =>
+            {
+                string file = Path.Combine(Path.GetTempPath(), "deck-" + Guid.NewGuid().ToString("N") + ".pdf");
+                File.WriteAllBytes(file, new byte[300 * 1024]);
+                try
+                {
+                    var canceled = Upload(provider, file, true);
+                    Assert.True(canceled.Item1);
+                    Assert.Equal(1, canceled.Item2);
+                    Assert.Null(JObject.Parse(File.ReadAllText(data))["files"]);
+
+                    var done = Upload(provider, file, false);
+                    Assert.False(done.Item1);
+                    Assert.True(done.Item2 > 1);
+                    var stored = JObject.Parse(File.ReadAllText(data))["files"].Single(f => (string)f["title"] == "Deck");
+                    Assert.Equal(300 * 1024, new FileInfo((string)stored["path"]).Length);
+                }
+                finally
+                {
+                    File.Delete(file);
+                }
+            });
+        }
+
+        /// <summary>
+        /// Uploads through UploadAttachmentsHandler as the attachments list does after its dialog; cancel
+        /// on the first progress report when asked. Canceled flag and number of progress reports.
+        /// </summary>
+        private static Tuple<bool, int> Upload(MinevioServiceProvider provider, string file, bool cancel)
+        {
+            Type type = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Attachments.UploadAttachmentsHandler", true);
+            object handler = null;
+            int progress = 0;
+            bool? canceled = null;
+            Exception error = null;
+            using (var done = new ManualResetEvent(false))
+            {
+                Action onProgress = () =>
+                {
+                    if (Interlocked.Increment(ref progress) == 1 && cancel)
+                    {
+                        type.GetMethod("Cancel").Invoke(handler, null);
+                    }
+                };
+                Action<bool, string, Exception> onComplete = (c, uri, e) =>
+                {
+                    canceled = c;
+                    error = e;
+                    done.Set();
+                };
+                handler = Activator.CreateInstance(type, file, onProgress, onComplete);
+                var publishData = new PublishData { Title = "Deck", Description = string.Empty, Tags = new string[0], Categories = new MinevioCategory[0] };
+                type.GetMethod("Upload", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(handler, new object[] { provider, publishData });
+                Assert.True(done.WaitOne(20000));
+            }
+            Assert.Null(error);
+            return Tuple.Create(canceled.Value, progress);
+        }
+
+        private static void WithClientAndServer(Action<OutlookApplication, MinevioServiceProvider, string> test)
+        {
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            string store = Path.Combine(Path.GetTempPath(), "posting-" + Guid.NewGuid().ToString("N"));
+            string id = "test-" + Guid.NewGuid().ToString("N");
+            string data = Path.Combine(CommonUtils.AppDataPath, "Minevio", id + ".json");
+            Directory.CreateDirectory(store);
+            Directory.CreateDirectory(Path.GetDirectoryName(data));
+            File.WriteAllText(data, @"{ ""server"": { ""displayName"": ""Team"", ""url"": ""http://localhost/minevio"", ""version"": ""6.5"", ""uploadBytesPerSecond"": 1048576 },
+                ""me"": 1, ""nextId"": 5000,
+                ""people"": [ { ""id"": 1, ""name"": ""Ann Miller"", ""email"": ""ann@example.com"", ""userName"": ""ann"" },
+                              { ""id"": 2, ""name"": ""Bob Stone"", ""email"": ""bob@example.com"", ""userName"": ""bob"" },
+                              { ""id"": 3, ""name"": ""Carol King"", ""email"": ""carol@example.com"", ""userName"": ""carol"" } ],
+                ""places"": [ { ""id"": 10, ""name"": ""Marketing"", ""browseId"": 5010, ""members"": [1, 2] } ],
+                ""categories"": [ { ""id"": 20, ""name"": ""Planning"", ""place"": 10 } ] }");
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            try
+            {
+                var application = new OutlookApplication();
+                application.Session.Logon(null, null, false, false);
+                var provider = new MinevioServiceProvider(new MinevioAccountSettings(id, 1));
+                Assert.True(provider.CheckProvider(true));
+                test(application, provider, data);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                Directory.Delete(store, true);
+                File.Delete(data);
+                if (Directory.Exists(Path.Combine(Path.GetDirectoryName(data), id + "-files")))
+                {
+                    Directory.Delete(Path.Combine(Path.GetDirectoryName(data), id + "-files"), true);
+                }
+            }
+        }
+
+        /// <summary>
+        /// A new post in Drafts as PostComponent makes it, with the user properties its panels write.
+        /// </summary>
+        private static IPostItem NewPost(OutlookApplication application, Dictionary<string, string> values)
+        {
+            var drafts = (OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderDrafts);
+            var post = (IPostItem)drafts.Items.Add("IPM.Post");
+            foreach (string name in new[] { "ServiceProviderId", "PlaceCategories", "Tags", "MarkAsQuestion", "NotifyRecipients", "FolderId", "PrivateRecipients" })
+            {
+                post.UserProperties.Add(name, OlUserPropertyType.olText, Type.Missing, Type.Missing);
+            }
+            foreach (var value in values)
+            {
+                UserProperty(post, value.Key, value.Value);
+            }
+            return post;
+        }
+
+        private static void UserProperty(IPostItem post, string name, string value)
+        {
+            (post.UserProperties.Find(name, OlUserPropertyType.olText) ?? post.UserProperties.Add(name, OlUserPropertyType.olText, Type.Missing, Type.Missing)).Value = value;
+        }
+
+        /// <summary>
+        /// What PostComponent.PostDiscussion sends: the post saved, then read by PostUtils.
+        /// </summary>
+        private static BaseItemProperties ReadPost(IPostItem post)
+        {
+            post.Save();
+            Type parserType = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Post.HtmlParserHandler", true);
+            object parser = Activator.CreateInstance(parserType);
+            parserType.BaseType.GetField("_latestAssemblyLoadAttempted", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(parser, true);
+            return (BaseItemProperties)PostUtilsType.GetMethod("GetPropertiesForPostDiscussion").Invoke(null, new[] { (RDOPostItem)post.MAPIOBJECT, parser });
+        }
+
+        private static string Validate(BaseItemProperties properties)
+        {
+            return (string)PostComponentType.GetMethod("ValidatePostItem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { properties });
+        }
+
+        private static string Strings(string name)
+        {
+            return (string)typeof(SolvaTra.Outlook.Common.Strings.OStrings).GetProperty(name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+        }
+    }
+}

@@ -1,0 +1,184 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using CommonUI.AutoComplete;
+using Office.Common.Ribbon;
+using SolvaTra.Common.Context;
+using SolvaTra.Common.Objects.Producteev;
+using SolvaTra.Common.Objects.SearchResults;
+using SolvaTra.Common.Utilities;
+using SolvaTra.Outlook.Common;
+using SolvaTra.Providers.Producteev;
+using SolvaTra.Stubs.Outlook;
+using SolvatraRedLib;
+using Xunit;
+
+namespace SolvaTra.Tests.Producteev
+{
+    /// <summary>
+    /// The task jobs as the add-in's components run them, over the task service stand-in's data file
+    /// (saved and put back around each test).
+    /// </summary>
+    public class ProducteevJobsTests : IDisposable
+    {
+        private const string Acme = "5a1b2c3d4e5f60718293a4b1";
+        private const string Home = "5a1b2c3d4e5f60718293a4b2";
+        private const string Landing = "6b000000000000000000a001";
+
+        private static readonly Assembly _eltaRel = typeof(EltaRel.AddinModule).Assembly;
+
+        private readonly string _dataPath = Path.Combine(CommonUtils.AppDataPath, "Producteev.json");
+        private readonly string _saved;
+
+        public ProducteevJobsTests()
+        {
+            _saved = File.Exists(_dataPath) ? File.ReadAllText(_dataPath) : null;
+            File.WriteAllText(_dataPath, @"{ ""networks"": [
+                { ""id"": """ + Acme + @""", ""title"": ""Acme Team"", ""me"": ""u1"",
+                  ""people"": [ { ""id"": ""u1"", ""firstname"": ""Dana"", ""lastname"": ""Fisher"", ""email"": ""dana@acme.example"" } ],
+                  ""projects"": [ { ""id"": ""p1"", ""title"": ""Website"" } ], ""labels"": [],
+                  ""tasks"": [ { ""id"": """ + Landing + @""", ""title"": ""Redesign the landing page"", ""project"": ""p1"", ""creator"": ""u1"", ""status"": 1 } ] },
+                { ""id"": """ + Home + @""", ""title"": ""Home"", ""me"": ""u1"", ""people"": [], ""projects"": [], ""labels"": [], ""tasks"": [] } ] }");
+            SolvaTraContext.Context = new OutlookContext();
+            OutlookContext.Context.ProducteevManager = new ProducteevManager();
+            OutlookContext.Context.ProducteevManager.Initialize();
+        }
+
+        public void Dispose()
+        {
+            if (_saved == null)
+            {
+                File.Delete(_dataPath);
+            }
+            else
+            {
+                File.WriteAllText(_dataPath, _saved);
+            }
+        }
+
+        [Fact]
+        public void TasksGalleryListsEveryNetworkByNameAndId()
+        {
+            MethodInfo callback = _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevComponent")
+                                          .GetMethod("OnRibbonGalleryCallback", BindingFlags.Static | BindingFlags.NonPublic);
+            Func<RibbonPropertiesCallback, object, object> ask = (property, data) =>
+                callback.Invoke(null, new[] { new RibbonCallbackArgs(property, new RibbonControl("gallery", null, null), data) });
+
+            Assert.Equal(true, ask(RibbonPropertiesCallback.Visible, null));
+            Assert.Equal(2, ask(RibbonPropertiesCallback.ItemsCount, null));
+            Assert.Equal(new object[] { Acme, Home }, new[] { ask(RibbonPropertiesCallback.ItemsIds, 0), ask(RibbonPropertiesCallback.ItemsIds, 1) });
+            Assert.Equal("Home", ask(RibbonPropertiesCallback.ItemsLabels, 1));
+        }
+
+        [Fact]
+        public void NotificationMailPreviewFindsTheTaskItsNoteAndItsNetwork()
+        {
+            string note = new string('c', 24);
+            object item = NotificationItem("no-reply+t-" + Landing + "-a-" + note + "@producteev.com");
+
+            Assert.Equal(Landing, Get(item, "TaskId"));
+            Assert.Equal(note, Get(item, "SelectedItemId"));
+            Assert.Equal(Acme, Get(item, "NetworkId"));
+            Assert.Null(NotificationItem("Omar Haddad"));
+        }
+
+        [Fact]
+        public void SelectionBeforeTheManagersExistShowsNoPreview()
+        {
+            OutlookContext.Context.ProducteevManager = null;
+            SolvaTraContext.Context.ProvidersManager = null;
+
+            Assert.Null(NotificationItem("no-reply+t-" + Landing + "-a-x@producteev.com"));
+            MethodInfo minevio = _eltaRel.GetType("EltaRel.Components.JView.JViewComponent").GetMethod("GetNotificationItem", BindingFlags.Static | BindingFlags.NonPublic);
+            Assert.Null(minevio.Invoke(null, new object[] { "minevio-1-2@example.com", "entry" }));
+        }
+
+        [Fact]
+        public void AppointmentMadeFromANewTaskOpensThatTask()
+        {
+            ProducteevProvider acme = OutlookContext.Context.ProducteevManager.GetProviderById(Acme);
+            string taskId = acme.TaskService.CreateTaskSync("p1", "Book the venue", null)["task"].GetString("id");
+            Type utils = _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevUtils");
+
+            var billing = (string)utils.GetMethod("EncodeProducteevNotificationItem").Invoke(null, new object[] { Acme, taskId });
+            object item = utils.GetMethod("GetProducteevNotificationItem").Invoke(null, new object[] { billing, "entry" });
+
+            Assert.Equal(Acme, Get(item, "NetworkId"));
+            Assert.Equal(taskId, Get(item, "TaskId"));
+        }
+
+        [Fact]
+        public void SearchResultRowShowsOnlyCompletedTasksAsDone()
+        {
+            Type rowType = _eltaRel.GetType("EltaRel.UI.SearchFeeds.FeedProducteevTaskItem");
+            Func<ProducteevStatus, string> glyph = status =>
+            {
+                object row = Activator.CreateInstance(rowType, true);
+                rowType.GetMethod("SetData").Invoke(row, new object[]
+                {
+                    new ProducteevTaskSearchResultItem("Task", DateTime.Now, Landing, Acme, "Acme Team", "Website", "Dana Fisher", status)
+                });
+                return ((global::CommonUI.LightUi.LightLabel)rowType.GetField("_iconImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row)).Text;
+            };
+
+            Assert.Equal(global::CommonUI.ProducteevFontCharacters.Checked.ToString(), glyph(ProducteevStatus.Completed));
+            Assert.Equal(global::CommonUI.ProducteevFontCharacters.Unchecked.ToString(), glyph(ProducteevStatus.New));
+        }
+
+        [Fact]
+        public void ExportKeepsNormalImportanceAsNoPriority()
+        {
+            MethodInfo mapping = _eltaRel.GetType("EltaRel.Components.Producteev.Export.TasksExportHandler")
+                                         .GetMethod("GetImportanceMapping", BindingFlags.Static | BindingFlags.NonPublic);
+
+            Assert.Null(mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceNormal }));
+            Assert.Equal(2, mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceLow }));
+            Assert.Equal(4, mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceHigh }));
+        }
+
+        [Fact]
+        public void ConvertedMailFileIsNamedAfterAShortenedCleanSubject()
+        {
+            MethodInfo name = _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevUtils").GetMethod("GetFileNameForSubject");
+
+            Assert.Equal("Email.msg", name.Invoke(null, new object[] { "" }));
+            var longName = (string)name.Invoke(null, new object[] { new string('a', 120) + ":?" });
+            Assert.Equal(new string('a', 100) + ".msg", longName);
+        }
+
+        [Fact]
+        public void SuggestionsFilledBeforeTheDropDownShowsAreAllVisibleAndAPickReachesTheBoxBeforeItCloses()
+        {
+            string picked = null;
+            bool closedFirst = false;
+            var dropDown = new AutoCompleteItemsDropDown(item => picked = (string)item);
+            dropDown.Closing += (s, e) => closedFirst = picked == null;
+            using (var owner = new System.Windows.Forms.Form())
+            {
+                owner.Show();
+                dropDown.SetItems(new object[] { "design", "urgent", "later" });
+                dropDown.ShowPopup(owner, 0, 0);
+
+                Assert.True(dropDown.ClientSize.Height >= 3 * new AutoCompleteDropDownItemsView().ItemHeight);
+                dropDown.HandleExternalKeyDown(System.Windows.Forms.Keys.Down);
+                dropDown.HandleExternalKeyDown(System.Windows.Forms.Keys.Enter);
+            }
+
+            Assert.NotNull(picked);
+            Assert.False(closedFirst);
+        }
+
+        private static object Get(object item, string property)
+        {
+            return item.GetType().GetProperty(property).GetValue(item);
+        }
+
+        private static object NotificationItem(string replyTo)
+        {
+            return _eltaRel.GetType("EltaRel.Components.JView.JViewComponent")
+                           .GetMethod("GetProducteevNotificationItem", BindingFlags.Static | BindingFlags.NonPublic)
+                           .Invoke(null, new object[] { replyTo, "entry" });
+        }
+    }
+}
