@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Drawing;
 using SolvaTra.Common.Objects;
 
@@ -10,23 +8,12 @@ namespace CommonUI.GalleryImages
     /// </summary>
     public static class Common16Images
     {
-        private const int CellSize = 16;
-        private static readonly string[] _keys = { "All", "Appointment", "Attachment", "Contact", "Email", "ExternalUser", "Gear", "Question" };
-        private static readonly Dictionary<string, Rectangle> _offsets = CreateOffsets();
-        private static Image _galleryImage;
+        private static readonly GallerySprite _sprite = new GallerySprite("Common16Images", 16, "All", "Appointment", "Attachment", "Contact", "Email", "ExternalUser", "Gear", "Question");
 
         public static Image GalleryImage
         {
-            get
-            {
-                if (_galleryImage == null)
-                {
-                    _galleryImage = (Image)Properties.Resources.ResourceManager.GetObject("Common16Images");
-                }
-                return _galleryImage;
-            }
+            get { return _sprite.Image; }
         }
-
 
         public static GalleryImagePart All
         {
@@ -70,22 +57,12 @@ namespace CommonUI.GalleryImages
 
         public static Rectangle GetOffset(string key)
         {
-            return _offsets[key];
+            return _sprite.GetOffset(key);
         }
 
         public static GalleryImagePart GetImagePart(string key)
         {
-            return new GalleryImagePart(GalleryImage, GetOffset(key));
-        }
-
-        private static Dictionary<string, Rectangle> CreateOffsets()
-        {
-            var offsets = new Dictionary<string, Rectangle>(StringComparer.OrdinalIgnoreCase);
-            for (var i = 0; i < _keys.Length; i++)
-            {
-                offsets[_keys[i]] = new Rectangle(i * CellSize, 0, CellSize, CellSize);
-            }
-            return offsets;
+            return _sprite.GetImagePart(GetOffset(key));
         }
     }
 }

@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Drawing;
 using SolvaTra.Common.Objects;
 
@@ -10,23 +8,12 @@ namespace CommonUI.GalleryImages
     /// </summary>
     public static class ExtensionsImages
     {
-        private const int CellSize = 16;
-        private static readonly string[] _keys = { "doc", "docx", "xls", "xlsx", "ppt", "pptx", "pdf", "txt", "zip", "rar", "jpg", "png", "gif", "msg", "eml", "file" };
-        private static readonly Dictionary<string, Rectangle> _offsets = CreateOffsets();
-        private static Image _galleryImage;
+        private static readonly GallerySprite _sprite = new GallerySprite("ExtensionsImages", 16, "doc", "docx", "xls", "xlsx", "ppt", "pptx", "pdf", "txt", "zip", "rar", "jpg", "png", "gif", "msg", "eml", "file");
 
         public static Image GalleryImage
         {
-            get
-            {
-                if (_galleryImage == null)
-                {
-                    _galleryImage = (Image)Properties.Resources.ResourceManager.GetObject("ExtensionsImages");
-                }
-                return _galleryImage;
-            }
+            get { return _sprite.Image; }
         }
-
 
         /// <summary>
         /// The cell of the key, or of "file" for an unknown or empty key.
@@ -34,22 +21,12 @@ namespace CommonUI.GalleryImages
         public static Rectangle GetOffset(string key)
         {
             Rectangle offset;
-            return key != null && _offsets.TryGetValue(key.TrimStart('.'), out offset) ? offset : _offsets["file"];
+            return key != null && _sprite.TryGetOffset(key.TrimStart('.'), out offset) ? offset : _sprite.GetOffset("file");
         }
 
         public static GalleryImagePart GetImagePart(string key)
         {
-            return new GalleryImagePart(GalleryImage, GetOffset(key));
-        }
-
-        private static Dictionary<string, Rectangle> CreateOffsets()
-        {
-            var offsets = new Dictionary<string, Rectangle>(StringComparer.OrdinalIgnoreCase);
-            for (var i = 0; i < _keys.Length; i++)
-            {
-                offsets[_keys[i]] = new Rectangle(i * CellSize, 0, CellSize, CellSize);
-            }
-            return offsets;
+            return _sprite.GetImagePart(GetOffset(key));
         }
     }
 }

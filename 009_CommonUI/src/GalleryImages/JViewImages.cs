@@ -1,5 +1,3 @@
-using System;
-using System.Collections.Generic;
 using System.Drawing;
 using SolvaTra.Common.Objects;
 
@@ -10,23 +8,12 @@ namespace CommonUI.GalleryImages
     /// </summary>
     public static class JViewImages
     {
-        private const int CellSize = 16;
-        private static readonly string[] _keys = { "AddToCalendar", "ArrowUp", "Comment", "CorrectAnswer", "CurrentIcon", "GearSimple", "HelpfulAnswer", "Like", "LikeSimple", "ReplySimple", "Share", "ShareNavigation", "UnreadIcon" };
-        private static readonly Dictionary<string, Rectangle> _offsets = CreateOffsets();
-        private static Image _galleryImage;
+        private static readonly GallerySprite _sprite = new GallerySprite("JViewImages", 16, "AddToCalendar", "ArrowUp", "Comment", "CorrectAnswer", "CurrentIcon", "GearSimple", "HelpfulAnswer", "Like", "LikeSimple", "ReplySimple", "Share", "ShareNavigation", "UnreadIcon");
 
         public static Image GalleryImage
         {
-            get
-            {
-                if (_galleryImage == null)
-                {
-                    _galleryImage = (Image)Properties.Resources.ResourceManager.GetObject("JViewImages");
-                }
-                return _galleryImage;
-            }
+            get { return _sprite.Image; }
         }
-
 
         public static GalleryImagePart AddToCalendar
         {
@@ -95,22 +82,12 @@ namespace CommonUI.GalleryImages
 
         public static Rectangle GetOffset(string key)
         {
-            return _offsets[key];
+            return _sprite.GetOffset(key);
         }
 
         public static GalleryImagePart GetImagePart(string key)
         {
-            return new GalleryImagePart(GalleryImage, GetOffset(key));
-        }
-
-        private static Dictionary<string, Rectangle> CreateOffsets()
-        {
-            var offsets = new Dictionary<string, Rectangle>(StringComparer.OrdinalIgnoreCase);
-            for (var i = 0; i < _keys.Length; i++)
-            {
-                offsets[_keys[i]] = new Rectangle(i * CellSize, 0, CellSize, CellSize);
-            }
-            return offsets;
+            return _sprite.GetImagePart(GetOffset(key));
         }
     }
 }
