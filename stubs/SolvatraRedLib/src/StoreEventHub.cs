@@ -37,77 +37,54 @@ namespace SolvatraRedLib
             return _hubs.GetOrAdd(store.Path, path => new StoreEventHub(store));
         }
 
-        public void AddCreated(OnMessageCreatedEventHandler handler)
+        private void ChangeSubscribers(Action change)
         {
             lock (_lock)
             {
-                _created += handler;
+                change();
                 UpdateWatcher();
             }
+        }
+
+        public void AddCreated(OnMessageCreatedEventHandler handler)
+        {
+            ChangeSubscribers(() => _created += handler);
         }
 
         public void RemoveCreated(OnMessageCreatedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _created -= handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _created -= handler);
         }
 
         public void AddMoved(OnMessageMovedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _moved += handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _moved += handler);
         }
 
         public void RemoveMoved(OnMessageMovedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _moved -= handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _moved -= handler);
         }
 
         public void AddDeleted(OnMessageDeletedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _deleted += handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _deleted += handler);
         }
 
         public void RemoveDeleted(OnMessageDeletedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _deleted -= handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _deleted -= handler);
         }
 
         /// <summary>Modified messages, given as (entry id, parent folder entry id).</summary>
         public void AddModified(OnMessageCreatedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _modified += handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _modified += handler);
         }
 
         public void RemoveModified(OnMessageCreatedEventHandler handler)
         {
-            lock (_lock)
-            {
-                _modified -= handler;
-                UpdateWatcher();
-            }
+            ChangeSubscribers(() => _modified -= handler);
         }
 
         public void RaiseModified(string fullPath)
