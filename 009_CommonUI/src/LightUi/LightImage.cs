@@ -43,7 +43,7 @@ namespace CommonUI.LightUi
         }
 
         public LightImage(Control parent, Image image)
-            : this(parent, image, false)
+            : this(parent, image, true)
         {
         }
 
@@ -56,7 +56,7 @@ namespace CommonUI.LightUi
         }
 
         public LightImage(Control parent, GalleryImagePart imagePart)
-            : this(parent, imagePart, false)
+            : this(parent, imagePart, true)
         {
         }
 

@@ -144,7 +144,7 @@ namespace CommonUI.Misc
                 left += part.Width + HiDpiUtils.ScaleValue(4);
             }
             var textRect = new Rectangle(left, e.Bounds.Top, e.Bounds.Right - left, e.Bounds.Height);
-            TextRenderer.DrawText(e.Graphics, option.Text ?? string.Empty, Font, textRect, RenderUtils.BlackColor,
+            TextRenderer.DrawText(e.Graphics, option.ToString(), Font, textRect, RenderUtils.BlackColor,
                 TextFormatFlags.VerticalCenter | TextFormatFlags.EndEllipsis | TextFormatFlags.SingleLine | TextFormatFlags.NoPrefix);
         }
 

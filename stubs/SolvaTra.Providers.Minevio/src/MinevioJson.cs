@@ -80,7 +80,6 @@ namespace SolvaTra.Providers.Minevio
                 { "userLike", likes.Contains(me) },
                 { "question", (bool?)item["question"] ?? false },
                 { "canManageQuestionState", ((bool?)item["question"] ?? false) && (long?)item["author"] == me },
-                { "correctAnswerId", (long?)item["answer"] ?? 0 },
                 { "helpfulAnswerIds", item["helpful"] ?? new JArray() },
                 { "maxHelpfulLimit", 2 },
                 { "shareNotAllowed", itemType == MinevioObjectTypes.DirectMessage },
@@ -90,6 +89,12 @@ namespace SolvaTra.Providers.Minevio
                 { "possibleChildOutcomeTypes", itemType == MinevioObjectTypes.DirectMessage ? new JArray() : new JArray("helpful", "success", "action_required", "resolved") },
                 { "outcomes", Outcomes(data, id, false) }
             };
+            if ((long?)item["answer"] != null)
+            {
+                // The server sends correctAnswerId only once a correct answer is marked.
+                json["correctAnswerId"] = item["answer"];
+            }
+
             if (place != null)
             {
                 json["container"] = new JObject { { "name", place["name"] }, { "url", Url(data, "places", (long)place["id"]) }, { "typeId", MinevioObjectTypes.Container } };

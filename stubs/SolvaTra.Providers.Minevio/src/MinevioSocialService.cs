@@ -60,7 +60,7 @@ namespace SolvaTra.Providers.Minevio
         {
             MinevioStore.Run(null, () => _store.Read(data => MinevioStore.List(data, "people").OfType<JObject>()
                                                                         .Where(p => ((long)p["id"]).ToString() == profileId.UserId)
-                                                                        .Select(p => ToProfile(data, p)).FirstOrDefault()), (p, e) => callback(p));
+                                                                        .Select(p => ToProfile(data, p, profileId.ConnectionSource)).FirstOrDefault()), (p, e) => callback(p));
         }
 
         public void GetFeeds(SocialProfileId profileId, Action<SocialFeedsCollection> callback)
@@ -74,14 +74,14 @@ namespace SolvaTra.Providers.Minevio
         {
             MinevioStore.Run(operation, () => _store.Read(data => MinevioStore.List(data, "people").OfType<JObject>()
                                                                              .Where(p => ((string)p["name"] ?? string.Empty).IndexOf(searchTerm, StringComparison.OrdinalIgnoreCase) >= 0)
-                                                                             .Select(p => ToProfile(data, p)).ToArray()), (found, e) => callback(found == null || found.Length == 0 ? null : found));
+                                                                             .Select(p => ToProfile(data, p, SocialConnectionSource.YourChoice)).ToArray()), (found, e) => callback(found == null || found.Length == 0 ? null : found));
         }
 
         public void SearchSocialProfile(Contact contact, IOperationHandle operation, Action<SocialProfileId, SocialProfile> callback)
         {
             MinevioStore.Run(operation, () => _store.Read(data => MinevioStore.List(data, "people").OfType<JObject>()
                                                                              .Where(p => string.Equals((string)p["email"], contact.Email, StringComparison.OrdinalIgnoreCase))
-                                                                             .Select(p => ToProfile(data, p)).FirstOrDefault()),
+                                                                             .Select(p => ToProfile(data, p, SocialConnectionSource.LinkedInEmailAddressSearch)).FirstOrDefault()),
                              (profile, e) =>
                              {
                                  if (e != null)
@@ -93,14 +93,18 @@ namespace SolvaTra.Providers.Minevio
                              });
         }
 
-        private SocialProfile ToProfile(JObject data, JObject person)
+        /// <summary>
+        /// source: how the profile was found (by e-mail, picked by the user from a search by name).
+        /// </summary>
+        private SocialProfile ToProfile(JObject data, JObject person, SocialConnectionSource source)
         {
-            var id = new SocialProfileId(ProviderName, ((long)person["id"]).ToString(), false, SocialConnectionSource.Search, (string)person["email"]);
+            var id = new SocialProfileId(ProviderName, ((long)person["id"]).ToString(), false, source, (string)person["email"]);
             var profile = new SocialProfile(id, (string)person["name"])
             {
                 Title = (string)person["title"],
                 Company = (string)person["company"],
-                PhoneNumber = (string)person["phone"]
+                PhoneNumber = (string)person["phone"],
+                ProfileUri = new Uri(MinevioJson.Url(data, "people", (long)person["id"]))
             };
             var latest = Statuses(data, (long)person["id"]).FirstOrDefault();
             if (latest != null)

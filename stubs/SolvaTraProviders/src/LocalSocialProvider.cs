@@ -1,6 +1,6 @@
 // Stand-in for the social network services (Twitter, Facebook, LinkedIn, Producteev): the network
 // is a local file <AppDataPath>/Networks/<Name>.xml instead of a web service:
-// <Network><Profile id="..." name="..." email="..." title="..." company="..." phone="..." avatar="...">
+// <Network><Profile id="..." name="..." email="..." title="..." company="..." phone="..." avatar="..." url="profile page">
 //   <Post id="..." time="2020-01-01T10:00:00Z">text</Post></Profile></Network>
 // The network is reachable (Connected) while its file exists.
 using System;
@@ -75,7 +75,7 @@ namespace SolvaTra.Providers
 
         public void GetProfile(SocialProfileId profileId, Action<SocialProfile> callback)
         {
-            Run(() => callback(ReadProfiles().FirstOrDefault(p => p.Id.Equals(profileId))));
+            Run(() => callback(ReadProfiles(profileId.ConnectionSource).FirstOrDefault(p => p.Id.Equals(profileId))));
         }
 
         public void GetFeeds(SocialProfileId profileId, Action<SocialFeedsCollection> callback)
@@ -94,7 +94,7 @@ namespace SolvaTra.Providers
         {
             Run(() =>
             {
-                var found = ReadProfiles().Where(p => p.DisplayName != null && p.DisplayName.IndexOf(searchTerm, StringComparison.OrdinalIgnoreCase) >= 0).ToArray();
+                var found = ReadProfiles(SocialConnectionSource.YourChoice).Where(p => p.DisplayName != null && p.DisplayName.IndexOf(searchTerm, StringComparison.OrdinalIgnoreCase) >= 0).ToArray();
                 if (operation == null || !operation.IsCanceled)
                 {
                     callback(found.Length == 0 ? null : found);
@@ -118,15 +118,15 @@ namespace SolvaTra.Providers
                 }
                 else
                 {
-                    var profile = ToProfile(element);
+                    var profile = ToProfile(element, SocialConnectionSource.LinkedInEmailAddressSearch);
                     callback(profile.Id, profile);
                 }
             });
         }
 
-        private IEnumerable<SocialProfile> ReadProfiles()
+        private IEnumerable<SocialProfile> ReadProfiles(SocialConnectionSource source)
         {
-            return ReadNetwork().Select(ToProfile).ToList();
+            return ReadNetwork().Select(e => ToProfile(e, source)).ToList();
         }
 
         private List<XElement> ReadNetwork()
@@ -140,15 +140,24 @@ namespace SolvaTra.Providers
             return XDocument.Load(NetworkPath).Root.Elements("Profile").ToList();
         }
 
-        private SocialProfile ToProfile(XElement element)
+        /// <summary>
+        /// source: how the profile was found (by e-mail, picked by the user from a search by name).
+        /// </summary>
+        private SocialProfile ToProfile(XElement element, SocialConnectionSource source)
         {
-            var id = new SocialProfileId(ProviderName, (string)element.Attribute("id"), _isPublic, SocialConnectionSource.Search, (string)element.Attribute("email"));
+            var id = new SocialProfileId(ProviderName, (string)element.Attribute("id"), _isPublic, source, (string)element.Attribute("email"));
             var profile = new SocialProfile(id, (string)element.Attribute("name"))
             {
                 Title = (string)element.Attribute("title"),
                 Company = (string)element.Attribute("company"),
                 PhoneNumber = (string)element.Attribute("phone")
             };
+            string url = (string)element.Attribute("url");
+            if (!string.IsNullOrEmpty(url))
+            {
+                profile.ProfileUri = new Uri(url);
+            }
+
             string avatar = (string)element.Attribute("avatar");
             if (!string.IsNullOrEmpty(avatar))
             {

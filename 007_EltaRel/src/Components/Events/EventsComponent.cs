@@ -458,7 +458,7 @@ namespace EltaRel.Components.Events
                             _log.InfoFormat("Contact selected... [{0}] [{1}]", senderDisplayName, sender);
                             // Async since it might cause the Social Bar and Contact Page to change state - this should happen 
                             // without messing the selection change thread
-                            OutlookContext.Context.InvokeAsync(this, new ContactSelectedEventArgs(senderDisplayName, sender, additionalContacts, explorerContext.SocialBarState == SocialBarState.Mini, explorerContext.ExplorerHandle, explorerContext.SelectionChangeGuid));
+                            OutlookContext.Context.InvokeAsync(this, new ContactSelectedEventArgs(senderDisplayName, sender, additionalContacts, explorerContext.SocialBarState != SocialBarState.Disabled, explorerContext.ExplorerHandle, explorerContext.SelectionChangeGuid));
                         }
                         AdjustSleepTime(opp.ElapsedMilliseconds);
                         opp.Successful = true;

@@ -57,6 +57,8 @@ namespace EltaRel.UI.Full
             
             _splitContainer.SplitterMoved += OnSplitterMoved;            
             _region.Controls.Add(_splitContainer);
+            // Under Mono a window made after its siblings lies above them; the contact data control must stay on top.
+            _splitContainer.HandleCreated += (sender, args) => _splitContainer.BeginInvoke((Action)_splitContainer.SendToBack);
 
             try
             {

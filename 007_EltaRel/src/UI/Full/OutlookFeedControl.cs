@@ -166,7 +166,8 @@ namespace EltaRel.UI.Full
             {
                 Item = item;
                 _icon.ImagePart = CommonUiUtils.GetSearchResultItemIcon(item);
-                _titleLabel.Text = item.Title.CleanString();
+                var mail = item as EmailResultItem;
+                _titleLabel.Text = (mail != null ? mail.SenderName : item.Title).CleanString();
                 _timeLabel.Text = item.Time.ToNiceDateString();
                 _descriptionLabel.Text = item.Description.CleanString();
                 _descriptionLabel.Visible = !string.IsNullOrEmpty(_descriptionLabel.Text);

@@ -44,7 +44,7 @@ namespace EltaRel.UI.Streams
                 StreamItem item;
                 if (_items.Count <= i)
                 {
-                    item = new StreamItem(this);
+                    item = new StreamItem(this) { HandleMouse = true };
                     item.Click += OnItemClick;
                     _items.Add(item);
                 }

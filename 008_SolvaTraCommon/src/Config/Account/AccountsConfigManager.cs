@@ -4,7 +4,6 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
-using SolvaTra.Common.Context;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 
@@ -52,12 +51,13 @@ namespace SolvaTra.Common.Config.Account
         }
 
         /// <summary>
-        /// The accounts of the types the host supports.
+        /// The accounts the add-in can serve: those of a social network the machine settings turn off are left out.
         /// </summary>
         public static AccountSettings[] GetSupportedAccounts()
         {
-            var supported = SolvaTraContext.Context == null ? null : SolvaTraContext.Context.SupportedAccountTypes.ToList();
-            return GetAccounts().Where(a => supported == null || supported.Contains(a.AccountType)).ToArray();
+            return GetAccounts().Where(a => !(a.AccountType == AccountType.Twitter && ConfigManager.IsSettingTrue(MachineSetting.DisableRemoteTwitter))
+                                            && !(a.AccountType == AccountType.Facebook && ConfigManager.IsSettingTrue(MachineSetting.DisableRemoteFacebook))
+                                            && !(a.AccountType == AccountType.LinkedIn && ConfigManager.IsSettingTrue(MachineSetting.DisableRemoteLinkedIn))).ToArray();
         }
 
         /// <summary>

@@ -21,5 +21,10 @@ namespace SolvaTra.Common.Objects.SearchResults
         public long ItemId { get; private set; }
 
         public string ImageTag { get; private set; }
+
+        /// <summary>
+        /// The name of the file a document hit holds, or null when unknown.
+        /// </summary>
+        public string FileName { get; set; }
     }
 }

@@ -125,7 +125,7 @@ namespace CommonUI.Files.OpenForm
         {
             foreach (var file in files)
             {
-                var document = new MinevioMiniDocumentMetadata(file.ProviderUniqueId ?? provider.UniqueId, file.ItemId.ToString(System.Globalization.CultureInfo.InvariantCulture), file.Title);
+                var document = new MinevioMiniDocumentMetadata(file.ProviderUniqueId ?? provider.UniqueId, file.ItemId.ToString(System.Globalization.CultureInfo.InvariantCulture), file.FileName ?? file.Title);
                 var item = new ListViewItem(new[] { file.Title, provider.DisplayName, file.Time.ToNiceDateString() }) { Tag = document };
                 _filesList.Items.Add(item);
             }

@@ -300,7 +300,7 @@ namespace SolvaTra.Providers.Minevio.Services
             long parent = string.IsNullOrEmpty(reply.ItemId) ? rootId : long.Parse(reply.ItemId);
             long id = AddCommentRecord(data, rootId, rootType, parent, reply.HtmlBody, null, reply.Attachments);
             var mentioned = new List<long> { (long)root["author"] };
-            MinevioJson.AddActivity(data, "reply", MinevioObjectTypes.Comment, id, (string)root["subject"] ?? reply.Subject,
+            MinevioJson.AddActivity(data, "reply", MinevioObjectTypes.Comment, id, (string)root["subject"] ?? (string.IsNullOrEmpty(reply.Subject) ? CommonUtils.StripHtml((string)root["html"]) : reply.Subject),
                                     MinevioJson.Url(data, MinevioJson.ItemsList(rootType), rootId) + "#comment-" + id, mentioned);
             long browseId;
             long.TryParse(reply.BrowseId, out browseId);

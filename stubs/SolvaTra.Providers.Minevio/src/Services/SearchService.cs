@@ -43,7 +43,7 @@ namespace SolvaTra.Providers.Minevio.Services
                                         .Concat(MinevioStore.List(data, "files").OfType<JObject>()
                                                             .Where(f => Contains((string)f["title"], query) || Contains((string)f["description"], query))
                                                             .Select(f => Item(data, (string)f["title"], f["created"], MinevioObjectTypes.Document, long.Parse((string)f["id"]), (long)f["author"], "document",
-                                                                              SocialDataTypes.Document, "files")));
+                                                                              SocialDataTypes.Document, "files", (string)f["name"])));
                 if (includePeople)
                 {
                     found = found.Concat(People(data, query));
@@ -65,14 +65,16 @@ namespace SolvaTra.Providers.Minevio.Services
                                .Select(p => Item(data, (string)p["name"], null, MinevioObjectTypes.PERSON, (long)p["id"], (long)p["id"], "person", SocialDataTypes.User, "people")).ToArray();
         }
 
-        private SearchResultItem Item(JObject data, string title, JToken created, int type, long id, long author, string imageTag, SocialDataTypes dataType, string kind)
+        private SearchResultItem Item(JObject data, string title, JToken created, int type, long id, long author, string imageTag, SocialDataTypes dataType, string kind,
+                                      string fileName = null)
         {
             DateTime time = created == null || created.Type == JTokenType.Null ? DateTime.MinValue : ((DateTime)created).ToLocalTime();
             var person = MinevioJson.PersonJson(data, author);
             return new MinevioSearchResultItem(title, time, _uniqueId, type, id, (string)person["displayName"], imageTag)
             {
                 Type = dataType,
-                Link = MinevioJson.Url(data, kind, id)
+                Link = MinevioJson.Url(data, kind, id),
+                FileName = fileName
             };
         }
 

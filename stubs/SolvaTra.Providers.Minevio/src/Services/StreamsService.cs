@@ -49,7 +49,9 @@ namespace SolvaTra.Providers.Minevio.Services
             MinevioStore.Run(null, () => _store.Read(data =>
             {
                 var activities = MinevioStore.List(data, "activities").OfType<JObject>().ToList();
-                return MinevioStore.List(data, "streams").OfType<JObject>()
+                // The inbox comes first, then the person's own streams.
+                var inbox = new UserStream(0, StreamSource.Inbox, "Inbox") { Count = activities.Count(a => !(bool)a["read"]) };
+                return new[] { inbox }.Concat(MinevioStore.List(data, "streams").OfType<JObject>()
                                    .Where(s => (long?)s["owner"] == personId)
                                    .Select(s =>
                                    {
@@ -58,7 +60,7 @@ namespace SolvaTra.Providers.Minevio.Services
                                        {
                                            Count = activities.Count(a => !(bool)a["read"] && people.Contains((long)a["actor"]))
                                        };
-                                   }).ToList();
+                                   })).ToList();
             }), callback);
         }
 
