@@ -427,9 +427,9 @@ namespace SolvaTra.Outlook.Common.Social.Storage
 
 		private static bool Weaker(SocialProfileId newProfileId, SocialProfileId existingProfile)
 		{
-			// Replacement happens only on a forced reset or over an unverified existing entry. A
-			// verified profile is never overwritten by another verified one.
-			if (newProfileId.ConnectionSource == SocialConnectionSource.ForceReset)
+			// Replacement happens only on a forced reset or a user's choice (a picked profile, "none",
+			// the empty profile that detaches a force-linked one) or over an unverified existing entry.
+			if (newProfileId.ConnectionSource == SocialConnectionSource.ForceReset || newProfileId.ConnectionSource == SocialConnectionSource.YourChoice || newProfileId.ConnectionSource == SocialConnectionSource.Manually)
 			{
 				// always replace with whatever user asked for
 				return true;
