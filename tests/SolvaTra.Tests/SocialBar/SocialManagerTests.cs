@@ -6,10 +6,11 @@ using SolvaTra.Common.Cache;
 using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
+using SolvaTra.Common.Objects;
+using SolvaTra.Common.Objects.Social;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Social;
-using SolvaTra.Outlook.Common.Social.Storage;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Providers.Producteev;
 using Xunit;
@@ -18,17 +19,18 @@ namespace SolvaTra.Tests.SocialBar
 {
     /// <summary>
     /// The social manager as the social bar component starts it: accounts from Accounts.xml, the
-    /// networks' data files, the social store, and a contact selected in an explorer.
+    /// networks' data files, the social store, and contacts selected in explorers. The user's
+    /// app-data folder is a folder of the test's own (XDG_CONFIG_HOME), so no other run shares its files.
     /// </summary>
     public class SocialManagerTests : IDisposable
     {
-        private readonly string _dbPath = Path.Combine(Path.GetTempPath(), "SocialDb-" + Guid.NewGuid() + ".db");
-        private readonly Dictionary<string, string> _saved = new Dictionary<string, string>();
+        private readonly string _root = Path.Combine(Path.GetTempPath(), "solvatra-social-" + Guid.NewGuid().ToString("N"));
+        private readonly string _previousConfigHome = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
         private readonly SocialManager _manager;
 
         public SocialManagerTests()
         {
-            SocialDb.FileNameForTesting = _dbPath;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _root);
             Write("Accounts.xml", "<Accounts><Account type=\"Twitter\" id=\"tw1\"/><Account type=\"LinkedIn\" id=\"li1\"/></Accounts>");
             Write(Path.Combine("Networks", "Twitter.xml"),
                   "<Network><Profile id=\"tw-ann\" name=\"Ann Lee\" email=\"ann@example.com\" title=\"Tweets\"><Post id=\"1\" time=\"2020-01-02T10:00:00Z\">Hello</Post></Profile></Network>");
@@ -41,41 +43,63 @@ namespace SolvaTra.Tests.SocialBar
             SolvaTraContext.Context.ImageCacheManager = new DiskImageCacheManager();
             OutlookContext.Context.ProducteevManager = new ProducteevManager();
             _manager = new SocialManager();
+            OutlookContext.Context.SocialManager = _manager;
             _manager.Initialize();
         }
 
         public void Dispose()
         {
             _manager.Dispose();
-            foreach (var saved in _saved)
-            {
-                if (saved.Value == null)
-                {
-                    File.Delete(saved.Key);
-                }
-                else
-                {
-                    File.WriteAllText(saved.Key, saved.Value);
-                }
-            }
-
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
             AccountsConfigManager.Reload();
-            SocialDb.FileNameForTesting = null;
+            try
+            {
+                Directory.Delete(_root, true);
+            }
+            catch (IOException)
+            {
+            }
         }
 
         [Fact]
         public void SelectingAContactFillsTheBarFromTheNetworks()
         {
-            var explorer = new IntPtr(0x5100);
-            var selected = new ContactSelectedEventArgs("Ann Lee", "ann@example.com", new List<SolvaTra.Common.Objects.Contact>(), true, explorer);
-            OutlookContext.Context.GetExplorerContext(explorer).ContactChangeGuid = selected.Guid;
-            SocialBarDataContext data = _manager.GetDataContext(explorer);
-
-            SolvaTraContext.Context.Invoke(this, selected);
+            SocialBarDataContext data = Select(new IntPtr(0x5100), "Ann Lee", "ann@example.com", false);
 
             Assert.True(SpinWait.SpinUntil(() => data.TwitterProfile != null && data.LinkinProfile != null, 10000));
             Assert.Equal("ann@example.com", data.ContactEmail);
             Assert.Equal("Initech", data.ContactCompany);
+        }
+
+        [Fact]
+        public void SelectingAContactForTheFullBarFetchesItsPublicFeed()
+        {
+            SocialBarDataContext data = Select(new IntPtr(0x5200), "Ann Lee", "ann@example.com", true);
+
+            Assert.True(SpinWait.SpinUntil(() => data.PublicFeeds.Count == 1, 10000));
+            Assert.Equal("Hello", data.PublicFeeds[0].Text);
+        }
+
+        [Fact]
+        public void LinkingAProfileOfAnotherContactNeedsAResolutionAndCanBeUndone()
+        {
+            SocialBarDataContext ann = Select(new IntPtr(0x5300), "Ann Lee", "ann@example.com", false);
+            Assert.True(SpinWait.SpinUntil(() => ann.TwitterProfile != null, 10000));
+            SocialProfileId annTwitter = ann.TwitterProfile.Id;
+            var bobExplorer = new IntPtr(0x5301);
+            SocialBarDataContext bob = Select(bobExplorer, "Bob Stone", "bob@example.com", false);
+            Assert.True(SpinWait.SpinUntil(() => bob.IsUserNotFound, 10000));
+
+            var conflict = Assert.Throws<SocialProfileAlreadyLinked>(() => _manager.LinkProfile(bobExplorer, annTwitter, LinkProfileConflictResolution.Fail));
+            Assert.Equal(_manager.GetEntityId(new Contact("ann@example.com", "Ann Lee")), conflict.EntityId);
+
+            _manager.LinkProfile(bobExplorer, annTwitter, LinkProfileConflictResolution.ForceLink);
+            Assert.True(SpinWait.SpinUntil(() => bob.TwitterProfile != null, 10000));
+            Assert.DoesNotContain(_manager.GetSummary(conflict.EntityId).Profiles, p => p.Id.ProviderId == "Twitter");
+
+            _manager.LinkProfile(bobExplorer, SocialProfileId.GetEmpty("Twitter", SocialConnectionSource.YourChoice, "unlinked"), LinkProfileConflictResolution.Fail);
+            Assert.Null(bob.TwitterProfile);
+            Assert.DoesNotContain(_manager.GetSummary(_manager.GetEntityId(new Contact("bob@example.com", "Bob Stone"))).Profiles, p => p.Id.ProviderId == "Twitter");
         }
 
         [Fact]
@@ -89,15 +113,18 @@ namespace SolvaTra.Tests.SocialBar
             Assert.True(_manager.IsEmpty());
         }
 
+        private SocialBarDataContext Select(IntPtr explorer, string name, string email, bool feedsRequired)
+        {
+            var selected = new ContactSelectedEventArgs(name, email, new List<Contact>(), feedsRequired, explorer);
+            OutlookContext.Context.GetExplorerContext(explorer).ContactChangeGuid = selected.Guid;
+            SolvaTraContext.Context.Invoke(this, selected);
+            return _manager.GetDataContext(explorer);
+        }
+
         private void Write(string relativePath, string content)
         {
             string path = Path.Combine(CommonUtils.AppDataPath, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
-            if (!_saved.ContainsKey(path))
-            {
-                _saved[path] = File.Exists(path) ? File.ReadAllText(path) : null;
-            }
-
             File.WriteAllText(path, content);
         }
     }
