@@ -69,7 +69,7 @@ namespace SolvaTra.Stubs.Outlook
             EventHandler itemChanged = (s, e) => BeginInvoke((Action)ShowItem);
             item.Changed += itemChanged;
             FormClosed += (s, e) => item.Changed -= itemChanged;
-            FormClosed += (s, e) => _inspector.CloseWindow();
+            FormClosed += (s, e) => _inspector.CloseWindow(true);
             Load += (s, e) => Ribbon.Load();
 
             CreateHandle();

@@ -86,7 +86,7 @@ namespace SolvaTra.Stubs.Outlook
             {
                 return explorer;
             }
-            return Explorers.OpenExplorers.LastOrDefault();
+            return Explorers.OpenWindows.LastOrDefault();
         }
 
         public IInspector ActiveInspector()
@@ -96,7 +96,7 @@ namespace SolvaTra.Stubs.Outlook
             {
                 return inspector;
             }
-            return Inspectors.OpenInspectors.LastOrDefault();
+            return Inspectors.OpenWindows.LastOrDefault();
         }
 
         public object ActiveWindow()
@@ -148,11 +148,11 @@ namespace SolvaTra.Stubs.Outlook
                 return;
             }
             _quitting = true;
-            foreach (OutlookInspector inspector in Inspectors.OpenInspectors.ToArray())
+            foreach (OutlookInspector inspector in Inspectors.OpenWindows.ToArray())
             {
                 inspector.Close(OlInspectorClose.olDiscard);
             }
-            foreach (OutlookExplorer explorer in Explorers.OpenExplorers.ToArray())
+            foreach (OutlookExplorer explorer in Explorers.OpenWindows.ToArray())
             {
                 explorer.CloseWindow(false);
             }
@@ -224,7 +224,7 @@ namespace SolvaTra.Stubs.Outlook
         /// </summary>
         internal void WindowClosed()
         {
-            if (!_quitting && !Explorers.OpenExplorers.Any() && !Inspectors.OpenInspectors.Any())
+            if (!_quitting && !Explorers.OpenWindows.Any() && !Inspectors.OpenWindows.Any())
             {
                 _quitting = true;
                 End();

@@ -1,15 +1,10 @@
 // Stands in for the mail client's object model: the collection of explorer windows.
-using System.Collections;
-using System.Collections.Generic;
-using System.Linq;
 using SolvaTra.Outlook.Common.Interop;
 
 namespace SolvaTra.Stubs.Outlook
 {
-    public sealed partial class OutlookExplorers : ClientObject, IExplorers
+    public sealed partial class OutlookExplorers : ClientWindows<OutlookExplorer, ExplorerWindow>, IExplorers
     {
-        private readonly List<OutlookExplorer> _explorers = new List<OutlookExplorer>();
-
         internal OutlookExplorers(OutlookApplication application)
             : base(application)
         {
@@ -21,29 +16,14 @@ namespace SolvaTra.Stubs.Outlook
         /// </summary>
         public event NewExplorerEventHandler NewExplorer;
 
-        public IEnumerable<OutlookExplorer> OpenExplorers
-        {
-            get { return _explorers.Where(e => e.IsOpen); }
-        }
-
         public OlObjectClass Class
         {
             get { return OlObjectClass.olExplorers; }
         }
 
-        public object Parent
-        {
-            get { return Application; }
-        }
-
-        public int Count
-        {
-            get { return OpenExplorers.Count(); }
-        }
-
         public IExplorer this[object index]
         {
-            get { return OpenExplorers.ElementAt(System.Convert.ToInt32(index) - 1); }
+            get { return OpenAt(index); }
         }
 
         IApplication IExplorersInterface.Application
@@ -72,15 +52,9 @@ namespace SolvaTra.Stubs.Outlook
             return Open(folder, false);
         }
 
-        public IEnumerator GetEnumerator()
-        {
-            return OpenExplorers.ToList().GetEnumerator();
-        }
-
         private OutlookExplorer Open(OutlookFolder folder, bool raiseNewExplorer)
         {
-            var explorer = new OutlookExplorer(Application, folder);
-            _explorers.Add(explorer);
+            var explorer = Track(new OutlookExplorer(Application, folder));
             if (raiseNewExplorer)
             {
                 NewExplorer?.Invoke(explorer);

@@ -1,23 +1,18 @@
 // Stands in for the mail client's object model: an inspector (item) window.
-using System;
-using System.Runtime.InteropServices.ComTypes;
 using SolvaTra.Outlook.Common.Interop;
 
 namespace SolvaTra.Stubs.Outlook
 {
-    public sealed partial class OutlookInspector : ClientObject, IInspector, IOLEWindow, IConnectionPointContainer
+    public sealed partial class OutlookInspector : ClientWindowObject<InspectorWindow>, IInspector
     {
-        private readonly ConnectionPoints _connectionPoints;
-
         private readonly object _currentItem;
 
         /// <summary>
         /// An inspector on a mail item, or on another item (currentItem) whose message that mail item holds.
         /// </summary>
         internal OutlookInspector(OutlookApplication application, OutlookMailItem item, object currentItem = null)
-            : base(application)
+            : base(application, ClientEvents.InspectorEvents)
         {
-            _connectionPoints = new ConnectionPoints(this, ClientEvents.InspectorEvents);
             Item = item;
             _currentItem = currentItem;
             Window = new InspectorWindow(this);
@@ -25,33 +20,19 @@ namespace SolvaTra.Stubs.Outlook
 
         public OutlookMailItem Item { get; private set; }
 
-        public InspectorWindow Window { get; private set; }
-
         public object WordEditor
         {
             get { return Window.Word; }
         }
-
-        public bool IsOpen { get; private set; } = true;
 
         public OlObjectClass Class
         {
             get { return OlObjectClass.olInspector; }
         }
 
-        public object Parent
-        {
-            get { return Application; }
-        }
-
         public object CurrentItem
         {
             get { return _currentItem ?? Item; }
-        }
-
-        public string Caption
-        {
-            get { return Window.Text; }
         }
 
         /// <summary>
@@ -60,36 +41,6 @@ namespace SolvaTra.Stubs.Outlook
         public OlEditorType EditorType
         {
             get { return OlEditorType.olEditorText; }
-        }
-
-        public int Left
-        {
-            get { return Window.Left; }
-            set { Window.Left = value; }
-        }
-
-        public int Top
-        {
-            get { return Window.Top; }
-            set { Window.Top = value; }
-        }
-
-        public int Width
-        {
-            get { return Window.Width; }
-            set { Window.Width = value; }
-        }
-
-        public int Height
-        {
-            get { return Window.Height; }
-            set { Window.Height = value; }
-        }
-
-        public OlWindowState WindowState
-        {
-            get { return WindowStates.From(Window.WindowState); }
-            set { Window.WindowState = WindowStates.To(value); }
         }
 
         IApplication IInspector.Application
@@ -119,12 +70,6 @@ namespace SolvaTra.Stubs.Outlook
             }
         }
 
-        public void Activate()
-        {
-            Window.Show();
-            Window.Activate();
-        }
-
         /// <summary>
         /// Closes the window; olSave saves the item first.
         /// </summary>
@@ -136,47 +81,6 @@ namespace SolvaTra.Stubs.Outlook
                 Item.Save();
             }
             Window.Close();
-        }
-
-        public void GetWindow(out IntPtr wnd)
-        {
-            wnd = Window.Handle;
-        }
-
-        public void ContextSensitiveHelp(bool fEnterMode)
-        {
-        }
-
-        public void FindConnectionPoint(ref Guid riid, out IConnectionPoint ppCP)
-        {
-            _connectionPoints.Find(ref riid, out ppCP);
-        }
-
-        public void EnumConnectionPoints(out IEnumConnectionPoints ppEnum)
-        {
-            throw NotSupported("EnumConnectionPoints");
-        }
-
-        internal void RaiseActivate()
-        {
-            Application.SetActiveWindow(this);
-            _connectionPoints.Raise(ClientEvents.InspectorEvents, ClientEvents.Activate);
-        }
-
-        internal void RaiseDeactivate()
-        {
-            _connectionPoints.Raise(ClientEvents.InspectorEvents, ClientEvents.Deactivate);
-        }
-
-        internal void CloseWindow()
-        {
-            if (!IsOpen)
-            {
-                return;
-            }
-            _connectionPoints.Raise(ClientEvents.InspectorEvents, ClientEvents.Close);
-            IsOpen = false;
-            Application.WindowClosed();
         }
     }
 }

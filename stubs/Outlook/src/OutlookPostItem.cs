@@ -1,8 +1,6 @@
 // Stands in for the mail client's object model: a post item (message class IPM.Post).
 using System;
-using System.Linq;
 using SolvaTra.Outlook.Common.Interop;
-using SolvatraRedLib;
 
 namespace SolvaTra.Stubs.Outlook
 {
@@ -10,24 +8,16 @@ namespace SolvaTra.Stubs.Outlook
     /// A post of the local store. It keeps its message in a mail item of the stand-in (Mail), which
     /// its inspector window edits; it is not itself a mail item.
     /// </summary>
-    public sealed partial class OutlookPostItem : ClientObject, IPostItem
+    public sealed partial class OutlookPostItem : MailBackedItem, IPostItem
     {
         private const int ConversationIndexTag = 0x00710102;
         private bool _changed;
 
         internal OutlookPostItem(OutlookApplication application, OutlookMailItem mail)
-            : base(application)
+            : base(application, mail)
         {
-            Mail = mail;
             _changed = string.IsNullOrEmpty(mail.EntryID);
             Mail.Changed += (s, e) => _changed = true;
-        }
-
-        public OutlookMailItem Mail { get; private set; }
-
-        public RDOMail Rdo
-        {
-            get { return Mail.Rdo; }
         }
 
         public event AttachmentAddEventHandler AttachmentAdd;
@@ -49,32 +39,10 @@ namespace SolvaTra.Stubs.Outlook
             get { return OlObjectClass.olPost; }
         }
 
-        public string EntryID
-        {
-            get { return Mail.EntryID; }
-        }
-
-        public object MAPIOBJECT
-        {
-            get { return Rdo; }
-        }
-
         public string MessageClass
         {
             get { return Mail.MessageClass; }
             set { Mail.MessageClass = value; _changed = true; }
-        }
-
-        public string Subject
-        {
-            get { return Mail.Subject; }
-            set { Mail.Subject = value; }
-        }
-
-        public string Body
-        {
-            get { return Mail.Body; }
-            set { Mail.Body = value; }
         }
 
         public string HTMLBody
@@ -201,63 +169,15 @@ namespace SolvaTra.Stubs.Outlook
             _changed = true;
         }
 
-        public void Display(object modal)
+        public override void Save()
         {
-            (FindInspector() ?? Application.Inspectors.Open(Mail, this)).Display(modal);
-        }
-
-        /// <summary>
-        /// Saves the item with what its open inspector holds.
-        /// </summary>
-        public void Save()
-        {
-            OutlookInspector inspector = FindInspector();
-            if (inspector != null)
-            {
-                inspector.Window.SaveEdits();
-            }
-            Mail.Save();
+            base.Save();
             _changed = false;
         }
 
         public void SaveAs(string path, object type)
         {
             Mail.SaveAs(path, type);
-        }
-
-        public void Close(OlInspectorClose saveMode)
-        {
-            OutlookInspector inspector = FindInspector();
-            if (inspector != null)
-            {
-                inspector.Close(saveMode);
-            }
-            else if (saveMode == OlInspectorClose.olSave)
-            {
-                Save();
-            }
-        }
-
-        public void Delete()
-        {
-            Rdo.Delete(redDeleteFlags.dfMoveToDeletedItems);
-        }
-
-        private OutlookInspector FindInspector()
-        {
-            return Application.Inspectors.OpenInspectors.FirstOrDefault(i => ReferenceEquals(i.CurrentItem, this)) ??
-                   Application.Inspectors.FindFor(EntryID);
-        }
-
-        public override bool Equals(object obj)
-        {
-            var other = obj as OutlookPostItem;
-            return other != null && (ReferenceEquals(other, this) || !string.IsNullOrEmpty(EntryID) && string.Equals(other.EntryID, EntryID, StringComparison.Ordinal));
-        }
-
-        public override int GetHashCode()
-        {
-            return EntryID == null ? 0 : EntryID.GetHashCode();
         }
     }
 }
