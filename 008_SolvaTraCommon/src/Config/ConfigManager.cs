@@ -119,21 +119,25 @@ namespace SolvaTra.Common.Config
 
         private static string ReadSetting(string path, string name)
         {
-            try
+            // Under the writers' lock, so a read never meets a file half written by another thread.
+            lock (_log)
             {
-                if (!File.Exists(path))
+                try
                 {
+                    if (!File.Exists(path))
+                    {
+                        return null;
+                    }
+
+                    var setting = XDocument.Load(path).Root.Elements("Setting")
+                        .FirstOrDefault(e => string.Equals((string)e.Attribute("name"), name, StringComparison.OrdinalIgnoreCase));
+                    return setting == null ? null : (string)setting.Attribute("value");
+                }
+                catch (Exception e)
+                {
+                    _log.ErrorFormatEx("Failed to read setting [{0}] from [{1}]", e, name, path);
                     return null;
                 }
-
-                var setting = XDocument.Load(path).Root.Elements("Setting")
-                    .FirstOrDefault(e => string.Equals((string)e.Attribute("name"), name, StringComparison.OrdinalIgnoreCase));
-                return setting == null ? null : (string)setting.Attribute("value");
-            }
-            catch (Exception e)
-            {
-                _log.ErrorFormatEx("Failed to read setting [{0}] from [{1}]", e, name, path);
-                return null;
             }
         }
     }

@@ -66,7 +66,7 @@ namespace SolvaTra.Tests.SocialBar
         {
             SocialBarDataContext data = Select(new IntPtr(0x5100), "Ann Lee", "ann@example.com", false);
 
-            Assert.True(SpinWait.SpinUntil(() => data.TwitterProfile != null && data.LinkinProfile != null, 10000));
+            Assert.True(Eventually(() => data.TwitterProfile != null && data.LinkinProfile != null));
             Assert.Equal("ann@example.com", data.ContactEmail);
             Assert.Equal("Initech", data.ContactCompany);
         }
@@ -76,7 +76,7 @@ namespace SolvaTra.Tests.SocialBar
         {
             SocialBarDataContext data = Select(new IntPtr(0x5200), "Ann Lee", "ann@example.com", true);
 
-            Assert.True(SpinWait.SpinUntil(() => data.PublicFeeds.Count == 1, 10000));
+            Assert.True(Eventually(() => data.PublicFeeds.Count == 1));
             Assert.Equal("Hello", data.PublicFeeds[0].Text);
         }
 
@@ -84,17 +84,17 @@ namespace SolvaTra.Tests.SocialBar
         public void LinkingAProfileOfAnotherContactNeedsAResolutionAndCanBeUndone()
         {
             SocialBarDataContext ann = Select(new IntPtr(0x5300), "Ann Lee", "ann@example.com", false);
-            Assert.True(SpinWait.SpinUntil(() => ann.TwitterProfile != null, 10000));
+            Assert.True(Eventually(() => ann.TwitterProfile != null));
             SocialProfileId annTwitter = ann.TwitterProfile.Id;
             var bobExplorer = new IntPtr(0x5301);
             SocialBarDataContext bob = Select(bobExplorer, "Bob Stone", "bob@example.com", false);
-            Assert.True(SpinWait.SpinUntil(() => bob.IsUserNotFound, 10000));
+            Assert.True(Eventually(() => bob.IsUserNotFound));
 
             var conflict = Assert.Throws<SocialProfileAlreadyLinked>(() => _manager.LinkProfile(bobExplorer, annTwitter, LinkProfileConflictResolution.Fail));
             Assert.Equal(_manager.GetEntityId(new Contact("ann@example.com", "Ann Lee")), conflict.EntityId);
 
             _manager.LinkProfile(bobExplorer, annTwitter, LinkProfileConflictResolution.ForceLink);
-            Assert.True(SpinWait.SpinUntil(() => bob.TwitterProfile != null, 10000));
+            Assert.True(Eventually(() => bob.TwitterProfile != null));
             Assert.DoesNotContain(_manager.GetSummary(conflict.EntityId).Profiles, p => p.Id.ProviderId == "Twitter");
 
             _manager.LinkProfile(bobExplorer, SocialProfileId.GetEmpty("Twitter", SocialConnectionSource.YourChoice, "unlinked"), LinkProfileConflictResolution.Fail);
@@ -126,6 +126,24 @@ namespace SolvaTra.Tests.SocialBar
             string path = Path.Combine(CommonUtils.AppDataPath, relativePath);
             Directory.CreateDirectory(Path.GetDirectoryName(path));
             File.WriteAllText(path, content);
+        }
+
+        /// <summary>
+        /// The providers report on their own threads; a read that meets one of them writing is tried again.
+        /// </summary>
+        private static bool Eventually(Func<bool> condition)
+        {
+            return SpinWait.SpinUntil(() =>
+            {
+                try
+                {
+                    return condition();
+                }
+                catch (InvalidOperationException)
+                {
+                    return false;
+                }
+            }, 10000);
         }
     }
 }
