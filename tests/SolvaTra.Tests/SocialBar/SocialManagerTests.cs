@@ -51,14 +51,8 @@ namespace SolvaTra.Tests.SocialBar
         {
             _manager.Dispose();
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", _previousConfigHome);
+            // The folder stays: paths that parts read once (the cache file, the social store) may point into it.
             AccountsConfigManager.Reload();
-            try
-            {
-                Directory.Delete(_root, true);
-            }
-            catch (IOException)
-            {
-            }
         }
 
         [Fact]
