@@ -70,6 +70,9 @@ namespace SolvaTra.Stubs.Outlook
             item.Changed += itemChanged;
             FormClosed += (s, e) => item.Changed -= itemChanged;
             FormClosed += (s, e) => _inspector.CloseWindow(true);
+            // A window destroyed from outside (xdotool windowclose under a bare X server) closes the inspector
+            // instead of coming back, with its ribbon loaded again, when the add-in next touches it.
+            HandleDestroyed += (s, e) => { if (!RecreatingHandle && !Disposing) { _inspector.CloseWindow(true); Dispose(); } };
             Load += (s, e) => Ribbon.Load();
 
             CreateHandle();
