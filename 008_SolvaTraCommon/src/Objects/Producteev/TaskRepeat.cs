@@ -4,9 +4,9 @@ namespace SolvaTra.Common.Objects.Producteev
     {
         Never,
         Daily,
+        Periodically,
         Weekly,
         Monthly,
-        Yearly,
-        Periodically
+        Yearly
     }
 }
