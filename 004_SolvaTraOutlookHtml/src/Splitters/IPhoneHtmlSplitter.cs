@@ -131,8 +131,8 @@ namespace SolvaTra.Outlook.Html.Splitters
                         {
                             splitterNodes.Add(Tuple.Create(start, node, wroteMatch));
                             start = null;
-                            wroteMatch = null;
                             hintMatches.Remove(wroteMatch);
+                            wroteMatch = null;
                         }
                     }
 

@@ -7,7 +7,7 @@ namespace Office.Common.Interop
     /// Implemented by an add-in: the host calls it when it loads the add-in, when its own start-up
     /// is done, when it begins to shut down and when it unloads the add-in.
     /// </summary>
-    [ComImport, Guid("B65AD801-ABAF-11D0-BB8B-00A0C90F2744"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
+    [ComImport, Guid("B65AD801-ABAF-11D0-BB8B-00A0C90F2744"), InterfaceType(ComInterfaceType.InterfaceIsDual)]
     public interface IDTExtensibility2
     {
         [DispId(1)]

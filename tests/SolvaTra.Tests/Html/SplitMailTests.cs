@@ -40,11 +40,11 @@ namespace SolvaTra.Tests.Html
         }
 
         [Fact]
-        public void IPhoneRepliesSpreadOverSeveralNodesEachSplit()
+        public void IPhoneRepliesOfOneDaySpreadOverSeveralNodesEachSplit()
         {
             const string html = "<html><body><div>Fine by me.</div><div>" +
                                 "<span>On Mar 3, 2026, at 9:15 AM, Dana White &lt;dana@example.com&gt;</span> <span>wrote:</span><p>Friday works.</p>" +
-                                "<span>On Mar 2, 2026, at 8:00 AM, Gil Ray &lt;gil@example.com&gt;</span> <span>wrote:</span><p>Lunch on Friday?</p>" +
+                                "<span>On Mar 3, 2026,</span> <span>at 8:00 AM, Gil Ray &lt;gil@example.com&gt; wrote:</span><p>Lunch on Friday?</p>" +
                                 "</div></body></html>";
             Assert.Equal(new[] { "carol@example.com", "dana@example.com", "gil@example.com" }, Senders(html));
         }

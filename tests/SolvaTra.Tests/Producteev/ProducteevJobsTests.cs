@@ -25,6 +25,7 @@ namespace SolvaTra.Tests.Producteev
         private const string Acme = "5a1b2c3d4e5f60718293a4b1";
         private const string Home = "5a1b2c3d4e5f60718293a4b2";
         private const string Landing = "6b000000000000000000a001";
+        private const string Lawn = "6b000000000000000000b001";
 
         private static readonly Assembly _eltaRel = typeof(EltaRel.AddinModule).Assembly;
 
@@ -39,7 +40,8 @@ namespace SolvaTra.Tests.Producteev
                   ""people"": [ { ""id"": ""u1"", ""firstname"": ""Dana"", ""lastname"": ""Fisher"", ""email"": ""dana@acme.example"" } ],
                   ""projects"": [ { ""id"": ""p1"", ""title"": ""Website"" } ], ""labels"": [],
                   ""tasks"": [ { ""id"": """ + Landing + @""", ""title"": ""Redesign the landing page"", ""project"": ""p1"", ""creator"": ""u1"", ""status"": 1 } ] },
-                { ""id"": """ + Home + @""", ""title"": ""Home"", ""me"": ""u1"", ""people"": [], ""projects"": [], ""labels"": [], ""tasks"": [] } ] }");
+                { ""id"": """ + Home + @""", ""title"": ""Home"", ""me"": ""u1"", ""people"": [], ""projects"": [ { ""id"": ""p2"", ""title"": ""Garden"" } ], ""labels"": [],
+                  ""tasks"": [ { ""id"": """ + Lawn + @""", ""title"": ""Mow the lawn"", ""project"": ""p2"", ""creator"": ""u1"", ""status"": 1 } ] } ] }");
             SolvaTraContext.Context = new OutlookContext();
             OutlookContext.Context.ProducteevManager = new ProducteevManager();
             OutlookContext.Context.ProducteevManager.Initialize();
@@ -75,11 +77,12 @@ namespace SolvaTra.Tests.Producteev
         public void NotificationMailPreviewFindsTheTaskItsNoteAndItsNetwork()
         {
             string note = new string('c', 24);
-            object item = NotificationItem("no-reply+t-" + Landing + "-a-" + note + "@producteev.com");
+            object item = NotificationItem("no-reply+t-" + Lawn + "-a-" + note + "@producteev.com");
 
-            Assert.Equal(Landing, Get(item, "TaskId"));
+            Assert.Equal(Lawn, Get(item, "TaskId"));
             Assert.Equal(note, Get(item, "SelectedItemId"));
-            Assert.Equal(Acme, Get(item, "NetworkId"));
+            Assert.Equal(Home, Get(item, "NetworkId"));
+            Assert.Equal(Acme, Get(NotificationItem("no-reply+t-" + Landing + "@producteev.com"), "NetworkId"));
             Assert.Null(NotificationItem("Omar Haddad"));
         }
 

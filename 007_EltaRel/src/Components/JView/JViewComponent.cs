@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using SolvaTra.Common;
 using SolvaTra.Common.Config;
@@ -352,7 +353,8 @@ namespace EltaRel.Components.JView
                         {
                             notificationItem = new ProducteevJViewItem();
                             notificationItem.TaskId = dataParts[2];
-                            notificationItem.NetworkId = OutlookContext.Context.ProducteevManager.Providers.First().ProviderId;
+                            notificationItem.NetworkId = OutlookContext.Context.ProducteevManager.Providers
+                                .Where(p => HoldsTask(p, notificationItem.TaskId)).Select(p => p.ProviderId).FirstOrDefault();
                             notificationItem.MailItemEntryId = entryId;
 
                             // The selected item id is optional; it is set only when a fifth field
@@ -372,6 +374,25 @@ namespace EltaRel.Components.JView
             }
 
             return notificationItem;
+        }
+
+        /// <summary>
+        /// Asks the provider for the task and waits for its answer: the address names no network.
+        /// </summary>
+        private static bool HoldsTask(ProducteevProvider provider, string taskId)
+        {
+            bool found = false;
+            using (var answered = new ManualResetEvent(false))
+            {
+                provider.TaskService.GetTask(taskId, false, null, (json, exception) =>
+                    {
+                        found = json != null;
+                        answered.Set();
+                    });
+                answered.WaitOne();
+            }
+
+            return found;
         }
 
         /// <summary>

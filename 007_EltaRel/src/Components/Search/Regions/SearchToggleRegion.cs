@@ -293,9 +293,9 @@ namespace EltaRel.Components.Search.Regions
 
         private void OnAutomationToggleSearch(object sender, AutomationToggleSuperSearchEventArgs e)
         {
-            // Flips only the visible checkbox; no changing or changed event is raised and no
-            // setting is saved here.
-            _toggleProviderCheckBox.Checked = !_toggleProviderCheckBox.Checked;
+            // Toggles as a click does: the changing and changed events switch the mode and save
+            // the setting.
+            ToggleSuperSearchActive();
         }
 
         protected override void Dispose(bool disposing)
