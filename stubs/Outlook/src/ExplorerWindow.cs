@@ -21,6 +21,7 @@ namespace SolvaTra.Stubs.Outlook
         private const int RibbonHeight = 110;
         private const int NavigationWidth = 200;
         private const int FolderBarHeight = 30;
+        private const int HiddenTag = 0x10F4000B;
 
         private readonly OutlookExplorer _explorer;
         private readonly PaneWindow _topDock = new PaneWindow("MsoCommandBarDock", "MsoDockTop");
@@ -219,7 +220,11 @@ namespace SolvaTra.Stubs.Outlook
             RDOFolders children = folder.Folders;
             for (int i = 1; i <= children.Count; i++)
             {
-                AddFolderNode(node.Nodes, children[i]);
+                RDOFolder child = children[i];
+                if (!Convert.ToBoolean(child.Fields[HiddenTag] ?? false))
+                {
+                    AddFolderNode(node.Nodes, child);
+                }
             }
             return node;
         }
@@ -278,13 +283,8 @@ namespace SolvaTra.Stubs.Outlook
 
         private void ShowReadingPane()
         {
-            var post = SelectedItems.FirstOrDefault() as OutlookPostItem;
-            var item = post != null ? post.Mail : SelectedItems.FirstOrDefault() as OutlookMailItem;
-            var appointment = SelectedItems.FirstOrDefault() as OutlookAppointmentItem;
-            if (appointment != null)
-            {
-                item = appointment.Mail;
-            }
+            var backed = SelectedItems.FirstOrDefault() as MailBackedItem;
+            var item = backed != null ? backed.Mail : SelectedItems.FirstOrDefault() as OutlookMailItem;
             _reading.Text = item == null
                 ? string.Empty
                 : "From: " + item.SenderName + " <" + item.SenderEmailAddress + ">\r\nTo: " + item.To + "\r\nSubject: " + item.Subject + "\r\n\r\n" + item.Body;
@@ -297,15 +297,10 @@ namespace SolvaTra.Stubs.Outlook
             {
                 item.Display(false);
             }
-            var post = SelectedItems.FirstOrDefault() as OutlookPostItem;
-            if (post != null)
+            var backed = SelectedItems.FirstOrDefault() as MailBackedItem;
+            if (backed != null)
             {
-                post.Display(false);
-            }
-            var appointment = SelectedItems.FirstOrDefault() as OutlookAppointmentItem;
-            if (appointment != null)
-            {
-                appointment.Display(false);
+                backed.Display(false);
             }
         }
 

@@ -14,6 +14,10 @@ namespace SolvaTra.Stubs.Outlook
             {
                 return new OutlookPostItem(application, new OutlookMailItem(application, mail));
             }
+            if (mail is RDOTaskItem)
+            {
+                return new OutlookTaskItem(application, new OutlookMailItem(application, mail));
+            }
             if (mail != null && mail.MessageClass.StartsWith("IPM.Appointment", System.StringComparison.OrdinalIgnoreCase))
             {
                 return new OutlookAppointmentItem(application, new OutlookMailItem(application, mail));

@@ -111,7 +111,7 @@ namespace SolvaTra.Providers.Minevio
                     _accountName = (string)me["userName"];
                     _serverInfo = new SbsServerInfo
                     {
-                        InstanceName = (string)server["instanceName"],
+                        InstanceName = _displayName,
                         BaseUrl = (string)server["url"],
                         ServiceVersion = ParseVersion(server["version"]),
                         CoreApiVersion = ParseVersion(server["coreApiVersion"]) ?? new Version(3, 0),

@@ -31,12 +31,18 @@ namespace SolvatraRedLib
         {
             Name = name;
             Path = path;
-            _settings = ReadSettings(System.IO.Path.Combine(path, SettingsFileName));
+            _settings = ReadSettings(SettingsPath);
         }
 
         public string Name { get; private set; }
 
         public string Path { get; private set; }
+
+        /// <summary>The store's settings file, the file that stands for the store's data file.</summary>
+        public string SettingsPath
+        {
+            get { return System.IO.Path.Combine(Path, SettingsFileName); }
+        }
 
         public static string RootPath
         {
@@ -86,7 +92,9 @@ namespace SolvatraRedLib
         {
             var path = System.IO.Path.Combine(RootPath, name);
             Directory.CreateDirectory(path);
-            return new LocalStore(name, path);
+            var store = new LocalStore(name, path);
+            File.AppendAllText(store.SettingsPath, string.Empty);
+            return store;
         }
 
         public static LocalStore GetDefault()

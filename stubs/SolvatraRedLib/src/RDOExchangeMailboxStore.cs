@@ -3,7 +3,7 @@ namespace SolvatraRedLib
 {
     /// <summary>
     /// A server mailbox (Kind=PrimaryExchangeMailbox or DelegateExchangeMailbox). Settings:
-    /// Cached=true for a cached (offline file) mailbox, whose file is the store directory, and
+    /// Cached=true for a cached (offline file) mailbox, whose file is the store's settings file, and
     /// ServerDN.
     /// </summary>
     public class RDOExchangeMailboxStore : RDOStore, IRDOExchangeMailboxStore
@@ -20,7 +20,7 @@ namespace SolvatraRedLib
 
         public string OstPath
         {
-            get { return IsCached ? LocalStore.Path : string.Empty; }
+            get { return IsCached ? LocalStore.SettingsPath : string.Empty; }
         }
 
         public string ServerDN

@@ -1,7 +1,7 @@
 // Stand-in for the MAPI wrapper library over a local mail store on disk.
 namespace SolvatraRedLib
 {
-    /// <summary>A personal-folders store (Kind=PstUnicode, the default, or PstAnsi): its "file" is the store directory.</summary>
+    /// <summary>A personal-folders store (Kind=PstUnicode, the default, or PstAnsi): its file is the store's settings file.</summary>
     public class RDOPstStore : RDOStore
     {
         internal RDOPstStore(RDOSession session, LocalStore store)
@@ -11,7 +11,7 @@ namespace SolvatraRedLib
 
         public string PstPath
         {
-            get { return LocalStore.Path; }
+            get { return LocalStore.SettingsPath; }
         }
     }
 }

@@ -9,6 +9,7 @@ using SolvaTra.Common.Objects.Producteev;
 using SolvaTra.Common.Objects.SearchResults;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
+using SolvaTra.Outlook.Common.Interop;
 using SolvaTra.Providers.Producteev;
 using SolvaTra.Stubs.Outlook;
 using SolvatraRedLib;
@@ -135,6 +136,46 @@ namespace SolvaTra.Tests.Producteev
             Assert.Null(mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceNormal }));
             Assert.Equal(2, mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceLow }));
             Assert.Equal(4, mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceHigh }));
+        }
+
+        [Fact]
+        public void ExportListsOpenTasksAndUnfinishedFlaggedMailsOnly()
+        {
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            string store = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
+            string tasks = Path.Combine(store, "Mine", "Tasks");
+            Directory.CreateDirectory(tasks);
+            // Open and completed task (status 1, 2), flagged and completed flagged mail (flag 2, 1).
+            string[] items = { "IPM.Task {00062003-0000-0000-c000-000000000046}/0x8101 MQ==", "IPM.Task {00062003-0000-0000-c000-000000000046}/0x8101 Mg==",
+                               "IPM.Note 0x1090 Mg==", "IPM.Note 0x1090 MQ==" };
+            for (int i = 0; i < items.Length; i++)
+            {
+                string[] parts = items[i].Split(' ');
+                File.WriteAllText(Path.Combine(tasks, i + ".eml"), "Subject: Item " + i + "\r\nX-Message-Class: " + parts[0] +
+                                  "\r\nX-Mapi-Property: " + parts[1] + " i " + parts[2] + "\r\n\r\nText\r\n");
+            }
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            OutlookExplorer explorer = null;
+            try
+            {
+                var application = new OutlookApplication();
+                application.Session.Logon(null, null, false, false);
+                explorer = application.Explorers.OpenStartupExplorer((OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks));
+                var module = (ITasksModule)explorer.NavigationPane.Modules.GetNavigationModule(OlNavigationModuleType.olModuleTasks);
+                MethodInfo gather = _eltaRel.GetType("EltaRel.Components.Producteev.Export.TasksExportHandler")
+                                            .GetMethod("GetNavigationGroupFolders", BindingFlags.Static | BindingFlags.NonPublic);
+
+                var lists = (Array)gather.Invoke(null, new object[] { ComReleaser.Create(module.NavigationGroups[1].NavigationFolders), 1, new OperationHandle() });
+
+                var entryIds = (System.Collections.Generic.List<string>)Get(lists.GetValue(0), "EntryIds");
+                Assert.Equal(new[] { "Item 0", "Item 2" }, entryIds.Select(id => application.Session.Rdo.GetMessageFromID(id).Subject).OrderBy(t => t));
+            }
+            finally
+            {
+                explorer?.Window.Dispose();
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                Directory.Delete(store, true);
+            }
         }
 
         [Fact]

@@ -364,7 +364,7 @@ namespace SolvaTra.Providers.Minevio.Services
         {
             long place = (long?)discussion["place"] ?? 0;
             var found = MinevioStore.List(data, "places").OfType<JObject>().FirstOrDefault(p => (long?)p["id"] == place);
-            return found == null ? (string)data["server"]?["instanceName"] : (string)found["name"];
+            return found == null ? (string)data["server"]?["displayName"] : (string)found["name"];
         }
     }
 }
