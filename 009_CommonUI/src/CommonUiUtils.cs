@@ -59,10 +59,14 @@ namespace CommonUI
 
         /// <summary>
         /// Today: the time; yesterday: "Yesterday"; this week: the day name; else the short date.
-        /// withTime adds the time to the older ones.
+        /// withTime adds the time to the older ones. No date (DateTime.MinValue): empty.
         /// </summary>
         public static string ToNiceDateString(this DateTime time, bool withTime = false)
         {
+            if (time == DateTime.MinValue)
+            {
+                return string.Empty;
+            }
             var local = time.Kind == DateTimeKind.Utc ? time.ToLocalTime() : time;
             var today = DateTime.Today;
             var culture = CultureInfo.CurrentCulture;

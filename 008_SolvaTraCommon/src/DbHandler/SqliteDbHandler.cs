@@ -76,6 +76,9 @@ namespace SolvaTra.Common.DbHandler
                 using (var reader = command.ExecuteReader())
                 {
                     var table = new DataTable();
+                    // Load makes constraints of the reader's key columns, and Mono.Data.Sqlite reports the
+                    // first column of a two-column key as unique.
+                    new DataSet { EnforceConstraints = false }.Tables.Add(table);
                     table.Load(reader);
                     return table;
                 }

@@ -12,7 +12,8 @@ namespace CommonUI.Files
 {
     /// <summary>
     /// The categories of the place set in ContainerId, loaded from the service provider, as check
-    /// boxes in lines; Categories are the checked ones. The height follows the lines up to MaxLinesCount.
+    /// boxes in lines; Categories are the checked ones. The height follows the lines up to MaxLinesCount,
+    /// fitted again when the width changes.
     /// </summary>
     [System.ComponentModel.DesignerCategory("")]
     public class CategoriesPanel : Control
@@ -23,6 +24,7 @@ namespace CommonUI.Files
         private MinevioObjectId _containerId;
         private OperationHandle _loadHandle;
         private int _maxLinesCount = 2;
+        private int _fittedWidth;
 
         public CategoriesPanel()
         {
@@ -117,8 +119,9 @@ namespace CommonUI.Files
         protected override void OnResize(EventArgs e)
         {
             base.OnResize(e);
-            if (_panel != null && IsHandleCreated)
+            if (_panel != null && IsHandleCreated && Width != _fittedWidth)
             {
+                _fittedWidth = Width;
                 BeginInvoke(new MethodInvoker(FitHeight));
             }
         }

@@ -36,11 +36,13 @@ namespace SolvaTra.Tests.OutlookCommon
         {
             var ann = new Contact("ann@example.com", "Ann Lee");
             var profileId = new SocialProfileId("LinkedIn", "ann-lee", true, SocialConnectionSource.Search, "ann@example.com");
+            var twitterId = new SocialProfileId("Twitter", "ann", true, SocialConnectionSource.Search, "ann@example.com");
             long entityId;
             using (var storage = Open())
             {
                 entityId = storage.GetEntityId(ann);
                 storage.LinkProfileToEntity(entityId, profileId);
+                storage.LinkProfileToEntity(entityId, twitterId);
                 storage.CacheSocialProfile(new SocialProfile(profileId, "Ann Lee") { Title = "Engineer" });
             }
 
@@ -48,8 +50,31 @@ namespace SolvaTra.Tests.OutlookCommon
             {
                 Assert.Equal(entityId, storage.GetEntityId(ann, false));
                 Assert.Equal(profileId, storage.GetProfileId(entityId, "LinkedIn"));
+                Assert.Equal(twitterId, storage.GetProfileId(entityId, "Twitter"));
                 Assert.Equal("Engineer", storage.GetSocialProfile(profileId).Title);
                 Assert.Contains(storage.GetLogs(entityId), m => m.Message.Contains("Social entity created"));
+            }
+        }
+
+        [Fact]
+        public void ANotFoundLookupIsKeptWhenTheLookupIsRepeated()
+        {
+            var carl = new Contact("carl@example.com", "Carl");
+            long entityId;
+            using (var storage = Open())
+            {
+                entityId = storage.GetEntityId(carl);
+                storage.LinkProfileToEntity(entityId, SocialProfileId.GetEmpty("LinkedIn", SocialConnectionSource.NotExisting, "carl@example.com"));
+            }
+
+            using (var storage = Open())
+            {
+                storage.LinkProfileToEntity(entityId, SocialProfileId.GetEmpty("LinkedIn", SocialConnectionSource.NotExisting, "carl@example.com"));
+            }
+
+            using (var storage = Open())
+            {
+                Assert.True(storage.GetProfileId(entityId, "LinkedIn").IsEmpty);
             }
         }
 

@@ -54,6 +54,19 @@ namespace SolvaTra.Tests.Search
         }
 
         [Fact]
+        public void AResultWithoutADateShowsNone()
+        {
+            SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
+            SolvaTraContext.Context.ProvidersManager = new MinevioProviderManager();
+            Type rowType = AddIn.GetType("EltaRel.UI.SearchFeeds.FeedMinevioItem");
+            object row = Activator.CreateInstance(rowType, true);
+
+            rowType.GetMethod("SetData").Invoke(row, new object[] { new MinevioSearchResultItem("Frank Budgeteer", DateTime.MinValue, "srv1", 3, 3, "Frank", "person") });
+
+            Assert.Equal(string.Empty, ((global::CommonUI.LightUi.LightLabel)rowType.GetField("_timeLabel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row)).Text);
+        }
+
+        [Fact]
         public void ADeletedPreviewItemLeavesTheMailGroup()
         {
             SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };

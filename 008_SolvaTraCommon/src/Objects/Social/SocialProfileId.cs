@@ -4,7 +4,7 @@ namespace SolvaTra.Common.Objects.Social
 {
     /// <summary>
     /// Names one profile at one provider. An empty id (no UserId) records that a lookup found no
-    /// profile; empty ids are told apart by their entity and their connection source data.
+    /// profile; empty ids are told apart by their entity, their connection source data and the time of the lookup.
     /// </summary>
     public sealed class SocialProfileId : IEquatable<SocialProfileId>
     {
@@ -57,7 +57,7 @@ namespace SolvaTra.Common.Objects.Social
 
             if (IsEmpty)
             {
-                return EntityId == other.EntityId && ConnectionSourceData == other.ConnectionSourceData;
+                return EntityId == other.EntityId && ConnectionSourceData == other.ConnectionSourceData && FetchTime == other.FetchTime;
             }
 
             return UserId == other.UserId;
