@@ -9,8 +9,8 @@ namespace SolvaTra.Stubs.Outlook
 {
     /// <summary>
     /// The window of one item: the ribbon in MsoDockTop, then AfxWndW (content) holding
-    /// AfxWndW\#32770 (the header fields) with AfxWndA (the body editor), as the client at version
-    /// 16. An unsent item opens for editing, with a Send button.
+    /// AfxWndW\#32770 (the header fields) with AfxWndA\_WwB\_WwG (the body editor), as the client at
+    /// version 16. An unsent item opens for editing, with a Send button.
     /// </summary>
     public sealed class InspectorWindow : Form
     {
@@ -23,10 +23,11 @@ namespace SolvaTra.Stubs.Outlook
         private readonly PaneWindow _document = new PaneWindow("AfxWndW", string.Empty);
         private readonly PaneWindow _dialog = new PaneWindow("#32770", string.Empty);
         private readonly PaneWindow _editor = new PaneWindow("AfxWndA", string.Empty);
+        private readonly PaneWindow _wordBorder = new PaneWindow("_WwB", string.Empty) { Dock = DockStyle.Fill };
         private readonly TextBox _to = new TextBox();
         private readonly TextBox _subject = new TextBox();
         private readonly Label _attachments = new Label { Location = new Point(8, 60), Size = new Size(662, 20) };
-        private readonly TextBox _body = new TextBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
+        private readonly TextBox _body = new WordEditorBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
         private readonly bool _compose;
         private string _shownTo;
         private string _shownSubject;
@@ -56,7 +57,8 @@ namespace SolvaTra.Stubs.Outlook
             _dialog.Controls.Add(_to);
             _dialog.Controls.Add(_subject);
             _dialog.Controls.Add(_attachments);
-            _editor.Controls.Add(_body);
+            _wordBorder.Controls.Add(_body);
+            _editor.Controls.Add(_wordBorder);
             Word = new WordDocument(_body);
             _dialog.Controls.Add(_editor);
             _document.Controls.Add(_dialog);

@@ -2,6 +2,7 @@
 using System;
 using System.Linq;
 using System.Runtime.InteropServices.ComTypes;
+using System.Windows.Forms;
 using Office.Common.Interop;
 using SolvaTra.Outlook.Common.Interop;
 using SolvatraRedLib;
@@ -139,10 +140,17 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// Closes every window, then raises Quit and ends, as the client does.
+        /// Closes every window, then raises Quit and ends, as the client does. A call from another
+        /// thread waits for the client's own thread, as a COM call into the client does.
         /// </summary>
         public void Quit()
         {
+            Form window = Explorers.OpenWindows.Select(e => (Form)e.Window).Concat(Inspectors.OpenWindows.Select(i => i.Window)).FirstOrDefault();
+            if (window != null && window.InvokeRequired)
+            {
+                window.Invoke(new Action(Quit));
+                return;
+            }
             if (_quitting)
             {
                 return;

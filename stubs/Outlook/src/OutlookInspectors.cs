@@ -45,7 +45,7 @@ namespace SolvaTra.Stubs.Outlook
 
         internal OutlookInspector FindFor(string entryId)
         {
-            return entryId == null ? null : OpenWindows.FirstOrDefault(i => string.Equals(i.Item.EntryID, entryId, StringComparison.Ordinal));
+            return string.IsNullOrEmpty(entryId) ? null : OpenWindows.FirstOrDefault(i => string.Equals(i.Item.EntryID, entryId, StringComparison.Ordinal));
         }
 
         internal OutlookInspector Open(OutlookMailItem item, object currentItem = null)

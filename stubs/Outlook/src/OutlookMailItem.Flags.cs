@@ -12,6 +12,8 @@ namespace SolvaTra.Stubs.Outlook
         private const int MessageFlagRead = 0x1;
         private const int ToDoItemFlagsTag = 0x0E2B0003;
         private const int ToDoFlagged = 0x1;
+        private const int NativeBodyTag = 0x10160003;
+        private const int NativeBodyHtml = 3;
         private const int FlagStatusComplete = 1;
         private const int FlagStatusMarked = 2;
         private const string CommonSet = "http://schemas.microsoft.com/mapi/id/{00062008-0000-0000-C000-000000000046}/";
@@ -40,20 +42,20 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// HTML when the message has an HTML body; setting plain text drops the HTML body.
+        /// The message's native body (HTML when it has an HTML body); setting plain text drops the HTML body.
         /// </summary>
         public OlBodyFormat BodyFormat
         {
-            get { return string.IsNullOrEmpty(Rdo.HTMLBody) ? OlBodyFormat.olFormatPlain : OlBodyFormat.olFormatHTML; }
+            get { return Convert.ToInt32(Rdo.Fields[NativeBodyTag]) == NativeBodyHtml ? OlBodyFormat.olFormatHTML : OlBodyFormat.olFormatPlain; }
             set
             {
-                if (value == OlBodyFormat.olFormatPlain && !string.IsNullOrEmpty(Rdo.HTMLBody))
+                if (value == OlBodyFormat.olFormatPlain && BodyFormat == OlBodyFormat.olFormatHTML)
                 {
                     var text = Rdo.Body;
                     Rdo.HTMLBody = string.Empty;
                     Rdo.Body = text;
                 }
-                else if (value == OlBodyFormat.olFormatHTML && string.IsNullOrEmpty(Rdo.HTMLBody))
+                else if (value == OlBodyFormat.olFormatHTML && BodyFormat == OlBodyFormat.olFormatPlain)
                 {
                     Rdo.HTMLBody = "<html><body><pre>" + WebUtility.HtmlEncode(Rdo.Body ?? string.Empty) + "</pre></body></html>";
                 }

@@ -138,7 +138,8 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// Sends the item as the client does: ItemSend may cancel; a sent item goes to Sent Items.
+        /// Sends the item as the client does: ItemSend may cancel; a sent item is marked sent, with
+        /// the time it was sent, and goes to Sent Items.
         /// </summary>
         public bool Send()
         {
@@ -146,6 +147,8 @@ namespace SolvaTra.Stubs.Outlook
             {
                 return false;
             }
+            Rdo.Sent = true;
+            Rdo.SentOn = DateTime.Now;
             Rdo.Save();
             Rdo = Rdo.Move(Session.Rdo.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail));
             return true;

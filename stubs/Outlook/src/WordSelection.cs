@@ -44,14 +44,17 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// The caret's place in the body box, in pixels from the box's top left.
+        /// The caret's place in the body box from the box's top left, in points (a float, as Word answers).
         /// </summary>
         public object this[WdInformation type]
         {
             get
             {
                 System.Drawing.Point point = _document.Body.GetPositionFromCharIndex(System.Math.Max(System.Math.Min(Start, _document.Body.TextLength - 1), 0));
-                return type == WdInformation.wdHorizontalPositionRelativeToTextBoundary ? point.X : point.Y;
+                using (System.Drawing.Graphics graphics = _document.Body.CreateGraphics())
+                {
+                    return type == WdInformation.wdHorizontalPositionRelativeToTextBoundary ? point.X * 72f / graphics.DpiX : point.Y * 72f / graphics.DpiY;
+                }
             }
         }
 

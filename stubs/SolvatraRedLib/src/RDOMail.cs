@@ -694,6 +694,8 @@ namespace SolvatraRedLib
                     return Body;
                 case 0x1013:
                     return key.PropType == 0x0102 ? (object)Encoding.UTF8.GetBytes(HTMLBody) : HTMLBody;
+                case 0x1016:
+                    return Message.HtmlBody != null ? 3 : 1;
                 case 0x0E1B:
                     return Attachments.Count > 0;
                 case 0x1035:

@@ -169,6 +169,35 @@ namespace SolvaTra.Tests.Producteev
             Assert.False(closedFirst);
         }
 
+        [Fact]
+        public void InlineTaskPopupFindsTheComposeEditorAndPlacesItselfBelowTheCaret()
+        {
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            string store = Path.Combine(Path.GetTempPath(), "inline-" + Guid.NewGuid().ToString("N"));
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            try
+            {
+                var application = new OutlookApplication();
+                application.Session.Logon(null, null, false, false);
+                var mail = (OutlookMailItem)application.CreateItem(SolvaTra.Outlook.Common.Interop.OlItemType.olMailItem);
+                mail.HTMLBody = "<p>Agenda</p><p>Room</p>";
+                var inspector = (OutlookInspector)application.Inspectors.Add(mail);
+                inspector.Window.Word.Windows[1].Selection.SetRange(mail.Body.Length, mail.Body.Length);
+
+                Assert.NotEqual(IntPtr.Zero, OutlookWin32Helper.GetInspectorEditorHandle(inspector.Window.Handle));
+                var caret = (System.Drawing.Point)_eltaRel.GetType("EltaRel.Components.Post.PostWordEditorUtils")
+                                                          .GetMethod("GetInspectorCaretLocationWordEditor")
+                                                          .Invoke(null, new object[] { inspector, 0, 0 });
+                Assert.True(caret.Y > 25);
+                inspector.Close(SolvaTra.Outlook.Common.Interop.OlInspectorClose.olDiscard);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                Directory.Delete(store, true);
+            }
+        }
+
         private static object Get(object item, string property)
         {
             return item.GetType().GetProperty(property).GetValue(item);
