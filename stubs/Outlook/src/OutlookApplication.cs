@@ -110,7 +110,7 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         /// <summary>
-        /// A new unsaved item in the Drafts folder; only mail and post items are known here.
+        /// A new unsaved item in the Drafts folder; only mail and post items are known here. A new mail is HTML, the client's default.
         /// </summary>
         public object CreateItem(OlItemType itemType)
         {
@@ -127,7 +127,12 @@ namespace SolvaTra.Stubs.Outlook
                     throw NotSupported("CreateItem(" + itemType + ")");
             }
             RDOFolder drafts = Session.Rdo.GetDefaultFolder(rdoDefaultFolders.olFolderDrafts);
-            return OutlookItem.Wrap(this, drafts.Items.Add(messageClass));
+            RDOMail item = drafts.Items.Add(messageClass);
+            if (itemType == OlItemType.olMailItem)
+            {
+                item.HTMLBody = "<html><body></body></html>";
+            }
+            return OutlookItem.Wrap(this, item);
         }
 
         public INameSpace GetNamespace(string type)

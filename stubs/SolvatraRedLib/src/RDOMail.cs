@@ -159,7 +159,7 @@ namespace SolvatraRedLib
         public string Body
         {
             get { return Message.TextBody ?? HtmlToText(Message.HtmlBody) ?? string.Empty; }
-            set { SetBodies(value ?? string.Empty, null); }
+            set { SetBodies(value ?? string.Empty, string.IsNullOrEmpty(Message.HtmlBody) ? null : TextToHtml(value ?? string.Empty)); }
         }
 
         public string HTMLBody
