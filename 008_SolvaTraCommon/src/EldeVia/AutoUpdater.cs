@@ -39,8 +39,10 @@ namespace Solvatra.Common.EldeVia
 
         [MethodImpl(MethodImplOptions.NoInlining)]
         public AutoUpdater(string application)
-            : this(application, ConfigManager.GetSetting(MachineSetting.AutoUpdateUrl), Assembly.GetCallingAssembly().GetName().Version)
         {
+            _application = application;
+            _updateUrl = ConfigManager.GetSetting(MachineSetting.AutoUpdateUrl);
+            _currentVersion = Assembly.GetCallingAssembly().GetName().Version;
             if (_updateUrl.IsNullOrEmpty())
             {
                 _log.InfoFormat("No update source is set, [{0}] is not checked for updates", application);
@@ -48,13 +50,6 @@ namespace Solvatra.Common.EldeVia
             }
 
             _timer = new Timer(state => CheckForUpdate(), null, FirstCheckDelay, CheckInterval);
-        }
-
-        internal AutoUpdater(string application, string updateUrl, Version currentVersion)
-        {
-            _application = application;
-            _updateUrl = updateUrl;
-            _currentVersion = currentVersion;
         }
 
         internal void CheckForUpdate()

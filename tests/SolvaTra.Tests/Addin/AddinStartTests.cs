@@ -1,11 +1,14 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading;
 using System.Windows.Forms;
 using EltaRel;
+using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Stubs.Outlook;
 using Xunit;
 
@@ -13,8 +16,45 @@ namespace SolvaTra.Tests.Addin
 {
     public class AddinStartTests
     {
+        private const string AddinKey = @"Software\Minevio\Minevio For Outlook";
+
         [Fact]
         public void AddinConnectsInStandInClientAndReleasesAllOnQuit()
+        {
+            InClient(StartAndQuit);
+        }
+
+        [Fact]
+        public void DisabledAddinOffersOnlyEnableWhichClearsTheFlag()
+        {
+            string saved = RegistryUtils.TryGetValue<string>(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", null);
+            RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", true.ToString());
+            try
+            {
+                InClient((application, explorer) =>
+                {
+                    ComAddIn addIn = application.COMAddIns.Register("EltaRel.AddinModule", "EltaRel", () => new AddinModule());
+                    addIn.Connect = true;
+
+                    Button enable = Buttons(explorer.Window.Ribbon).Single();
+                    Assert.Equal(OStrings.Toggle_EnableMinevioCaption, enable.Text);
+                    enable.PerformClick();
+
+                    Assert.False(OutlookHelper.IsAddinDisabled());
+                    Assert.Empty(Buttons(explorer.Window.Ribbon));
+                    application.Quit();
+                });
+            }
+            finally
+            {
+                RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", saved ?? string.Empty);
+            }
+        }
+
+        /// <summary>
+        /// Runs the test on a client logged on to a new empty store, with its explorer shown.
+        /// </summary>
+        private static void InClient(Action<OutlookApplication, OutlookExplorer> test)
         {
             string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
             string store = Path.Combine(Path.GetTempPath(), "addin-start-" + Guid.NewGuid().ToString("N"));
@@ -25,7 +65,12 @@ namespace SolvaTra.Tests.Addin
             {
                 // This thread plays the client's UI thread, with its own message loop.
                 SynchronizationContext.SetSynchronizationContext(new ClientThreadContext());
-                StartAndQuit();
+                var application = new OutlookApplication();
+                application.Session.Logon(null, null, false, false);
+                var inbox = (OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
+                OutlookExplorer explorer = application.Explorers.OpenStartupExplorer(inbox);
+                explorer.Display();
+                test(application, explorer);
             }
             finally
             {
@@ -33,6 +78,14 @@ namespace SolvaTra.Tests.Addin
                 Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
                 Directory.Delete(store, true);
             }
+        }
+
+        /// <summary>
+        /// The visible buttons the add-ins put on the ribbon strip.
+        /// </summary>
+        private static IEnumerable<Button> Buttons(Control parent)
+        {
+            return parent.Controls.Cast<Control>().SelectMany(c => c is Button ? new[] { (Button)c } : Buttons(c)).Where(b => b.Visible);
         }
 
         /// <summary>
@@ -59,13 +112,8 @@ namespace SolvaTra.Tests.Addin
             }
         }
 
-        private static void StartAndQuit()
+        private static void StartAndQuit(OutlookApplication application, OutlookExplorer explorer)
         {
-            var application = new OutlookApplication();
-            application.Session.Logon(null, null, false, false);
-            var inbox = (OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox);
-            OutlookExplorer explorer = application.Explorers.OpenStartupExplorer(inbox);
-            explorer.Display();
             ComAddIn addIn = application.COMAddIns.Register("EltaRel.AddinModule", "EltaRel", () => new AddinModule());
 
             addIn.Connect = true;
@@ -75,7 +123,7 @@ namespace SolvaTra.Tests.Addin
             Assert.Contains("SocialBar", context.Components.Keys);
             Assert.Contains("IndexingBridgeComponent", context.Components.Keys);
             Assert.NotNull(context.CustomRegionsManager);
-            Assert.Contains(explorer.Window.Ribbon.AddInButtons, b => b.Text == "Options");
+            Assert.Contains(Buttons(explorer.Window.Ribbon), b => b.Text == "Options");
 
             application.COMAddIns.StartupComplete();
             DateTime until = DateTime.Now.AddSeconds(30);

@@ -16,7 +16,7 @@ using Xunit;
 namespace SolvaTra.Tests.Minevio
 {
     /// <summary>
-    /// The answer marks a comment of the preview offers to the author of a question.
+    /// The answer marks (correct, helpful) a comment of the preview offers to the author of a question.
     /// </summary>
     public class PreviewActionsTests
     {
@@ -36,17 +36,26 @@ namespace SolvaTra.Tests.Minevio
                 var provider = new MinevioServiceProvider(new MinevioAccountSettings(id, 1));
                 Assert.Contains(GStrings.O_JView_ActionMarkCorrectAnswer, Actions(provider, 0));
 
-                using (var done = new ManualResetEvent(false))
-                {
-                    provider.ContentService.MarkAnswer(204, "correct", true, e => done.Set());
-                    done.WaitOne(10000);
-                }
+                Mark(provider, 204, "correct");
                 Assert.DoesNotContain(GStrings.O_JView_ActionMarkCorrectAnswer, Actions(provider, 0));
                 Assert.Contains(GStrings.O_JView_ActionUnmarkCorrectAnswer, Actions(provider, 1));
+                Assert.Contains(GStrings.O_JView_ActionMarkHelpfulAnswer, Actions(provider, 0));
+
+                Mark(provider, 203, "helpful");
+                Assert.Contains(GStrings.O_JView_ActionUnmarkHelpfulAnswer, Actions(provider, 0));
             }
             finally
             {
                 File.Delete(path);
+            }
+        }
+
+        private static void Mark(MinevioServiceProvider provider, long comment, string answerType)
+        {
+            using (var done = new ManualResetEvent(false))
+            {
+                provider.ContentService.MarkAnswer(comment, answerType, true, e => done.Set());
+                done.WaitOne(10000);
             }
         }
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Reflection;
+using System.Threading;
 using System.Windows.Forms;
 using EltaRel.Components.Options;
 using SolvaTra.Common.Config;
@@ -72,14 +73,23 @@ namespace SolvaTra.Tests.Options
         }
 
         [Fact]
-        public void TheFlagTheToggleWritesDisablesTheAddinAndItsOppositeEnablesIt()
+        public void DisableAddinInTheOptionsSetsTheFlagTheAddinStartsDisabledBy()
         {
-            // The toggle stores bool.ToString(): "True" or "False".
-            RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", true.ToString());
-            Assert.True(OutlookHelper.IsAddinDisabled());
-
             RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", false.ToString());
-            Assert.False(OutlookHelper.IsAddinDisabled());
+            var toggle = new ToggleDisableAddinComponent();
+            toggle.Initialize();
+            using (var control = new OptionsGeneralControl())
+            {
+                // What a click on its "Disable add-in" button runs.
+                control.GetType().GetMethod("OnDisableAddinButtonClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(control, new object[] { null, EventArgs.Empty });
+            }
+
+            for (int i = 0; i < 50 && !OutlookHelper.IsAddinDisabled(); i++)
+            {
+                Thread.Sleep(100);
+            }
+            Assert.True(OutlookHelper.IsAddinDisabled());
+            toggle.Dispose();
         }
 
         private static void Check(Control control, string field, bool value)

@@ -1,8 +1,10 @@
 using System;
+using System.IO;
 using SolvaTra.Common.Context;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Interop;
 using SolvaTra.Outlook.Common.OutlookEvents;
+using SolvaTra.Stubs.Outlook;
 using Xunit;
 
 namespace SolvaTra.Tests.OutlookCommon
@@ -12,25 +14,35 @@ namespace SolvaTra.Tests.OutlookCommon
         [Fact]
         public void NewInspectorOfTheClientIsRaisedAsDotNetEventWithItsWindowHandle()
         {
-            SolvaTraContext.Context = new OutlookContext();
-            var inspectors = new FakeInspectors();
-            inspectors.Values["Count"] = 0;
-            var application = new FakeApplication();
-            application.Values["Inspectors"] = inspectors;
-            var handler = new OutlookEventsHandler(application);
-            IntPtr raisedHandle = IntPtr.Zero;
-            IInspector raisedInspector = null;
-            handler.NewInspector += (hwnd, inspector) =>
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            string store = Path.Combine(Path.GetTempPath(), "events-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(store);
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            try
             {
-                raisedHandle = hwnd;
-                raisedInspector = inspector;
-            };
+                SolvaTraContext.Context = new OutlookContext();
+                var application = new OutlookApplication();
+                application.Session.Logon(null, null, false, false);
+                var handler = new OutlookEventsHandler(application);
+                IntPtr raisedHandle = IntPtr.Zero;
+                IInspector raisedInspector = null;
+                handler.NewInspector += (hwnd, inspector) =>
+                {
+                    raisedHandle = hwnd;
+                    raisedInspector = inspector;
+                };
 
-            var opened = new FakeInspector(new IntPtr(0x1234));
-            inspectors.Raise("NewInspector", opened);
+                var opened = (OutlookInspector)application.Inspectors.Add(application.CreateItem(OlItemType.olMailItem));
 
-            Assert.Equal(new IntPtr(0x1234), raisedHandle);
-            Assert.Same(opened, raisedInspector);
+                Assert.Equal(opened.Window.Handle, raisedHandle);
+                Assert.Same(opened, raisedInspector);
+                application.Quit();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                Directory.Delete(store, true);
+            }
         }
     }
 }
