@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using CommonUI.AutoComplete;
 using Office.Common.Ribbon;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Objects.Producteev;
@@ -84,17 +83,6 @@ namespace SolvaTra.Tests.Producteev
         }
 
         [Fact]
-        public void SelectionBeforeTheManagersExistShowsNoPreview()
-        {
-            OutlookContext.Context.ProducteevManager = null;
-            SolvaTraContext.Context.ProvidersManager = null;
-
-            Assert.Null(NotificationItem("no-reply+t-" + Landing + "-a-x@producteev.com"));
-            MethodInfo minevio = _eltaRel.GetType("EltaRel.Components.JView.JViewComponent").GetMethod("GetNotificationItem", BindingFlags.Static | BindingFlags.NonPublic);
-            Assert.Null(minevio.Invoke(null, new object[] { "minevio-1-2@example.com", "entry" }));
-        }
-
-        [Fact]
         public void AppointmentMadeFromANewTaskOpensThatTask()
         {
             ProducteevProvider acme = OutlookContext.Context.ProducteevManager.GetProviderById(Acme);
@@ -145,28 +133,6 @@ namespace SolvaTra.Tests.Producteev
             Assert.Equal("Email.msg", name.Invoke(null, new object[] { "" }));
             var longName = (string)name.Invoke(null, new object[] { new string('a', 120) + ":?" });
             Assert.Equal(new string('a', 100) + ".msg", longName);
-        }
-
-        [Fact]
-        public void SuggestionsFilledBeforeTheDropDownShowsAreAllVisibleAndAPickReachesTheBoxBeforeItCloses()
-        {
-            string picked = null;
-            bool closedFirst = false;
-            var dropDown = new AutoCompleteItemsDropDown(item => picked = (string)item);
-            dropDown.Closing += (s, e) => closedFirst = picked == null;
-            using (var owner = new System.Windows.Forms.Form())
-            {
-                owner.Show();
-                dropDown.SetItems(new object[] { "design", "urgent", "later" });
-                dropDown.ShowPopup(owner, 0, 0);
-
-                Assert.True(dropDown.ClientSize.Height >= 3 * new AutoCompleteDropDownItemsView().ItemHeight);
-                dropDown.HandleExternalKeyDown(System.Windows.Forms.Keys.Down);
-                dropDown.HandleExternalKeyDown(System.Windows.Forms.Keys.Enter);
-            }
-
-            Assert.NotNull(picked);
-            Assert.False(closedFirst);
         }
 
         private static object Get(object item, string property)

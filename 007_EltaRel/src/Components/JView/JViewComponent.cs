@@ -254,7 +254,6 @@ namespace EltaRel.Components.JView
             // Without at least one Minevio provider no address is treated as a Minevio notification.
             if (!string.IsNullOrEmpty(inReplyTo) && // Check if we got a non-empty in-reply-to
                 inReplyTo.Contains("@") && // Check that the address is valid
-                SolvaTraContext.Context.ProvidersManager != null &&
                 !SolvaTraContext.Context.ProvidersManager.IsEmpty) // Check that we got at least one service provider 
             {
                 // Check that the server name matches
@@ -309,7 +308,6 @@ namespace EltaRel.Components.JView
         {
             if (!inReplyTo.IsNullOrEmpty() && // Check if we got a non-empty in-reply-to
                 inReplyTo.Contains("@") && // Check that the address is valid
-                OutlookContext.Context.ProducteevManager != null &&
                 OutlookContext.Context.ProducteevManager.Providers.Any()) // Check that we got at least one service provider
             {
                 // Check that the server name matches
