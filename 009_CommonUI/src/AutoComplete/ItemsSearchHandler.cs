@@ -16,11 +16,6 @@ namespace CommonUI.AutoComplete
 
         public Action<SearchData, T[]> OnSearchCompleted { get; set; }
 
-        public SearchData CurrentSearch
-        {
-            get { return _current; }
-        }
-
         public void SearchItems(string query)
         {
             if (_current != null)

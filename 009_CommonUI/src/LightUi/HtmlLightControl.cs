@@ -51,22 +51,6 @@ namespace CommonUI.LightUi
 
         public Color LinkColor { get; set; }
 
-        /// <summary>
-        /// The text of the document as shown (for tests and copying).
-        /// </summary>
-        public string PlainText
-        {
-            get
-            {
-                var text = new System.Text.StringBuilder();
-                foreach (var run in _runs)
-                {
-                    text.Append(run.IsBreak ? "\n" : run.Text);
-                }
-                return text.ToString();
-            }
-        }
-
         public void SetHtml(string html, DiskImageCache imageCache)
         {
             _imageCache = imageCache;

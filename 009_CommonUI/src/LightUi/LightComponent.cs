@@ -275,11 +275,6 @@ namespace CommonUI.LightUi
         {
         }
 
-        protected bool IsTopLevel
-        {
-            get { return _parentComponent == null; }
-        }
-
         private int GetScrollOffset()
         {
             for (var c = this; c != null; c = c._parentComponent)

@@ -55,11 +55,6 @@ namespace CommonUI.LightUi
             }
         }
 
-        public string PrimaryImagePath
-        {
-            get { return _primaryPath; }
-        }
-
         public void SetPrimaryImage(string pathOrUrl)
         {
             _primaryPath = pathOrUrl;

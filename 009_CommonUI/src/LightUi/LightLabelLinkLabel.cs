@@ -63,11 +63,6 @@ namespace CommonUI.LightUi
             get { return _plainText; }
         }
 
-        public int HoveredLinkIndex
-        {
-            get { return _hoveredLink; }
-        }
-
         public void SetText(string format, params string[] links)
         {
             _pieces.Clear();

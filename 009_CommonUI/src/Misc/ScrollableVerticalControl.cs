@@ -90,11 +90,6 @@ namespace CommonUI.Misc
             }
         }
 
-        public int ScrollBarWidth
-        {
-            get { return _scrollBar.Width; }
-        }
-
         /// <summary>
         /// The width left for content: the client width less the scroller when it shows.
         /// </summary>
@@ -133,11 +128,6 @@ namespace CommonUI.Misc
         public void ScrollPageDown()
         {
             ScrollValue += ClientSize.Height;
-        }
-
-        public void ScrollPageUp()
-        {
-            ScrollValue -= ClientSize.Height;
         }
 
         protected override void OnMouseWheel(MouseEventArgs e)

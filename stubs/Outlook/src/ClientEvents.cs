@@ -22,7 +22,6 @@ namespace SolvaTra.Stubs.Outlook
         public const int Close = 0xF008;
 
         public const int ItemSend = 0xF002;
-        public const int NewMail = 0xF003;
         public const int Startup = 0xF006;
         public const int Quit = 0xF007;
         public const int ItemContextMenuDisplay = 0xFB41;

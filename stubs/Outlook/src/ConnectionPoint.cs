@@ -28,16 +28,6 @@ namespace SolvaTra.Stubs.Outlook
             _eventsIid = eventsIid;
         }
 
-        public Guid EventsIid
-        {
-            get { return _eventsIid; }
-        }
-
-        public int SinkCount
-        {
-            get { return _sinks.Count; }
-        }
-
         public void GetConnectionInterface(out Guid pIID)
         {
             pIID = _eventsIid;

@@ -87,16 +87,6 @@ namespace SolvaTra.Stubs.Outlook
             get { return _items; }
         }
 
-        public TreeView FolderTree
-        {
-            get { return _folders; }
-        }
-
-        public TextBox SearchBox
-        {
-            get { return _search; }
-        }
-
         public IEnumerable<object> SelectedItems
         {
             get { return _items.SelectedItems.Cast<ListViewItem>().Select(i => i.Tag); }

@@ -46,14 +46,6 @@ namespace SolvaTra.Stubs.Outlook
             get { return _ribbonId; }
         }
 
-        /// <summary>
-        /// The add-ins' buttons by label, for the host and tests to press.
-        /// </summary>
-        public IEnumerable<Button> AddInButtons
-        {
-            get { return Controls.OfType<GroupBox>().SelectMany(g => g.Controls.OfType<FlowLayoutPanel>()).SelectMany(p => p.Controls.OfType<Button>()); }
-        }
-
         public static void ReloadAll(OutlookApplication application, string ribbonId = null)
         {
             foreach (RibbonBar bar in _bars.ToArray())

@@ -3,7 +3,6 @@
 using System;
 using System.Collections.Generic;
 using System.Drawing;
-using System.Windows.Forms;
 
 namespace SolvaTra.Common.Win32
 {
@@ -17,7 +16,6 @@ namespace SolvaTra.Common.Win32
 
         private sealed class DeviceContext : IDisposable
         {
-            public IntPtr Window;
             public Bitmap Bitmap;
             public Graphics Graphics;
 
@@ -35,21 +33,6 @@ namespace SolvaTra.Common.Win32
         private static long _nextHandle = 0x20000;
 
         internal static event Func<IntPtr, int, int, int, int, IntPtr, int, int, int, bool> BitBltHook;
-
-        public static IntPtr GetDC(IntPtr hWnd)
-        {
-            Control control = WindowTree.Find(hWnd);
-            if (control == null)
-            {
-                return IntPtr.Zero;
-            }
-            return Add(new DeviceContext { Window = hWnd, Graphics = control.CreateGraphics() });
-        }
-
-        public static int ReleaseDC(IntPtr hWnd, IntPtr hDC)
-        {
-            return DeleteDC(hDC) ? 1 : 0;
-        }
 
         public static IntPtr CreateCompatibleDC(IntPtr hdc)
         {
@@ -200,12 +183,6 @@ namespace SolvaTra.Common.Win32
             }
             dest.Graphics.DrawImage(src.Bitmap, new Rectangle(nXDest, nYDest, nWidth, nHeight), new Rectangle(nXSrc, nYSrc, nWidth, nHeight), GraphicsUnit.Pixel);
             return true;
-        }
-
-        internal static IntPtr GetWindowOfDC(IntPtr hdc)
-        {
-            var dc = Get<DeviceContext>(hdc);
-            return dc != null ? dc.Window : IntPtr.Zero;
         }
 
         private static int GetRegionType(Region region)

@@ -15,12 +15,10 @@ namespace SolvaTra.Common.Win32
         public const int WM_NCLBUTTONDOWN = 0x00A1;
         public const int HT_CAPTION = 0x2;
 
-        public const uint SWP_NOSIZE = 0x0001;
         public const uint SWP_NOMOVE = 0x0002;
         public const uint SWP_NOZORDER = 0x0004;
         public const uint SWP_NOACTIVATE = 0x0010;
         public const uint SWP_FRAMECHANGED = 0x0020;
-        public const uint SWP_SHOWWINDOW = 0x0040;
         public const uint SWP_HIDEWINDOW = 0x0080;
 
         private static readonly IntPtr DpiAwarenessContextUnaware = new IntPtr(-1);
@@ -407,11 +405,6 @@ namespace SolvaTra.Common.Win32
                 pos.x = control.Left;
                 pos.y = control.Top;
             }
-            if ((uFlags & SWP_NOSIZE) != 0)
-            {
-                pos.cx = control.Width;
-                pos.cy = control.Height;
-            }
 
             SubclassWindow subclass = ComCtl32.GetSubclassWindow(hWnd);
             if (subclass != null)
@@ -460,7 +453,6 @@ namespace SolvaTra.Common.Win32
             pwi.cbSize = (uint)System.Runtime.InteropServices.Marshal.SizeOf(typeof(WindowInfo));
             pwi.rcWindow = WindowTree.ToRect(WindowTree.GetScreenBounds(control));
             pwi.rcClient = WindowTree.ToRect(control.RectangleToScreen(control.ClientRectangle));
-            pwi.dwWindowStatus = control.ContainsFocus ? 1u : 0u;
             return true;
         }
 
@@ -610,9 +602,12 @@ namespace SolvaTra.Common.Win32
             return 0;
         }
 
+        /// <summary>
+        /// The stand-in's device contexts are all memory DCs: none belongs to a window.
+        /// </summary>
         public static IntPtr WindowFromDC(IntPtr hDC)
         {
-            return Gdi32.GetWindowOfDC(hDC);
+            return IntPtr.Zero;
         }
 
         public static IntPtr GetThreadDpiAwarenessContext()
@@ -674,19 +669,12 @@ namespace SolvaTra.Common.Win32
 
         internal static void ApplyPosition(Control control, WindowPos pos)
         {
-            BoundsSpecified specified = BoundsSpecified.None;
+            BoundsSpecified specified = BoundsSpecified.Size;
             if ((pos.flags & SWP_NOMOVE) == 0)
             {
                 specified |= BoundsSpecified.Location;
             }
-            if ((pos.flags & SWP_NOSIZE) == 0)
-            {
-                specified |= BoundsSpecified.Size;
-            }
-            if (specified != BoundsSpecified.None)
-            {
-                control.SetBounds(pos.x, pos.y, Math.Max(pos.cx, 0), Math.Max(pos.cy, 0), specified);
-            }
+            control.SetBounds(pos.x, pos.y, Math.Max(pos.cx, 0), Math.Max(pos.cy, 0), specified);
 
             if ((pos.flags & SWP_NOZORDER) == 0)
             {
@@ -707,11 +695,7 @@ namespace SolvaTra.Common.Win32
                     }
                 }
             }
-            if ((pos.flags & SWP_SHOWWINDOW) != 0)
-            {
-                control.Visible = true;
-            }
-            else if ((pos.flags & SWP_HIDEWINDOW) != 0)
+            if ((pos.flags & SWP_HIDEWINDOW) != 0)
             {
                 control.Visible = false;
             }

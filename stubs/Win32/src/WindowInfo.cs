@@ -1,4 +1,4 @@
-// Stand-in for the Win32 WINDOWINFO structure (user32), same layout.
+// Stand-in for the Win32 WINDOWINFO structure (user32): the size and the two rectangles the code reads.
 using System.Runtime.InteropServices;
 
 namespace SolvaTra.Common.Win32
@@ -9,12 +9,5 @@ namespace SolvaTra.Common.Win32
         public uint cbSize;
         public Rect rcWindow;
         public Rect rcClient;
-        public uint dwStyle;
-        public uint dwExStyle;
-        public uint dwWindowStatus;
-        public uint cxWindowBorders;
-        public uint cyWindowBorders;
-        public ushort atomWindowType;
-        public ushort wCreatorVersion;
     }
 }

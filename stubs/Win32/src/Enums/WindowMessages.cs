@@ -6,7 +6,6 @@ namespace SolvaTra.Common.Win32.Enums
         public const int WM_DESTROY = 0x0002;
         public const int WM_SIZE = 0x0005;
         public const int WM_SHOWWINDOW = 0x0018;
-        public const int WM_CHILDACTIVATE = 0x0022;
         public const int WM_WINDOWPOSCHANGING = 0x0046;
         public const int WM_WINDOWPOSCHANGED = 0x0047;
         public const int WM_KEYDOWN = 0x0100;
