@@ -1,9 +1,7 @@
 using System;
-using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Reflection;
-using System.Runtime.ExceptionServices;
 using System.Threading;
+using SolvaTra.Common;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 using SolvatraRedLib;
@@ -20,8 +18,9 @@ namespace SolvaTra.Outlook.Common.Mapi
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
         private static readonly MAPIUtils _mapiUtils = new MAPIUtils();
         private static RDOSession _session;
-        private static BlockingCollection<KeyValuePair<string, Action>> _mapiQueue = new BlockingCollection<KeyValuePair<string, Action>>();
-        private static Thread _mapiThread;
+        private static SolvaTraSingleThread _mapiThread = NewMapiThread();
+        private static bool _mapiThreadStarted;
+        [ThreadStatic]
         private static RDOSession _secondarySession;
         private static string _profileName;
 
@@ -62,47 +61,23 @@ namespace SolvaTra.Outlook.Common.Mapi
         public static void InitializeSecondary(string profileName)
         {
             _profileName = profileName;
-            var queue = _mapiQueue;
-            _mapiThread = new Thread(() => MapiThreadMain(queue)) { IsBackground = true, Name = "MAPI" };
-            _mapiThread.SetApartmentState(ApartmentState.STA);
             _mapiThread.Start();
+            _mapiThreadStarted = true;
         }
 
         /// <summary>
-        /// Runs the action on the MAPI thread and waits for it; its exception is thrown here.
-        /// Without a MAPI thread (or on it) the action runs on the calling thread.
+        /// Runs the action on the MAPI thread and waits for it; its exception is thrown here, inside
+        /// an InvalidOperationException. Without a MAPI thread (or on it) the action runs on the
+        /// calling thread.
         /// </summary>
         public static void InvokeOnMapi(string name, Action action)
         {
-            if (_mapiThread == null || Thread.CurrentThread == _mapiThread)
+            if (!_mapiThreadStarted)
             {
                 action();
                 return;
             }
-            Exception error = null;
-            using (var done = new ManualResetEvent(false))
-            {
-                _mapiQueue.Add(new KeyValuePair<string, Action>(name, () =>
-                {
-                    try
-                    {
-                        action();
-                    }
-                    catch (Exception ex)
-                    {
-                        error = ex;
-                    }
-                    finally
-                    {
-                        done.Set();
-                    }
-                }));
-                done.WaitOne();
-            }
-            if (error != null)
-            {
-                ExceptionDispatchInfo.Capture(error).Throw();
-            }
+            _mapiThread.Invoke(action);
         }
 
         /// <summary>
@@ -110,7 +85,7 @@ namespace SolvaTra.Outlook.Common.Mapi
         /// </summary>
         public static void InvokeOnMapiAsync(string name, Action action)
         {
-            _mapiQueue.Add(new KeyValuePair<string, Action>(name, action));
+            _mapiThread.InvokeAsync(action);
         }
 
         /// <summary>
@@ -138,13 +113,10 @@ namespace SolvaTra.Outlook.Common.Mapi
 
         public static void Dispose()
         {
-            if (_mapiThread != null)
-            {
-                _mapiQueue.CompleteAdding();
-                _mapiThread.Join(TimeSpan.FromSeconds(10));
-                _mapiThread = null;
-                _mapiQueue = new BlockingCollection<KeyValuePair<string, Action>>();
-            }
+            _mapiThread.InvokeAsync(LogoffSecondary);
+            _mapiThread.Stop();
+            _mapiThread = NewMapiThread();
+            _mapiThreadStarted = false;
             if (_session != null)
             {
                 _session.Logoff();
@@ -184,10 +156,20 @@ namespace SolvaTra.Outlook.Common.Mapi
         /// </summary>
         private static RDOSession CurrentSession
         {
-            get { return Thread.CurrentThread == _mapiThread && _secondarySession != null ? _secondarySession : _session; }
+            get { return _secondarySession ?? _session; }
         }
 
-        private static void MapiThreadMain(BlockingCollection<KeyValuePair<string, Action>> queue)
+        /// <summary>
+        /// A MAPI thread whose first work, once started, is to log on to its own session.
+        /// </summary>
+        private static SolvaTraSingleThread NewMapiThread()
+        {
+            var thread = new SolvaTraSingleThread("MAPI", int.MaxValue);
+            thread.InvokeAsync(LogonSecondary);
+            return thread;
+        }
+
+        private static void LogonSecondary()
         {
             try
             {
@@ -199,17 +181,10 @@ namespace SolvaTra.Outlook.Common.Mapi
             {
                 _log.Error("MAPI thread logon failed, the main session is used", ex);
             }
-            foreach (var work in queue.GetConsumingEnumerable())
-            {
-                try
-                {
-                    work.Value();
-                }
-                catch (Exception ex)
-                {
-                    _log.ErrorFormatEx("MAPI work failed [{0}]", ex, work.Key);
-                }
-            }
+        }
+
+        private static void LogoffSecondary()
+        {
             if (_secondarySession != null)
             {
                 _secondarySession.Logoff();
