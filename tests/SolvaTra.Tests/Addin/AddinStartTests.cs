@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EltaRel;
@@ -49,6 +50,26 @@ namespace SolvaTra.Tests.Addin
             {
                 RegistryUtils.SetValue(RegHkey.HKEY_CURRENT_USER, AddinKey, "AddinDisabled", saved ?? string.Empty);
             }
+        }
+
+        [Fact]
+        public void ReportAnIssueOpensAMailToSupportWithTheLogsAndTheSystemInfo()
+        {
+            InClient((application, explorer) =>
+            {
+                ComAddIn addIn = application.COMAddIns.Register("EltaRel.AddinModule", "EltaRel", () => new AddinModule());
+                addIn.Connect = true;
+                CompleteStartup(application);
+
+                // What Help > Report an issue runs.
+                typeof(AddinModule).Assembly.GetType("EltaRel.Components.Options.ReportIssueHandler", true)
+                                   .GetMethod("OnReportIssueButtonClick", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, null);
+
+                OutlookMailItem mail = application.Inspectors.OpenWindows.Single().Item;
+                Assert.Equal("outlooksupport@support.example", mail.To);
+                Assert.Equal(new[] { "Logs.zip", "SystemInfo.txt" }, mail.Attachments.Cast<IAttachment>().Select(a => a.FileName));
+                application.Quit();
+            });
         }
 
         /// <summary>
@@ -112,6 +133,28 @@ namespace SolvaTra.Tests.Addin
             }
         }
 
+        /// <summary>
+        /// Tells the add-in that start-up is complete and runs the message loop until its start-up work is done
+        /// (the managers are made last, off the client's thread).
+        /// </summary>
+        private static void CompleteStartup(OutlookApplication application)
+        {
+            application.COMAddIns.StartupComplete();
+            DateTime until = DateTime.Now.AddSeconds(30);
+            var poll = new System.Windows.Forms.Timer { Interval = 20 };
+            poll.Tick += (s, e) =>
+            {
+                if ((OutlookInitializeExecuter.IsInitializationComplete && OutlookContext.Context.ProducteevManager != null) || DateTime.Now > until)
+                {
+                    poll.Stop();
+                    Application.ExitThread();
+                }
+            };
+            poll.Start();
+            Application.Run();
+            Assert.True(OutlookInitializeExecuter.IsInitializationComplete, "start-up complete did not run to its end");
+        }
+
         private static void StartAndQuit(OutlookApplication application, OutlookExplorer explorer)
         {
             ComAddIn addIn = application.COMAddIns.Register("EltaRel.AddinModule", "EltaRel", () => new AddinModule());
@@ -125,20 +168,7 @@ namespace SolvaTra.Tests.Addin
             Assert.NotNull(context.CustomRegionsManager);
             Assert.Contains(Buttons(explorer.Window.Ribbon), b => b.Text == "Options");
 
-            application.COMAddIns.StartupComplete();
-            DateTime until = DateTime.Now.AddSeconds(30);
-            var poll = new System.Windows.Forms.Timer { Interval = 20 };
-            poll.Tick += (s, e) =>
-            {
-                if (OutlookInitializeExecuter.IsInitializationComplete || DateTime.Now > until)
-                {
-                    poll.Stop();
-                    Application.ExitThread();
-                }
-            };
-            poll.Start();
-            Application.Run();
-            Assert.True(OutlookInitializeExecuter.IsInitializationComplete, "start-up complete did not run to its end");
+            CompleteStartup(application);
             Assert.NotNull(context.ProducteevManager);
 
             application.Quit();
