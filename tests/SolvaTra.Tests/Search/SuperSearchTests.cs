@@ -7,6 +7,7 @@ using System.Threading;
 using System.Windows.Forms;
 using EltaRel;
 using EltaRel.Components.Search;
+using CommonUI.Branding;
 using SolvaTra.Common;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Context;
@@ -150,6 +151,30 @@ namespace SolvaTra.Tests.Search
             {
                 ConfigManager.SetSetting(SettingName.SuperSearchEnabled, enabled);
                 ConfigManager.SetSetting(SettingName.SuperSearchFirstInvocationDone, firstDone);
+            }
+        }
+
+        [Fact]
+        public void TheToggleHotkeySwitchesTheSearchBarAndKeepsTheChoice()
+        {
+            SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16, BrandingManager = new BrandingManager() };
+            string saved = ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar);
+            var hotkey = (SolvaTraContextEventArgs)Activator.CreateInstance(AddIn.GetType("EltaRel.Components.Automation.Events.AutomationToggleSuperSearchEventArgs"), true);
+            MethodInfo invoke = typeof(SolvaTraContext).GetMethods().Single(m => m.Name == "Invoke" && m.IsGenericMethod && m.GetParameters().Length == 2).MakeGenericMethod(hotkey.GetType());
+            try
+            {
+                ConfigManager.SetSetting(SettingName.Ex_UseOldSearchBar, "True");
+                using (new EltaRel.Components.Search.Regions.SearchToggleRegion())
+                {
+                    invoke.Invoke(SolvaTraContext.Context, new object[] { this, hotkey });
+                    Assert.Equal("False", ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar));
+                    invoke.Invoke(SolvaTraContext.Context, new object[] { this, hotkey });
+                    Assert.Equal("True", ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar));
+                }
+            }
+            finally
+            {
+                ConfigManager.SetSetting(SettingName.Ex_UseOldSearchBar, saved);
             }
         }
 
