@@ -28,6 +28,10 @@ namespace SolvaTra.Tests.Indexing
             // The index, its settings and the stores of this process live under the test folder.
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Path.Combine(TestRoot, "data"));
             Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(TestRoot, "config"));
+            // A test that ran the add-in before may have fixed the progress database at the user's folder.
+            typeof(SolvatraPstsDb).GetField("_dbPath", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            IndexingDBHandler.SetPoolingState(false);
+            IndexingDBHandler.SetPoolingState(true);
         }
 
         [Fact]
