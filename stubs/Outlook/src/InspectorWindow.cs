@@ -28,7 +28,7 @@ namespace SolvaTra.Stubs.Outlook
         private readonly TextBox _subject = new TextBox();
         private readonly Label _attachments = new Label { Location = new Point(8, 60), Size = new Size(662, 20) };
         private readonly TextBox _body = new WordEditorBox { Dock = DockStyle.Fill, Multiline = true, ScrollBars = ScrollBars.Vertical };
-        private readonly bool _compose;
+        private bool _compose;
         private string _shownTo;
         private string _shownSubject;
         private string _shownBody;
@@ -37,7 +37,7 @@ namespace SolvaTra.Stubs.Outlook
         {
             _inspector = inspector;
             OutlookMailItem item = inspector.Item;
-            _compose = !item.Sent;
+            _compose = !item.Sent || string.IsNullOrEmpty(item.EntryID);
             Text = (string.IsNullOrEmpty(item.Subject) ? "Untitled" : item.Subject) + (_compose ? " - Message" : " - Message (Read)");
             ClientSize = new Size(800, 600);
 
@@ -128,6 +128,15 @@ namespace SolvaTra.Stubs.Outlook
             {
                 box.Text = shown = value;
             }
+        }
+
+        /// <summary>
+        /// Lets the user edit the item the window shows read-only.
+        /// </summary>
+        internal void Edit()
+        {
+            _compose = true;
+            _to.ReadOnly = _subject.ReadOnly = _body.ReadOnly = false;
         }
 
         /// <summary>

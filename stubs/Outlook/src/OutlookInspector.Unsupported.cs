@@ -8,7 +8,6 @@ namespace SolvaTra.Stubs.Outlook
 {
     public sealed partial class OutlookInspector
     {
-        ICommandBars IInspector.CommandBars { get { throw NotSupported("CommandBars"); } }
         object IInspector.ModifiedFormPages { get { throw NotSupported("ModifiedFormPages"); } }
         object IInspector.HTMLEditor { get { throw NotSupported("HTMLEditor"); } }
         void IInspector.HideFormPage(string pageName) { throw NotSupported("HideFormPage"); }

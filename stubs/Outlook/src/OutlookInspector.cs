@@ -1,4 +1,5 @@
 // Stands in for the mail client's object model: an inspector (item) window.
+using Office.Common.Interop;
 using SolvaTra.Outlook.Common.Interop;
 
 namespace SolvaTra.Stubs.Outlook
@@ -19,6 +20,11 @@ namespace SolvaTra.Stubs.Outlook
         }
 
         public OutlookMailItem Item { get; private set; }
+
+        public ICommandBars CommandBars
+        {
+            get { return new InspectorCommandBars(this); }
+        }
 
         public object WordEditor
         {

@@ -54,7 +54,11 @@ namespace SolvatraRedLib
         {
             var message = new MimeMessage();
             message.Headers[MessageClassHeader] = messageClass;
-            message.Headers[UnsentHeader] = "1";
+            if (!IsClass(messageClass, "IPM.Post"))
+            {
+                // A post is filed, not sent: the client makes it without the unsent mark.
+                message.Headers[UnsentHeader] = "1";
+            }
             message.Body = new TextPart("plain") { Text = string.Empty };
             return Create(session, store, folderPath, null, message);
         }
