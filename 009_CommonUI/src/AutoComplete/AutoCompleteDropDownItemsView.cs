@@ -130,7 +130,7 @@ namespace CommonUI.AutoComplete
                 }
                 if (i == _selectedIndex)
                 {
-                    e.Graphics.FillRectangle(RenderUtils.GetBrush(RenderUtils.LightBlueColor), rect);
+                    e.Graphics.FillRectangle(RenderUtils.GetBrush(RenderUtils.PaleBlueColor), rect);
                 }
                 rect.Inflate(-HiDpiUtils.ScaleValue(4), 0);
                 var named = _items[i] as SolvaTra.Common.Objects.Producteev.ProducteevObjectBase;

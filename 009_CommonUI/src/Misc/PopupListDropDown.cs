@@ -134,7 +134,7 @@ namespace CommonUI.Misc
                 return;
             }
             var selected = (e.State & DrawItemState.Selected) != 0;
-            e.Graphics.FillRectangle(selected ? RenderUtils.GetBrush(RenderUtils.LightBlueColor) : Brushes.White, e.Bounds);
+            e.Graphics.FillRectangle(selected ? RenderUtils.GetBrush(RenderUtils.PaleBlueColor) : Brushes.White, e.Bounds);
             var option = _options[e.Index];
             var left = e.Bounds.Left + HiDpiUtils.ScaleValue(6);
             if (option.HasImage)

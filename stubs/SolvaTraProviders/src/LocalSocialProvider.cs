@@ -164,6 +164,9 @@ namespace SolvaTra.Providers
                 profile.AvatarUri = new Uri(avatar);
             }
 
+            var positions = element.Elements("Position").Select(p => new WorkDetails((string)p.Attribute("company"), (string)p.Attribute("title"), (string)p.Attribute("period"))).ToArray();
+            profile.Experience = positions.Length > 0 ? positions : null;
+
             var latest = element.Elements("Post").OrderByDescending(p => (DateTime)p.Attribute("time")).FirstOrDefault();
             if (latest != null)
             {

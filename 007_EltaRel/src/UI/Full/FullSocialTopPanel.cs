@@ -224,12 +224,12 @@ namespace EltaRel.UI.Full
 		}
 
 		/// <summary>
-		/// Tabs by index: 0 info, 1 bio, 2 experience; a tab that is not offered is not selected.
+		/// Tabs by index: 0 info, 1 bio, 2 experience; only a tab that a click could pick is selected.
 		/// </summary>
 		private void OnAutomationSelectSocialProfileTab(object sender, AutomationSelectSocialProfileTabEventArgs e)
 		{
 			var tabs = new[] { _contactInfoTabLabel, _contactBioTabLabel, _contactExpTabLabel };
-			if (e.SenderExplorerId == _region.WindowHandle && e.TabIndex >= 0 && e.TabIndex < tabs.Length && tabs[e.TabIndex].Visible)
+			if (e.SenderExplorerId == _region.WindowHandle && e.TabIndex >= 0 && e.TabIndex < tabs.Length && tabs[e.TabIndex].HandleMouse)
 			{
 				ChangeCurrentContactTab(tabs[e.TabIndex]);
 			}

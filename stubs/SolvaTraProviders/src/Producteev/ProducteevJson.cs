@@ -38,7 +38,7 @@ namespace SolvaTra.Providers.Producteev
         {
             var json = (JObject)task.DeepClone();
             string me = (string)network["me"];
-            json["url"] = BaseUrl(network) + "/tasks/" + (string)task["id"];
+            json["url"] = TaskUrl(network, (string)task["id"]);
             var deadline = json["deadline"] as JValue;
             if (deadline == null || deadline.Value == null)
             {
@@ -110,6 +110,11 @@ namespace SolvaTra.Providers.Producteev
         public static string Now()
         {
             return DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+        }
+
+        public static string TaskUrl(JObject network, string taskId)
+        {
+            return BaseUrl(network) + "/tasks/" + taskId;
         }
 
         private static string BaseUrl(JObject network)

@@ -94,12 +94,17 @@ namespace SolvaTra.Providers.Producteev
                             continue;
                         }
 
-                        DateTime changed = ((DateTime?)task["updated_at"] ?? (DateTime?)task["created_at"] ?? DateTime.MinValue).ToLocalTime();
+                        DateTime? time = (DateTime?)task["updated_at"] ?? (DateTime?)task["created_at"];
+                        DateTime changed = time.HasValue ? time.Value.ToLocalTime() : DateTime.MinValue;
                         var creator = ProducteevJson.ToContact(ProducteevJson.User(network, (string)task["creator"]));
                         string project = (string)ProducteevStore.Find(network, "projects", (string)task["project"])["title"];
                         found.Add(Tuple.Create(changed, (SearchResultItem)new ProducteevTaskSearchResultItem(
                             (string)task["title"], changed, id, (string)network["id"], (string)network["title"], project, creator.Name,
-                            (int?)task["status"] == 0 ? ProducteevStatus.Completed : ProducteevStatus.New)));
+                            (int?)task["status"] == 0 ? ProducteevStatus.Completed : ProducteevStatus.New)
+                        {
+                            Type = SocialDataTypes.ProducteevTask,
+                            Link = ProducteevJson.TaskUrl(network, id)
+                        }));
                     }
                 }
 
