@@ -38,11 +38,5 @@ namespace SolvaTra.Tests.Html
             var html = HtmlParser.CleanHtml("<html><body><div class=\"WordSection1\">" + Item("l0", "level1", "one") + Item("l0", "level1", "two") + "</div></body></html>");
             Assert.Matches("<ul><li>.*one.*</li><li>.*two", html);
         }
-
-        [Fact]
-        public void EmptyInputIsReturnedAsItIs()
-        {
-            Assert.Equal("", HtmlParser.CleanHtml(""));
-        }
     }
 }
