@@ -58,7 +58,7 @@ namespace CommonUI
         public static readonly Color BlackColor = Color.FromArgb(51, 51, 51);
         public static readonly Color LightBlackColor = Color.FromArgb(119, 119, 119);
         public static readonly Color LinkBlueColor = Color.FromArgb(0, 102, 204);
-        public static readonly Color LightBlueColor = Color.FromArgb(51, 122, 183);
+        public static readonly Color LightBlueColor = Color.FromArgb(77, 166, 255);
         public static readonly Color PaleBlueColor = Color.FromArgb(224, 236, 250);
         public static readonly Color BorderColor = Color.FromArgb(218, 218, 218);
         public static readonly Color LightGreenColor = Color.FromArgb(223, 240, 216);
