@@ -2,6 +2,9 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
 using Office.Common.Ribbon;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Objects.Producteev;
@@ -11,14 +14,13 @@ using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Interop;
 using SolvaTra.Providers.Producteev;
 using SolvaTra.Stubs.Outlook;
-using SolvatraRedLib;
 using Xunit;
 
 namespace SolvaTra.Tests.Producteev
 {
     /// <summary>
     /// The task jobs as the add-in's components run them, over the task service stand-in's data file
-    /// (saved and put back around each test).
+    /// (saved and put back around each test, the files uploaded meanwhile removed).
     /// </summary>
     public class ProducteevJobsTests : IDisposable
     {
@@ -37,8 +39,9 @@ namespace SolvaTra.Tests.Producteev
             _saved = File.Exists(_dataPath) ? File.ReadAllText(_dataPath) : null;
             File.WriteAllText(_dataPath, @"{ ""networks"": [
                 { ""id"": """ + Acme + @""", ""title"": ""Acme Team"", ""me"": ""u1"",
-                  ""people"": [ { ""id"": ""u1"", ""firstname"": ""Dana"", ""lastname"": ""Fisher"", ""email"": ""dana@acme.example"" } ],
-                  ""projects"": [ { ""id"": ""p1"", ""title"": ""Website"" } ], ""labels"": [],
+                  ""people"": [ { ""id"": ""u1"", ""firstname"": ""Dana"", ""lastname"": ""Fisher"", ""email"": ""dana@acme.example"" },
+                              { ""id"": ""u2"", ""firstname"": ""Omar"", ""lastname"": ""Haddad"", ""email"": ""omar@acme.example"" } ],
+                  ""projects"": [ { ""id"": ""p1"", ""title"": ""Website"" } ], ""labels"": [ { ""id"": ""l1"", ""title"": ""urgent"" } ],
                   ""tasks"": [ { ""id"": """ + Landing + @""", ""title"": ""Redesign the landing page"", ""project"": ""p1"", ""creator"": ""u1"", ""status"": 1 } ] },
                 { ""id"": """ + Home + @""", ""title"": ""Home"", ""me"": ""u1"", ""people"": [], ""projects"": [ { ""id"": ""p2"", ""title"": ""Garden"" } ], ""labels"": [],
                   ""tasks"": [ { ""id"": """ + Lawn + @""", ""title"": ""Mow the lawn"", ""project"": ""p2"", ""creator"": ""u1"", ""status"": 1 } ] } ] }");
@@ -49,6 +52,11 @@ namespace SolvaTra.Tests.Producteev
 
         public void Dispose()
         {
+            foreach (JToken upload in JObject.Parse(File.ReadAllText(_dataPath)).SelectTokens("networks[*].files[*].path"))
+            {
+                Directory.Delete(Path.GetDirectoryName((string)upload), true);
+            }
+
             if (_saved == null)
             {
                 File.Delete(_dataPath);
@@ -119,64 +127,80 @@ namespace SolvaTra.Tests.Producteev
         }
 
         [Fact]
-        public void ExportKeepsNormalImportanceAsNoPriority()
+        public void CreateTaskFormTextGivesTheTaskItsLabelPeoplePriorityAndDeadline()
         {
-            MethodInfo mapping = _eltaRel.GetType("EltaRel.Components.Producteev.Export.TasksExportHandler")
-                                         .GetMethod("GetImportanceMapping", BindingFlags.Static | BindingFlags.NonPublic);
+            // The form opens on the project used last.
+            SolvaTraContext.Context.GlobalCache.LastUsedProject = new ProducteevProject("p1", "Website", Acme);
+            var form = (Form)Activator.CreateInstance(_eltaRel.GetType("EltaRel.UI.Producteev.CreateTaskForm"), new object[] { null });
+            form.Show();
+            form.GetType().GetProperty("TaskText").SetValue(form, "Order the flyers #urgent +Omar Haddad @Dana Fisher *3 !tomorrow");
 
-            Assert.Null(mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceNormal }));
-            Assert.Equal(2, mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceLow }));
-            Assert.Equal(4, mapping.Invoke(null, new object[] { (int)rdoImportance.olImportanceHigh }));
+            PressCreate(form);
+
+            JToken task = Network(Acme)["tasks"].Last;
+            Assert.Equal("Order the flyers", (string)task["title"]);
+            Assert.Equal(new[] { "l1" }, task["labels"].Select(l => (string)l));
+            Assert.Contains("u2", task["responsibles"].Select(p => (string)p));
+            Assert.Equal(new[] { "u1" }, task["followers"].Select(p => (string)p));
+            Assert.Equal(3, (int)task["priority"]);
+            Assert.Equal(DateTime.Today.AddDays(1), ((DateTime)task["deadline"]).ToLocalTime());
+        }
+
+        [Fact]
+        public void ConvertedMailBecomesATaskWithTheMailAsANoteNamedAfterItsCleanSubject()
+        {
+            string subject = "RE: FW: Q3 budget/plan? " + new string('a', 90);
+            InClient("Inbox", explorer =>
+            {
+                explorer.Display();
+                explorer.Window.ItemList.Items[0].Selected = true;
+                SolvaTraContext.Context.GlobalCache.LastUsedProject = new ProducteevProject("p1", "Website", Acme);
+
+                _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevComponent")
+                        .GetMethod("OnConvertToTask", BindingFlags.Static | BindingFlags.NonPublic, null, Type.EmptyTypes, null).Invoke(null, null);
+                PressCreate(Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "CreateTaskForm"));
+            }, "Subject: " + subject + "\r\n\r\nPlease check the figures.\r\n");
+
+            JToken network = Network(Acme);
+            JToken task = network["tasks"].Last;
+            JToken note = network["notes"].Single();
+            JToken file = network["files"].Single();
+            Assert.Equal(subject, (string)task["title"]);
+            Assert.Equal(new[] { (string)task["id"], subject, (string)file["id"] }, new[] { (string)note["task"], (string)note["message"], (string)note["files"].Single() });
+            Assert.Equal("RE FW Q3 budgetplan " + new string('a', 76) + ".msg", (string)file["title"]);
+            Assert.Contains("Please check the figures.", File.ReadAllText((string)file["path"]));
         }
 
         [Fact]
         public void ExportListsOpenTasksAndUnfinishedFlaggedMailsOnly()
         {
-            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
-            string store = Path.Combine(Path.GetTempPath(), "export-" + Guid.NewGuid().ToString("N"));
-            string tasks = Path.Combine(store, "Mine", "Tasks");
-            Directory.CreateDirectory(tasks);
-            // Open and completed task (status 1, 2), flagged and completed flagged mail (flag 2, 1).
-            string[] items = { "IPM.Task {00062003-0000-0000-c000-000000000046}/0x8101 MQ==", "IPM.Task {00062003-0000-0000-c000-000000000046}/0x8101 Mg==",
-                               "IPM.Note 0x1090 Mg==", "IPM.Note 0x1090 MQ==" };
-            for (int i = 0; i < items.Length; i++)
+            string task = "X-Message-Class: IPM.Task\r\nX-Mapi-Property: {00062003-0000-0000-c000-000000000046}/0x8101 i ";
+            string mail = "X-Mapi-Property: 0x1090 i ";
+            // Open and completed task (status 1, 2) of normal importance, flagged mail of high importance and completed flagged mail (flag 2, 1).
+            string[] items = { task + "MQ==", task + "Mg==", mail + "Mg==\r\nImportance: high", mail + "MQ==" };
+            InClient("Tasks", explorer =>
             {
-                string[] parts = items[i].Split(' ');
-                File.WriteAllText(Path.Combine(tasks, i + ".eml"), "Subject: Item " + i + "\r\nX-Message-Class: " + parts[0] +
-                                  "\r\nX-Mapi-Property: " + parts[1] + " i " + parts[2] + "\r\n\r\nText\r\n");
-            }
-            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
-            OutlookExplorer explorer = null;
-            try
-            {
-                var application = new OutlookApplication();
-                application.Session.Logon(null, null, false, false);
-                explorer = application.Explorers.OpenStartupExplorer((OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderTasks));
-                var module = (ITasksModule)explorer.NavigationPane.Modules.GetNavigationModule(OlNavigationModuleType.olModuleTasks);
-                MethodInfo gather = _eltaRel.GetType("EltaRel.Components.Producteev.Export.TasksExportHandler")
-                                            .GetMethod("GetNavigationGroupFolders", BindingFlags.Static | BindingFlags.NonPublic);
+                Type handlerType = _eltaRel.GetType("EltaRel.Components.Producteev.Export.TasksExportHandler");
+                Type exportType = _eltaRel.GetType("EltaRel.Components.Producteev.Export.ExportDataContext");
+                object handler = Activator.CreateInstance(handlerType);
+                // What ExportTasks sets up and the export form does when the user picks the project and presses Export.
+                object lists = handlerType.GetMethod("GetTasksFoldersByGroups", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { new OperationHandle() });
+                object export = Activator.CreateInstance(exportType, new[] { lists });
+                handlerType.GetField("_exportDataContext", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(handler, export);
+                exportType.GetEvent("ExportClicked").AddEventHandler(export, Delegate.CreateDelegate(typeof(Action), handler,
+                    handlerType.GetMethod("OnExportClicked", BindingFlags.Instance | BindingFlags.NonPublic)));
+                exportType.GetProperty("Network").SetValue(export, OutlookContext.Context.ProducteevManager.GetProviderById(Acme));
+                exportType.GetProperty("Project").SetValue(export, new ProducteevProject("p1", "Website", Acme));
+                using (var done = new ManualResetEvent(false))
+                {
+                    exportType.GetEvent("ExportCompleted").AddEventHandler(export, (Action)(() => done.Set()));
+                    exportType.GetMethod("ExportTasks").Invoke(export, null);
+                    Assert.True(done.WaitOne(20000));
+                }
+            }, items.Select((headers, i) => "Subject: Item " + i + "\r\n" + headers + "\r\n\r\nText\r\n").ToArray());
 
-                var lists = (Array)gather.Invoke(null, new object[] { ComReleaser.Create(module.NavigationGroups[1].NavigationFolders), 1, new OperationHandle() });
-
-                var entryIds = (System.Collections.Generic.List<string>)Get(lists.GetValue(0), "EntryIds");
-                Assert.Equal(new[] { "Item 0", "Item 2" }, entryIds.Select(id => application.Session.Rdo.GetMessageFromID(id).Subject).OrderBy(t => t));
-            }
-            finally
-            {
-                explorer?.Window.Dispose();
-                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
-                Directory.Delete(store, true);
-            }
-        }
-
-        [Fact]
-        public void ConvertedMailFileIsNamedAfterAShortenedCleanSubject()
-        {
-            MethodInfo name = _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevUtils").GetMethod("GetFileNameForSubject");
-
-            Assert.Equal("Email.msg", name.Invoke(null, new object[] { "" }));
-            var longName = (string)name.Invoke(null, new object[] { new string('a', 120) + ":?" });
-            Assert.Equal(new string('a', 100) + ".msg", longName);
+            var exported = Network(Acme)["tasks"].Skip(1).Select(t => (string)t["title"] + " " + (int)t["priority"]);
+            Assert.Equal(new[] { "Item 0 0", "Item 2 4" }, exported.OrderBy(t => t));
         }
 
         [Fact]
@@ -206,6 +230,62 @@ namespace SolvaTra.Tests.Producteev
                 Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
                 Directory.Delete(store, true);
             }
+        }
+
+        /// <summary>
+        /// Presses the create-task form's Create button. A message box left open (an error) is closed after a while,
+        /// so that a create that fails ends the test instead of waiting for the user.
+        /// </summary>
+        private static void PressCreate(Form form)
+        {
+            using (var unblock = new System.Windows.Forms.Timer { Interval = 15000 })
+            {
+                unblock.Tick += (sender, e) =>
+                {
+                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
+                    {
+                        open.Close();
+                    }
+                };
+                unblock.Start();
+                ((Button)form.GetType().GetField("_createButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+            }
+        }
+
+        /// <summary>
+        /// Runs the test on the stand-in client, the add-in's host, logged on to a new store holding the mails in the
+        /// folder, with an explorer on the Inbox.
+        /// </summary>
+        private static void InClient(string folder, Action<OutlookExplorer> test, params string[] mails)
+        {
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            string store = Path.Combine(Path.GetTempPath(), "producteev-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(store, "Mine", folder));
+            for (int i = 0; i < mails.Length; i++)
+            {
+                File.WriteAllText(Path.Combine(store, "Mine", folder, i + ".eml"), mails[i]);
+            }
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            OutlookExplorer explorer = null;
+            try
+            {
+                var application = new OutlookApplication();
+                application.Session.Logon(null, null, false, false);
+                SolvaTraContext.Context.HostApplication = application;
+                explorer = application.Explorers.OpenStartupExplorer((OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
+                test(explorer);
+            }
+            finally
+            {
+                explorer?.Window.Dispose();
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                Directory.Delete(store, true);
+            }
+        }
+
+        private JToken Network(string id)
+        {
+            return JObject.Parse(File.ReadAllText(_dataPath))["networks"].Single(n => (string)n["id"] == id);
         }
 
         private static object Get(object item, string property)
