@@ -2,13 +2,23 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using CommonUI.LightUi;
+using EltaRel.Components.JView.JsonWrap;
+using EltaRel.UI.JView;
+using EltaRel.UI.Producteev;
+using Newtonsoft.Json.Linq;
 using Office.Common.Ribbon;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Objects.Producteev;
 using SolvaTra.Common.Objects.SearchResults;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
+using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Outlook.Common.OutlookEvents;
+using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Providers.Producteev;
 using SolvaTra.Stubs.Outlook;
 using SolvatraRedLib;
@@ -89,15 +99,44 @@ namespace SolvaTra.Tests.Producteev
         [Fact]
         public void AppointmentMadeFromANewTaskOpensThatTask()
         {
-            ProducteevProvider acme = OutlookContext.Context.ProducteevManager.GetProviderById(Acme);
-            string taskId = acme.TaskService.CreateTaskSync("p1", "Book the venue", null)["task"].GetString("id");
-            Type utils = _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevUtils");
+            InClient(application =>
+            {
+                JsonObject task = OutlookContext.Context.ProducteevManager.GetProviderById(Acme).TaskService.CreateTaskSync("p1", "Book the venue", null);
+                string taskId = task["task"].GetString("id");
+                // What the task preview's "add to calendar" runs, the preview showing the task of a notification mail.
+                Type actionsType = _eltaRel.GetType("EltaRel.Components.JView.ProducteevInlineActions");
+                object preview = Activator.CreateInstance(actionsType, new object[] { null, null });
+                actionsType.GetMethod("SetTaskItem").Invoke(preview, new[] { NotificationItem("no-reply+t-" + taskId + "@producteev.com"), new ProducteevJViewJson(task) });
+                ((IProducteevInlineActions)preview).AddToCalendar();
 
-            var billing = (string)utils.GetMethod("EncodeProducteevNotificationItem").Invoke(null, new object[] { Acme, taskId });
-            object item = utils.GetMethod("GetProducteevNotificationItem").Invoke(null, new object[] { billing, "entry" });
+                OutlookInspector inspector = application.Inspectors.OpenWindows.Single();
+                var appointment = (OutlookAppointmentItem)inspector.CurrentItem;
+                Assert.Equal(string.Format(OStrings.O_Producteev_AddToCalendar_Subject, "Book the venue"), appointment.Subject);
+                // The task panel the add-in puts into that window for it; it names the task once the service answers.
+                Assert.True((bool)_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevComponent").GetMethod("OnInjectInspectorRegionChecker", BindingFlags.Static | BindingFlags.NonPublic)
+                                          .Invoke(null, new object[] { inspector, appointment }));
+                using (var region = (InspectorCustomRegionControlBase)Activator.CreateInstance(_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevAppointmentInspectorRegion")))
+                {
+                    region.Inspector = inspector;
+                    region.Initialize();
+                    object panel = Field(region, "_control");
+                    var link = (LightLabelLinkLabel)Field(panel, "_taskLabel");
+                    string label = string.Format(OStrings.O_Producteev_AppointmentFooter_AssociatedTaskLabel, "Book the venue");
+                    for (int i = 0; i < 200 && link.Text != label; i++)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    Assert.Equal(label, link.Text);
+                    // What a click on its link runs.
+                    panel.GetType().GetMethod("OnTaskLabelClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { link, 0, null });
+                }
 
-            Assert.Equal(Acme, Get(item, "NetworkId"));
-            Assert.Equal(taskId, Get(item, "TaskId"));
+                Form form = System.Windows.Forms.Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "JViewForm");
+                object shown = Field(Field(form, "_jViewHandler"), "_currentItem");
+                form.Close();
+                Assert.Equal(taskId, Get(shown, "TaskId"));
+                Assert.Equal(Acme, Get(shown, "NetworkId"));
+            });
         }
 
         [Fact]
@@ -180,32 +219,67 @@ namespace SolvaTra.Tests.Producteev
         }
 
         [Fact]
-        public void InlineTaskPopupFindsTheComposeEditorAndPlacesItselfBelowTheCaret()
+        public void InlineTaskInAMailIsCreatedWhenTheMailIsSentAndTheSentLinkPointsAtIt()
+        {
+            // Inline task links carry the 24-character ids of the service.
+            const string Website = "7c000000000000000000a001";
+            File.WriteAllText(_dataPath, File.ReadAllText(_dataPath).Replace("\"p1\"", "\"" + Website + "\""));
+            InClient(application =>
+            {
+                OutlookContext.Context.OutlookEvents = new OutlookEventsHandler(application);
+                OutlookContext.Context.GlobalCache.LastUsedProject = new ProducteevProject(Website, "Website", Acme);
+                var inlineTasks = (IDisposable)Activator.CreateInstance(_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevInlineTaskHandler"));
+                var mail = (OutlookMailItem)application.CreateItem(SolvaTra.Outlook.Common.Interop.OlItemType.olMailItem);
+                mail.HTMLBody = "<p>Agenda</p>";
+                mail.Display(false);
+                OutlookInspector inspector = application.Inspectors.OpenWindows.Single();
+                // A message the add-in shows when the job goes wrong is closed, so the test fails instead of waiting.
+                using (var watchdog = new System.Windows.Forms.Timer { Interval = 15000, Enabled = true })
+                {
+                    watchdog.Tick += (s, e) => System.Windows.Forms.Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
+                    // What the window's inline task button runs; then the task typed into its popup, Enter, and Send.
+                    inlineTasks.GetType().GetMethod("ShowInlineTaskPopup").Invoke(inlineTasks, new object[] { inspector.Window.Handle });
+                    CreateTaskPopup popup = System.Windows.Forms.Application.OpenForms.OfType<CreateTaskPopup>().Single();
+                    var box = (LightTextBox)Field(popup, "_textBox");
+                    box.Text = "Book the venue";
+                    popup.GetType().GetMethod("OnTextBoxKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(popup, new object[] { box, new KeyEventArgs(Keys.Return) });
+                    inspector.Window.Ribbon.Controls.OfType<Button>().Single(b => b.Text == "Send").PerformClick();
+                }
+                inlineTasks.Dispose();
+
+                var created = JObject.Parse(File.ReadAllText(_dataPath))["networks"][0]["tasks"].Single(t => (string)t["title"] == "Book the venue");
+                Assert.Equal(Website, (string)created["project"]);
+                string sent = application.Session.Rdo.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail).Items[1].HTMLBody;
+                Assert.Contains("<a href=\"http://localhost/producteev/tasks/" + created["id"] + "\">Book the venue</a>", sent);
+            });
+        }
+
+        /// <summary>
+        /// Runs the test on a client logged on to a new empty store, the client the add-in's code is given.
+        /// </summary>
+        private static void InClient(Action<OutlookApplication> test)
         {
             string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
-            string store = Path.Combine(Path.GetTempPath(), "inline-" + Guid.NewGuid().ToString("N"));
+            string store = Path.Combine(Path.GetTempPath(), "tasks-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            var application = new OutlookApplication();
             try
             {
-                var application = new OutlookApplication();
                 application.Session.Logon(null, null, false, false);
-                var mail = (OutlookMailItem)application.CreateItem(SolvaTra.Outlook.Common.Interop.OlItemType.olMailItem);
-                mail.HTMLBody = "<p>Agenda</p><p>Room</p>";
-                var inspector = (OutlookInspector)application.Inspectors.Add(mail);
-                inspector.Window.Word.Windows[1].Selection.SetRange(mail.Body.Length, mail.Body.Length);
-
-                Assert.NotEqual(IntPtr.Zero, OutlookWin32Helper.GetInspectorEditorHandle(inspector.Window.Handle));
-                var caret = (System.Drawing.Point)_eltaRel.GetType("EltaRel.Components.Post.PostWordEditorUtils")
-                                                          .GetMethod("GetInspectorCaretLocationWordEditor")
-                                                          .Invoke(null, new object[] { inspector, 0, 0 });
-                Assert.True(caret.Y > 25);
-                inspector.Close(SolvaTra.Outlook.Common.Interop.OlInspectorClose.olDiscard);
+                SolvaTraContext.Context.HostApplication = application;
+                test(application);
             }
             finally
             {
+                application.Quit();
                 Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
                 Directory.Delete(store, true);
             }
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         private static object Get(object item, string property)
