@@ -4,6 +4,10 @@ using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using CommonUI.LightUi;
+using EltaRel.Components.JView.JsonWrap;
+using EltaRel.UI.JView;
+using EltaRel.UI.Producteev;
 using Newtonsoft.Json.Linq;
 using Office.Common.Ribbon;
 using SolvaTra.Common.Context;
@@ -11,9 +15,13 @@ using SolvaTra.Common.Objects.Producteev;
 using SolvaTra.Common.Objects.SearchResults;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
+using SolvaTra.Outlook.Common.CustomRegions;
 using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Outlook.Common.OutlookEvents;
+using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Providers.Producteev;
 using SolvaTra.Stubs.Outlook;
+using SolvatraRedLib;
 using Xunit;
 
 namespace SolvaTra.Tests.Producteev
@@ -97,15 +105,44 @@ namespace SolvaTra.Tests.Producteev
         [Fact]
         public void AppointmentMadeFromANewTaskOpensThatTask()
         {
-            ProducteevProvider acme = OutlookContext.Context.ProducteevManager.GetProviderById(Acme);
-            string taskId = acme.TaskService.CreateTaskSync("p1", "Book the venue", null)["task"].GetString("id");
-            Type utils = _eltaRel.GetType("EltaRel.Components.Producteev.ProducteevUtils");
+            InClient("Inbox", (application, explorer) =>
+            {
+                JsonObject task = OutlookContext.Context.ProducteevManager.GetProviderById(Acme).TaskService.CreateTaskSync("p1", "Book the venue", null);
+                string taskId = task["task"].GetString("id");
+                // What the task preview's "add to calendar" runs, the preview showing the task of a notification mail.
+                Type actionsType = _eltaRel.GetType("EltaRel.Components.JView.ProducteevInlineActions");
+                object preview = Activator.CreateInstance(actionsType, new object[] { null, null });
+                actionsType.GetMethod("SetTaskItem").Invoke(preview, new[] { NotificationItem("no-reply+t-" + taskId + "@producteev.com"), new ProducteevJViewJson(task) });
+                ((IProducteevInlineActions)preview).AddToCalendar();
 
-            var billing = (string)utils.GetMethod("EncodeProducteevNotificationItem").Invoke(null, new object[] { Acme, taskId });
-            object item = utils.GetMethod("GetProducteevNotificationItem").Invoke(null, new object[] { billing, "entry" });
+                OutlookInspector inspector = application.Inspectors.OpenWindows.Single();
+                var appointment = (OutlookAppointmentItem)inspector.CurrentItem;
+                Assert.Equal(string.Format(OStrings.O_Producteev_AddToCalendar_Subject, "Book the venue"), appointment.Subject);
+                // The task panel the add-in puts into that window for it; it names the task once the service answers.
+                Assert.True((bool)_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevComponent").GetMethod("OnInjectInspectorRegionChecker", BindingFlags.Static | BindingFlags.NonPublic)
+                                          .Invoke(null, new object[] { inspector, appointment }));
+                using (var region = (InspectorCustomRegionControlBase)Activator.CreateInstance(_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevAppointmentInspectorRegion")))
+                {
+                    region.Inspector = inspector;
+                    region.Initialize();
+                    object panel = Field(region, "_control");
+                    var link = (LightLabelLinkLabel)Field(panel, "_taskLabel");
+                    string label = string.Format(OStrings.O_Producteev_AppointmentFooter_AssociatedTaskLabel, "Book the venue");
+                    for (int i = 0; i < 200 && link.Text != label; i++)
+                    {
+                        Thread.Sleep(50);
+                    }
+                    Assert.Equal(label, link.Text);
+                    // What a click on its link runs.
+                    panel.GetType().GetMethod("OnTaskLabelClick", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(panel, new object[] { link, 0, null });
+                }
 
-            Assert.Equal(Acme, Get(item, "NetworkId"));
-            Assert.Equal(taskId, Get(item, "TaskId"));
+                Form form = Application.OpenForms.Cast<Form>().Single(f => f.GetType().Name == "JViewForm");
+                object shown = Field(Field(form, "_jViewHandler"), "_currentItem");
+                form.Close();
+                Assert.Equal(taskId, Get(shown, "TaskId"));
+                Assert.Equal(Acme, Get(shown, "NetworkId"));
+            });
         }
 
         [Fact]
@@ -150,7 +187,7 @@ namespace SolvaTra.Tests.Producteev
         public void ConvertedMailBecomesATaskWithTheMailAsANoteNamedAfterItsCleanSubject()
         {
             string subject = "RE: FW: Q3 budget/plan? " + new string('a', 90);
-            InClient("Inbox", explorer =>
+            InClient("Inbox", (application, explorer) =>
             {
                 explorer.Display();
                 explorer.Window.ItemList.Items[0].Selected = true;
@@ -178,7 +215,7 @@ namespace SolvaTra.Tests.Producteev
             string mail = "X-Mapi-Property: 0x1090 i ";
             // Open and completed task (status 1, 2) of normal importance, flagged mail of high importance and completed flagged mail (flag 2, 1).
             string[] items = { task + "MQ==", task + "Mg==", mail + "Mg==\r\nImportance: high", mail + "MQ==" };
-            InClient("Tasks", explorer =>
+            InClient("Tasks", (application, explorer) =>
             {
                 Type handlerType = _eltaRel.GetType("EltaRel.Components.Producteev.Export.TasksExportHandler");
                 Type exportType = _eltaRel.GetType("EltaRel.Components.Producteev.Export.ExportDataContext");
@@ -204,59 +241,63 @@ namespace SolvaTra.Tests.Producteev
         }
 
         [Fact]
-        public void InlineTaskPopupFindsTheComposeEditorAndPlacesItselfBelowTheCaret()
+        public void InlineTaskInAMailIsCreatedWhenTheMailIsSentAndTheSentLinkPointsAtIt()
         {
-            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
-            string store = Path.Combine(Path.GetTempPath(), "inline-" + Guid.NewGuid().ToString("N"));
-            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
-            try
+            // Inline task links carry the 24-character ids of the service.
+            const string Website = "7c000000000000000000a001";
+            File.WriteAllText(_dataPath, File.ReadAllText(_dataPath).Replace("\"p1\"", "\"" + Website + "\""));
+            InClient("Inbox", (application, explorer) =>
             {
-                var application = new OutlookApplication();
-                application.Session.Logon(null, null, false, false);
+                OutlookContext.Context.OutlookEvents = new OutlookEventsHandler(application);
+                OutlookContext.Context.GlobalCache.LastUsedProject = new ProducteevProject(Website, "Website", Acme);
+                var inlineTasks = (IDisposable)Activator.CreateInstance(_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevInlineTaskHandler"));
                 var mail = (OutlookMailItem)application.CreateItem(SolvaTra.Outlook.Common.Interop.OlItemType.olMailItem);
-                mail.HTMLBody = "<p>Agenda</p><p>Room</p>";
-                var inspector = (OutlookInspector)application.Inspectors.Add(mail);
-                inspector.Window.Word.Windows[1].Selection.SetRange(mail.Body.Length, mail.Body.Length);
+                mail.HTMLBody = "<p>Agenda</p>";
+                mail.Display(false);
+                OutlookInspector inspector = application.Inspectors.OpenWindows.Single();
+                ClosingMessagesLeftOpen(() =>
+                {
+                    // What the window's inline task button runs; then the task typed into its popup, Enter, and Send.
+                    inlineTasks.GetType().GetMethod("ShowInlineTaskPopup").Invoke(inlineTasks, new object[] { inspector.Window.Handle });
+                    CreateTaskPopup popup = Application.OpenForms.OfType<CreateTaskPopup>().Single();
+                    var box = (LightTextBox)Field(popup, "_textBox");
+                    box.Text = "Book the venue";
+                    popup.GetType().GetMethod("OnTextBoxKeyDown", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(popup, new object[] { box, new KeyEventArgs(Keys.Return) });
+                    inspector.Window.Ribbon.Controls.OfType<Button>().Single(b => b.Text == "Send").PerformClick();
+                });
+                inlineTasks.Dispose();
 
-                Assert.NotEqual(IntPtr.Zero, OutlookWin32Helper.GetInspectorEditorHandle(inspector.Window.Handle));
-                var caret = (System.Drawing.Point)_eltaRel.GetType("EltaRel.Components.Post.PostWordEditorUtils")
-                                                          .GetMethod("GetInspectorCaretLocationWordEditor")
-                                                          .Invoke(null, new object[] { inspector, 0, 0 });
-                Assert.True(caret.Y > 25);
-                inspector.Close(SolvaTra.Outlook.Common.Interop.OlInspectorClose.olDiscard);
-            }
-            finally
-            {
-                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
-                Directory.Delete(store, true);
-            }
+                var created = JObject.Parse(File.ReadAllText(_dataPath))["networks"][0]["tasks"].Single(t => (string)t["title"] == "Book the venue");
+                Assert.Equal(Website, (string)created["project"]);
+                string sent = application.Session.Rdo.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail).Items[1].HTMLBody;
+                Assert.Contains("<a href=\"http://localhost/producteev/tasks/" + created["id"] + "\">Book the venue</a>", sent);
+            });
         }
 
         /// <summary>
-        /// Presses the create-task form's Create button. A message box left open (an error) is closed after a while,
-        /// so that a create that fails ends the test instead of waiting for the user.
+        /// Runs the action; a message box it leaves open (an error) is closed after a while, so that a job that fails
+        /// ends the test instead of waiting for the user.
         /// </summary>
-        private static void PressCreate(Form form)
+        private static void ClosingMessagesLeftOpen(Action action)
         {
             using (var unblock = new System.Windows.Forms.Timer { Interval = 15000 })
             {
-                unblock.Tick += (sender, e) =>
-                {
-                    foreach (Form open in Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList())
-                    {
-                        open.Close();
-                    }
-                };
+                unblock.Tick += (sender, e) => Application.OpenForms.Cast<Form>().Where(f => f.Modal).ToList().ForEach(f => f.Close());
                 unblock.Start();
-                ((Button)form.GetType().GetField("_createButton", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(form)).PerformClick();
+                action();
             }
+        }
+
+        private static void PressCreate(Form form)
+        {
+            ClosingMessagesLeftOpen(() => ((Button)Field(form, "_createButton")).PerformClick());
         }
 
         /// <summary>
         /// Runs the test on the stand-in client, the add-in's host, logged on to a new store holding the mails in the
         /// folder, with an explorer on the Inbox.
         /// </summary>
-        private static void InClient(string folder, Action<OutlookExplorer> test, params string[] mails)
+        private static void InClient(string folder, Action<OutlookApplication, OutlookExplorer> test, params string[] mails)
         {
             string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
             string store = Path.Combine(Path.GetTempPath(), "producteev-" + Guid.NewGuid().ToString("N"));
@@ -266,18 +307,19 @@ namespace SolvaTra.Tests.Producteev
                 File.WriteAllText(Path.Combine(store, "Mine", folder, i + ".eml"), mails[i]);
             }
             Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            var application = new OutlookApplication();
             OutlookExplorer explorer = null;
             try
             {
-                var application = new OutlookApplication();
                 application.Session.Logon(null, null, false, false);
                 SolvaTraContext.Context.HostApplication = application;
                 explorer = application.Explorers.OpenStartupExplorer((OutlookFolder)application.Session.GetDefaultFolder(OlDefaultFolders.olFolderInbox));
-                test(explorer);
+                test(application, explorer);
             }
             finally
             {
                 explorer?.Window.Dispose();
+                application.Quit();
                 Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
                 Directory.Delete(store, true);
             }
@@ -286,6 +328,11 @@ namespace SolvaTra.Tests.Producteev
         private JToken Network(string id)
         {
             return JObject.Parse(File.ReadAllText(_dataPath))["networks"].Single(n => (string)n["id"] == id);
+        }
+
+        private static object Field(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
         }
 
         private static object Get(object item, string property)
