@@ -4,15 +4,22 @@ using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
+using System.Windows.Forms;
+using CommonUI.AutoComplete;
 using CommonUI.Files;
+using CommonUI.Misc;
 using EltaRel.Components.JView.JsonWrap;
+using EltaRel.Components.Post;
 using Newtonsoft.Json.Linq;
 using SolvaTra.Common.Config.Account;
+using SolvaTra.Common.Context;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Objects;
 using SolvaTra.Common.Objects.Documents;
 using SolvaTra.Common.Utilities;
+using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Stubs.Outlook;
 using SolvatraRedLib;
@@ -21,7 +28,7 @@ using Xunit;
 namespace SolvaTra.Tests.Minevio
 {
     /// <summary>
-    /// Posting a discussion, converting a mail and uploading an attachment, through the add-in's own code
+    /// Posting a discussion, a status update and a direct message, converting a mail and uploading an attachment, through the add-in's own code
     /// over the stand-in client's post items and the Minevio stand-in.
     /// </summary>
     public class PostingJobsTests
@@ -103,6 +110,75 @@ namespace SolvaTra.Tests.Minevio
                 var comments = json["comments"].Where(c => (long)c["root"] == id.Id).ToList();
                 Assert.Equal(new long[] { 3, 2 }, comments.Select(c => (long)c["author"]));
                 Assert.Contains("quarterly report", (string)comments[1]["html"]);
+            });
+        }
+
+        [Fact]
+        public void StatusUpdateAndDirectMessageReachTheirPlaceAndPeopleAndAnEmptyStatusIsRefused()
+        {
+            WithClientAndServer((application, provider, data) =>
+            {
+                string accounts = File.Exists(AccountsConfigManager.AccountsPath) ? File.ReadAllText(AccountsConfigManager.AccountsPath) : null;
+                var told = new List<string>();
+                // Answers the message boxes the forms show, keeping what they say.
+                var answer = new System.Windows.Forms.Timer { Interval = 50 };
+                answer.Tick += (s, e) => Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToList().ForEach(box =>
+                {
+                    told.Add((string)box.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(box));
+                    box.Close();
+                });
+                answer.Start();
+                try
+                {
+                    File.WriteAllText(AccountsConfigManager.AccountsPath, "<Accounts><Account id=\"" + provider.UniqueId + "\" priority=\"1\"/></Accounts>");
+                    AccountsConfigManager.Reload();
+                    SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16, ProvidersManager = new MinevioProviderManager() };
+                    Assert.True(SolvaTraContext.Context.ProvidersManager.VerifyAccountAvailable(null));
+
+                    using (var form = new StatusUpdateForm())
+                    {
+                        form.Show();
+                        Child<TextBoxWithAtMention>(form).Text = "Launch is on Friday";
+                        Child<PeoplePlacesTextBox>(form).Add(new MinevioContainer(new MinevioObjectId(10, MinevioObjectTypes.Container)) { Name = "Marketing" });
+                        Press(form, OStrings.O_Post_StatusUpdate_Form_Post_Button);
+                    }
+                    using (var form = new SendDirectMessageForm())
+                    {
+                        form.Show();
+                        Child<PeoplePlacesTextBox>(form).Add(new MinevioPerson { Id = new MinevioObjectId(2, MinevioObjectTypes.PERSON), Name = "Bob Stone" });
+                        Child<PeoplePlacesTextBox>(form).Add(new MinevioPerson { Id = new MinevioObjectId(3, MinevioObjectTypes.PERSON), Name = "Carol King" });
+                        Child<TextBoxWithAtMention>(form).Text = "See you there";
+                        Press(form, OStrings.O_Post_DirectMessage_Form_Post_Button);
+                    }
+
+                    var json = JObject.Parse(File.ReadAllText(data));
+                    Assert.Equal("Launch is on Friday", (string)json["statuses"].Single()["html"]);
+                    Assert.Equal(10, (long)json["statuses"].Single()["place"]);
+                    Assert.Equal("See you there", (string)json["messages"].Single()["html"]);
+                    Assert.Equal(new long[] { 2, 3 }, json["messages"].Single()["recipients"].Select(r => (long)r));
+                    Assert.Empty(told);
+
+                    using (var form = new StatusUpdateForm())
+                    {
+                        form.Show();
+                        Press(form, OStrings.O_Post_StatusUpdate_Form_Post_Button);
+                    }
+                    Assert.Single(JObject.Parse(File.ReadAllText(data))["statuses"]);
+                    Assert.Equal(new[] { OStrings.O_Post_StatusUpdate_Form_Error_EmptyMessage }, told);
+                }
+                finally
+                {
+                    answer.Dispose();
+                    if (accounts == null)
+                    {
+                        File.Delete(AccountsConfigManager.AccountsPath);
+                    }
+                    else
+                    {
+                        File.WriteAllText(AccountsConfigManager.AccountsPath, accounts);
+                    }
+                    AccountsConfigManager.Reload();
+                }
             });
         }
 
@@ -237,6 +313,19 @@ namespace SolvaTra.Tests.Minevio
             object parser = Activator.CreateInstance(parserType);
             parserType.BaseType.GetField("_latestAssemblyLoadAttempted", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(parser, true);
             return (BaseItemProperties)PostUtilsType.GetMethod("GetPropertiesForPostDiscussion").Invoke(null, new[] { (RDOPostItem)post.MAPIOBJECT, parser });
+        }
+
+        private static T Child<T>(Form form) where T : Control
+        {
+            return form.Controls.OfType<T>().Single();
+        }
+
+        /// <summary>
+        /// A click on the form's button with that caption.
+        /// </summary>
+        private static void Press(Form form, string caption)
+        {
+            form.Controls.OfType<Button>().Single(b => b.Text == caption).PerformClick();
         }
 
         private static string Validate(BaseItemProperties properties)

@@ -1,21 +1,25 @@
 using System;
+using System.Drawing;
 using System.IO;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
+using CommonUI.Branding;
 using EltaRel.Components.Options;
+using SolvaTra.Common;
 using SolvaTra.Common.Config;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Context.Events;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
+using SolvaTra.Outlook.Common.Events.Search;
 using Xunit;
 
 namespace SolvaTra.Tests.Options
 {
     /// <summary>
     /// The general options and the add-in's disabled flag, as the options dialog and the
-    /// enable/disable button keep them.
+    /// enable/disable button keep them, and the branding a search phrase forces.
     /// </summary>
     public class OptionsTests : IDisposable
     {
@@ -90,6 +94,21 @@ namespace SolvaTra.Tests.Options
             }
             Assert.True(OutlookHelper.IsAddinDisabled());
             toggle.Dispose();
+        }
+
+        [Fact]
+        public void SearchingILoveSolvatraTurnsTheBrandColourOnAndILoveMinevioTurnsItOff()
+        {
+            var branding = new BrandingManager();
+            SolvaTraContext.Context.BrandingManager = branding;
+            var easteregg = (ComponentBase)Activator.CreateInstance(typeof(OptionsGeneralControl).Assembly.GetType("EltaRel.Components.Easteregg.EastereggComponent", true), true);
+            easteregg.InitializeAsync();
+
+            SolvaTraContext.Context.Invoke(this, new SearchRequestEventArgs(IntPtr.Zero, Guid.NewGuid(), "I love SolvaTra"));
+            Assert.True(SpinWait.SpinUntil(() => branding.BackColor == Color.FromArgb(0x57, 0x82, 0x1f), 5000));
+
+            SolvaTraContext.Context.Invoke(this, new SearchRequestEventArgs(IntPtr.Zero, Guid.NewGuid(), "i love minevio"));
+            Assert.True(SpinWait.SpinUntil(() => branding.BackColor == BrandingManager.DefaultBackColor, 5000));
         }
 
         private static void Check(Control control, string field, bool value)
