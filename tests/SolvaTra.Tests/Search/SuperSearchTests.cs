@@ -1,23 +1,32 @@
 using System;
 using System.Collections;
 using System.Diagnostics;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using EltaRel;
+using EltaRel.Components.Automation;
 using EltaRel.Components.Search;
 using CommonUI.Branding;
 using SolvaTra.Common;
 using SolvaTra.Common.Config;
+using SolvaTra.Common.Config.Account;
 using SolvaTra.Common.Context;
 using SolvaTra.Common.Enums;
 using SolvaTra.Common.Objects.SearchResults;
+using SolvaTra.Common.Utilities;
+using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Events;
 using SolvaTra.Outlook.Common.Events.Search;
+using SolvaTra.Outlook.Components.Indexing;
+using SolvaTra.Outlook.Components.Indexing.Db;
+using SolvaTra.Outlook.Components.Indexing.Entities;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Providers.Producteev;
+using SolvatraRedLib;
 using Xunit;
 
 namespace SolvaTra.Tests.Search
@@ -30,41 +39,89 @@ namespace SolvaTra.Tests.Search
         [Fact]
         public void ResultsOfEveryProducerReachTheirGroupsAndTheResultsList()
         {
-            SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
-            OutlookContext.Context.ProducteevManager = new ProducteevManager();
-            SolvaTraContext.Context.ProvidersManager = new MinevioProviderManager();
-            using (var list = (Control)Activator.CreateInstance(AddIn.GetType("EltaRel.UI.Search.SearchResultsListControl"), Explorer))
+            // The user's app data and mail store are the test's own; the store's name is new, so is its index.
+            string root = Path.Combine(Path.GetTempPath(), "solvatra-search-" + Guid.NewGuid().ToString("N"));
+            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
+            SynchronizationContext previousContext = SynchronizationContext.Current;
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
+            Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", root);
+            try
             {
-                var search = new InvokeSearchEventArgs(Explorer, "budget");
-                SolvaTraContext.Context.Invoke(this, search);
-                Deliver(search.Guid, SocialDataTypes.MailContact, new ContactSearchResultItem { ContactName = "Carol King", AuthorMail = "carol@example.com", ContactEmails = new[] { "carol@example.com" }, ContactNames = new[] { "Carol King" } });
-                Deliver(search.Guid, SocialDataTypes.Mail, new EmailResultItem { EntryId = "M1", Description = "Budget review", Time = DateTime.Now, Type = SocialDataTypes.EmailFirstRecipient });
-                Deliver(search.Guid, SocialDataTypes.Attachment, new IndexingResultItem { EntryId = "M1", Title = "budget.txt", Type = SocialDataTypes.Attachment });
-                Deliver(search.Guid, SocialDataTypes.Appointment);
-                Deliver(search.Guid, SocialDataTypes.File, new MinevioSearchResultItem("Budget template", DateTime.Now, "srv1", 102, 201, "Frank", "document"));
-                Deliver(search.Guid, SocialDataTypes.User, new MinevioSearchResultItem("Frank Budgeteer", DateTime.MinValue, "srv1", 3, 3, "Frank", "person"));
+                string store = Path.Combine(root, "Search" + Guid.NewGuid().ToString("N"));
+                Directory.CreateDirectory(Path.Combine(store, "Inbox"));
+                File.WriteAllText(Path.Combine(store, "store.ini"), "Kind=PstUnicode\nDefault=true\n");
+                File.WriteAllText(Path.Combine(store, "Inbox", "m1.eml"), "From: Alice Smith <alice@example.test>\r\nTo: Bob Jones <bob@example.test>\r\n" +
+                                  "Subject: Quarterly budget review\r\nDate: Wed, 01 May 2024 10:00:00 +0000\r\n\r\nPlease review it before Friday.\r\n");
+                Directory.CreateDirectory(Path.Combine(CommonUtils.AppDataPath, "Minevio"));
+                File.WriteAllText(Path.Combine(CommonUtils.AppDataPath, "Accounts.xml"), "<Accounts><Account id=\"srv1\" priority=\"1\"/></Accounts>");
+                File.WriteAllText(Path.Combine(CommonUtils.AppDataPath, "Minevio", "srv1.json"), @"{ ""server"": { ""displayName"": ""Team"", ""url"": ""http://localhost/minevio"", ""version"": ""6.5"" }, ""me"": 1,
+                    ""people"": [ { ""id"": 1, ""name"": ""Ann Miller"", ""userName"": ""ann"" }, { ""id"": 3, ""name"": ""Frank Budgeteer"", ""userName"": ""frank"" } ],
+                    ""discussions"": [ { ""id"": 201, ""subject"": ""Budget plan"", ""html"": ""<p>Draft</p>"", ""author"": 1, ""created"": ""2024-05-02T09:00:00Z"" } ] }");
+                File.WriteAllText(Path.Combine(CommonUtils.AppDataPath, "Producteev.json"), @"{ ""networks"": [ { ""id"": ""5a1b2c3d4e5f60718293a4b1"", ""title"": ""Acme Team"",
+                    ""url"": ""http://localhost/acme"", ""me"": ""u1"", ""people"": [ { ""id"": ""u1"", ""firstname"": ""Dana"", ""lastname"": ""Fisher"" } ],
+                    ""projects"": [ { ""id"": ""p1"", ""title"": ""Website"" } ], ""labels"": [],
+                    ""tasks"": [ { ""id"": ""6b000000000000000000a001"", ""title"": ""Send the budget"", ""project"": ""p1"", ""creator"": ""u1"", ""status"": 1 } ] } ] }");
+                AccountsConfigManager.Reload();
 
-                var feeds = Feeds(list);
-                Assert.Equal(new[] { "carol@example.com" }, feeds[SocialDataTypes.MailContact].Feeds.Select(f => f.AuthorMail));
-                Assert.Equal(1, feeds[SocialDataTypes.Mail].TotalCount);
-                Assert.Single(feeds[SocialDataTypes.Attachment].Feeds);
-                Assert.Empty(feeds[SocialDataTypes.Appointment].Feeds);
-                Assert.Equal(new[] { "Budget template", "Frank Budgeteer" }, feeds[SocialDataTypes.File].Feeds.Select(f => f.Title));
-                Assert.All(feeds.Where(f => f.Key != SocialDataTypes.ProducteevTask), f => Assert.False(f.Value.InProgress));
+                // The mail index, as the indexing sub-process builds it.
+                var session = new RDOSession();
+                session.Logon();
+                var indexDb = new IndexingDBHandler(10);
+                string lastRun = IndexingDBHandler.GetIndexingProgress().Guid;
+                using (new IndexingManager(session, indexDb, IndexingStartType.Restart))
+                {
+                    DateTime indexed = DateTime.UtcNow.AddSeconds(60);
+                    IndexingProgress progress;
+                    do
+                    {
+                        Thread.Sleep(200);
+                        indexDb.WaitForWorkToFinish();
+                        progress = IndexingDBHandler.GetIndexingProgress();
+                    }
+                    while ((progress.Status != IndexingProgressStatus.Finished || progress.Guid == lastRun) && DateTime.UtcNow < indexed);
+                }
+                indexDb.Dispose();
+                session.Logoff();
+
+                // The producers as the add-in's components start them, their events raised on this thread as on the client's.
+                SynchronizationContext.SetSynchronizationContext(new ClientThreadContext());
+                SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
+                SolvaTraContext.Context.InitSynchronizationContext();
+                SolvaTraContext.Context.ProvidersManager = new MinevioProviderManager();
+                OutlookContext.Context.ProducteevManager = new ProducteevManager();
+                OutlookContext.Context.ProducteevManager.Initialize();
+                new ServiceProviderSearch().InitializeAsync();
+                using (new IndexSearchHandler())
+                using ((IDisposable)Activator.CreateInstance(AddIn.GetType("EltaRel.Components.Producteev.ProducteevSearchHandler"), true))
+                using (var list = (Control)Activator.CreateInstance(AddIn.GetType("EltaRel.UI.Search.SearchResultsListControl"), Explorer))
+                {
+                    // What the search bar sends on Enter; the super search component makes it the window's current search.
+                    var search = new InvokeSearchEventArgs(Explorer, "budget");
+                    OutlookContext.Context.GetExplorerContext(Explorer).SearchGuid = search.Guid;
+                    SolvaTraContext.Context.Invoke(this, search);
+                    DateTime deadline = DateTime.UtcNow.AddSeconds(30);
+                    while (Feeds(list).Values.Any(f => f.InProgress || f.TotalCount < f.Feeds.Count) && DateTime.UtcNow < deadline)
+                    {
+                        Application.DoEvents();
+                        Thread.Sleep(20);
+                    }
+
+                    var feeds = Feeds(list);
+                    Assert.Equal(new[] { "Quarterly budget review" }, feeds[SocialDataTypes.Mail].Feeds.Select(f => f.Description));
+                    Assert.Equal(new[] { "Budget plan", "Frank Budgeteer" }, feeds[SocialDataTypes.File].Feeds.Select(f => f.Title).OrderBy(t => t));
+                    Assert.Equal("http://localhost/acme/tasks/6b000000000000000000a001", feeds[SocialDataTypes.ProducteevTask].Feeds.Single().Link);
+                    object taskRow = ((IList)Field(Field(Field(list, "_feedsGroups"), "_producteevTasksGroup"), "_items"))[0];
+                    Assert.Equal(string.Empty, ((global::CommonUI.LightUi.LightLabel)Field(taskRow, "_timeLabel")).Text);
+                }
             }
-        }
-
-        [Fact]
-        public void AResultWithoutADateShowsNone()
-        {
-            SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
-            SolvaTraContext.Context.ProvidersManager = new MinevioProviderManager();
-            Type rowType = AddIn.GetType("EltaRel.UI.SearchFeeds.FeedMinevioItem");
-            object row = Activator.CreateInstance(rowType, true);
-
-            rowType.GetMethod("SetData").Invoke(row, new object[] { new MinevioSearchResultItem("Frank Budgeteer", DateTime.MinValue, "srv1", 3, 3, "Frank", "person") });
-
-            Assert.Equal(string.Empty, ((global::CommonUI.LightUi.LightLabel)rowType.GetField("_timeLabel", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row)).Text);
+            finally
+            {
+                SynchronizationContext.SetSynchronizationContext(previousContext);
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
+                Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
+                AccountsConfigManager.Reload();
+            }
         }
 
         [Fact]
@@ -159,21 +216,25 @@ namespace SolvaTra.Tests.Search
         {
             SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16, BrandingManager = new BrandingManager() };
             string saved = ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar);
-            var hotkey = (SolvaTraContextEventArgs)Activator.CreateInstance(AddIn.GetType("EltaRel.Components.Automation.Events.AutomationToggleSuperSearchEventArgs"), true);
-            MethodInfo invoke = typeof(SolvaTraContext).GetMethods().Single(m => m.Name == "Invoke" && m.IsGenericMethod && m.GetParameters().Length == 2).MakeGenericMethod(hotkey.GetType());
+            var automation = new AutomationComponent();
+            // Ctrl+Alt+R as the component's keyboard hook reports a press of it.
+            var ctrlAltR = new KeyboardShorcutPressedEventArgs(new KeyboardShortcut(true, false, true, Keys.R, null), IntPtr.Zero);
+            MethodInfo pressed = typeof(AutomationComponent).GetMethod("OnKeyboardShortcutPressed", BindingFlags.Instance | BindingFlags.NonPublic);
             try
             {
                 ConfigManager.SetSetting(SettingName.Ex_UseOldSearchBar, "True");
+                automation.Initialize();
                 using (new EltaRel.Components.Search.Regions.SearchToggleRegion())
                 {
-                    invoke.Invoke(SolvaTraContext.Context, new object[] { this, hotkey });
-                    Assert.Equal("False", ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar));
-                    invoke.Invoke(SolvaTraContext.Context, new object[] { this, hotkey });
-                    Assert.Equal("True", ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar));
+                    pressed.Invoke(automation, new object[] { null, ctrlAltR });
+                    Assert.True(SpinWait.SpinUntil(() => ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar) == "False", 10000));
+                    pressed.Invoke(automation, new object[] { null, ctrlAltR });
+                    Assert.True(SpinWait.SpinUntil(() => ConfigManager.GetSetting(SettingName.Ex_UseOldSearchBar) == "True", 10000));
                 }
             }
             finally
             {
+                automation.Dispose();
                 ConfigManager.SetSetting(SettingName.Ex_UseOldSearchBar, saved);
             }
         }
@@ -195,6 +256,35 @@ namespace SolvaTra.Tests.Search
         private static void SetField(object target, string name, object value)
         {
             target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
+        }
+
+        private static object Field(object target, string name)
+        {
+            return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
+        }
+
+        /// <summary>
+        /// Runs posted work on this thread's message loop, as the client's UI thread runs the add-in's
+        /// events. Mono's WindowsFormsSynchronizationContext posts to the thread that first used it.
+        /// </summary>
+        private sealed class ClientThreadContext : SynchronizationContext
+        {
+            private readonly Control _control = new Control();
+
+            public ClientThreadContext()
+            {
+                _control.CreateControl();
+            }
+
+            public override void Post(SendOrPostCallback d, object state)
+            {
+                _control.BeginInvoke(d, state);
+            }
+
+            public override void Send(SendOrPostCallback d, object state)
+            {
+                _control.Invoke(d, state);
+            }
         }
     }
 }
