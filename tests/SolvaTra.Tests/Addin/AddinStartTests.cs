@@ -113,7 +113,7 @@ namespace SolvaTra.Tests.Addin
         /// Runs posted work on this thread's message loop. Mono's WindowsFormsSynchronizationContext
         /// posts to the thread that first used it, which in a test run is another test's thread.
         /// </summary>
-        private sealed class ClientThreadContext : SynchronizationContext
+        internal sealed class ClientThreadContext : SynchronizationContext
         {
             private readonly Control _control = new Control();
 

@@ -85,7 +85,7 @@ namespace SolvaTra.Tests.Search
                 session.Logoff();
 
                 // The producers as the add-in's components start them, their events raised on this thread as on the client's.
-                SynchronizationContext.SetSynchronizationContext(new ClientThreadContext());
+                SynchronizationContext.SetSynchronizationContext(new Addin.AddinStartTests.ClientThreadContext());
                 SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
                 SolvaTraContext.Context.InitSynchronizationContext();
                 SolvaTraContext.Context.ProvidersManager = new MinevioProviderManager();
@@ -261,30 +261,6 @@ namespace SolvaTra.Tests.Search
         private static object Field(object target, string name)
         {
             return target.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(target);
-        }
-
-        /// <summary>
-        /// Runs posted work on this thread's message loop, as the client's UI thread runs the add-in's
-        /// events. Mono's WindowsFormsSynchronizationContext posts to the thread that first used it.
-        /// </summary>
-        private sealed class ClientThreadContext : SynchronizationContext
-        {
-            private readonly Control _control = new Control();
-
-            public ClientThreadContext()
-            {
-                _control.CreateControl();
-            }
-
-            public override void Post(SendOrPostCallback d, object state)
-            {
-                _control.BeginInvoke(d, state);
-            }
-
-            public override void Send(SendOrPostCallback d, object state)
-            {
-                _control.Invoke(d, state);
-            }
         }
     }
 }
