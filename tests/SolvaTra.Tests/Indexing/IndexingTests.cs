@@ -287,7 +287,7 @@ namespace SolvaTra.Tests.Indexing
         /// An indexing manager with its own session and database handler, as the sub-process
         /// runs them.
         /// </summary>
-        private sealed class IndexingRun : IDisposable
+        internal sealed class IndexingRun : IDisposable
         {
             private readonly RDOSession _session = new RDOSession();
             private readonly IndexingDBHandler _dbHandler = new IndexingDBHandler(10);

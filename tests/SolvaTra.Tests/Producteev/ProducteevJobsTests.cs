@@ -156,7 +156,7 @@ namespace SolvaTra.Tests.Producteev
                 {
                     new ProducteevTaskSearchResultItem("Task", DateTime.Now, Landing, Acme, "Acme Team", "Website", "Dana Fisher", status)
                 });
-                return ((global::CommonUI.LightUi.LightLabel)rowType.GetField("_iconImage", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(row)).Text;
+                return ((LightLabel)Field(row, "_iconImage")).Text;
             };
 
             Assert.Equal(global::CommonUI.ProducteevFontCharacters.Checked.ToString(), glyph(ProducteevStatus.Completed));

@@ -21,12 +21,9 @@ using SolvaTra.Common.Win32;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Events;
 using SolvaTra.Outlook.Common.Events.Search;
-using SolvaTra.Outlook.Components.Indexing;
-using SolvaTra.Outlook.Components.Indexing.Db;
 using SolvaTra.Outlook.Components.Indexing.Entities;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Providers.Producteev;
-using SolvatraRedLib;
 using Xunit;
 
 namespace SolvaTra.Tests.Search
@@ -65,24 +62,10 @@ namespace SolvaTra.Tests.Search
                 AccountsConfigManager.Reload();
 
                 // The mail index, as the indexing sub-process builds it.
-                var session = new RDOSession();
-                session.Logon();
-                var indexDb = new IndexingDBHandler(10);
-                string lastRun = IndexingDBHandler.GetIndexingProgress().Guid;
-                using (new IndexingManager(session, indexDb, IndexingStartType.Restart))
+                using (var run = new Indexing.IndexingTests.IndexingRun(IndexingStartType.Restart))
                 {
-                    DateTime indexed = DateTime.UtcNow.AddSeconds(60);
-                    IndexingProgress progress;
-                    do
-                    {
-                        Thread.Sleep(200);
-                        indexDb.WaitForWorkToFinish();
-                        progress = IndexingDBHandler.GetIndexingProgress();
-                    }
-                    while ((progress.Status != IndexingProgressStatus.Finished || progress.Guid == lastRun) && DateTime.UtcNow < indexed);
+                    run.WaitUntilFinished();
                 }
-                indexDb.Dispose();
-                session.Logoff();
 
                 // The producers as the add-in's components start them, their events raised on this thread as on the client's.
                 SynchronizationContext.SetSynchronizationContext(new Addin.AddinStartTests.ClientThreadContext());
@@ -248,7 +231,7 @@ namespace SolvaTra.Tests.Search
 
         private static System.Collections.Generic.Dictionary<SocialDataTypes, EltaRel.UI.Search.SearchResultsFeedsData> Feeds(Control list)
         {
-            object handler = list.GetType().GetField("_searchResultsFeedsHandler", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(list);
+            object handler = Field(list, "_searchResultsFeedsHandler");
             var feeds = (IEnumerable)handler.GetType().GetProperty("Feeds").GetValue(handler);
             return feeds.Cast<EltaRel.UI.Search.SearchResultsFeedsData>().ToDictionary(f => f.Type);
         }
