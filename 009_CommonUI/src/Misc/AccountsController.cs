@@ -7,7 +7,8 @@ using SolvaTra.Common.Context;
 namespace CommonUI.Misc
 {
     /// <summary>
-    /// Shows the configured accounts with their connection state.
+    /// Shows the configured accounts, a service provider account with its connection state (the social networks'
+    /// providers are not at hand here, so their accounts show none).
     /// </summary>
     public static class AccountsController
     {
@@ -30,7 +31,7 @@ namespace CommonUI.Misc
                 foreach (var account in AccountsConfigManager.GetAccounts())
                 {
                     var provider = manager != null && account.AccountType == AccountType.Minevio ? manager.GetProviderById(account.UniqueId) : null;
-                    var state = provider != null ? provider.ConnectionState.ToString() : "Not connected";
+                    var state = provider != null ? provider.ConnectionState.ToString() : account.AccountType == AccountType.Minevio ? "Not connected" : string.Empty;
                     list.Items.Add(new ListViewItem(new[] { account.UserName ?? account.UniqueId, account.AccountType.ToString(), state }));
                 }
                 var close = new Button { Text = "Close", DialogResult = DialogResult.OK, Dock = DockStyle.Bottom };

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.ExceptionServices;
 using System.Threading;
 using System.Windows.Forms;
 using CommonUI.AutoComplete;
@@ -19,10 +20,10 @@ using SolvaTra.Common.Objects.Documents;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Common;
 using SolvaTra.Outlook.Common.Interop;
+using SolvaTra.Outlook.Common.Mapi;
 using SolvaTra.Outlook.Common.Strings;
 using SolvaTra.Providers.Minevio;
 using SolvaTra.Stubs.Outlook;
-using SolvatraRedLib;
 using Xunit;
 
 namespace SolvaTra.Tests.Minevio
@@ -40,7 +41,6 @@ namespace SolvaTra.Tests.Minevio
             "<p>Can you send the quarterly report?</p></body></html>";
 
         private static readonly Type PostComponentType = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Post.PostComponent", true);
-        private static readonly Type PostUtilsType = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Post.PostUtils", true);
 
         [Fact]
         public void PublicDiscussionIsPostedToItsPlaceWithCategoriesAndTags()
@@ -50,14 +50,11 @@ namespace SolvaTra.Tests.Minevio
                 IPostItem post = NewPost(application, new Dictionary<string, string>
                 {
                     { "DiscussionType", "Public" }, { "DiscussionVisibilityType", "0" }, { "FolderId", "14^10^5010" },
-                    { "PlaceCategories", "20^Planning" }, { "Tags", "launch" }, { "MarkAsQuestion", "True" }
+                    { "PlaceCategories", "20^Planning" }, { "Tags", "launch" }, { "MarkAsQuestion", "True" }, { "ServiceProviderId", provider.UniqueId }
                 });
                 post.Subject = "Launch checklist";
                 post.HTMLBody = "<p>Review it before Friday.</p>";
-                var properties = ReadPost(post);
-                Assert.Null(Validate(properties));
-
-                provider.ContentService.CreateItem(properties, new OperationHandle());
+                Post(application, post);
 
                 var discussion = (JObject)JObject.Parse(File.ReadAllText(data))["discussions"].Last;
                 Assert.Equal("Launch checklist", (string)discussion["subject"]);
@@ -76,11 +73,11 @@ namespace SolvaTra.Tests.Minevio
                 IPostItem post = NewPost(application, new Dictionary<string, string> { { "DiscussionType", "Public" }, { "DiscussionVisibilityType", "2" } });
                 post.Subject = "Empty";
                 post.HTMLBody = "<p> </p>";
-                Assert.Equal(Strings("Post_MissingBodyMessage"), Validate(ReadPost(post)));
+                Assert.Equal(Strings("Post_MissingBodyMessage"), Assert.Throws<PostDiscussionException>(() => Post(application, post)).Message);
 
                 UserProperty(post, "DiscussionVisibilityType", "1");
                 post.HTMLBody = "<p>Text</p>";
-                Assert.Equal(Strings("Post_ChoosePeopleMessage"), Validate(ReadPost(post)));
+                Assert.Equal(Strings("Post_ChoosePeopleMessage"), Assert.Throws<PostDiscussionException>(() => Post(application, post)).Message);
             });
         }
 
@@ -94,20 +91,18 @@ namespace SolvaTra.Tests.Minevio
                     { "DiscussionType", "ConvertEmail" }, { "DiscussionVisibilityType", "1" }, { "PrivateRecipients", "2^Bob Stone;3^Carol King" },
                     { "Sender", "<Contact Email=\"carol@example.com\" DisplayName=\"Carol King\" />" },
                     { "Recipients", "<Contacts><Contact Email=\"ann@example.com\" DisplayName=\"Ann Miller\" /></Contacts>" },
-                    { "ConvertedMailBody", Thread }, { "ConvertedMailGuid", Guid.NewGuid().ToString() }, { "MessageId", "<thread-1@example.com>" }
+                    { "ConvertedMailBody", Thread }, { "ConvertedMailGuid", Guid.NewGuid().ToString() }, { "MessageId", "<thread-1@example.com>" },
+                    { "ServiceProviderId", provider.UniqueId }
                 });
                 post.Subject = "Quarterly report";
                 post.HTMLBody = string.Empty;
-                var properties = ReadPost(post);
-                Assert.Null(Validate(properties));
-
-                var id = provider.ContentService.CreateItem(properties, new OperationHandle());
+                Post(application, post);
 
                 var json = JObject.Parse(File.ReadAllText(data));
-                var discussion = json["discussions"].Single(d => (long)d["id"] == id.Id);
+                var discussion = json["discussions"].Single();
                 Assert.Equal(new long[] { 2, 3 }, discussion["recipients"].Select(r => (long)r));
                 Assert.Equal("<thread-1@example.com>", (string)discussion["messageId"]);
-                var comments = json["comments"].Where(c => (long)c["root"] == id.Id).ToList();
+                var comments = json["comments"].Where(c => (long)c["root"] == (long)discussion["id"]).ToList();
                 Assert.Equal(new long[] { 3, 2 }, comments.Select(c => (long)c["author"]));
                 Assert.Contains("quarterly report", (string)comments[1]["html"]);
             });
@@ -118,7 +113,6 @@ namespace SolvaTra.Tests.Minevio
         {
             WithClientAndServer((application, provider, data) =>
             {
-                string accounts = File.Exists(AccountsConfigManager.AccountsPath) ? File.ReadAllText(AccountsConfigManager.AccountsPath) : null;
                 var told = new List<string>();
                 // Answers the message boxes the forms show, keeping what they say.
                 var answer = new System.Windows.Forms.Timer { Interval = 50 };
@@ -130,11 +124,6 @@ namespace SolvaTra.Tests.Minevio
                 answer.Start();
                 try
                 {
-                    File.WriteAllText(AccountsConfigManager.AccountsPath, "<Accounts><Account id=\"" + provider.UniqueId + "\" priority=\"1\"/></Accounts>");
-                    AccountsConfigManager.Reload();
-                    SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16, ProvidersManager = new MinevioProviderManager() };
-                    Assert.True(SolvaTraContext.Context.ProvidersManager.VerifyAccountAvailable(null));
-
                     using (var form = new StatusUpdateForm())
                     {
                         form.Show();
@@ -169,15 +158,6 @@ namespace SolvaTra.Tests.Minevio
                 finally
                 {
                     answer.Dispose();
-                    if (accounts == null)
-                    {
-                        File.Delete(AccountsConfigManager.AccountsPath);
-                    }
-                    else
-                    {
-                        File.WriteAllText(AccountsConfigManager.AccountsPath, accounts);
-                    }
-                    AccountsConfigManager.Reload();
                 }
             });
         }
@@ -244,10 +224,18 @@ namespace SolvaTra.Tests.Minevio
             return Tuple.Create(canceled.Value, progress);
         }
 
+        /// <summary>
+        /// Runs the test on the stand-in client, on a thread that plays the client's UI thread, with the add-in's providers
+        /// manager over one account whose data file is the server. The user's app-data folder is a folder of the test's own.
+        /// </summary>
         private static void WithClientAndServer(Action<OutlookApplication, MinevioServiceProvider, string> test)
         {
             string previousStore = Environment.GetEnvironmentVariable("SOLVATRA_MAIL_STORE");
-            string store = Path.Combine(Path.GetTempPath(), "posting-" + Guid.NewGuid().ToString("N"));
+            string previousConfig = Environment.GetEnvironmentVariable("XDG_CONFIG_HOME");
+            SynchronizationContext previousContext = SynchronizationContext.Current;
+            string root = Path.Combine(Path.GetTempPath(), "posting-" + Guid.NewGuid().ToString("N"));
+            string store = Path.Combine(root, "store");
+            Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(root, "config"));
             string id = "test-" + Guid.NewGuid().ToString("N");
             string data = Path.Combine(CommonUtils.AppDataPath, "Minevio", id + ".json");
             Directory.CreateDirectory(store);
@@ -259,24 +247,30 @@ namespace SolvaTra.Tests.Minevio
                               { ""id"": 3, ""name"": ""Carol King"", ""email"": ""carol@example.com"", ""userName"": ""carol"" } ],
                 ""places"": [ { ""id"": 10, ""name"": ""Marketing"", ""browseId"": 5010, ""members"": [1, 2] } ],
                 ""categories"": [ { ""id"": 20, ""name"": ""Planning"", ""place"": 10 } ] }");
+            File.WriteAllText(AccountsConfigManager.AccountsPath, "<Accounts><Account id=\"" + id + "\" priority=\"1\"/></Accounts>");
             Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", store);
+            var application = new OutlookApplication();
             try
             {
-                var application = new OutlookApplication();
+                SynchronizationContext.SetSynchronizationContext(new Addin.AddinStartTests.ClientThreadContext());
+                AccountsConfigManager.Reload();
+                SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16, ProvidersManager = new MinevioProviderManager() };
+                SolvaTraContext.Context.InitSynchronizationContext();
+                Assert.True(SolvaTraContext.Context.ProvidersManager.VerifyAccountAvailable(null));
                 application.Session.Logon(null, null, false, false);
+                MapiHelper.Initialize();
                 var provider = new MinevioServiceProvider(new MinevioAccountSettings(id, 1));
                 Assert.True(provider.CheckProvider(true));
                 test(application, provider, data);
             }
             finally
             {
+                application.Quit();
+                SynchronizationContext.SetSynchronizationContext(previousContext);
                 Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
-                Directory.Delete(store, true);
-                File.Delete(data);
-                if (Directory.Exists(Path.Combine(Path.GetDirectoryName(data), id + "-files")))
-                {
-                    Directory.Delete(Path.Combine(Path.GetDirectoryName(data), id + "-files"), true);
-                }
+                Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
+                Directory.Delete(root, true);
+                AccountsConfigManager.Reload();
             }
         }
 
@@ -304,15 +298,31 @@ namespace SolvaTra.Tests.Minevio
         }
 
         /// <summary>
-        /// What PostComponent.PostDiscussion sends: the post saved, then read by PostUtils.
+        /// What the Post button of the post's window runs: PostComponent.PostDiscussion, with the parser the component
+        /// makes when it starts; then the window the add-in closes after a post that went through.
         /// </summary>
-        private static BaseItemProperties ReadPost(IPostItem post)
+        private static void Post(OutlookApplication application, IPostItem post)
         {
-            post.Save();
+            post.Display();
             Type parserType = typeof(MinevioJViewJson).Assembly.GetType("EltaRel.Components.Post.HtmlParserHandler", true);
             object parser = Activator.CreateInstance(parserType);
             parserType.BaseType.GetField("_latestAssemblyLoadAttempted", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(parser, true);
-            return (BaseItemProperties)PostUtilsType.GetMethod("GetPropertiesForPostDiscussion").Invoke(null, new[] { (RDOPostItem)post.MAPIOBJECT, parser });
+            PostComponentType.GetField("_htmlParser", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, parser);
+            try
+            {
+                Assert.True((bool)PostComponentType.GetMethod("PostDiscussion").Invoke(null, new object[] { post, null }));
+            }
+            catch (TargetInvocationException e)
+            {
+                ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+            }
+            DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+            while (application.Inspectors.Count > 0 && DateTime.UtcNow < deadline)
+            {
+                Application.DoEvents();
+                System.Threading.Thread.Sleep(20);
+            }
+            Assert.Equal(0, application.Inspectors.Count);
         }
 
         private static T Child<T>(Form form) where T : Control
@@ -326,11 +336,6 @@ namespace SolvaTra.Tests.Minevio
         private static void Press(Form form, string caption)
         {
             form.Controls.OfType<Button>().Single(b => b.Text == caption).PerformClick();
-        }
-
-        private static string Validate(BaseItemProperties properties)
-        {
-            return (string)PostComponentType.GetMethod("ValidatePostItem", BindingFlags.Static | BindingFlags.NonPublic).Invoke(null, new object[] { properties });
         }
 
         private static string Strings(string name)

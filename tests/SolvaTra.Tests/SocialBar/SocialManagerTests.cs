@@ -97,8 +97,10 @@ namespace SolvaTra.Tests.SocialBar
         }
 
         [Fact]
-        public void DeletingAnAccountRemovesItsProvider()
+        public void DeletingAnAccountRemovesItsProviderAndAFileThatCannotBeReadKeepsThem()
         {
+            Write("Accounts.xml", "<Accounts><Account type=\"Twitter\"");
+            AccountsConfigManager.Reload();
             Assert.False(_manager.IsEmpty());
 
             Write("Accounts.xml", "<Accounts/>");

@@ -32,7 +32,7 @@ namespace EltaRel.UI.Full
                 // Now assume we do not have enough items so that we reuse existing LightComponents
                 // This has been an issue in customer scenarios
 
-                WorkDetails[] data = dataContext.ContactExperience;
+                WorkDetails[] data = dataContext.ContactExperience ?? new WorkDetails[0];
                 // A fresh item goes at the end of the list, so list index and data index always
                 // match.
                 for (int x = 0; x < data.Length; x++)

@@ -132,6 +132,7 @@ namespace SolvaTra.Common.Config.Account
             catch (Exception e)
             {
                 _log.ErrorFormatEx("Failed to read the accounts from [{0}]", e, AccountsPath);
+                return _accounts ?? new List<AccountSettings>();
             }
 
             return accounts;
