@@ -269,7 +269,8 @@ namespace SolvaTra.Tests.Minevio
                 SynchronizationContext.SetSynchronizationContext(previousContext);
                 Environment.SetEnvironmentVariable("SOLVATRA_MAIL_STORE", previousStore);
                 Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", previousConfig);
-                Directory.Delete(root, true);
+                // The config folder stays: paths that parts read once (the cache file) may point into it.
+                Directory.Delete(store, true);
                 AccountsConfigManager.Reload();
             }
         }
