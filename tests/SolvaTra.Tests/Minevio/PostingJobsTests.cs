@@ -226,7 +226,8 @@ namespace SolvaTra.Tests.Minevio
 
         /// <summary>
         /// Runs the test on the stand-in client, on a thread that plays the client's UI thread, with the add-in's providers
-        /// manager over one account whose data file is the server. The user's app-data folder is a folder of the test's own.
+        /// manager over one account whose data file is the server, and hands it that manager's provider. The user's app-data
+        /// folder is a folder of the test's own.
         /// </summary>
         private static void WithClientAndServer(Action<OutlookApplication, MinevioServiceProvider, string> test)
         {
@@ -259,9 +260,7 @@ namespace SolvaTra.Tests.Minevio
                 Assert.True(SolvaTraContext.Context.ProvidersManager.VerifyAccountAvailable(null));
                 application.Session.Logon(null, null, false, false);
                 MapiHelper.Initialize();
-                var provider = new MinevioServiceProvider(new MinevioAccountSettings(id, 1));
-                Assert.True(provider.CheckProvider(true));
-                test(application, provider, data);
+                test(application, (MinevioServiceProvider)SolvaTraContext.Context.ProvidersManager.GetProviderById(id), data);
             }
             finally
             {
