@@ -292,7 +292,10 @@ namespace EltaRel.Components.Search
                 // Recorded even when the search is stale, so paging data exists for this guid.
                 // Example: 10 results store 10, and the next page asks from index 10. A null
                 // result stores nothing.
-                _searchType2StartIndexState[type].SetStartIndex(eventArgs.Guid, serviceProvider.ServerUri, results.Length);
+                lock (_searchType2StartIndexState[type])
+                {
+                    _searchType2StartIndexState[type].SetStartIndex(eventArgs.Guid, serviceProvider.ServerUri, results.Length);
+                }
             }
 
             if (eventArgs.IsCurrentOperation()) // Don't waste time if we're no longer interested in results
@@ -397,9 +400,11 @@ namespace EltaRel.Components.Search
             if (results != null)
             {
                 // Adds to the offset already stored. Example: start 10 plus 10 results gives 20.
-                // This read-then-write is not locked against a parallel reply for the same server.
-                int startIndex = searchData.GetStartIndex(eventArgs.Guid, serviceProvider.ServerUri);
-                _searchType2StartIndexState[type].SetStartIndex(eventArgs.Guid, serviceProvider.ServerUri, startIndex + results.Length);
+                lock (searchData)
+                {
+                    int startIndex = searchData.GetStartIndex(eventArgs.Guid, serviceProvider.ServerUri);
+                    _searchType2StartIndexState[type].SetStartIndex(eventArgs.Guid, serviceProvider.ServerUri, startIndex + results.Length);
+                }
             }
 
             // Unlike the first page, a count is raised only when results came back, and no
