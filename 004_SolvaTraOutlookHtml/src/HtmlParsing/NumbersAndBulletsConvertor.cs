@@ -315,9 +315,9 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
             {
                 // remove any parent nodes of the element which only contain the ignoreNode, as removing the ignoreNode will leave those nodes empty.
                 string ignoreNodeText = HtmlHelper.GetCleanInnerText(ignoreNode);
-                // Climbs while the parent holds the same text, so wrappers left empty are removed
-                // together with the marker.
-                while (ignoreNode.ParentNode != null && HtmlHelper.GetCleanInnerText(ignoreNode.ParentNode) == ignoreNodeText)
+                // Climbs while the parent inside the paragraph holds the same text, so wrappers left
+                // empty are removed together with the marker; the paragraph itself is kept.
+                while (ignoreNode.ParentNode != null && ignoreNode.ParentNode != node && HtmlHelper.GetCleanInnerText(ignoreNode.ParentNode) == ignoreNodeText)
                 {
                     ignoreNode = ignoreNode.ParentNode;
                 }

@@ -23,6 +23,10 @@ namespace SolvaTra.Tests.Html
             var html = HtmlParser.CleanHtml(Body(Item("l0", "level1", "apples") + Item("l0", "level2", "green") + Item("l0", "level1", "pears")));
             Assert.Matches("<ul><li>.*apples.*<ol><li>.*green.*</li></ol>.*<li>.*pears", html);
             Assert.DoesNotContain("MsoListParagraph", html);
+
+            // An empty item holds only the marker; the list is still converted.
+            html = HtmlParser.CleanHtml(Body(Item("l0", "level1", "apples") + Item("l0", "level1", "")));
+            Assert.Matches("<ul><li>.*apples.*</li><li></li></ul>", html);
         }
 
         [Fact]
