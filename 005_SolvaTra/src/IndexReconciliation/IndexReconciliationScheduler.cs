@@ -81,6 +81,11 @@ namespace IndexReconciliation
       {
         using (ODC odc = new ODC("IndexReconciliation", 0))
         {
+          if (!Monitor.TryEnter(this.tickLock))
+          {
+            odc.Cancel();
+            return;
+          }
           try
           {
             IndexReconciliationScheduler.log.Info("Start index reconciliation iteration tick, check last run and indexing status...");
@@ -169,6 +174,10 @@ namespace IndexReconciliation
           {
             IndexReconciliationScheduler.log.Error("Exception in index reconciliation", ex);
           }
+          finally
+          {
+            Monitor.Exit(this.tickLock);
+          }
         }
       }
     }
@@ -210,6 +219,10 @@ namespace IndexReconciliation
         // Afterwards, itemsToIndex holds folder items missing from the index, and indexedItems
         // holds index entries that were not found in any folder.
         this.MatchFolderItems(indexableFolders, itemsToIndex, indexedItems);
+        if (!this.running)
+        {
+          return;
+        }
         IndexReconciliationScheduler.log.InfoFormat("Index missing and delete leftovers... [Pst: {0}] [Index: {1}] [Delete: {2}]", new object[]
         {
           pstScope,
@@ -278,8 +291,7 @@ namespace IndexReconciliation
                   }
                 }
                 // When a stop interrupts a scan, the method returns with partial lists.
-                // ReconcileStore still queues them, and the leftovers then include items from
-                // folders that were never scanned.
+                // ReconcileStore then checks running and does not process them.
                 if (!this.running)
                 {
                   return;
@@ -348,6 +360,8 @@ namespace IndexReconciliation
     private static readonly ILog log;
 
     private bool running;
+
+    private readonly object tickLock = new object();
 
     private static readonly string[] tableColumns;
   }
