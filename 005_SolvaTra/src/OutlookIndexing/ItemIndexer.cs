@@ -89,7 +89,7 @@ namespace OutlookIndexing
                 var data = new IndexingData
                 {
                     Body = item.GetSenderEmail(),
-                    From = string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
+                    From = item.GetContact() == null ? string.Empty : string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
                     Subject = item.GetSenderName(),
                     Attachments = CommonUtils.JoinStrings(item.GetTags(), " "),
                     To = item.GetContactsText()
@@ -130,7 +130,7 @@ namespace OutlookIndexing
                         {
                             var data = new IndexingData
                             {
-                                From = string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
+                                From = item.GetContact() == null ? string.Empty : string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
                                 To = item.GetContactsText(),
                                 Subject = attachment
                             };
@@ -186,7 +186,7 @@ namespace OutlookIndexing
                 {
                     Body = item.GetSenderEmail(),
                     Subject = item.GetSenderName(),
-                    From = string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
+                    From = item.GetContact() == null ? string.Empty : string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
                     Attachments = CommonUtils.JoinStrings(item.GetTags(), " "),
                     To = item.GetContactsText()
                 };
@@ -195,7 +195,7 @@ namespace OutlookIndexing
                 {
                     ItemId = item.GetSubject(),
                     LastModified = item.GetReceivedTime(),
-                    CustomData = item.GetContact().DisplayName,
+                    CustomData = item.GetContact() == null ? string.Empty : item.GetContact().DisplayName,
                     ConversationId = IndexingHelper.TruncateConversationId(item.GetCategory()),
                     ConversationIndex = item.GetCategory(),
                     Type = IndexItemType.Appointment,
