@@ -74,7 +74,7 @@ namespace OutlookIndexing {
 				StringComparison.InvariantCultureIgnoreCase)) {
 				IndexingData data = new IndexingData() {
 					Body = item.GetBody(), 
-					From = string.Format("{0} ({1})",
+					From = item.GetSender() == null ? string.Empty : string.Format("{0} ({1})",
 						item.GetSender().DisplayName, 
 						item.GetSender().Email), 
 					Subject = item.GetSubject(), 
@@ -110,7 +110,7 @@ namespace OutlookIndexing {
 						string attachmentName = item.GetAttachmentNames()[index];
 						if (!attachmentName.IsNullOrEmpty()) {
 							IndexingData data = new IndexingData() {
-								From = string.Format("{0} ({1})",
+								From = item.GetSender() == null ? string.Empty : string.Format("{0} ({1})",
 									item.GetSender().DisplayName, 
 									item.GetSender().Email), 
 								To = item.GetTo(), 
@@ -165,7 +165,7 @@ namespace OutlookIndexing {
 				IndexingData data = new IndexingData() {
 					Body = item.GetBody(), 
 					Subject = item.GetSubject(), 
-					From = string.Format("{0} ({1})",
+					From = item.GetSender() == null ? string.Empty : string.Format("{0} ({1})",
 						item.GetSender().DisplayName, 
 						item.GetSender().Email), 
 					Attachments = CommonUtils.JoinStrings(item.GetAttachmentNames(), 
@@ -175,7 +175,7 @@ namespace OutlookIndexing {
 				IndexingMetadata metadata = new IndexingMetadata() {
 					ItemId = item.GetEntryId(), 
 					LastModified = item.GetLastModified(), 
-					CustomData = item.GetSender().DisplayName, 
+					CustomData = item.GetSender() == null ? string.Empty : item.GetSender().DisplayName, 
 					ConversationId = ConversationHelper.GetConversationId(item.GetConversationIndex()), 
 					ConversationIndex = item.GetConversationIndex(), 
 					Type = IndexItemType.Appointment, 
