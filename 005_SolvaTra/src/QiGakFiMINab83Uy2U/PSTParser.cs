@@ -56,12 +56,12 @@ namespace QiGakFiMINab83Uy2U
 
         private static void ParseProfileMailData(PstItemData indexingDataPart, IndexingDataCollection profileCollection)
         {
-            if (indexingDataPart.GetMessageClass().StartsWith("IPM.Note.", StringComparison.InvariantCultureIgnoreCase))
+            if (indexingDataPart.GetMessageClass().StartsWith("IPM.Note", StringComparison.InvariantCultureIgnoreCase))
             {
                 IndexingData indexingData = new IndexingData()
                 {
                     Body = indexingDataPart.GetBody(),
-                    From = string.Format("{0} <{1}>", indexingDataPart.GetSender().DisplayName, indexingDataPart.GetSender().Email),
+                    From = indexingDataPart.GetSender() == null ? string.Empty : string.Format("{0} <{1}>", indexingDataPart.GetSender().DisplayName, indexingDataPart.GetSender().Email),
                     Subject = indexingDataPart.GetSubject(),
                     Attachments = CommonUtils.JoinStrings(indexingDataPart.GetAttachmentNames(), ";"),
                     To = indexingDataPart.GetRecipients()
@@ -84,7 +84,7 @@ namespace QiGakFiMINab83Uy2U
         {
             if (indexingDataPart.GetAttachmentNames() != null)
             {
-                if (indexingDataPart.GetMessageClass().StartsWith("IPM.Note.", StringComparison.InvariantCultureIgnoreCase)
+                if (indexingDataPart.GetMessageClass().StartsWith("IPM.Note", StringComparison.InvariantCultureIgnoreCase)
                     || indexingDataPart.GetMessageClass().StartsWith("IPM.Post", StringComparison.InvariantCultureIgnoreCase))
                 {
                     for (int counter = 0; counter < indexingDataPart.GetAttachmentNames().Count; counter++)
@@ -97,7 +97,7 @@ namespace QiGakFiMINab83Uy2U
 
                         IndexingData indexingData = new IndexingData()
                         {
-                            From = string.Format("{0} <{1}>", indexingDataPart.GetSender().DisplayName, indexingDataPart.GetSender().Email),
+                            From = indexingDataPart.GetSender() == null ? string.Empty : string.Format("{0} <{1}>", indexingDataPart.GetSender().DisplayName, indexingDataPart.GetSender().Email),
                             To = indexingDataPart.GetRecipients(),
                             Subject = attachmentName
                         };
@@ -153,7 +153,7 @@ namespace QiGakFiMINab83Uy2U
                 {
                     Body = indexingDataPart.GetBody(),
                     Subject = indexingDataPart.GetSubject(),
-                    From = string.Format("{0} <{1}>", indexingDataPart.GetSender().DisplayName, indexingDataPart.GetSender().Email),
+                    From = indexingDataPart.GetSender() == null ? string.Empty : string.Format("{0} <{1}>", indexingDataPart.GetSender().DisplayName, indexingDataPart.GetSender().Email),
                     Attachments = CommonUtils.JoinStrings(indexingDataPart.GetAttachmentNames(), ";"),
                     To = indexingDataPart.GetRecipients()
                 };
@@ -162,7 +162,7 @@ namespace QiGakFiMINab83Uy2U
                 {
                     ItemId = indexingDataPart.GetItemId(),
                     LastModified = indexingDataPart.GetLastModified(),
-                    CustomData = indexingDataPart.GetSender().DisplayName,
+                    CustomData = indexingDataPart.GetSender() == null ? string.Empty : indexingDataPart.GetSender().DisplayName,
                     ConversationId = PstHelpers.GetConversationId(indexingDataPart.GetConversationIndex()),
                     ConversationIndex = indexingDataPart.GetConversationIndex(),
                     Type = IndexItemType.Appointment,
