@@ -489,7 +489,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
                     dbHandler.NonQuery("DELETE FROM Indexing_Data WHERE DocId = @id", dictionary);
                     dbHandler.NonQuery("DELETE FROM Indexing_Metadata WHERE Id = @id", dictionary);
                     // try again
-                    InsertAndUpdateDb(dbHandler, indexingData, indexingMetadata, shouldForceUpdate);
+                    InsertAndUpdateDb(dbHandler, indexingData, indexingMetadata, shouldForceUpdate, true);
                 }
 
                 return;
