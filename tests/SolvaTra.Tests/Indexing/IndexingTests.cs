@@ -161,6 +161,17 @@ namespace SolvaTra.Tests.Indexing
 
             Assert.Equal(1, IndexingDbQueryHelper.QueryCount("glacier", scope, IndexItemType.Mail));
             Assert.Equal(0, IndexingDbQueryHelper.QueryCount("lunch", scope, IndexItemType.Mail));
+
+            // A due run that the handler's Dispose cuts short removes nothing it did not reach.
+            ConfigManager.SetSetting(SettingName.LastFullReconciliation, DateTime.UtcNow.AddDays(-6).ToString());
+            using (var run = new IndexingRun(IndexingStartType.Normal))
+            {
+                ((IDisposable)run.Handler("_indexReconciliationHandler")).Dispose();
+                run.Tick("_indexReconciliationHandler", "OnReconcileTimerTick");
+                run.Tick("_queuedIndexHandler", "OnQueueTimerTick");
+            }
+
+            Assert.Equal(1, IndexingDbQueryHelper.QueryCount("glacier", scope, IndexItemType.Mail));
         }
 
         [Fact]
@@ -320,9 +331,14 @@ namespace SolvaTra.Tests.Indexing
             /// </summary>
             public void Tick(string handlerField, string tickMethod)
             {
-                var handler = typeof(IndexingManager).GetField(handlerField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_manager);
+                var handler = Handler(handlerField);
                 handler.GetType().GetMethod(tickMethod, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(handler, new object[] { null });
                 _dbHandler.WaitForWorkToFinish();
+            }
+
+            public object Handler(string handlerField)
+            {
+                return typeof(IndexingManager).GetField(handlerField, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(_manager);
             }
 
             public void Dispose()

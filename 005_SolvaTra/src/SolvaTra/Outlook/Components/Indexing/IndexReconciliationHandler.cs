@@ -57,6 +57,11 @@ namespace SolvaTra.Outlook.Components.Indexing
         /// pages instead of running to the end.
         /// </summary>
         private bool isRunning = true;
+
+        /// <summary>
+        /// Held while a tick runs so a later tick does not start a second reconcile alongside it.
+        /// </summary>
+        private readonly object tickLock = new object();
         private static readonly ILog Log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
         #endregion
@@ -119,6 +124,12 @@ namespace SolvaTra.Outlook.Components.Indexing
             // recorded as operations.
             using var ndc = NDC.Push("IndexReconciliation");
             using var odc = new ODC("IndexReconciliation");
+            if (!Monitor.TryEnter(this.tickLock))
+            {
+                odc.Cancel();
+                return;
+            }
+
             try
             {
                 Log.Info("Start index reconciliation iteration tick, check last run and indexing status...");
@@ -192,6 +203,10 @@ namespace SolvaTra.Outlook.Components.Indexing
             {
                 Log.Error("Exception in index reconciliation", ex);
             }
+            finally
+            {
+                Monitor.Exit(this.tickLock);
+            }
         }
 
         /// <summary>
@@ -234,6 +249,10 @@ namespace SolvaTra.Outlook.Components.Indexing
 
             Log.InfoFormat("Match folders items to indexed items... [IndexedItems: {0}]", indexedEntryIds.Count);
             this.MatchFoldersItemsToIndexedItems(foldersToIndex, itemsToIndex, indexedEntryIds);
+
+            // A match cut short by Dispose is partial, so nothing is indexed or deleted from it.
+            if (!this.isRunning)
+                return;
 
             Log.InfoFormat("Index missing and delete leftovers... [Pst: {0}] [Index: {1}] [Delete: {2}]",
                 pstScope, itemsToIndex.Count, indexedEntryIds.Count);
@@ -298,8 +317,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                     }
 
                     // Leaving mid-folder still releases the table and folder through the using
-                    // declarations, but the caller then indexes and deletes based on a partial
-                    // match.
+                    // declarations; the caller sees isRunning cleared and drops the partial match.
                     if (!this.isRunning)
                         return;
 
