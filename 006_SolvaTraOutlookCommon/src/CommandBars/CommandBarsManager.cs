@@ -243,7 +243,7 @@ namespace SolvaTra.Outlook.Common.CommandBars
 
             // Returns the first control with this tag across the window's bars. A null list for a
             // skipped inspector yields null.
-            if (_runtimeCommandBars.ContainsKey(windowHandle))
+            if (_runtimeCommandBars.ContainsKey(windowHandle) && _runtimeCommandBars[windowHandle] != null)
             {
                 foreach (var runtimeItem in _runtimeCommandBars[windowHandle])
                 {
