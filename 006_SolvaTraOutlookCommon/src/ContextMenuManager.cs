@@ -198,7 +198,6 @@ namespace SolvaTra.Outlook.Common
                     button.Picture = item.Picture;
                     button.Mask = item.Mask;
                 }
-                menuItems.Add(button);
             }
         }
 
