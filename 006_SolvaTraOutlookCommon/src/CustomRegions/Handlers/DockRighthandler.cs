@@ -171,10 +171,13 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
                 if (!ShowCustomRegion())
                 {
                     Logger.Info("Failed to inject dock right on first show, start retry timer...");
-                    _initRegionTimer = new Timer();
-                    _initRegionTimer.Tick += _initRegionTimer_Tick;
-                    _initRegionTimer.Interval = 50;
-                    _initRegionTimer.Start();
+                    if (_initRegionTimer == null)
+                    {
+                        _initRegionTimer = new Timer();
+                        _initRegionTimer.Tick += _initRegionTimer_Tick;
+                        _initRegionTimer.Interval = 50;
+                        _initRegionTimer.Start();
+                    }
                     return;
                 }
 
