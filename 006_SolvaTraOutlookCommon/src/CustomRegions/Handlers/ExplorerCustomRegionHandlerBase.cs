@@ -303,7 +303,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
 
         private void Office_RefreshSubclassHandle()
         {
-            if (_shouldBeShown && _refreshSubclassHandleGetSubclassHandle != null)
+            if (!_disposed && _shouldBeShown && _refreshSubclassHandleGetSubclassHandle != null)
             {
                 var newSubclassHandle = _refreshSubclassHandleGetSubclassHandle(_windowHandle);
                 if (newSubclassHandle != IntPtr.Zero)
