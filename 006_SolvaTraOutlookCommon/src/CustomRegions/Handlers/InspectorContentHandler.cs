@@ -123,9 +123,12 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
 			{
 				WindowPos pos = Win32Helper.ReadWindowPosFromPtr(lParam);
 				// Copies the content window's requested position and size onto the control, even
-				// while the content window is hidden.
-				_control.Location = new Point(pos.x, pos.y);
-				_control.Size = new Size(pos.cx, pos.cy);
+				// while the content window is hidden; a show or hide leaves them out (SWP_NOMOVE,
+				// SWP_NOSIZE) and the control keeps its own.
+				if ((pos.flags & User32.SWP_NOMOVE) == 0)
+					_control.Location = new Point(pos.x, pos.y);
+				if ((pos.flags & 0x1 /*SWP_NOSIZE*/) == 0)
+					_control.Size = new Size(pos.cx, pos.cy);
 			}
 
 			return IntPtr.Zero;
