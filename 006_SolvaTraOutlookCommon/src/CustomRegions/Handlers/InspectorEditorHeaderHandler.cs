@@ -58,17 +58,9 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public override void UpdateCustomRegionRectangle()
 		{
-			Rect clientRect = Win32Helper.GetClientRect(_header);
-			// Pushes the editor down by the control's height plus a 2-pixel gap, keeping its
-			// bottom edge. For example, a 30-pixel control in a 400-pixel-high client moves the
-			// top to 32 and the height to 368.
-			User32.MoveWindow(
-				_header,
-				clientRect.Left,
-				clientRect.Top + _control.Height + 2,
-				clientRect.Right - clientRect.Left,
-				clientRect.Bottom - clientRect.Top - 2 - _control.Height,
-				true);
+			// The host lays the editor out again and the subclass hook pushes it below the control
+			// by the control's height plus a 2-pixel gap, keeping its bottom edge.
+			WindowsPositionHelper.ForceRegionResize(_header);
 
 			_control.Invalidate();
 		}
@@ -161,9 +153,8 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
 					{
 						_control.Top = pos.y;
 						_control.Left = pos.x;
-						// Width is cx minus x, so the control ends where the editor's right edge
-						// would be if it started at zero.
-						_control.Width = pos.cx - pos.x;
+						// Width is cx, so the control spans the editor's full width.
+						_control.Width = pos.cx;
 						// The editor gets the same slot moved down by the control height plus 2
 						// pixels and shortened by that amount, so the two never overlap.
 						pos.y += 2 + _control.Height;
