@@ -63,7 +63,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions.Handlers
             // it is shown, so the two do not both show or both hide.
             if (SolvaTraContext.Is2013OrAbove())
             {
-                User32.ShowWindow(SubclassHandle, visible ? ShowWindowCommand.SW_SHOW : ShowWindowCommand.SW_HIDE);
+                User32.ShowWindow(SubclassHandle, visible ? ShowWindowCommand.SW_HIDE : ShowWindowCommand.SW_SHOW);
             }
         }
 
