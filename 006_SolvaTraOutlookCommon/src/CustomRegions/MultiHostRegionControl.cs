@@ -73,7 +73,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions
         }
 
         /// <summary>
-        /// Every child is queried, but only the last child's answer is returned; with no children
+        /// Every child is queried, and the result is true if any child validates; with no children
         /// the result is false.
         /// </summary>
         public override bool ValidateRegionVisibility(OutlookFolderIdentity folder)
@@ -81,7 +81,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions
             var value = false;
             foreach (var region in this.regions)
             {
-                value = region.ValidateRegionVisibility(folder);
+                value |= region.ValidateRegionVisibility(folder);
             }
 
             return value;
