@@ -28,7 +28,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions
         /// <summary>
         /// High-order bit of GetKeyState, set while the key is held down.
         /// </summary>
-        private const int KeyPressedToggle = 0x100;
+        private const int KeyPressedToggle = 0x8000;
 
         private static readonly ILog Log = LogManager.GetLogger(System.Reflection.MethodBase.GetCurrentMethod().DeclaringType);
 
