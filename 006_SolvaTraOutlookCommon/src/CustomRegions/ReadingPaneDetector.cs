@@ -225,7 +225,7 @@ namespace SolvaTra.Outlook.Common.CustomRegions
                 {
                     // Do not use value above, Outlook need refresh internally 
                     this.context.ReadingPaneVisible = this.explorer.IsPaneVisible(OlPane.olPreview);
-                    OutlookContext.Context.Invoke(this, new ExplorerReadingPaneVisibleChangedEventArgs(this.explorerHandle, readingPaneVisible));
+                    OutlookContext.Context.Invoke(this, new ExplorerReadingPaneVisibleChangedEventArgs(this.explorerHandle, this.context.ReadingPaneVisible));
                 }
             }
         }
