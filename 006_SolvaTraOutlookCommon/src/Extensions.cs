@@ -335,13 +335,13 @@ namespace SolvaTra.Outlook.Common
                     var propertyAccessorObj = attachment.FailSafeGetPropertyValue("PropertyAccessor");
                     if (propertyAccessorObj != null)
                     {
-                        // On this path the flag is passed as the text from bool.ToString(), "True"
-                        // or "False". The MAPI fallback passes the bool itself.
+                        // On this path the flag is passed as a bool, the same as the MAPI
+                        // fallback.
                         propertyAccessorObj.InvokeMethod("SetProperty",
                                                          new object[]
                                                              {
                                                                  OutlookHelper.GetSchema(MAPIPropertyTag.ATTACHMENT_HIDDEN),
-                                                                 hidden.ToString()
+                                                                 hidden
                                                              });
                     }
                     else
