@@ -41,8 +41,8 @@ namespace SolvaTra.Outlook.Common.Interop
     string Categories { [DispId(36865)] get; [param: In] [DispId(36865)] set; }
     [DispId(34107)]
     string Companies { [DispId(34107)] get; [param: In] [DispId(34107)] set; }
-    [DispId(64192)]
-    string ConversationIndex { [DispId(64192)] get; }
+    [DispId(113)]
+    string ConversationIndex { [DispId(113)] get; }
     [DispId(112)]
     string ConversationTopic { [DispId(112)] get; }
     [DispId(12295)]
