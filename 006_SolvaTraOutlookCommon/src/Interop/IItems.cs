@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Runtime.InteropServices;
+using System.Runtime.InteropServices.CustomMarshalers;
 
 namespace SolvaTra.Outlook.Common.Interop
 {
@@ -37,6 +38,10 @@ namespace SolvaTra.Outlook.Common.Interop
         /// </summary>
         [DispId(0xce)]
         bool IncludeRecurrences { [DispId(0xce)] get; [DispId(0xce)] [param: In] set; }
+        [DispId(-4)]
+        [TypeLibFunc((short)0x41)]
+        [return: MarshalAs(UnmanagedType.CustomMarshaler, MarshalTypeRef = typeof(EnumeratorToEnumVariantMarshaler))]
+        new IEnumerator GetEnumerator();
 
         // Methods
         [DispId(0x5f)]
