@@ -39,8 +39,8 @@ namespace SolvaTra.Outlook.Common.Interop
         [DispId(34107)]
         string Companies { [DispId(34107)] get; [DispId(34107)] [param: In] set; }
 
-        [DispId(64192)]
-        string ConversationIndex { [DispId(64192)] get; }
+        [DispId(113)]
+        string ConversationIndex { [DispId(113)] get; }
         [DispId(112)]
         string ConversationTopic { [DispId(112)] get; }
         [DispId(12295)]
