@@ -132,7 +132,7 @@ namespace SolvaTra.Outlook.Common.Interop
         IAddressEntry GetAddressEntryFromID([In]string id);
 
         [DispId(64261)]
-        IAddressEntry GetGlobalAddressList();
+        IAddressList GetGlobalAddressList();
 
         [DispId(64262)]
         IStore GetStoreFromID([In]string id);

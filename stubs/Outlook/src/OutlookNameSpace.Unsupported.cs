@@ -26,7 +26,7 @@ namespace SolvaTra.Stubs.Outlook
         object INameSpace.GetSelectNamesDialog() { throw NotSupported("GetSelectNamesDialog"); }
         void INameSpace.SendAndReceive(bool showProgressDialog) { throw NotSupported("SendAndReceive"); }
         IAddressEntry INameSpace.GetAddressEntryFromID(string id) { throw NotSupported("GetAddressEntryFromID"); }
-        IAddressEntry INameSpace.GetGlobalAddressList() { throw NotSupported("GetGlobalAddressList"); }
+        IAddressList INameSpace.GetGlobalAddressList() { throw NotSupported("GetGlobalAddressList"); }
         IMAPIFolder INameSpace.OpenSharedFolder(string path, object name, object downloadAttachments, object useTTL) { throw NotSupported("OpenSharedFolder"); }
         object INameSpace.OpenSharedItem(string path) { throw NotSupported("OpenSharedItem"); }
         object INameSpace.CreateSharingItem(object context, object provider) { throw NotSupported("CreateSharingItem"); }
