@@ -137,11 +137,11 @@ namespace SolvaTra.Outlook.Common.Interop {
         /// <summary>
         ///  Returns the conversation index for the conversation.
         /// </summary>
-        [System.Runtime.InteropServices.DispIdAttribute(64192)]
+        [System.Runtime.InteropServices.DispIdAttribute(113)]
         string ConversationIndex {
             // The conversation index is read-only here. ClearConversationIndex is the only member
             // shown that changes it.
-            [System.Runtime.InteropServices.DispIdAttribute(64192)]
+            [System.Runtime.InteropServices.DispIdAttribute(113)]
             get;
         }
         
