@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Xml.Linq;
 using System.IO;
+using System.Globalization;
 using SolvaTra.Common.Logging;
 using SolvaTra.Common.Utilities;
 using SolvaTra.Common.Context;
@@ -45,6 +46,12 @@ namespace SolvaTra.Outlook.Common
         #endregion Constructor / Destructor
 
         #region Private Methods
+        private static long ReadStoreFileSize(XElement storeIdElement)
+        {
+            long fileSize;
+            return long.TryParse(storeIdElement.GetAttributeValueOrNull("Size"), NumberStyles.Integer, CultureInfo.InvariantCulture, out fileSize) ? fileSize : 0;
+        }
+
         private void LoadFromFileIfNecessary()
         {
             if (m_cacheDataUptoDate)
@@ -62,7 +69,7 @@ namespace SolvaTra.Outlook.Common
                         XElement storesIdsElement = doc.Root.GetElementOrNull("StoresIds");
                         if (storesIdsElement != null)
                             foreach (var storeIdElement in storesIdsElement.GetElementsOrEmpty("StoreId"))
-                                storesData.Add(new CachedStoreData(storeIdElement.Value, storeIdElement.GetAttributeIntVal("Size", 0)));
+                                storesData.Add(new CachedStoreData(storeIdElement.Value, ReadStoreFileSize(storeIdElement)));
                         // If StoresIds is missing, the result is an empty array, not null.
                         m_storesData = storesData.ToArray();
 
