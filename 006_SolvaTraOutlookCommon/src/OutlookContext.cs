@@ -101,12 +101,12 @@ namespace SolvaTra.Outlook.Common
         public CustomRegionsManager CustomRegionsManager { [MethodImpl(MethodImplOptions.NoInlining)] get => customRegionsManager; [MethodImpl(MethodImplOptions.NoInlining)] set => customRegionsManager = value; }
 
         /// <summary>
-        /// Returns the live dictionary values rather than a copy. Enumerating while a context is
-        /// added or removed throws InvalidOperationException.
+        /// Returns a copy of the dictionary values taken under the lock, so a context added or
+        /// removed while a caller enumerates does not disturb it.
         /// </summary>
-        public IEnumerable<ExplorerContext> ExplorerContexts { [MethodImpl(MethodImplOptions.NoInlining)] get => explorerContexts.Values; }
+        public IEnumerable<ExplorerContext> ExplorerContexts { [MethodImpl(MethodImplOptions.NoInlining)] get { lock (explorerContexts) return explorerContexts.Values.ToArray(); } }
 
-        public IEnumerable<InspectorContext> InspectorContexts { [MethodImpl(MethodImplOptions.NoInlining)] get => inspectorContexts.Values; }
+        public IEnumerable<InspectorContext> InspectorContexts { [MethodImpl(MethodImplOptions.NoInlining)] get { lock (inspectorContexts) return inspectorContexts.Values.ToArray(); } }
 
         public override IEnumerable<AccountType> SupportedAccountTypes
         {
@@ -163,8 +163,9 @@ namespace SolvaTra.Outlook.Common
         public ExplorerContext GetExplorerContext(IntPtr explorerHandle)
         {
             ExplorerContext context;
-            // The first lookup runs without the lock. The second lookup under the lock stops two
-            // callers racing past the first check from both creating a context.
+            // Both lookups run under the same lock, which is re-entrant, so no lookup reads the
+            // dictionary while another thread adds to it and no two callers both create a context.
+            lock (explorerContexts)
             if (!explorerContexts.TryGetValue(explorerHandle, out context))
             {
                 lock (explorerContexts)
@@ -192,18 +193,20 @@ namespace SolvaTra.Outlook.Common
         public void RemoveExplorerContext(IntPtr explorerHandle)
         {
             Log.DebugFormat("Remove explorer context... [0x{0}]", explorerHandle.ToString("x"));
-            // Takes no lock, unlike creation. Removing a handle that is absent does nothing.
-            explorerContexts.Remove(explorerHandle);
+            // Takes the same lock as creation. Removing a handle that is absent does nothing.
+            lock (explorerContexts)
+                explorerContexts.Remove(explorerHandle);
         }
 
         /// <summary>
-        /// Same check, lock, check pattern as GetExplorerContext, but zero is not filtered, so a
-        /// zero handle gets one shared, stored context.
+        /// Same locked lookup as GetExplorerContext, but zero is not filtered, so a zero handle
+        /// gets one shared, stored context.
         /// </summary>
         [MethodImpl(MethodImplOptions.NoInlining)]
         public InspectorContext GetInspectorContext(IntPtr inspectorHandle)
         {
             InspectorContext context;
+            lock (inspectorContexts)
             if (!inspectorContexts.TryGetValue(inspectorHandle, out context))
             {
                 lock (inspectorContexts)
@@ -222,7 +225,8 @@ namespace SolvaTra.Outlook.Common
         public void RemoveInspectorContext(IntPtr inspectorHandle)
         {
             Log.DebugFormat("Remove inspector context... [0x{0}]", inspectorHandle.ToString("x"));
-            inspectorContexts.Remove(inspectorHandle);
+            lock (inspectorContexts)
+                inspectorContexts.Remove(inspectorHandle);
         }
 
         /// <summary>
