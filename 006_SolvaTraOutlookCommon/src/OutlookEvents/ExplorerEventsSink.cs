@@ -248,8 +248,6 @@ namespace SolvaTra.Outlook.Common.OutlookEvents
                 {
                     log.Debug("Unadvise outlook explorer events sink...");
                     this.adviseIcon.Unadvise(this.connectionCookie);
-
-                    ComReleaser.Release(this.adviseIcon);
                 }
             }
             catch(Exception x)
