@@ -639,7 +639,9 @@ namespace SolvaTra.Outlook.Common.OutlookEvents
                    outlookEvent == OutlookEventsEnum.ExplorerClose ||
                    outlookEvent == OutlookEventsEnum.ExplorerFolderSwitch ||
                    outlookEvent == OutlookEventsEnum.ExplorerSelectionChange ||
-                   outlookEvent == OutlookEventsEnum.ExplorerViewSwitch;
+                   outlookEvent == OutlookEventsEnum.ExplorerViewSwitch ||
+                   outlookEvent == OutlookEventsEnum.ExplorerInlineResponse ||
+                   outlookEvent == OutlookEventsEnum.ExplorerInlineResponseClose;
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
