@@ -1391,10 +1391,13 @@ namespace SolvaTra.Outlook.Common
                     viewXml = viewXml.Remove(beginFilterIndex, endFilterIndex - beginFilterIndex);
                 }
 
-                // The new filter element is appended at the end of the view XML rather than put
-                // back where the old one was. Any earlier filter element has already been cut out,
-                // so at most one remains.
-                viewXml = viewXml + string.Format("<filter>{0}</filter>", filter);
+                // The new filter element is inserted just before the closing tag of the root
+                // element rather than put back where the old one was. Any earlier filter element
+                // has already been cut out, so at most one remains.
+                int rootCloseIndex = viewXml.LastIndexOf("</", StringComparison.Ordinal);
+                viewXml = rootCloseIndex >= 0
+                    ? viewXml.Insert(rootCloseIndex, string.Format("<filter>{0}</filter>", filter))
+                    : viewXml + string.Format("<filter>{0}</filter>", filter);
                 view.FailSafeSetProperty("XML", viewXml);
             }
             else
