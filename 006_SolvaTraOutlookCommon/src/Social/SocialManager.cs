@@ -641,7 +641,8 @@ namespace SolvaTra.Outlook.Common.Social
             try
             {
                 // Get rid of the data context when explorer closes
-                _contexts.Remove(eventArgs.SenderExplorerId);
+                lock(_contexts)
+                    _contexts.Remove(eventArgs.SenderExplorerId);
             }
             catch(Exception e)
             {
