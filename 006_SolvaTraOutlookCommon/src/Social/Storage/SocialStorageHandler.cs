@@ -344,9 +344,12 @@ namespace SolvaTra.Outlook.Common.Social.Storage
 		{
 			// An email shared by more than one entity is treated as blacked. Null, empty and
 			// unknown emails never are.
-			return !email.IsNullOrEmpty()
-				&& m_storage.EmailsToIds.TryGetValue(email, out HashSet<long> emails)
-				&& emails.Count > 1;
+			lock (m_syncRoot)
+			{
+				return !email.IsNullOrEmpty()
+					&& m_storage.EmailsToIds.TryGetValue(email, out HashSet<long> emails)
+					&& emails.Count > 1;
+			}
 		}
 
 		public void Dispose()
