@@ -30,8 +30,8 @@ namespace EltaRel.Components.AutoComplete
             if (umsg == 0x000C || umsg == 0x0101)
             {
                 Show();
-                // Unlike the component's handler, this one marks the message as handled.
-                handled = true;
+                // Like the component's handler, this one leaves the message unhandled.
+                handled = false;
             }
 
             return (IntPtr)0;
