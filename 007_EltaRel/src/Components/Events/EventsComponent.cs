@@ -339,10 +339,15 @@ namespace EltaRel.Components.Events
                     {
                         CommonUtils.QueueUserWorkItemSafe(_log, () => HandleContactChange(item, entryId, explorerContext.CurrentFolderStoreId, explorerContext));
                     }
+                    else
+                    {
+                        item.Dispose();
+                    }
                 }
                 else
                 {
                     _log.Debug("Same item, ignoring.");
+                    item.Dispose();
                     opp.Cancel();
                 }
             }
@@ -416,6 +421,14 @@ namespace EltaRel.Components.Events
 
 
                 }
+                else
+                {
+                    item.Dispose();
+                }
+            }
+            else
+            {
+                item.Dispose();
             }
         }
 
@@ -468,6 +481,10 @@ namespace EltaRel.Components.Events
                         _log.Error("Exception in contact change", e);
                     }
                 }
+            }
+            else
+            {
+                item.Dispose();
             }
         }
 
