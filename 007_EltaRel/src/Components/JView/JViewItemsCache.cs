@@ -47,7 +47,7 @@ namespace EltaRel.Components.JView
 			JViewCachedItem cachedItem;
 			if(_cachedItems.TryGetValue(cacheId, out cachedItem))
 				{
-				_cachedItemsList.Remove(cachedItem.JViewItem);
+				RemoveCachedItem(cachedItem.JViewItem);
 				}
 			_cachedItemsList.AddLast(jViewItem);
 			if(_cachedItemsList.Count > CacheSize)
