@@ -789,7 +789,8 @@ namespace EltaRel.Components.JView
         // Moving the stored updated_at back one minute makes the reloaded data compare as newer in
         // IsJViewDataUpdated, whose check is newer >= older. For example, 10:00 becomes 09:59, so
         // a server copy still stamped 10:00 passes.
-        jsonTask["updated_at"] = JsonObject.Create(jsonTask.TryGetDateTime("updated_at", DateTime.MinValue).AddMinutes(-1));
+        var updatedAt = jsonTask.TryGetDateTime("updated_at", DateTime.MinValue);
+        jsonTask["updated_at"] = JsonObject.Create(updatedAt.Ticks < TimeSpan.TicksPerMinute ? DateTime.MinValue : updatedAt.AddMinutes(-1));
       }
       if (!((IProducteevInlineActions)this).IsUpdating)
       {
