@@ -373,6 +373,10 @@ namespace EltaRel.Components.Options
                     // The cast assumes the control found by AccountCommandBarTag is always the
                     // button added in InitializeCommandBarButtons.
                     var button = (ICommandBarButton)OutlookContext.Context.BarsManager.GetCommandBarControl(AccountCommandBarTag, context.ExplorerHandle);
+                    if (button == null)
+                    {
+                        continue;
+                    }
                     button.Caption = name;
                     button.Picture = image.Item1;
                     button.Mask = image.Item2;
@@ -412,7 +416,7 @@ namespace EltaRel.Components.Options
         {
             if (ConfigManager.IsSettingTrue(UserSetting.ProducteevWhileMinevioSync) && !ConfigManager.IsSettingTrue(MachineSetting.ProducteevAssistedInstall))
             {
-                OutlookContext.Context.ProducteevManager.CheckConnectivity(dialogOwner);
+                OutlookContext.Context.ProducteevManager?.CheckConnectivity(dialogOwner);
             }
             else
             {
