@@ -166,7 +166,7 @@ namespace EltaRel.Components.Post
             InitServiceProviders();
             InitPostOptions();
             ShowHideCategories(true);
-            ChangeUIPostOption((Int32)_defaultVisibility);
+            ChangeUIPostOption(_postOptionsComboBox.SelectedIndex < 0 ? (Int32)_defaultVisibility : _postOptionsComboBox.SelectedIndex);
 
             this.ResumeLayout(false);
             this.PerformLayout();
@@ -540,10 +540,13 @@ namespace EltaRel.Components.Post
                     }
                 }
                 // The default visibility value is used directly as the combo index. This relies on
-                // options being added in enum order.
-                _postOptionsComboBox.SelectedIndex = (Int32)_defaultVisibility;
+                // options being added in enum order; a default the server doesn't offer falls back
+                // to the first option, a place.
+                _postOptionsComboBox.SelectedIndex = (Int32)_defaultVisibility < _postOptionsComboBox.Items.Count
+                    ? (Int32)_defaultVisibility
+                    : 0;
                 ShowHideTags();
-                ShowHideCategories(_defaultVisibility == DiscussionVisibilityTypes.Container);
+                ShowHideCategories(_postOptionsComboBox.SelectedIndex == (Int32)DiscussionVisibilityTypes.Container);
             }
         }
 
@@ -610,7 +613,8 @@ namespace EltaRel.Components.Post
                 UserPropertiesHelper.GetUserPropertyValue(postItem, PostPropertyNames.DiscussionVisibilityType);
             // A stored visibility is used as the combo index. With none stored, the current index
             // is written so the item always carries a value.
-            if (!discussionType.IsNullOrEmpty() && Int32.TryParse(discussionType, out discussionVisibilityType))
+            if (!discussionType.IsNullOrEmpty() && Int32.TryParse(discussionType, out discussionVisibilityType) &&
+                discussionVisibilityType < _postOptionsComboBox.Items.Count)
             {
                 _postOptionsComboBox.SelectedIndex = discussionVisibilityType;
             }
@@ -660,7 +664,8 @@ namespace EltaRel.Components.Post
             var providerId = UserPropertiesHelper.GetUserPropertyValue(postItem, PostPropertyNames.ServiceProviderId);
             // A saved provider id restores that provider. Otherwise the selected one is recorded
             // on the item.
-            if (!providerId.IsNullOrEmpty())
+            if (!providerId.IsNullOrEmpty() &&
+                OutlookContext.Context.ProvidersManager.GetProviderById(providerId) is MinevioServiceProvider)
             {
                 ServiceProvider = OutlookContext.Context.ProvidersManager.GetProviderById(providerId) as MinevioServiceProvider;
                 _providersComboBox.SelectedItem = ServiceProvider;
