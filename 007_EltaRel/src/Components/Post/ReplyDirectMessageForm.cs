@@ -34,6 +34,7 @@ namespace EltaRel.Components.Post
         private Button _atMentionButton;
         private CommonUI.Misc.TextBoxWithAtMention _txtWithAtMentions;
         private ToolTip _toolTip;
+        private bool _closeConfirmed;
 
         private static readonly ILog _log = LogManager.GetLogger(MethodBase.GetCurrentMethod().DeclaringType);
 
@@ -94,13 +95,14 @@ namespace EltaRel.Components.Post
         }
 
         /// <summary>
-        /// A DialogResult of OK means Send already posted the reply, so only other closes ask
-        /// before discarding text. The handlers are removed only once the close goes ahead, so a
-        /// close the user cancels keeps the form on branding and shutdown events.
+        /// A close after Send (DialogResult OK) or after a shutdown close the user already
+        /// confirmed doesn't ask again; any other close asks before discarding text. The handlers
+        /// are removed only once the close goes ahead, so a close the user cancels keeps the form
+        /// on branding and shutdown events.
         /// </summary>
         protected override void OnClosing(CancelEventArgs e)
         {
-            if (DialogResult != DialogResult.OK)
+            if (DialogResult != DialogResult.OK && !_closeConfirmed)
             {
                 e.Cancel = CheckClosing(e.Cancel);
             }
@@ -123,6 +125,7 @@ namespace EltaRel.Components.Post
             if (!e.Cancel)
             {
                 DialogResult = DialogResult.Cancel;
+                _closeConfirmed = true;
                 Close();
             }
         }
