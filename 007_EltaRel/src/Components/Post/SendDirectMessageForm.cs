@@ -41,6 +41,10 @@ namespace EltaRel.Components.Post
         /// really changes.
         /// </summary>
         private int _toTextBoxLastHeight;
+        /// <summary>
+        /// Set when the user has already agreed to close while the mail client was shutting down.
+        /// </summary>
+        private bool _closeConfirmed;
 
         public SendDirectMessageForm()
         {
@@ -172,7 +176,7 @@ namespace EltaRel.Components.Post
         /// </summary>
         protected override void OnClosing(System.ComponentModel.CancelEventArgs e)
         {
-            if (DialogResult != DialogResult.OK)
+            if (DialogResult != DialogResult.OK && !_closeConfirmed)
             {
                 e.Cancel = CheckClosing(e.Cancel);
             }
@@ -192,6 +196,7 @@ namespace EltaRel.Components.Post
             if (!e.Cancel)
             {
                 // Close
+                _closeConfirmed = true;
                 DialogResult = DialogResult.Cancel;
                 Close();
             }
@@ -331,6 +336,7 @@ namespace EltaRel.Components.Post
             _atMentionButton.Top = _cancelButton.Top;
             _atMentionButton.Left = boxRectangle.Left;
 
+            boxRectangle = GetBoxRectangle();
             _txtWithAtMentions.Top = _messageLabel.Bottom + HiDpiUtils.ScaleValue(7);
             _txtWithAtMentions.Left = _toTextBox.Left + 1;
             _txtWithAtMentions.Width = _toTextBox.Width - 1;
