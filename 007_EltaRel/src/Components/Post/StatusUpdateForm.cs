@@ -38,6 +38,7 @@ namespace EltaRel.Components.Post
         private readonly System.Windows.Forms.ToolTip _toolTip;
         private readonly Label _charsOverLabel;
         private readonly StatusUpdatePostToLocation _postToLocation;
+        private bool _closeConfirmed;
 
         public StatusUpdateForm()
         {
@@ -255,6 +256,7 @@ namespace EltaRel.Components.Post
             e.Cancel = CheckClosing(e.Cancel);
             if (!e.Cancel)
             {
+                _closeConfirmed = true;
                 DialogResult = DialogResult.Cancel;
                 Close();
             }
@@ -287,7 +289,7 @@ namespace EltaRel.Components.Post
         {
             // After a successful post DialogResult is already OK, so the discard question is
             // skipped and the form closes without asking.
-            if (DialogResult != DialogResult.OK)
+            if (DialogResult != DialogResult.OK && !_closeConfirmed)
             {
                 e.Cancel = CheckClosing(e.Cancel);
             }
