@@ -94,10 +94,13 @@ namespace EltaRel.Components.Post.Testing
 		private void LoadItem(object item)
 		{
 			var mailItem = item as IMailItem;
-			// Recipients are reset before the mail check. If the item is not a mail item, the HTML
-			// and both message lists keep the previous item's values while recipients end up
-			// empty.
+			// All item data is reset before the mail check. If the item is not a mail item, the HTML,
+			// sender, recipients and both message lists end up empty.
 			_recipients = new List<Contact>();
+			_originalHtml = string.Empty;
+			_sender = null;
+			_splittedMessages = new List<SingleMessage>();
+			_cleanMessages = new List<EmailThread>();
 
 
 			if (mailItem != null)
