@@ -47,9 +47,9 @@ namespace EltaRel.Components.Producteev
             TimeSpan timestamp;
             var cachedItem = JViewComponent.ItemsCache.GetJViewItem(item.CacheId,out timestamp);
 
-            // Refreshes when nothing is cached or the entry is under a minute old. Any entry a
-            // minute old or more is shown from cache without a server call.
-            var needToRefresh = (cachedItem == null || timestamp.TotalMinutes < 1);
+            // Refreshes when nothing is cached or the entry is a minute old or more. Any entry
+            // under a minute old is shown from cache without a server call.
+            var needToRefresh = (cachedItem == null || timestamp.TotalMinutes >= 1);
 
             using (NDC.Push("ShowAppointmentRegion"))
             {
