@@ -200,7 +200,10 @@ namespace EltaRel.Components.Producteev
                 if (exception != null)
                 {
                     _log.ErrorFormatEx("Failed to update task status [{0}] [{1}]", exception, taskId, complete);
-                    _region.ProducteevViewControl.ShowMessagePopup(OStrings.O_ProducteevView_FailedUpdateStatus, 15000, ProducteevMessageStyle.Error);
+                    OutlookContext.Context.InvokeFormAsync(delegate
+                    {
+                        _region.ProducteevViewControl.ShowMessagePopup(OStrings.O_ProducteevView_FailedUpdateStatus, 15000, ProducteevMessageStyle.Error);
+                    });
                 }
                 else
                 {
@@ -225,7 +228,10 @@ namespace EltaRel.Components.Producteev
                 if (exception != null)
                 {
                     _log.ErrorFormatEx("Failed to update task priority [{0}] [{1}]", exception, taskId, priority);
-                    _region.ProducteevViewControl.ShowMessagePopup(OStrings.O_ProducteevView_FailedUpdatePriority, 15000, ProducteevMessageStyle.Error);
+                    OutlookContext.Context.InvokeFormAsync(delegate
+                    {
+                        _region.ProducteevViewControl.ShowMessagePopup(OStrings.O_ProducteevView_FailedUpdatePriority, 15000, ProducteevMessageStyle.Error);
+                    });
                 }
                 else
                 {
@@ -442,7 +448,7 @@ namespace EltaRel.Components.Producteev
         /// </summary>
         private void OnProducteevTaskUpdatedEvent(object sender, ProducteevTaskUpdatedEventArgs args)
         {
-            if (_tasksIds.Contains(args.TaskId))
+            if (_tasksIds != null && _tasksIds.Contains(args.TaskId))
             {
                 for (int i = 0; i < _tasksItems.Count; i++)
                 {
@@ -484,10 +490,10 @@ namespace EltaRel.Components.Producteev
             _operationHandle.Cancel();
             _operationHandle = new OperationHandle();
             var op = new ODC("LoadTasks", string.Format("{0}|{1}|{2}", _alias, _sort, _sortOrder));
-            // The lambda reads the field _operationHandle when the callback runs. If a newer
-            // request has replaced the handle by then, the callback checks the newer handle, not
-            // the one this request was issued with.
-            _provider.TaskService.GetTasks(_filterObject, _alias, _sort, _sortOrder, _nextPage++, 20, _operationHandle, (jsonObject, exception) => OnTasksDataCallback(20, _operationHandle, jsonObject, exception, op));
+            // The lambda uses the handle this request was issued with, so a newer request
+            // replacing the field doesn't affect which handle the callback checks.
+            var opHandle = _operationHandle;
+            _provider.TaskService.GetTasks(_filterObject, _alias, _sort, _sortOrder, _nextPage++, 20, opHandle, (jsonObject, exception) => OnTasksDataCallback(20, opHandle, jsonObject, exception, op));
         }
 
         /// <summary>
