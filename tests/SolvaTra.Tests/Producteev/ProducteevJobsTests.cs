@@ -271,6 +271,13 @@ namespace SolvaTra.Tests.Producteev
                 Assert.Equal(Website, (string)created["project"]);
                 string sent = application.Session.Rdo.GetDefaultFolder(rdoDefaultFolders.olFolderSentMail).Items[1].HTMLBody;
                 Assert.Contains("<a href=\"http://localhost/producteev/tasks/" + created["id"] + "\">Book the venue</a>", sent);
+
+                // A link whose address no longer decodes to a task leaves the mail's body as it is.
+                var edited = (OutlookMailItem)application.CreateItem(SolvaTra.Outlook.Common.Interop.OlItemType.olMailItem);
+                edited.HTMLBody = "<p>Agenda</p><a title=\"ProducteevInlineTask-0123abcd\" href=\"http://localhost/edited\">Book the venue</a>";
+                MethodInfo createTasks = _eltaRel.GetType("EltaRel.Components.Producteev.WindowInlineTaskHandler").GetMethod("CreateTasks", BindingFlags.Static | BindingFlags.NonPublic);
+                ClosingMessagesLeftOpen(() => createTasks.Invoke(null, new object[] { edited }));
+                Assert.Contains("Agenda", edited.HTMLBody);
             });
         }
 

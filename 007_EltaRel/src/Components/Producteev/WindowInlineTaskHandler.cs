@@ -398,6 +398,8 @@ namespace EltaRel.Components.Producteev
             {
                 _log.ErrorFormatEx("Failed to replace inline tasks hyperlinks [itemSendCanceled {0}]", ex,
                     itemSendCanceled);
+
+                html = null;
             }
 
             return html;
