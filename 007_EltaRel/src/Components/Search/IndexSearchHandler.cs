@@ -84,7 +84,7 @@ namespace EltaRel.Components.Search
                 if (!pstStates.IsNullOrEmpty())
                 {
                     // The snapshot lets the loop read the map while work items write new offsets
-                    // into it. Each work item captures its own key and value pair.
+                    // into it. Each work item captures its own key and reads the offset under the lock.
                     foreach (var localState in pstStates.ToList())
                     {
                         CommonUtils.QueueUserWorkItemSafe(_log, () =>
@@ -98,16 +98,30 @@ namespace EltaRel.Components.Search
                                                                        localState.Key));
 
                                     // Pages by 100 from the stored offset. For example, an offset
-                                    // of 30 that returns 100 rows moves the offset to 130. These
-                                    // writes happen outside the dictionary lock.
+                                    // of 30 that returns 100 rows moves the offset to 130. The page
+                                    // is reserved under the dictionary lock before the query.
+                                    int startIndex;
+                                    lock (_searchGuid2StartIndex)
+                                    {
+                                        startIndex = pstStates[localState.Key];
+                                        pstStates[localState.Key] = startIndex + 100;
+                                    }
+
                                     List<IndexingMetadata> indexingMetadatas = QueryIndexDb(eventArgs.Query,
                                                                                             localState.Key,
                                                                                             indexItemType.Value,
-                                                                                            localState.Value,
+                                                                                            startIndex,
                                                                                             100);
 
-                                    if (!indexingMetadatas.IsNullOrEmpty())
-                                        pstStates[localState.Key] = localState.Value + indexingMetadatas.Count;
+                                    int returned = indexingMetadatas != null ? indexingMetadatas.Count : 0;
+                                    if (returned < 100)
+                                    {
+                                        lock (_searchGuid2StartIndex)
+                                        {
+                                            if (pstStates[localState.Key] == startIndex + 100)
+                                                pstStates[localState.Key] = startIndex + returned;
+                                        }
+                                    }
 
                                     // The check runs again after the query because the query may
                                     // outlast a newer search. Results from a stale operation are
