@@ -135,6 +135,7 @@ namespace EltaRel.Components.Search.Regions
 
         protected override void ControlDispose()
         {
+            SolvaTraContext.Context.GetEventHolder<SuperSearchEnableChangedEventArgs>().Event -= OnSuperSearchEnableChangedEvent;
             if (_indexingProgressControl != null)
             {
                 _indexingProgressControl.Dispose();
