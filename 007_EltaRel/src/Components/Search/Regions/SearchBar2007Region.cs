@@ -23,6 +23,7 @@ namespace EltaRel.Components.Search.Regions
 
                 _searchBarControl = new SearchBarControl(this);
                 OutlookContext.Context.GetEventHolder<SuperSearchActiveChangedEventArgs>().Event += OnSwitchSearchProvider;
+                Disposed += (s, a) => OutlookContext.Context.GetEventHolder<SuperSearchActiveChangedEventArgs>().Event -= OnSwitchSearchProvider;
                 // Defaults to true when the setting is absent, meaning the mail client's own
                 // search is used and this bar stays hidden.
                 _isOutlookProvider = ConfigManager.IsSettingTrue(SettingName.Ex_UseOldSearchBar, true);
