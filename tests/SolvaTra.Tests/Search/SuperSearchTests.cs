@@ -108,6 +108,16 @@ namespace SolvaTra.Tests.Search
         }
 
         [Fact]
+        public void AFeedSelectedInAWindowWithoutASearchIsNotPreviewed()
+        {
+            SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };
+            var component = new SuperSearchComponent();
+            MethodInfo selected = typeof(SuperSearchComponent).GetMethod("OnFeedSelectedEvent", BindingFlags.Instance | BindingFlags.NonPublic);
+            selected.Invoke(component, new object[] { this, new Office.Common.ContextEvents.FeedSelectedEventArgs(new SearchResultItem { Type = SocialDataTypes.File }, Explorer) });
+            selected.Invoke(component, new object[] { this, new Office.Common.ContextEvents.FeedSelectedEventArgs(new IndexingResultItem { Type = SocialDataTypes.EmailFirstRecipient, EntryId = "M1" }, Explorer) });
+        }
+
+        [Fact]
         public void ADeletedPreviewItemLeavesTheMailGroup()
         {
             SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };

@@ -338,8 +338,8 @@ namespace EltaRel.Components.Search
 
         private void OnFeedSelectedEvent(object sender, FeedSelectedEventArgs e)
         {
-            // If no handler is registered for the sender's window, the indexer throws
-            // KeyNotFoundException.
+            // A window with no open search has no preview handler, so nothing is previewed or
+            // cleared there.
             var item = e.Feed as ISearchResultItem;
             if (item != null)
             {
@@ -350,10 +350,10 @@ namespace EltaRel.Components.Search
                 {
                     // Only mails, appointments and attachments get a preview. Other search result
                     // types leave the current preview as it is.
-                    _previewHandlers[e.SenderExplorerId].PreviewItem(item);
+                    _previewHandlers.GetValue(e.SenderExplorerId)?.PreviewItem(item);
                 }
             }
-            else if (_previewHandlers[e.SenderExplorerId].HasItem)
+            else if (_previewHandlers.ContainsKey(e.SenderExplorerId) && _previewHandlers[e.SenderExplorerId].HasItem)
             {
                 _previewHandlers[e.SenderExplorerId].ClearPreview();
             }
