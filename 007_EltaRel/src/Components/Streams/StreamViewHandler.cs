@@ -120,9 +120,12 @@ namespace EltaRel.Components.Streams
 
                     // New items exist. Polling stops and the whole inbox is reloaded from its
                     // first page.
-                    StopPollingTimer();
+                    OutlookContext.Context.InvokeFormAsync(() =>
+                    {
+                        StopPollingTimer();
 
-                    ShowInboxStream();
+                        ShowInboxStream();
+                    });
 
                     return;
 
@@ -429,9 +432,10 @@ namespace EltaRel.Components.Streams
             int count = nextPage ? 20 : 10;
 
             ODC op = new ODC("LoadStreamItems", string.Format("Inbox({0}|{1}|{2}|{3})", nextPage, _filterUnread, _filterByType, _filterPerson));
-            // The callback lambda reads the _operationHandle field when it runs, not when the
-            // request is made, so the callback checks whichever handle is current at that time.
-            _provider.StreamsService.GetInboxStream(_filterUnread, _filterByType, _filterPerson != null ? _filterPerson.Id.Id : 0, nextPage ? _nextPageBeforeDate : null, null, count, _operationHandle, (jsonObject, exception) => OnStreamDataCallback(nextPage, count, _operationHandle, jsonObject, exception, op));
+            // The callback checks the handle captured when the request is made, so a later load
+            // cancels this one.
+            OperationHandle opHandle = _operationHandle;
+            _provider.StreamsService.GetInboxStream(_filterUnread, _filterByType, _filterPerson != null ? _filterPerson.Id.Id : 0, nextPage ? _nextPageBeforeDate : null, null, count, opHandle, (jsonObject, exception) => OnStreamDataCallback(nextPage, count, opHandle, jsonObject, exception, op));
         }
 
         private void ShowCustomStream(UserStream stream)
@@ -452,7 +456,8 @@ namespace EltaRel.Components.Streams
             int count = nextPage ? 30 : 10;
 
             ODC op = new ODC("LoadStreamItems", string.Format("{0}({1})", stream.Name, nextPage));
-            _provider.StreamsService.GetCustomStream(stream.Id, nextPage ? _nextPageBeforeDate : null, count, _operationHandle, (jsonObject, exception) => OnStreamDataCallback(nextPage, count, _operationHandle, jsonObject, exception, op));
+            OperationHandle opHandle = _operationHandle;
+            _provider.StreamsService.GetCustomStream(stream.Id, nextPage ? _nextPageBeforeDate : null, count, opHandle, (jsonObject, exception) => OnStreamDataCallback(nextPage, count, opHandle, jsonObject, exception, op));
         }
 
         private void OnStreamDataCallback(bool nextPage, int count, OperationHandle opHandle, JsonObject jsonObject, Exception exception, ODC op)
