@@ -168,7 +168,7 @@ namespace EltaRel.UI.Full
 
     private static void OpenContactProfile(SocialProfile profile)
     {
-      if (profile != null)
+      if (HasContactData(profile))
       {
         SolvaTra.Common.Utilities.CommonUtils.OpenUrlSafe(profile.ProfileUri.ToString());
       }
