@@ -234,9 +234,13 @@ namespace EltaRel.UI.JView
       if (parentComment != null)
       {
         var inResponseToUser = JViewUtils.TryGetUserById(jViewItem.Json, parentComment.TryGetString("userId"));
-        _inResponseToLabel.Text = string.Format(GStrings.O_JView_Comment_InResponseTo_Label, inResponseToUser.TryGetString("displayName") ?? inResponseToUser.TryGetString("userName", true));
-        // The Tag is stored as a long, and OnInResponseToClick unboxes it as a long.
-        _inResponseToLabel.Tag = parentCommentId;
+        _inResponseToLabel.Visible = inResponseToUser != null;
+        if (inResponseToUser != null)
+        {
+          _inResponseToLabel.Text = string.Format(GStrings.O_JView_Comment_InResponseTo_Label, inResponseToUser.TryGetString("displayName") ?? inResponseToUser.TryGetString("userName", true));
+          // The Tag is stored as a long, and OnInResponseToClick unboxes it as a long.
+          _inResponseToLabel.Tag = parentCommentId;
+        }
       }
 
       _htmlControl.SetHtml(jViewComment.Body, imageCache);
