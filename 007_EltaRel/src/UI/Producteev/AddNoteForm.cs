@@ -46,6 +46,11 @@ namespace EltaRel.UI.Producteev
       /// </summary>
       private int _uploadingAttachmentsCount;
 
+      /// <summary>
+      /// Set when the user already confirmed discarding during a host client close.
+      /// </summary>
+      private bool _discardConfirmed;
+
       public AddNoteForm( ProducteevProvider provider, string taskId, string taskTitle )
       {
          SolvaTra.Common.Utilities.ArgChecker.AssertArgNotNull( provider, "provider" );
@@ -219,7 +224,7 @@ namespace EltaRel.UI.Producteev
          // files are kept for the posted note.
          if ( this.DialogResult != DialogResult.OK )
          {
-            e.Cancel = this.CheckClosing( e.Cancel );
+            e.Cancel = this._discardConfirmed ? e.Cancel : this.CheckClosing( e.Cancel );
             if ( !e.Cancel )
             {
                // On a confirmed discard, each file is deleted on the server, or its upload is
@@ -239,6 +244,7 @@ namespace EltaRel.UI.Producteev
          e.Cancel = this.CheckClosing( e.Cancel );
          if ( !e.Cancel )
          {
+            this._discardConfirmed = true;
             this.DialogResult = DialogResult.Cancel;
             this.Close();
          }
