@@ -44,6 +44,7 @@ namespace EltaRel.UI.Producteev
 
         private string _taskText;
         private bool _createTask = true;
+        private bool _closeConfirmed;
 
         public CreateTaskForm(AttachedEmail attachedEmail = null)
         {
@@ -259,8 +260,9 @@ namespace EltaRel.UI.Producteev
             e.Cancel = CheckClosing(e.Cancel);
             if (!e.Cancel)
             {
-                // Setting Cancel first means OnClosing skips the question, since the user already
-                // answered it above.
+                // Marking the close as confirmed means OnClosing skips the question, since the user
+                // already answered it above.
+                _closeConfirmed = true;
                 DialogResult = DialogResult.Cancel;
                 Close();
             }
@@ -288,7 +290,7 @@ namespace EltaRel.UI.Producteev
         {
             // An OK result comes from a successful create or a confirmed selection, so the discard
             // warning is only asked for other closes.
-            if (DialogResult != DialogResult.OK)
+            if (DialogResult != DialogResult.OK && !_closeConfirmed)
             {
                 e.Cancel = CheckClosing(e.Cancel);
             }
