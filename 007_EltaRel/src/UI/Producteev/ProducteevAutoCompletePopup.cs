@@ -332,9 +332,12 @@ namespace EltaRel.UI.Producteev
 					_allItems = new List<ProducteevObjectBase>();
 					_allItems.Add(new ProducteevNetwork(_provider.ProviderId, _provider.ProviderName));
 				}
-				// A null batch from a failed request would throw here, because AddRange rejects
+				// A null batch from a failed request is skipped, because AddRange rejects
 				// null.
-				_allItems.AddRange(items);
+				if (items != null)
+				{
+					_allItems.AddRange(items);
+				}
 				// Sort again after every batch so the order stays network, projects, people, then
 				// the rest, with names in ordinal order, however the replies interleave.
 				_allItems.Sort(CompareProducteevObjectsByType);
