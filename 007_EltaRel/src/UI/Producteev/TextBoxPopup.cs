@@ -164,7 +164,9 @@ namespace EltaRel.UI.Producteev
             {
                 // Setting Text raises TextChanged again; the second pass finds no newline, so the
                 // recursion stops after one round.
+                int caret = _textBox.Text.Substring(0, _textBox.SelectionStart).Replace(Environment.NewLine, " ").Length;
                 _textBox.Text = _textBox.Text.Replace(Environment.NewLine, " ");
+                _textBox.SelectionStart = caret;
             }
         }
 
