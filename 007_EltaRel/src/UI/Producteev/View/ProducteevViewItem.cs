@@ -176,6 +176,11 @@ namespace EltaRel.UI.Producteev.View
                 }
                 _nameLabel.TooltipText = tooltip.ToString();
             }
+            else
+            {
+                _nameLabel.SetText(String.Empty);
+                _nameLabel.TooltipText = null;
+            }
 
             SetTime(taskItem, IsCompleted);
             _titleLabel.Text = String.Format("» {0}", taskItem.TryGetString("title", false));
