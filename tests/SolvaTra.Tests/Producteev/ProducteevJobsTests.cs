@@ -241,6 +241,19 @@ namespace SolvaTra.Tests.Producteev
         }
 
         [Fact]
+        public void KeysOnAnEmptyTaskListSelectNothing()
+        {
+            object handler = System.Runtime.Serialization.FormatterServices.GetUninitializedObject(_eltaRel.GetType("EltaRel.Components.Producteev.ProducteevViewHandler", true));
+            using (var list = (Control)Activator.CreateInstance(_eltaRel.GetType("EltaRel.UI.Producteev.View.ProducteevViewListControl", true), handler, false))
+            {
+                MethodInfo keyDown = typeof(Control).GetMethod("OnKeyDown", BindingFlags.Instance | BindingFlags.NonPublic);
+                foreach (Keys key in new[] { Keys.Home, Keys.End, Keys.PageUp, Keys.PageDown })
+                    keyDown.Invoke(list, new object[] { new KeyEventArgs(key) });
+                Assert.Equal(-1, (int)Field(list, "_selectedItemIdx"));
+            }
+        }
+
+        [Fact]
         public void InlineTaskInAMailIsCreatedWhenTheMailIsSentAndTheSentLinkPointsAtIt()
         {
             // Inline task links carry the 24-character ids of the service.

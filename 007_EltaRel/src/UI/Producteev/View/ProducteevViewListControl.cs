@@ -96,7 +96,7 @@ namespace EltaRel.UI.Producteev.View
                 _selectedItemIdx += adjustSelection;
                 _items[_selectedItemIdx].IsSelected = true;
             }
-            else if (_selectedItemIdx == -1 && _items.Count > 0)
+            else if (_selectedItemIdx == -1 && jsonObject.Count > 0)
                 UpdateSelectedItem(0);
 
             // The label comes back as a clickable "load more" link whenever more tasks exist,
@@ -346,7 +346,7 @@ namespace EltaRel.UI.Producteev.View
 
             if (e.KeyCode == Keys.Down)
             {
-                if (_selectedItemIdx < _items.Count - 1)
+                if (_selectedItemIdx < _items.Count - 1 && _items[_selectedItemIdx + 1].Visible)
                     UpdateSelectedItem(_selectedItemIdx + 1);
                 else
                 {
@@ -365,7 +365,7 @@ namespace EltaRel.UI.Producteev.View
 
                 e.Handled = true;
             }
-            else if (e.KeyCode == Keys.PageUp)
+            else if (e.KeyCode == Keys.PageUp && _selectedItemIdx > -1)
             {
 
                 // PageUp first looks for the topmost row whose top is still at or below the
@@ -403,7 +403,7 @@ namespace EltaRel.UI.Producteev.View
 
                 e.Handled = true;
             }
-            else if (e.KeyCode == Keys.PageDown)
+            else if (e.KeyCode == Keys.PageDown && _selectedItemIdx > -1)
             {
                 // PageDown mirrors PageUp. It finds the last row fully above the viewport bottom,
                 // and if that is the current one, it looks about one page further, up to 2 *
@@ -445,12 +445,15 @@ namespace EltaRel.UI.Producteev.View
             }
             else if (e.KeyCode == Keys.Home)
             {
-                UpdateSelectedItem(0);
+                if (_items.Count > 0 && _items[0].Visible)
+                    UpdateSelectedItem(0);
                 e.Handled = true;
             }
             else if (e.KeyCode == Keys.End)
             {
-                UpdateSelectedItem(_items.Count - 1);
+                int last = _items.FindLastIndex(item => item.Visible);
+                if (last > -1)
+                    UpdateSelectedItem(last);
                 e.Handled = true;
             }
 
