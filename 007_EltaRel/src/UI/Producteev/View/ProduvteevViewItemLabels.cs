@@ -59,9 +59,9 @@ namespace EltaRel.UI.Producteev.View
             {
                 _labelLabels[i].Left = (i > 0) ? (_labelLabels[i-1].Right + padding) : 0;
             }
-            // Assumes at least one label; with an empty list this index throws.
-            this.Height = _labelLabels[0].Height;
-            this.Width = _labelLabels[_labelLabels.Count - 1].Right;
+            // With no labels the row takes no space.
+            this.Height = (_labelLabels.Count > 0) ? _labelLabels[0].Height : 0;
+            this.Width = (_labelLabels.Count > 0) ? _labelLabels[_labelLabels.Count - 1].Right : 0;
         }
 
         private void AdjustLabelsWidth(int padding)
