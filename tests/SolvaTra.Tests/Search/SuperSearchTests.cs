@@ -118,6 +118,21 @@ namespace SolvaTra.Tests.Search
         }
 
         [Fact]
+        public void APointBelowTheLastConversationLineHoversNone()
+        {
+            var mail = new EmailResultItem { SenderName = "Ann", Description = "Plan", Time = DateTime.Now };
+            mail.ConversationItems = new System.Collections.Generic.List<EmailResultItem> { new EmailResultItem { SenderName = "Bob" }, new EmailResultItem { SenderName = "Cy" } };
+            Type rowType = typeof(AddinModule).Assembly.GetType("EltaRel.UI.SearchFeeds.FeedEmailItem", true);
+            var row = (global::CommonUI.LightUi.LightComponent)Activator.CreateInstance(rowType, true);
+            row.Width = 300;
+            rowType.GetMethod("SetData").Invoke(row, new object[] { mail });
+            rowType.GetMethod("ToggleShowConversations", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(row, null);
+            rowType.GetMethod("Layout", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(row, null);
+            rowType.GetMethod("MouseMove", BindingFlags.Instance | BindingFlags.NonPublic).Invoke(row, new object[] { new MouseEventArgs(MouseButtons.None, 0, 100, row.Height - 1, 0) });
+            Assert.Equal(-1, (int)Field(row, "_hoveredConvItemIndex"));
+        }
+
+        [Fact]
         public void ADeletedPreviewItemLeavesTheMailGroup()
         {
             SolvaTraContext.Context = new OutlookContext { OfficeVersion = 16 };

@@ -273,10 +273,10 @@ namespace EltaRel.UI.SearchFeeds
             _titleLabel.Location = new Point(_iconImage.Right + HiDpiUtils.ScaleValue(3), _iconImage.Top - HiDpiUtils.ScaleValue(1));
             _titleLabel.PerformLayout();
             _fromLabel.Location = new Point(_titleLabel.Left, _titleLabel.Bottom + HiDpiUtils.ScaleValue(7));
-            _fromLabel.PerformLayout();
             _timeLabel.PerformLayout();
-            // The time sits at the right edge but never overlaps the sender label; if the sender
-            // is long it is pushed right and clipped by the new MaxWidth.
+            _fromLabel.MaxWidth = Width - _timeLabel.Width - HiDpiUtils.ScaleValue(5) - _fromLabel.Left;
+            _fromLabel.PerformLayout();
+            // The time sits at the right edge; the sender label is trimmed to leave it room.
             _timeLabel.Location = new Point(Math.Max(Width - _timeLabel.Width - HiDpiUtils.ScaleValue(5), _fromLabel.Right), _fromLabel.Top);
             _timeLabel.MaxWidth = Width - _timeLabel.Left;
 
@@ -297,9 +297,9 @@ namespace EltaRel.UI.SearchFeeds
                         int top = _fromLabel.BottomDeepScroll + HiDpiUtils.ScaleValue(8);
                         int oldIndex = _hoveredConvItemIndex;
                         // Integer division maps the Y offset to a line index; at 17 pixels per
-                        // line, a point 40 pixels below top gives index 2. The index is not capped
-                        // by the item count.
-                        _hoveredConvItemIndex = e.Location.Y > top ? (e.Location.Y - top) / _convItemHeight : -1;
+                        // line, a point 40 pixels below top gives index 2. Points past the last
+                        // line give -1.
+                        _hoveredConvItemIndex = e.Location.Y > top && (e.Location.Y - top) / _convItemHeight < _item.ConversationItemsCount ? (e.Location.Y - top) / _convItemHeight : -1;
 
                         if (oldIndex != _hoveredConvItemIndex)
                         {
