@@ -66,8 +66,9 @@ namespace EltaRel.UI.SearchFeeds
             _titleLabel.Location = new Point(_iconImage.Right + HiDpiUtils.ScaleValue(3), _iconImage.Top - HiDpiUtils.ScaleValue(1));
             _titleLabel.PerformLayout();
             _fromLabel.Location = new Point(_titleLabel.Left, _titleLabel.Bottom + HiDpiUtils.ScaleValue(7));
-            _fromLabel.PerformLayout();
             _timeLabel.PerformLayout();
+            _fromLabel.MaxWidth = Width - _timeLabel.Width - HiDpiUtils.ScaleValue(5) - _fromLabel.Left;
+            _fromLabel.PerformLayout();
             // Right-aligns the time with a 5 pixel scaled margin, but never left of the end of the
             // second line.
             _timeLabel.Location = new Point(System.Math.Max(Width - _timeLabel.Width - HiDpiUtils.ScaleValue(5), _fromLabel.Right), _fromLabel.Top);
