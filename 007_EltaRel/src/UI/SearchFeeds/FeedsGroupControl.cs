@@ -194,6 +194,7 @@ namespace EltaRel.UI.SearchFeeds
 			_hoveredItemIdx = -1;
 			_selectedItemIdx = -1;
 			_searchResultsFeedsData = null;
+			_hasMore = false;
 
 			foreach (FeedItemBase feedItemBase in _items)
 			{
