@@ -15,7 +15,7 @@ namespace EltaRel.UI {
 		private static readonly Dictionary<string, Rectangle> _offsets = new Dictionary<string, Rectangle>(System.StringComparer.InvariantCultureIgnoreCase);
 
 		public static IEnumerable<string> ImagePartsKeys {
-			get { return _offsets.Keys; }
+			get { InitOffsets(); return _offsets.Keys; }
 		}
 		public static GalleryImagePart Facebook {
 			get { return new GalleryImagePart(GalleryImage, GetOffset("Facebook")); }
