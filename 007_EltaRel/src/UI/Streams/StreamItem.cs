@@ -140,6 +140,7 @@ namespace EltaRel.UI.Streams
 			if (!iconCss.IsNullOrEmpty())
 			{
 				_iconImage.ImagePart = MinevioSmallIconsImages.GetImagePart(iconCss);
+				_iconImage.Visible = true;
 			}
 			else
 			{
