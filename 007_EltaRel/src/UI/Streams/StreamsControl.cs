@@ -346,8 +346,8 @@ namespace EltaRel.UI.Streams
             _peopleFilterTextbox.Visible = _filterAllLabel.Visible && _showPeopleFiltering;
             _filterAllLabel.HandleMouse = _handler.FilterUnread;
             _filterUnreadLabel.HandleMouse = !_handler.FilterUnread;
-            _filterAllLabel.Color = _handler.FilterUnread ? RenderUtils.BlackColor : RenderUtils.LinkBlueColor;
-            _filterUnreadLabel.Color = _handler.FilterUnread ? RenderUtils.LinkBlueColor : RenderUtils.BlackColor;
+            _filterAllLabel.Color = _handler.FilterUnread ? RenderUtils.LinkBlueColor : RenderUtils.BlackColor;
+            _filterUnreadLabel.Color = _handler.FilterUnread ? RenderUtils.BlackColor : RenderUtils.LinkBlueColor;
 
             switch (_handler.FilterByType)
             {
