@@ -31,7 +31,11 @@ namespace EltaRel.UI
         /// </summary>
         public static IEnumerable<string> ImagePartsKeys
         {
-            get { return _offsets.Keys; }
+            get
+            {
+                InitOffsets();
+                return _offsets.Keys;
+            }
         }
 
         public static GalleryImagePart All
