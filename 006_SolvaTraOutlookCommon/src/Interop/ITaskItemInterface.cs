@@ -42,8 +42,8 @@ using System.Runtime.CompilerServices;
         string Categories { [return: MarshalAs(UnmanagedType.BStr)] [DispId(0x9001)] get; [DispId(0x9001)] [param: In][param: MarshalAs(UnmanagedType.BStr)] set;  }
         [DispId(0x853b)]
         string Companies { [return: MarshalAs(UnmanagedType.BStr)] [DispId(0x853b)] get; [DispId(0x853b)] [param: In][param: MarshalAs(UnmanagedType.BStr)] set;  }
-        [DispId(0xfac0)]
-        string ConversationIndex { [return: MarshalAs(UnmanagedType.BStr)] [DispId(0xfac0)] get; }
+        [DispId(0x71)]
+        string ConversationIndex { [return: MarshalAs(UnmanagedType.BStr)] [DispId(0x71)] get; }
         [DispId(0x70)]
         string ConversationTopic { [return: MarshalAs(UnmanagedType.BStr)] [DispId(0x70)] get; }
         [DispId(12295)]
