@@ -102,7 +102,6 @@ namespace SolvaTra.Outlook.Common.OutlookEvents
 				{
 					s_log.Debug("Unadvise outlook inspector events sink...");
 					m_connectionPointForInspectorEvents.Unadvise(m_inspectorEventsCookie);
-					ComReleaser.Release(m_connectionPointForInspectorEvents, false);
 				}
 			}
 			catch (Exception ex)

@@ -108,8 +108,6 @@ namespace SolvaTra.Outlook.Common.OutlookEvents
                 {
                     log.Debug("Unadvise outlook application events sink...");
                     this.adviseIcon.Unadvise(this.connectionCookie);
-
-                    ComReleaser.Release(this.adviseIcon);
                 }
             }
             catch(Exception x)
