@@ -19,11 +19,8 @@ namespace EltaRel.UI {
 		/// </summary>
 		private static readonly Dictionary<string, Rectangle> _offsets = new Dictionary<string, Rectangle>(System.StringComparer.InvariantCultureIgnoreCase);
 
-		/// <summary>
-		/// Empty until the first GetOffset or GetImagePart call fills the table.
-		/// </summary>
 		public static IEnumerable<string> ImagePartsKeys {
-			get { return _offsets.Keys; }
+			get { InitOffsets(); return _offsets.Keys; }
 		}
 		public static GalleryImagePart GetImagePart(string key) {
 			return new GalleryImagePart(GalleryImage, GetOffset(key));
