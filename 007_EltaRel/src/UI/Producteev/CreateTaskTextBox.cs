@@ -87,7 +87,9 @@ namespace EltaRel.UI.Producteev {
             // Pasted line breaks become spaces so the text stays a single line; setting Text
             // raises this handler again with the cleaned text.
             if (ts.IndexOf(Environment.NewLine, StringComparison.Ordinal) > -1) {
+                int caret = ts.Substring(0, _textbox.SelectionStart).Replace(Environment.NewLine, " ").Length;
                 _textbox.Text = ts.Replace(Environment.NewLine, " ");
+                _textbox.SelectionStart = caret;
             }
             ShowHidePopup();
         }
