@@ -79,6 +79,7 @@ namespace EltaRel.Components.Search
 			_region.SizeChanged += OnFormSizeChanged;
 			_region.MouseMove += OnMouseMove;
 			_region.MouseClick += OnMouseClick;
+			_region.Disposed += OnRegionDisposed;
 
 			// Get the images we need
 			_searchImage = Common13Images.Search;
@@ -479,6 +480,19 @@ namespace EltaRel.Components.Search
 				_searchTextbox.Left = 7;
 				_searchTextbox.Width = _region.Width - _searchImage.Width.ScaleValue() - GetProgressImageWidth() - 14;
 			}
+		}
+
+		private void OnRegionDisposed(object sender, EventArgs e)
+		{
+			OutlookContext.Context.GetEventHolder<SetSearchTextBoxFocusArgs>().Event -= OnSetSearchTextBoxFocus;
+			OutlookContext.Context.GetEventHolder<SearchRequestEventArgs>().Event -= OnSearchRequestEvent;
+			OutlookContext.Context.GetEventHolder<SearchMoreRequestEventArgs>().Event -= OnSearchMoreRequestEvent;
+			OutlookContext.Context.GetEventHolder<InvokeSearchEventArgs>().Event -= OnInvokeSearch;
+			OutlookContext.Context.GetEventHolder<CloseSearchEventArgs>().Event -= OnCloseSearch;
+			OutlookContext.Context.GetEventHolder<SearchFinishedEventArgs>().Event -= OnSearchFinished;
+			OutlookContext.Context.GetEventHolder<SuperSearchActiveChangedEventArgs>().Event -= OnSwitchSearchProvider;
+			OutlookContext.Context.GetEventHolder<BrandingChangedEventArgs>().Event -= OnBrandingChangedEvent;
+			OutlookContext.Context.GetEventHolder<ExplorerFolderChangedEventArgs>().Event -= OnExplorerFolderChangedEvent;
 		}
 
 		private void OnSetSearchTextBoxFocus(object sender, SetSearchTextBoxFocusArgs args)
