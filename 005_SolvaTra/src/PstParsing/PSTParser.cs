@@ -13,7 +13,7 @@ using IndexingCollections;
 using IndexingResults;
 using IndexingHelpers;
 
-namespace QiGakFiMINab83Uy2U
+namespace PstParsing
 {
     internal sealed class PstParser
     {
