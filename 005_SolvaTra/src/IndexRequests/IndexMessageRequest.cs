@@ -1,7 +1,7 @@
 using SolvaTra.Common.Utilities;
 using SolvaTra.Outlook.Components.Indexing.Entities;
 
-namespace IndexRequests2
+namespace IndexRequests
 {
     /// <summary>
     /// Describes a single message to index or update within one archive scope.
