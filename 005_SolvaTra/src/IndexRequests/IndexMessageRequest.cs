@@ -22,9 +22,9 @@ namespace IndexRequests
         /// Only the update constructor sets the old entry id; every other request returns null
         /// here.
         /// </summary>
-        public string GetOldEntryId() => this.NotUsedAnymoreEntryId;
+        public string GetOldEntryId() => this.OldEntryId;
 
-        private string NotUsedAnymoreEntryId { get; set; }
+        private string OldEntryId { get; set; }
 
         public IndexMessageRequest(string pstScope, string newEntryId)
         {
@@ -39,7 +39,7 @@ namespace IndexRequests
         /// <summary>
         /// The old entry id is not checked, so an update request can carry a null or empty old id.
         /// </summary>
-        public IndexMessageRequest(string pstScope, string newEntryId, string notUsedAnymoreEntryId)
+        public IndexMessageRequest(string pstScope, string newEntryId, string oldEntryId)
         {
             ArgChecker.AssertArgNotNullOrEmpty(pstScope, nameof(pstScope));
             ArgChecker.AssertArgNotNullOrEmpty(newEntryId, nameof(newEntryId));
@@ -47,7 +47,7 @@ namespace IndexRequests
             this.RequestType = IndexMessageRequestType.Update;
             this.PstScope = pstScope;
             this.NewEntryId = newEntryId;
-            this.NotUsedAnymoreEntryId = notUsedAnymoreEntryId;
+            this.OldEntryId = oldEntryId;
         }
 
         /// <summary>
