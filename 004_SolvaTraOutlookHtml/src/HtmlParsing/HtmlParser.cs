@@ -49,7 +49,7 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
                         var origDisplayName = message.Sender.DisplayName;
                         var origEmail = message.Sender.Email;
                         
-                        //Fix for DJIVE-9245 - Reply mail that includes display names and email addresses will lose the mentions
+                        //Reply mail that includes display names and email addresses will lose the mentions
                         if (origDisplayName == origEmail && !origEmail.IsNullOrEmpty())
                         {
                             Contact origContact = recipients.FirstOrDefault(contact => string.Equals(contact.Email, origEmail, StringComparison.OrdinalIgnoreCase));
@@ -61,7 +61,7 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
 
                                 origDisplayName = origContact.DisplayName;
 
-                                // Fix for DJIVE-9247 - (Email Reply) Impressions do not count email replies as content views
+                                // (Email Reply) Impressions do not count email replies as content views
                                 message.Sender = new Contact(origEmail, origDisplayName);
                             }
                         }
