@@ -12,40 +12,40 @@ namespace IndexingScopeGroups
     /// </summary>
     internal sealed class IndexingScopeSet
     {
-        private readonly IndexingScope primaryScope;
-        private readonly IndexingScope secondaryScope;
-        private readonly IndexingScope tertiaryScope;
-        private readonly IndexingScope quaternaryScope;
+        private readonly IndexingScope mailScope;
+        private readonly IndexingScope attachmentScope;
+        private readonly IndexingScope appointmentScope;
+        private readonly IndexingScope contactScope;
 
         /// <summary>
         /// Arguments are stored in the order given; each getter returns the matching position.
         /// </summary>
-        public IndexingScopeSet(IndexingScope primary, IndexingScope secondary, IndexingScope tertiary, IndexingScope quaternary)
+        public IndexingScopeSet(IndexingScope mail, IndexingScope attachment, IndexingScope appointment, IndexingScope contact)
         {
-            primaryScope = primary;
-            secondaryScope = secondary;
-            tertiaryScope = tertiary;
-            quaternaryScope = quaternary;
+            mailScope = mail;
+            attachmentScope = attachment;
+            appointmentScope = appointment;
+            contactScope = contact;
         }
 
-        public IndexingScope GetPrimaryScope()
+        public IndexingScope GetMailScope()
         {
-            return primaryScope;
+            return mailScope;
         }
 
-        public IndexingScope GetSecondaryScope()
+        public IndexingScope GetAttachmentScope()
         {
-            return secondaryScope;
+            return attachmentScope;
         }
 
-        public IndexingScope GetTertiaryScope()
+        public IndexingScope GetAppointmentScope()
         {
-            return tertiaryScope;
+            return appointmentScope;
         }
 
-        public IndexingScope GetQuaternaryScope()
+        public IndexingScope GetContactScope()
         {
-            return quaternaryScope;
+            return contactScope;
         }
     }
 }
