@@ -252,11 +252,11 @@ namespace SolvaTra.Outlook.Components.Indexing
                             return;
                         }
 
-                        // The folder's final count is written with forceUpdate only after pending
+                        // The folder's final count is written as finished only after pending
                         // database work has finished. This keeps the persisted progress from
                         // getting ahead of the indexed data.
                         _indexingManager.IndexingDBHandler.WaitForWorkToFinish();
-                        _indexingManager.IndexingDBHandler.UpdateStoreProgressIndexingFolder(storeId, folder.Id, extractedItemsCount, forceUpdate: true);
+                        _indexingManager.IndexingDBHandler.UpdateStoreProgressIndexingFolder(storeId, folder.Id, extractedItemsCount, finished: true);
                     }
                 }
                 catch (Exception e)

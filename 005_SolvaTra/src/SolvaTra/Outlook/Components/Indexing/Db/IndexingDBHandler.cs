@@ -174,7 +174,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
             }
         }
 
-        public void UpdateStoreProgressIndexingFolder(string pstScope, string folderId, int indexedItems, bool forceUpdate = false)
+        public void UpdateStoreProgressIndexingFolder(string pstScope, string folderId, int indexedItems, bool finished = false)
         {
             _dbThread.InvokeAsync(() =>
             {
@@ -185,7 +185,7 @@ namespace SolvaTra.Outlook.Components.Indexing.Db
                         {"@pstScope", pstScope},
                         {"@folderId", folderId},
                         {"@indexedItems", indexedItems},
-                        {"@finished", forceUpdate}
+                        {"@finished", finished}
                     };
                     // The stored count is replaced, not added to, so callers must pass the
                     // folder's running total.
