@@ -54,11 +54,11 @@ namespace SolvaTra.Outlook.Components.Indexing
         // Throttling
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        public static int SlowIndexingSleeper(int processed, long totalItems)
+        public static int SlowIndexingSleeper(int processed, long elapsedMs)
         {
-            // Only every fourth item (processed = 3, 7, 11…) may sleep, and only for batches of
-            // more than 40 items. Returns the milliseconds slept so callers can account for it.
-            if (processed % 4 == 3 && totalItems > 40)
+            // Only every fourth item (processed = 3, 7, 11…) may sleep, and only after more than
+            // 40 ms of elapsed work. Returns the milliseconds slept so callers can account for it.
+            if (processed % 4 == 3 && elapsedMs > 40)
             {
                 var idleTime = IdleWorkManager.GetCurrentIdleTime();
                 // The more recently the user was active, the longer the pause. Past LongIdle of
@@ -66,7 +66,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                 if (idleTime < ShortIdle)
                 {
                     // 30 sec idle
-                    var sleepTime = CalculateSleep(processed, totalItems, 3);
+                    var sleepTime = CalculateSleep(processed, elapsedMs, 3);
                     Thread.Sleep(sleepTime);
                     return sleepTime;
                 }
@@ -74,7 +74,7 @@ namespace SolvaTra.Outlook.Components.Indexing
                 if (idleTime < MediumIdle)
                 {
                     // 60 sec idle
-                    var sleepTime = CalculateSleep(processed, totalItems, 1.5);
+                    var sleepTime = CalculateSleep(processed, elapsedMs, 1.5);
                     Thread.Sleep(sleepTime);
                     return sleepTime;
                 }
@@ -381,12 +381,12 @@ namespace SolvaTra.Outlook.Components.Indexing
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static int CalculateSleep(int processed, long totalItems, double ratio)
+        private static int CalculateSleep(int processed, long elapsedMs, double ratio)
         {
-            // The sleep is total/processed × 4 × ratio, held between 20 and 500 ms. For example,
-            // 1000 items with 99 processed and ratio 3 gives 121 ms, and with 399 processed gives
+            // The sleep is elapsedMs/processed × 4 × ratio, held between 20 and 500 ms. For example,
+            // 1000 ms with 99 processed and ratio 3 gives 121 ms, and with 399 processed gives
             // 30 ms. processed is never 0 when called from ThrottleIndexing.
-            return Clamp((int) ((double) totalItems / processed * 4 * ratio), 20, 500);
+            return Clamp((int) ((double) elapsedMs / processed * 4 * ratio), 20, 500);
         }
 
         [MethodImpl(MethodImplOptions.NoInlining)]
