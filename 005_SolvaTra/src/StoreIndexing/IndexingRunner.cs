@@ -54,7 +54,7 @@ namespace StoreIndexing
         }
 
         [global::System.Runtime.CompilerServices.MethodImpl(global::System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
-        public void Start2()
+        public void StartAsync()
         {
             // Reset so a runner that was stopped can be started again.
             m_keepAlive = true;
