@@ -13,7 +13,7 @@ using SolvaTra.Outlook.Components.Indexing.Db;
 using SolvaTra.Outlook.Components.Indexing.Entities;
 using System.Runtime.CompilerServices;
 using SolvatraRedLib;
-using RDODAL2 = SolvatraRedLib.RDOStore;
+using RDOStore = SolvatraRedLib.RDOStore;
 
 namespace IndexEvents
 {
@@ -39,7 +39,7 @@ namespace IndexEvents
     #region Fields
 
     private readonly IndexingManager _indexingManager;
-    private readonly RDODAL2 _rdoStore;
+    private readonly RDOStore _rdoStore;
     private readonly bool _outbox;
     private readonly bool _onlineExchange;
     private readonly Dictionary<string, Tuple<OutlookFolderIdentity, string>> _messages;
