@@ -283,7 +283,7 @@ namespace IndexEvents
     }
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void PendingCreatesTimerCallback(object ickyArgument)
+    private void PendingCreatesTimerCallback(object source)
     {
       lock (_pendingCreates)
       {

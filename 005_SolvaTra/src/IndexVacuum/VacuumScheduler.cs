@@ -66,7 +66,7 @@ namespace IndexVacuum
     #region Private methods
 
     [MethodImpl(MethodImplOptions.NoInlining)]
-    private void VacuumTimerCallback(object ickyArgument)
+    private void VacuumTimerCallback(object source)
     {
       try
       {
@@ -88,7 +88,7 @@ namespace IndexVacuum
             {
               // The last store's work item records the run time. It assumes idle items run in
               // order, and the time is written even if earlier stores failed.
-              var ickyIsLast = idx == _indexingManager.Cache().StoresData.Length - 1;
+              var isLast = idx == _indexingManager.Cache().StoresData.Length - 1;
               // The element is copied to a local before the lambda captures it. Capturing idx
               // would let the lambda see its final value.
               var scope = _indexingManager.Cache().StoresData[idx];
@@ -96,7 +96,7 @@ namespace IndexVacuum
                 {
                   VacuumStore(scope.StoreId);
 
-                  if (ickyIsLast)
+                  if (isLast)
                   {
                     _logger.Info("All stores vacuum done, save last run time");
                     ConfigManager.SetSetting(SettingName.LastIndexVacuum, DateTime.UtcNow.ToString());
