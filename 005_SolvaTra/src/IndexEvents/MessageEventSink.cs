@@ -76,17 +76,17 @@ namespace IndexEvents
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnMessageCreatedEvent(string entryId, string outlookFolderId)
     {
-      using (var l1 = new ODC("OnMessageCreatedEvent"))
+      using (var odc = new ODC("OnMessageCreatedEvent"))
       {
         try
         {
           var folderInfo = GetFolderInfo(outlookFolderId);
-          l1.AddOperationData(folderInfo.Item1);
+          odc.AddOperationData(folderInfo.Item1);
 
           if (IndexingHelper.IsExcludedFolder(folderInfo.Item1))
           {
             // Ignore...
-            l1.SubOperation = "ignore";
+            odc.SubOperation = "ignore";
           }
           else
           {
@@ -119,8 +119,8 @@ namespace IndexEvents
                 // no upper limit.
                 _pendingCreatesTimer.Change(TimeSpan.FromSeconds(5), TimeSpan.FromMilliseconds(-1));
 
-                l1.SubOperation = "delay";
-                l1.AddOperationData(entryId.GetHashCode());
+                odc.SubOperation = "delay";
+                odc.AddOperationData(entryId.GetHashCode());
               }
             }
             else
@@ -131,7 +131,7 @@ namespace IndexEvents
             }
           }
 
-          l1.Successful = true;
+          odc.Successful = true;
         }
         catch (Exception e)
         {
@@ -143,7 +143,7 @@ namespace IndexEvents
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnMessageMovedEvent(string entryId, string outlookFolderId, string outlookOldFolderId, string oldEntryId)
     {
-      using (var l1 = new ODC("OnMessageMovedEvent"))
+      using (var odc = new ODC("OnMessageMovedEvent"))
       {
         try
         {
@@ -158,7 +158,7 @@ namespace IndexEvents
           // Items that land in the Outbox are indexed as new.
           if (folderInfo.Item1 == OutlookFolderIdentity.Outbox)
           {
-            l1.SubOperation = "FromOutbox";
+            odc.SubOperation = "FromOutbox";
             _logger.DebugFormat("Message moved outbox folder, index item... [from: {0}] [{1}]", folderInfo, entryId.GetHashCode());
             _indexingManager.ProcessCommand(new IndexMessageRequest(_storeId, entryId));
           }
@@ -170,7 +170,7 @@ namespace IndexEvents
               // Delete request, not an index request.
               if ((int) oldFolderInfo.Item1 == redDeletedItems && !IndexingHelper.IsExcludedFolder(folderInfo.Item1))
               {
-                l1.SubOperation = "OnlineDeleted";
+                odc.SubOperation = "OnlineDeleted";
                 _logger.DebugFormat("Message moved to online deleted items... [from: {0}] [Old: {1}] [New: {2}]", folderInfo, oldEntryId.GetHashCode(), entryId.GetHashCode());
                 _indexingManager.ProcessCommand(new IndexMessageRequest(IndexMessageRequestType.Delete, _storeId, entryId));
               }
@@ -180,13 +180,13 @@ namespace IndexEvents
                 // entry id.
                 if ((int) folderInfo.Item1 == redSearchPreview)
                 {
-                  l1.SubOperation = "OnlineSearchPreview";
+                  odc.SubOperation = "OnlineSearchPreview";
                   _logger.DebugFormat("Message moved from search preview folder in online exchange store, index item... [to: {0}] [New: {1}]", oldFolderInfo, entryId.GetHashCode());
                   _indexingManager.ProcessCommand(new IndexMessageRequest(_storeId, entryId));
                 }
                 else
                 {
-                  l1.SubOperation = "OnlineMove";
+                  odc.SubOperation = "OnlineMove";
                   _logger.DebugFormat("Message moved in exchange online store, reindex item... [from: {0}] [to: {1}] [Old: {2}] [New: {3}]", folderInfo, oldFolderInfo, oldEntryId.GetHashCode(), entryId.GetHashCode());
                   _indexingManager.ProcessCommand(new IndexMessageRequest(IndexMessageRequestType.Update, _storeId, entryId));
                 }
@@ -194,7 +194,7 @@ namespace IndexEvents
               else
               {
                 // Ignore...
-                l1.SubOperation = "ignore";
+                odc.SubOperation = "ignore";
               }
             }
             else
@@ -203,13 +203,13 @@ namespace IndexEvents
               {
                 if ((int) folderInfo.Item1 == redSearchPreview)
                 {
-                  l1.SubOperation = "SearchPreview";
+                  odc.SubOperation = "SearchPreview";
                   _logger.DebugFormat("Message moved from search preview folder in exchange store, index item... [to: {0}] [New: {1}]", oldFolderInfo, entryId.GetHashCode());
                   _indexingManager.ProcessCommand(new IndexMessageRequest(_storeId, entryId));
                 }
                 else
                 {
-                  l1.SubOperation = "Move";
+                  odc.SubOperation = "Move";
                   _logger.DebugFormat("Message moved in exchange store, reindex item... [from: {0}] [to: {1}] [Old: {2}] [New: {3}]", folderInfo, oldFolderInfo, oldEntryId.GetHashCode(), entryId.GetHashCode());
                   // Only the offline branch passes oldEntryId, so the existing index row can be
                   // matched. The online branch uses Update with the new id alone.
@@ -219,17 +219,17 @@ namespace IndexEvents
               else
               {
                 // Ignore...
-                l1.SubOperation = "ignore";
+                odc.SubOperation = "ignore";
               }
             }
           }
           else
           {
             // Ignore...
-            l1.SubOperation = "ignore";
+            odc.SubOperation = "ignore";
           }
 
-          l1.Successful = true;
+          odc.Successful = true;
         }
         catch (Exception e)
         {
@@ -255,7 +255,7 @@ namespace IndexEvents
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void OnMessageDeletedEvent(string entryId, string outlookFolderId)
     {
-      using (var l1 = new ODC("OnMessageDeletedEvent"))
+      using (var odc = new ODC("OnMessageDeletedEvent"))
       {
         try
         {
@@ -270,10 +270,10 @@ namespace IndexEvents
           else
           {
             // Ignore...
-            l1.SubOperation = "ignore";
+            odc.SubOperation = "ignore";
           }
 
-          l1.Successful = true;
+          odc.Successful = true;
         }
         catch (Exception e)
         {

@@ -125,7 +125,7 @@ namespace IndexVacuum
     {
       using (NDC.Push("Vacuum"))
       {
-        using (var l1 = new ODC("Vacuum", storeId))
+        using (var odc = new ODC("Vacuum", storeId))
         {
           try
           {
@@ -138,7 +138,7 @@ namespace IndexVacuum
             VacuumIndexDB(storeId, IndexItemType.Contact);
             VacuumIndexDB(storeId, IndexItemType.Appointment);
 
-            l1.Successful = true;
+            odc.Successful = true;
           }
           catch (Exception e)
           {
@@ -151,9 +151,9 @@ namespace IndexVacuum
     [MethodImpl(MethodImplOptions.NoInlining)]
     private void VacuumIndexDB(string storeId, IndexItemType itemType)
     {
-      using (var l1 = new ODC("VacuumIndexDB", storeId))
+      using (var odc = new ODC("VacuumIndexDB", storeId))
       {
-        l1.AddOperationData(itemType);
+        odc.AddOperationData(itemType);
 
         var dbPath = IndexingHelper.GetIndexPath(storeId, itemType);
         // A missing database for a type is skipped, and the operation is not marked successful.
@@ -165,7 +165,7 @@ namespace IndexVacuum
 
           _logger.InfoFormat("Index DB vacuum done [Size: {0:N} MB]", new FileInfo(dbPath).Length / 1024.0 / 1024.0);
 
-          l1.Successful = true;
+          odc.Successful = true;
         }
       }
     }
