@@ -227,9 +227,9 @@ namespace IndexQueue
             MailItemInfo existingInfo = this.CollectItemData(scopeGroup.PstScope, indexMessageRequest.GetEntryId(), false);
             if (existingInfo != null)
             {
-              // An Update or Delete without an old id looks up the indexed entry by sender name
-              // and category from a partial extract of the current message.
-              string indexedEntryId = this.indexingManager.DbHandler().FindIndexData(indexMessageRequest.PstScope, IndexItemType.Mail, existingInfo.GetSenderName(), existingInfo.GetCategory());
+              // An Update or Delete without an old id looks up the indexed entry by subject
+              // and conversation index from a partial extract of the current message.
+              string indexedEntryId = this.indexingManager.DbHandler().FindIndexData(indexMessageRequest.PstScope, IndexItemType.Mail, existingInfo.GetSubject(), existingInfo.GetConversationIndex());
               if (indexedEntryId != null)
               {
                 if (indexMessageRequest.GetRequestType() == IndexMessageRequestType.Delete)
@@ -244,10 +244,10 @@ namespace IndexQueue
                 {
                   IndexQueueProcessor.log.DebugFormat("Update index data (online)... [{0}] [{1}]", new object[]
                   {
-                    existingInfo.GetSubject(),
+                    existingInfo.GetEntryId(),
                     indexedEntryId.GetHashCode()
                   });
-                  this.indexingManager.DbHandler().UpdateIndexData(indexMessageRequest.PstScope, existingInfo.GetSubject(), indexedEntryId);
+                  this.indexingManager.DbHandler().UpdateIndexData(indexMessageRequest.PstScope, existingInfo.GetEntryId(), indexedEntryId);
                 }
               }
               else if (indexMessageRequest.GetRequestType() == IndexMessageRequestType.Update)

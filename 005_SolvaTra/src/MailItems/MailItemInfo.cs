@@ -15,7 +15,27 @@ namespace MailItems
 	/// </summary>
 	internal sealed class MailItemInfo
 	{
-		private string contactsText = null;
+		private string recipientsText = null;
+
+		public string GetEntryId()
+		{
+			return entryId;
+		}
+
+		public void SetEntryId(string value)
+		{
+			entryId = value;
+		}
+
+		public System.DateTime GetUpdateTime()
+		{
+			return updateTime;
+		}
+
+		public void SetUpdateTime(System.DateTime value)
+		{
+			updateTime = value;
+		}
 
 		public string GetSubject()
 		{
@@ -25,36 +45,6 @@ namespace MailItems
 		public void SetSubject(string value)
 		{
 			subject = value;
-		}
-
-		public System.DateTime GetReceivedTime()
-		{
-			return receivedTime;
-		}
-
-		public void SetReceivedTime(System.DateTime value)
-		{
-			receivedTime = value;
-		}
-
-		public string GetSenderName()
-		{
-			return senderName;
-		}
-
-		public void SetSenderName(string value)
-		{
-			senderName = value;
-		}
-
-		public string GetSenderEmail()
-		{
-			return senderEmail;
-		}
-
-		public void SetSenderEmail(string value)
-		{
-			senderEmail = value;
 		}
 
 		public string GetBody()
@@ -67,78 +57,88 @@ namespace MailItems
 			body = value;
 		}
 
+		public string GetMessageClass()
+		{
+			return messageClass;
+		}
+
+		public void SetMessageClass(string value)
+		{
+			messageClass = value;
+		}
+
 		public DateTime DisplayTime { get; set; }
 
-		public Contact GetContact()
+		public Contact GetSender()
 		{
-			return contact;
+			return sender;
 		}
 
-		public void SetContact(Contact value)
+		public void SetSender(Contact value)
 		{
-			contact = value;
+			sender = value;
 		}
 
-		public string GetCategory()
+		public string GetConversationIndex()
 		{
-			return category;
+			return conversationIndex;
 		}
 
-		public void SetCategory(string value)
+		public void SetConversationIndex(string value)
 		{
-			category = value;
+			conversationIndex = value;
 		}
+
+		private string entryId;
+
+		private System.DateTime updateTime;
 
 		private string subject;
 
-		private System.DateTime receivedTime;
-
-		private string senderName;
-
-		private string senderEmail;
-
 		private string body;
 
-		private System.Collections.Generic.List<SolvaTra.Common.Objects.Contact> contacts;
+		private string messageClass;
 
-		private System.Collections.Generic.List<string> tags;
+		private System.Collections.Generic.List<SolvaTra.Common.Objects.Contact> recipients;
 
-		public System.Collections.Generic.List<SolvaTra.Common.Objects.Contact> GetContacts()
+		private System.Collections.Generic.List<string> attachments;
+
+		public System.Collections.Generic.List<SolvaTra.Common.Objects.Contact> GetRecipients()
 		{
-			return contacts;
+			return recipients;
 		}
 
-		public void SetContacts(System.Collections.Generic.List<SolvaTra.Common.Objects.Contact> value)
+		public void SetRecipients(System.Collections.Generic.List<SolvaTra.Common.Objects.Contact> value)
 		{
-			contacts = value;
+			recipients = value;
 		}
 
-		public System.Collections.Generic.List<string> GetTags()
+		public System.Collections.Generic.List<string> GetAttachments()
 		{
-			return tags;
+			return attachments;
 		}
 
-		public void SetTags(System.Collections.Generic.List<string> value)
+		public void SetAttachments(System.Collections.Generic.List<string> value)
 		{
-			tags = value;
+			attachments = value;
 		}
 
 		/// <summary>
 		/// Returns comma separated display name and email address
 		/// </summary>
-		public string GetContactsText()
+		public string GetRecipientsText()
 		{
-			// The text is built once, on the first call, and cached. Calling SetContacts
+			// The text is built once, on the first call, and cached. Calling SetRecipients
 			// afterwards does not refresh it.
-			if (contactsText == null)
-				contactsText = FormatContacts(GetContacts());
+			if (recipientsText == null)
+				recipientsText = FormatContacts(GetRecipients());
 
-			return contactsText;
+			return recipientsText;
 		}
 
-		private SolvaTra.Common.Objects.Contact contact;
+		private SolvaTra.Common.Objects.Contact sender;
 
-		private string category;
+		private string conversationIndex;
 
 		/// <summary>
 		/// Returns comma separated display name and email address

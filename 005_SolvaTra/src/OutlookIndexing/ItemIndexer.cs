@@ -70,9 +70,9 @@ namespace OutlookIndexing
                 }
                 catch (Exception ex)
                 {
-                    // The logged "EntryId" value is whatever GetSubject returns, matching the
+                    // The logged "EntryId" value is whatever GetEntryId returns, matching the
                     // ItemId used for that item's index entries.
-                    Log.ErrorFormatEx("Error indexing item. [EntryId: {0}]", ex, outlookItem.GetSubject());
+                    Log.ErrorFormatEx("Error indexing item. [EntryId: {0}]", ex, outlookItem.GetEntryId());
                 }
             }
 
@@ -82,25 +82,25 @@ namespace OutlookIndexing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void IndexMail(MailItemInfo item, IndexingScope db)
         {
-            // Only items whose GetBody value starts with "IPM.Note" (any case) become mail
+            // Only items whose GetMessageClass value starts with "IPM.Note" (any case) become mail
             // entries; other kinds produce nothing here.
-            if (item.GetBody().StartsWith("IPM.Note", StringComparison.InvariantCultureIgnoreCase))
+            if (item.GetMessageClass().StartsWith("IPM.Note", StringComparison.InvariantCultureIgnoreCase))
             {
                 var data = new IndexingData
                 {
-                    Body = item.GetSenderEmail(),
-                    From = item.GetContact() == null ? string.Empty : string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
-                    Subject = item.GetSenderName(),
-                    Attachments = CommonUtils.JoinStrings(item.GetTags(), " "),
-                    To = item.GetContactsText()
+                    Body = item.GetBody(),
+                    From = item.GetSender() == null ? string.Empty : string.Format("{0} ({1})", item.GetSender().DisplayName, item.GetSender().Email),
+                    Subject = item.GetSubject(),
+                    Attachments = CommonUtils.JoinStrings(item.GetAttachments(), " "),
+                    To = item.GetRecipientsText()
                 };
 
                 var metadata = new IndexingMetadata
                 {
-                    ItemId = item.GetSubject(),
-                    LastModified = item.GetReceivedTime(),
-                    ConversationId = IndexingHelper.TruncateConversationId(item.GetCategory()),
-                    ConversationIndex = item.GetCategory(),
+                    ItemId = item.GetEntryId(),
+                    LastModified = item.GetUpdateTime(),
+                    ConversationId = IndexingHelper.TruncateConversationId(item.GetConversationIndex()),
+                    ConversationIndex = item.GetConversationIndex(),
                     Type = IndexItemType.Mail,
                     DisplayTime = item.DisplayTime
                 };
@@ -114,33 +114,33 @@ namespace OutlookIndexing
         [MethodImpl(MethodImplOptions.NoInlining)]
         private static void IndexAttachments(MailItemInfo item, IndexingScope db)
         {
-            // A null tag list means no attachment entries. Null or empty entries inside the list
+            // A null attachment list means no attachment entries. Null or empty entries inside the list
             // are skipped, but their position still counts in the index.
-            if (item.GetTags() != null)
+            if (item.GetAttachments() != null)
             {
                 // Attachments are indexed for both note and appointment items, while IndexMail and
                 // IndexAppointment each take only their own kind.
-                if (item.GetBody().StartsWith("IPM.Note", StringComparison.InvariantCultureIgnoreCase) ||
-                    item.GetBody().StartsWith("IPM.Appointment", StringComparison.InvariantCultureIgnoreCase))
+                if (item.GetMessageClass().StartsWith("IPM.Note", StringComparison.InvariantCultureIgnoreCase) ||
+                    item.GetMessageClass().StartsWith("IPM.Appointment", StringComparison.InvariantCultureIgnoreCase))
                 {
-                    for (int i = 0; i < item.GetTags().Count; i++)
+                    for (int i = 0; i < item.GetAttachments().Count; i++)
                     {
-                        var attachment = item.GetTags()[i];
+                        var attachment = item.GetAttachments()[i];
                         if (!attachment.IsNullOrEmpty())
                         {
                             var data = new IndexingData
                             {
-                                From = item.GetContact() == null ? string.Empty : string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
-                                To = item.GetContactsText(),
+                                From = item.GetSender() == null ? string.Empty : string.Format("{0} ({1})", item.GetSender().DisplayName, item.GetSender().Email),
+                                To = item.GetRecipientsText(),
                                 Subject = attachment
                             };
-                            // The secondary id is the position in the tag list, so with tags ["a",
+                            // The secondary id is the position in the attachment list, so with attachments ["a",
                             // "", "b"] the entries get "0" and "2".
                             var metadata = new IndexingMetadata
                             {
-                                ItemId = item.GetSubject(),
+                                ItemId = item.GetEntryId(),
                                 SeconderyItemId = i.ToString(),
-                                LastModified = item.GetReceivedTime(),
+                                LastModified = item.GetUpdateTime(),
                                 Title = attachment,
                                 Type = IndexItemType.Attachment,
                                 DisplayTime = item.DisplayTime
@@ -158,14 +158,14 @@ namespace OutlookIndexing
         {
             // The sender is added only when it has an email. Recipients are added whenever they
             // have a display name, and AddContact then warns on a missing email.
-            if (item.GetContact() != null && !string.IsNullOrEmpty(item.GetContact().Email))
+            if (item.GetSender() != null && !string.IsNullOrEmpty(item.GetSender().Email))
             {
-                AddContact(item.GetContact().DisplayName, item.GetContact().Email, db, emails);
+                AddContact(item.GetSender().DisplayName, item.GetSender().Email, db, emails);
             }
 
-            if (item.GetContacts() != null)
+            if (item.GetRecipients() != null)
             {
-                foreach (var dl in item.GetContacts())
+                foreach (var dl in item.GetRecipients())
                 {
                     if (!string.IsNullOrEmpty(dl.DisplayName))
                     {
@@ -180,24 +180,24 @@ namespace OutlookIndexing
         {
             // This uses exact, case-sensitive equality, so a value such as "IPM.Appointment.X"
             // gets attachment entries but no appointment entry.
-            if (item.GetBody() == "IPM.Appointment")
+            if (item.GetMessageClass() == "IPM.Appointment")
             {
                 var data = new IndexingData
                 {
-                    Body = item.GetSenderEmail(),
-                    Subject = item.GetSenderName(),
-                    From = item.GetContact() == null ? string.Empty : string.Format("{0} ({1})", item.GetContact().DisplayName, item.GetContact().Email),
-                    Attachments = CommonUtils.JoinStrings(item.GetTags(), " "),
-                    To = item.GetContactsText()
+                    Body = item.GetBody(),
+                    Subject = item.GetSubject(),
+                    From = item.GetSender() == null ? string.Empty : string.Format("{0} ({1})", item.GetSender().DisplayName, item.GetSender().Email),
+                    Attachments = CommonUtils.JoinStrings(item.GetAttachments(), " "),
+                    To = item.GetRecipientsText()
                 };
 
                 var metadata = new IndexingMetadata
                 {
-                    ItemId = item.GetSubject(),
-                    LastModified = item.GetReceivedTime(),
-                    CustomData = item.GetContact() == null ? string.Empty : item.GetContact().DisplayName,
-                    ConversationId = IndexingHelper.TruncateConversationId(item.GetCategory()),
-                    ConversationIndex = item.GetCategory(),
+                    ItemId = item.GetEntryId(),
+                    LastModified = item.GetUpdateTime(),
+                    CustomData = item.GetSender() == null ? string.Empty : item.GetSender().DisplayName,
+                    ConversationId = IndexingHelper.TruncateConversationId(item.GetConversationIndex()),
+                    ConversationIndex = item.GetConversationIndex(),
                     Type = IndexItemType.Appointment,
                     DisplayTime = item.DisplayTime
                 };

@@ -478,15 +478,15 @@ namespace StoreIndexing
                     // Counted when the item is extracted, before its batch is sent.
                     indexedCount++;
 
-                    indexedIds.Add(item.GetSubject());
+                    indexedIds.Add(item.GetEntryId());
 
-                    batchDataSize += item.GetSenderEmail() != null
-                              ? item.GetSenderEmail().Length
+                    batchDataSize += item.GetBody() != null
+                              ? item.GetBody().Length
                               : 0;
 
                     batch.Add(item);
 
-                    // Sent when full or past 3,000,000 characters of sender address text.
+                    // Sent when full or past 3,000,000 characters of body text.
                     if (batch.Count == m_batchSize ||
                         batchDataSize > 3000000)
                     {
