@@ -163,26 +163,22 @@ namespace SolvaTra.Outlook.Common
         public ExplorerContext GetExplorerContext(IntPtr explorerHandle)
         {
             ExplorerContext context;
-            // Both lookups run under the same lock, which is re-entrant, so no lookup reads the
-            // dictionary while another thread adds to it and no two callers both create a context.
+            // The lookup runs under the lock, so it never reads the dictionary while another
+            // thread adds to it, and no two callers both create a context.
             lock (explorerContexts)
-            if (!explorerContexts.TryGetValue(explorerHandle, out context))
             {
-                lock (explorerContexts)
+                if (!explorerContexts.TryGetValue(explorerHandle, out context))
                 {
-                    if (!explorerContexts.TryGetValue(explorerHandle, out context))
-                    {
-                        Log.InfoFormat("Create explorer context... [0x{0}]", explorerHandle.ToString("x"));
-                        context = new ExplorerContext(explorerHandle);
+                    Log.InfoFormat("Create explorer context... [0x{0}]", explorerHandle.ToString("x"));
+                    context = new ExplorerContext(explorerHandle);
 
-                        // Zero is kept out of the dictionary so unrelated callers passing a
-                        // missing handle never share one context. The stack trace is logged to
-                        // show who passed it.
-                        if (explorerHandle != IntPtr.Zero)
-                            explorerContexts[explorerHandle] = context;
-                        else
-                            Log.Warn($"Attempt to get explorer context for zero handle: {new StackTrace()}");
-                    }
+                    // Zero is kept out of the dictionary so unrelated callers passing a
+                    // missing handle never share one context. The stack trace is logged to
+                    // show who passed it.
+                    if (explorerHandle != IntPtr.Zero)
+                        explorerContexts[explorerHandle] = context;
+                    else
+                        Log.Warn($"Attempt to get explorer context for zero handle: {new StackTrace()}");
                 }
             }
 
@@ -207,15 +203,11 @@ namespace SolvaTra.Outlook.Common
         {
             InspectorContext context;
             lock (inspectorContexts)
-            if (!inspectorContexts.TryGetValue(inspectorHandle, out context))
             {
-                lock (inspectorContexts)
+                if (!inspectorContexts.TryGetValue(inspectorHandle, out context))
                 {
-                    if (!inspectorContexts.TryGetValue(inspectorHandle, out context))
-                    {
-                        Log.DebugFormat("Create inspector context... [0x{0}]", inspectorHandle.ToString("x"));
-                        context = (inspectorContexts[inspectorHandle] = new InspectorContext(inspectorHandle));
-                    }
+                    Log.DebugFormat("Create inspector context... [0x{0}]", inspectorHandle.ToString("x"));
+                    context = (inspectorContexts[inspectorHandle] = new InspectorContext(inspectorHandle));
                 }
             }
             return context;
