@@ -264,8 +264,7 @@ namespace IndexEvents
           if (!IndexingHelper.IsExcludedFolder(folderInfo.Item1))
           {
             _logger.DebugFormat("Message deleted... [{0}] [{1}] [{2}]", folderInfo, _storeId, entryId.GetHashCode());
-            // A delete also goes through IndexNewEntry; that path handles removal as well.
-            _indexingManager.IndexNewEntry(_storeId, entryId);
+            _indexingManager.ProcessCommand(new IndexMessageRequest(IndexMessageRequestType.Delete, _storeId, entryId));
           }
           else
           {

@@ -243,7 +243,7 @@ namespace IndexReconciliation
           while (enumerator2.MoveNext())
           {
             string leftover = enumerator2.Current;
-            this.indexingManager.IndexNewEntry(pstScope, leftover);
+            this.indexingManager.ProcessCommand(new IndexMessageRequest(IndexMessageRequestType.Delete, pstScope, leftover));
           }
         }
         odc.Successful = true;
