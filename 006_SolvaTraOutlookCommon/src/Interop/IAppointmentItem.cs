@@ -231,12 +231,11 @@ namespace SolvaTra.Outlook.Common.Interop
     [DispId(33383)]
     DateTime EndInEndTimeZone { [DispId(33383)] get; [param: In] [DispId(33383)] set; }
     /// <summary>
-    /// The TimeZone type here is taken from the imported namespaces. The real COM value is a client
-    /// time-zone object, so the marshalled type has to be compatible with it.
+    /// The real COM value is a client time-zone object, so it is marshalled as an object.
     /// </summary>
     [DispId(64551)]
-    TimeZone StartTimeZone { [DispId(64551)] get; [param: In] [DispId(64551)] set; }
+    object StartTimeZone { [DispId(64551)] get; [param: In] [DispId(64551)] set; }
     [DispId(64552)]
-    TimeZone EndTimeZone { [DispId(64552)] get; [param: In] [DispId(64552)] set; }
+    object EndTimeZone { [DispId(64552)] get; [param: In] [DispId(64552)] set; }
   }
 }

@@ -75,8 +75,8 @@ namespace SolvaTra.Stubs.Outlook
         DateTime IAppointmentItem.EndUTC { get { throw NotSupported("EndUTC"); } set { throw NotSupported("EndUTC"); } }
         DateTime IAppointmentItem.StartInStartTimeZone { get { throw NotSupported("StartInStartTimeZone"); } set { throw NotSupported("StartInStartTimeZone"); } }
         DateTime IAppointmentItem.EndInEndTimeZone { get { throw NotSupported("EndInEndTimeZone"); } set { throw NotSupported("EndInEndTimeZone"); } }
-        TimeZone IAppointmentItem.StartTimeZone { get { throw NotSupported("StartTimeZone"); } set { throw NotSupported("StartTimeZone"); } }
-        TimeZone IAppointmentItem.EndTimeZone { get { throw NotSupported("EndTimeZone"); } set { throw NotSupported("EndTimeZone"); } }
+        object IAppointmentItem.StartTimeZone { get { throw NotSupported("StartTimeZone"); } set { throw NotSupported("StartTimeZone"); } }
+        object IAppointmentItem.EndTimeZone { get { throw NotSupported("EndTimeZone"); } set { throw NotSupported("EndTimeZone"); } }
         object IAppointmentItem.Copy() { throw NotSupported("Copy"); }
         object IAppointmentItem.Move(IMAPIFolder destFldr) { throw NotSupported("Move"); }
         void IAppointmentItem.PrintOut() { throw NotSupported("PrintOut"); }
