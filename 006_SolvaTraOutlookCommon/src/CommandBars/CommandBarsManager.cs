@@ -298,6 +298,7 @@ namespace SolvaTra.Outlook.Common.CommandBars
             _outlookEvents.NewExplorer -= OnExplorerEvent;
             _outlookEvents.ExplorerClose -= ReleaseExplorer;
             _outlookEvents.NewInspector -= OnNewInspector;
+            _outlookEvents.InspectorClose -= ReleaseInspector;
 
             // Skipped inspectors have null lists and are passed over.
             foreach (var commandBars in _runtimeCommandBars.Values)
@@ -411,6 +412,7 @@ namespace SolvaTra.Outlook.Common.CommandBars
                 }
 
                 _outlookEvents.NewInspector += OnNewInspector;
+                _outlookEvents.InspectorClose += ReleaseInspector;
             }
         }
 
@@ -503,6 +505,11 @@ namespace SolvaTra.Outlook.Common.CommandBars
                     }
                 }
             }
+        }
+
+        private void ReleaseInspector(IntPtr hwnd, IInspector inspector)
+        {
+            ReleaseExplorer(hwnd, null);
         }
 
         private void OnNewInspector(IntPtr hwnd, IInspector inspector)
