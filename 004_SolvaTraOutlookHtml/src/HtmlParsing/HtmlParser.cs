@@ -397,8 +397,8 @@ namespace SolvaTra.Outlook.Html.HtmlParsing
         }
 
         /// <summary>
-        /// Removes any quote character matching the one that encloses the style attribute,
-        /// replacing it with a space so the value cannot end the attribute early when written out.
+        /// Replaces the quote characters of the other kind than the one that encloses the style attribute
+        /// (as in Word's style='font-family:"Calibri"') with spaces; the enclosing kind is escaped when written out.
         /// </summary>
         private static void RemoveQuoteSignsFromStyle(HtmlDocument html)
         {

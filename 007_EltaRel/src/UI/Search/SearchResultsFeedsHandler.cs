@@ -126,7 +126,7 @@ namespace EltaRel.UI.Search
             }
         }
         /// <summary>
-        /// A deleted preview item may appear in any of the mail, task or event feeds, so it is
+        /// A deleted preview item may appear in any of the mail, attachment or appointment feeds, so it is
         /// removed from all three by entry id.
         /// </summary>
         private void OnItemDeletedEvent(object sender, SuperSearchPreviewItemDeletedEventArgs e)
